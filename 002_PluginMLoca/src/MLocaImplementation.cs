@@ -1,0 +1,9 @@
+namespace Plugin.MLoca
+{
+    /// <summary>
+    /// Default IMLoca implementation
+    /// </summary>
+    public class MLocaImplementation : Plugin.MLoca.MLocaBase, IMLoca
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Plugin.MLoca
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}

@@ -1,0 +1,17 @@
+namespace Plugin.Galrinor.Models
+{
+    /// <summary>
+    /// 発着区分
+    /// </summary>
+    public enum HacchakuKbns
+    {
+        /// <summary>
+        /// 発信
+        /// </summary>
+        Hacsshin = 1,
+        /// <summary>
+        /// 着信
+        /// </summary>
+        Chakushin = 2,
+    }
+}

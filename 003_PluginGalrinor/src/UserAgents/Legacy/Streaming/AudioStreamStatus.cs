@@ -1,0 +1,8 @@
+namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
+{
+    internal enum AudioStreamStatus
+    {
+        Stopped,
+        Started,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Galrinor
+{
+	public class Resource : _Microsoft.Android.Resource.Designer.Resource
+	{
+	}
+}

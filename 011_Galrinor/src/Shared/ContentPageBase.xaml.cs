@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Galrinor.Shared
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ContentPageBase : ContentPage
+    {
+        /// <summary>
+        /// Each page subscribes to app-level events and never unsubscribes, so the app's events
+        /// keep a reference to every page built.
+        /// </summary>
+        public ContentPageBase()
+        {
+            InitializeComponent ();
+
+            // Tapping outside an input dismisses the keyboard.
+            HideSoftInputOnTapped = true;
+            App.Resumed += OnAppResumed;
+            App.Paused += OnAppPaused;
+        }
+
+        private void OnAppResumed(object sender, EventArgs e)
+        {
+            try
+            {
+                var lastPage = Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+                // Only the visible page refreshes on resume: the top modal, or the navigation root
+                // when no modal is open. The cast assumes MainPage is a CustomNavigationPage, and
+                // any failure is swallowed.
+                if (lastPage == this || (lastPage == null && ((CustomNavigationPage)Microsoft.Maui.Controls.Application.Current.MainPage).RootPage == this))
+                {
+                    OnAppearing();
+                }
+            }
+            catch { }
+        }
+
+        private void OnAppPaused(object sender, EventArgs e)
+        {
+            try
+            {
+                // Runs on every subscribed page, visible or not.
+                OnDisappearing();
+            }
+            catch { }
+        }
+    }
+}

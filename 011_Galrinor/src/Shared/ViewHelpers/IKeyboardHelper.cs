@@ -1,0 +1,9 @@
+namespace Galrinor.Shared.ViewHelpers;
+
+/// <summary>
+/// Hides the soft keyboard.
+/// </summary>
+public interface IKeyboardHelper
+{
+    void HideKeyboard();
+}
