@@ -16,7 +16,7 @@ using static Android.Provider.Settings;
 
 namespace Plugin.XamarinUtil.Logging
 {
-	public static class EventLogger
+	public static partial class EventLogger
 	{
 		/// <summary>
 		/// Guards the shared buffer; writers are called outside this lock so a slow writer never
@@ -190,12 +190,12 @@ namespace Plugin.XamarinUtil.Logging
 			));
 		}
 
-		public static void LogError(string tag, string message, Exception ex, bool withNetworkInfo = false)
+		public static void LogError(string tag, string message, Exception ex, bool withNetworkInfo = false, bool addStackTrace = true)
 		{
 			if (ex != null)
 			{
 				// Newlines in the stack trace become "<br/>" so the message stays on one line.
-				message += $", 例外の詳細: (Type: {ex.GetType().ToString()}, Message: {ex.Message}, StackTrace: {ex.StackTrace?.Replace("\n", "<br/>")})";
+				message += $", 例外の詳細: (Type: {ex.GetType().ToString()}, Message: {ex.Message}" + (addStackTrace ? $", StackTrace: {ex.StackTrace?.Replace("\n", "<br/>")})" : ")");
 			}
 
 			var ev = new MessageEvent() { Message = message };

@@ -1,0 +1,182 @@
+// Stand-in for Android.App and Android.Content of the Android host: only the members the project
+// calls. The host (stubs/AndroidHost, or a test) creates the Application; state is plain .NET.
+using Android.OS;
+using Java.Util.Concurrent;
+
+namespace Android.Content
+{
+	public class Context : Java.Lang.Object
+	{
+		public const string TelephonyService = "phone";
+		public const string TelephonySubscriptionService = "telephony_subscription_service";
+		public const string LocationService = "location";
+		public const string ConnectivityService = "connectivity";
+		public const string PowerService = "power";
+
+		/// <summary>Sticky broadcasts: the last intent of each action, as the system keeps it.</summary>
+		static readonly Dictionary<string, Intent> sticky = new Dictionary<string, Intent>
+		{
+			[Intent.ActionBatteryChanged] = new Intent(Intent.ActionBatteryChanged)
+				.PutExtra(Android.OS.BatteryManager.ExtraLevel, 100).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
+				.PutExtra(Android.OS.BatteryManager.ExtraStatus, (int)Android.OS.BatteryStatus.Full)
+				.PutExtra(Android.OS.BatteryManager.ExtraPlugged, (int)Android.OS.BatteryPlugged.Ac),
+		};
+
+		/// <summary>One set of system services per host, as on a handset.</summary>
+		static readonly Dictionary<string, object> services = new Dictionary<string, object>
+		{
+			[TelephonyService] = new Android.Telephony.TelephonyManager(),
+			[TelephonySubscriptionService] = new Android.Telephony.SubscriptionManager(),
+			[LocationService] = new Android.Locations.LocationManager(),
+			[ConnectivityService] = new Android.Net.ConnectivityManager(),
+			[PowerService] = new Android.OS.PowerManager(),
+		};
+
+		/// <summary>Root of the app's private storage: ANDROID_APP_DATA, else ~/.galrinor.</summary>
+		internal static string DataRoot =>
+			Environment.GetEnvironmentVariable("ANDROID_APP_DATA") is string d && d.Length > 0
+				? d : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".galrinor");
+
+		public virtual object GetSystemService(string name) => services.TryGetValue(name, out var s) ? s : null;
+
+		/// <summary>With a null receiver, only the sticky intent of the filter's action is returned.</summary>
+		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+		{
+			lock (sticky) return sticky.TryGetValue(filter.Action, out var i) ? i : null;
+		}
+
+		public virtual string PackageName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "galrinor";
+
+		public virtual Java.IO.File FilesDir => Dir("files");
+
+		public virtual Java.IO.File GetExternalFilesDir(string type) => Dir(type == null ? "external" : System.IO.Path.Combine("external", type));
+
+		public virtual IExecutor MainExecutor { get; } = new InlineExecutor();
+
+		public virtual Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
+
+		static Java.IO.File Dir(string sub)
+		{
+			var path = System.IO.Path.Combine(DataRoot, sub);
+			System.IO.Directory.CreateDirectory(path);
+			return new Java.IO.File(path);
+		}
+
+		class InlineExecutor : IExecutor
+		{
+			public void Execute(Action command) => command();
+		}
+	}
+
+	public class Intent : Java.Lang.Object
+	{
+		public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
+
+		readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+
+		public Intent() { }
+		public Intent(string action) { Action = action; }
+		public string Action { get; set; }
+
+		public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
+		public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
+		public Intent PutExtra(string name, bool value) { extras[name] = value; return this; }
+		public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
+		public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
+		public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
+	}
+
+	public class IntentFilter : Java.Lang.Object
+	{
+		public IntentFilter(string action) { Action = action; }
+		public string Action { get; }
+	}
+
+	public abstract class BroadcastReceiver : Java.Lang.Object
+	{
+		public abstract void OnReceive(Context context, Intent intent);
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class BroadcastReceiverAttribute : Attribute
+	{
+		public bool Enabled { get; set; }
+		public bool Exported { get; set; }
+		public string Label { get; set; }
+	}
+}
+
+namespace Android.Content.Res
+{
+	/// <summary>The app package's assets: files in the Assets folder beside the program.</summary>
+	public class AssetManager : Java.Lang.Object
+	{
+		public Stream Open(string fileName) =>
+			System.IO.File.OpenRead(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+	}
+}
+
+namespace Android.Content.PM
+{
+	public enum Permission
+	{
+		Denied = -1,
+		Granted = 0,
+	}
+}
+
+namespace Android.App
+{
+	using Android.Content;
+
+	public class Activity : Context
+	{
+	}
+
+	public class Application : Context
+	{
+		static Context context;
+
+		public Application() { context ??= this; }
+
+		/// <summary>The application context; a plain Application until the host creates its own.</summary>
+		public static Context Context => context ??= new Application();
+
+		readonly List<IActivityLifecycleCallbacks> callbacks = new List<IActivityLifecycleCallbacks>();
+
+		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Add(callback); }
+
+		public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Remove(callback); }
+
+		/// <summary>What the host calls as it moves an activity through its lifecycle.</summary>
+		public void DispatchActivityLifecycle(Activity activity, string step, Bundle bundle = null)
+		{
+			IActivityLifecycleCallbacks[] list;
+			lock (callbacks) list = callbacks.ToArray();
+			foreach (var c in list)
+			{
+				switch (step)
+				{
+					case "Created": c.OnActivityCreated(activity, bundle); break;
+					case "Started": c.OnActivityStarted(activity); break;
+					case "Resumed": c.OnActivityResumed(activity); break;
+					case "Paused": c.OnActivityPaused(activity); break;
+					case "Stopped": c.OnActivityStopped(activity); break;
+					case "SaveInstanceState": c.OnActivitySaveInstanceState(activity, bundle); break;
+					case "Destroyed": c.OnActivityDestroyed(activity); break;
+				}
+			}
+		}
+
+		public interface IActivityLifecycleCallbacks
+		{
+			void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+			void OnActivityDestroyed(Activity activity);
+			void OnActivityPaused(Activity activity);
+			void OnActivityResumed(Activity activity);
+			void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+			void OnActivityStarted(Activity activity);
+			void OnActivityStopped(Activity activity);
+		}
+	}
+}

@@ -1,0 +1,101 @@
+// Stand-in for Android.OS, Android.Util and Android.Net of the Android host: only the members the
+// project calls. The SDK level is API 30 unless ANDROID_SDK_INT says otherwise.
+namespace Android.OS
+{
+	public class Bundle : Java.Lang.Object
+	{
+	}
+
+	public enum BuildVersionCodes
+	{
+		M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33,
+	}
+
+	public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
+
+	[Flags]
+	public enum BatteryPlugged { None = 0, Ac = 1, Usb = 2, Wireless = 4 }
+
+	public class BatteryManager : Java.Lang.Object
+	{
+		public const string ExtraLevel = "level";
+		public const string ExtraScale = "scale";
+		public const string ExtraStatus = "status";
+		public const string ExtraPlugged = "plugged";
+		public const string ExtraPresent = "present";
+	}
+
+	public class PowerManager : Java.Lang.Object
+	{
+		public bool IsPowerSaveMode { get; set; }
+	}
+
+	public static class Build
+	{
+		public static string Model { get; } = Environment.MachineName;
+		public static string Manufacturer { get; } = "unknown";
+
+		public static class VERSION
+		{
+			public static string Release => (int)SdkInt >= 30 ? "11" : "10";
+			public static BuildVersionCodes SdkInt { get; } =
+				(BuildVersionCodes)(int.TryParse(Environment.GetEnvironmentVariable("ANDROID_SDK_INT"), out var v) ? v : 30);
+		}
+	}
+
+	/// <summary>The message loop of a thread; the host prepares the main one on its UI thread.</summary>
+	public sealed class Looper : Java.Lang.Object
+	{
+		[ThreadStatic] static Looper current;
+
+		public static Looper MainLooper { get; private set; }
+
+		public static Looper MyLooper() => current;
+
+		public static void PrepareMainLooper() => current = MainLooper = new Looper();
+	}
+}
+
+namespace Android.Util
+{
+	public enum LogPriority
+	{
+		Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6, Assert = 7,
+	}
+
+	/// <summary>logcat: the host's standard error.</summary>
+	public static class Log
+	{
+		public static int WriteLine(LogPriority priority, string tag, string msg)
+		{
+			Console.Error.WriteLine($"{priority.ToString()[0]}/{tag}: {msg}");
+			return 0;
+		}
+	}
+}
+
+namespace Android.Net
+{
+	public enum ConnectivityType { Mobile = 0, Wifi = 1, Bluetooth = 7, Ethernet = 9 }
+
+	public class NetworkInfo : Java.Lang.Object
+	{
+		public bool IsConnected { get; set; }
+		public ConnectivityType Type { get; set; }
+	}
+
+	/// <summary>The host's network: one wired connection unless a host sets another.</summary>
+	public class ConnectivityManager : Java.Lang.Object
+	{
+		public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
+		public NetworkInfo ActiveNetworkInfo { get; set; } = new NetworkInfo { IsConnected = true, Type = ConnectivityType.Ethernet };
+	}
+}
+
+namespace Android.Provider
+{
+	public static class Settings
+	{
+	}
+}

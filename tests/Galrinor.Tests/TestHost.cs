@@ -1,0 +1,24 @@
+using System.Runtime.CompilerServices;
+
+namespace Galrinor.Tests;
+
+/// <summary>
+/// The handset's private storage for the whole test run: a fresh folder, before any test runs.
+/// </summary>
+static class TestHost
+{
+	public static readonly string DataRoot = Path.Combine(Path.GetTempPath(), "galrinor-tests-" + Environment.ProcessId);
+
+	[ModuleInitializer]
+	internal static void Init()
+	{
+		Environment.SetEnvironmentVariable("ANDROID_APP_DATA", DataRoot);
+	}
+
+	public static string NewFolder(string name)
+	{
+		var path = Path.Combine(DataRoot, name + "-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(path);
+		return path;
+	}
+}
