@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using MLocaApiClient;
+using static Plugin.MLoca.MLocaApiClient;
 using Plugin.MLoca.Models;
 
 namespace Plugin.MLoca

@@ -1,5 +1,5 @@
 using System;
-using MLocaApiClient;
+using static Plugin.MLoca.MLocaApiClient;
 using Plugin.MLoca.Models;
 using System.Threading.Tasks;
 

@@ -574,7 +574,7 @@ namespace Plugin.MLoca
 
                 // The position payload is wrapped in a Notify frame at low priority before
                 // sending.
-                var datagram = new Notify(0x01, 0x0001, 0x00, PRIORITY.LOW, p.ToBytes()).ToBytes();
+                var datagram = new Notify(0x01, 0x0001, 0x00, PRIORITY.PRIORITY_LOW, p.ToBytes()).ToBytes();
                 // If the lookup returned null because the customer is unknown, dereferencing it
                 // throws here and the report is silently dropped.
                 udp.Send(datagram, datagram.Length, new IPEndPoint(mgateAddr.Address, mgateAddr.Port));

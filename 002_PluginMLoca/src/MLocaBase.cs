@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Nito.AsyncEx;
 using Plugin.MLoca.Data.Local;
 using Plugin.MLoca.Models;
 using Plugin.XamarinUtil;
@@ -849,7 +850,7 @@ namespace Plugin.MLoca
         {
             try
             {
-                MGateAddressChanged?.Invoke(this, new IMLoca.MGateAddressChangedEventArgs(mgateAddress: e.Endpoint.Address, mgatePort: e.Endpoint.Port));
+                MGateAddressChanged?.Invoke(this, new IMLoca.MGateAddressChangedEventArgs(address: e.Endpoint.Address, port: e.Endpoint.Port));
             }
             catch
             {

@@ -12,7 +12,7 @@ namespace Plugin.MLoca.Models.MGate
         /// </summary>
         /// <param name="funcID">功能ID</param>
         public Notify(byte funcID)
-            : base(funcID, MSG_TYPE.MSG_NOTIFY)
+            : base(funcID, MSG_TYPE.NOTIFY)
         {
             Priority = PRIORITY.PRIORITY_LOW;
             Version = Constant.DEFAULT_FORMAT_VERSION;
@@ -22,7 +22,7 @@ namespace Plugin.MLoca.Models.MGate
         /// Rebuilds a notify whose step id, version, priority and body are already known.
         /// </summary>
         internal Notify(byte funcID, ushort procID, byte version, PRIORITY priority, byte[] body)
-            : base(funcID, MSG_TYPE.MSG_NOTIFY, procID, body)
+            : base(funcID, MSG_TYPE.NOTIFY, procID, body)
         {
             Priority = priority;
             Version = version;

@@ -12,7 +12,7 @@ namespace Plugin.MLoca.Models.MGate
         /// </summary>
         /// <param name="funcID">功能ID</param>
         public Request(byte funcID)
-            : base(funcID, MSG_TYPE.MSG_REQUEST)
+            : base(funcID, MSG_TYPE.REQUEST)
         {
             // Low priority and the default format version unless set later.
             Priority = PRIORITY.PRIORITY_LOW;
@@ -23,7 +23,7 @@ namespace Plugin.MLoca.Models.MGate
         /// Rebuilds a request whose step id, version, priority and body are already known.
         /// </summary>
         internal Request(byte funcID, ushort procID, byte version, PRIORITY priority, byte[] body)
-            : base(funcID, MSG_TYPE.MSG_REQUEST, procID, body)
+            : base(funcID, MSG_TYPE.REQUEST, procID, body)
         {
             Priority = priority;
             Version = version;

@@ -1,14 +1,14 @@
 using System;
 
-namespace Plugin.IxvaTec
+namespace Plugin.MLoca
 {
-	public class IxvaTecErrorEventArgs : EventArgs
+	public class MLocaErrorEventArgs : EventArgs
 	{
 		public string Message { get; private set; }
 		/// <summary>
 		/// Stores the message as given, null included; it never changes afterward.
 		/// </summary>
-		public IxvaTecErrorEventArgs (String message)
+		public MLocaErrorEventArgs (String message)
 		{
 			Message = message;
 		}
