@@ -3,6 +3,7 @@
 // data.json. Each server is a module of its own file; each adds its routes and sockets here.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
@@ -58,6 +59,7 @@ public sealed class ServerHost : IAsyncDisposable
 	static readonly Action<ServerHost, WebApplication, int>[] Modules =
 	{
 		MLocaServer.Attach,
+		SessionServer.Attach,
 	};
 
 	public async ValueTask DisposeAsync()
@@ -73,9 +75,6 @@ public sealed class ServerHost : IAsyncDisposable
 		int http = args.Length > 0 ? int.Parse(args[0]) : 5080;
 		await using var host = await StartAsync(httpPort: http, basePort: http + 1);
 		Console.WriteLine($"stub server on {host.BaseUri}");
-		var done = new TaskCompletionSource();
-		Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.TrySetResult(); };
-		AppDomain.CurrentDomain.ProcessExit += (s, e) => done.TrySetResult();
-		await done.Task;
+		await host.app.WaitForShutdownAsync();
 	}
 }
