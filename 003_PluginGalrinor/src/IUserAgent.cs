@@ -109,7 +109,7 @@ namespace Plugin.Galrinor
         IEnumerable<Group> GetAllGroups(bool refresh = false);
         GroupList GetGroupList(bool refresh = false);
         GroupSettingInfo GetMyGroup(bool refresh = false);
-        Channel[] GetMyChannels(bool refresh = false);
+        Models.Channel[] GetMyChannels(bool refresh = false);
         string GetMyName(bool refresh = false);
 
         GalrinorTalkStatus TalkStatus { get; }
@@ -137,7 +137,7 @@ namespace Plugin.Galrinor
         UserAgentInfo GetMe(bool refresh = false);
 
         void SetGroup(Group[] groups, Group mainGroup);
-        void SetChannel(Channel channel);
+        void SetChannel(Models.Channel channel);
 
         /// <summary>
         /// The result type reports whether the server accepted the new code; a refused change comes

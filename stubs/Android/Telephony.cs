@@ -12,7 +12,7 @@ namespace Android.Telephony
 		Unknown = 0, Gprs = 1, Edge = 2, Umts = 3, Cdma = 4, Hsdpa = 8, Lte = 13, Nr = 20,
 	}
 
-	public class TelephonyManager : Java.Lang.Object
+	public partial class TelephonyManager : Java.Lang.Object
 	{
 		public string Imei { get; set; }
 		public int PhoneCount { get; set; } = 1;

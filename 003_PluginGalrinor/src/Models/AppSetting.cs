@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Plugin.Galrinor.Models.Json;
 
 namespace Plugin.Galrinor.Models
 {

@@ -59,7 +59,7 @@ namespace Plugin.Galrinor.Net
         /// </summary>
         public void Close()
         {
-            this.PlatformClone();
+            this.PlatformClose();
         }
 
         /// <summary>

@@ -4,9 +4,6 @@ using Plugin.XamarinUtil.Core.Extensions.Logging;
 using System;
 using System.Net.Sockets;
 using System.Collections.Concurrent;
-using static Android.Content.ClipData;
-using static Android.Provider.MediaStore.Audio;
-using static Java.Util.Jar.Attributes;
 
 namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
 {
