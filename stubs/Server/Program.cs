@@ -60,6 +60,7 @@ public sealed class ServerHost : IAsyncDisposable
 	{
 		MLocaServer.Attach,
 		SessionServer.Attach,
+		GalrinorApi.Attach,
 	};
 
 	public async ValueTask DisposeAsync()
