@@ -12,6 +12,7 @@ namespace Android.Content
 		public const string LocationService = "location";
 		public const string ConnectivityService = "connectivity";
 		public const string PowerService = "power";
+		public const string AudioService = "audio";
 
 		/// <summary>Sticky broadcasts: the last intent of each action, as the system keeps it.</summary>
 		static readonly Dictionary<string, Intent> sticky = new Dictionary<string, Intent>
@@ -30,6 +31,7 @@ namespace Android.Content
 			[LocationService] = new Android.Locations.LocationManager(),
 			[ConnectivityService] = new Android.Net.ConnectivityManager(),
 			[PowerService] = new Android.OS.PowerManager(),
+			[AudioService] = new Android.Media.AudioManager(),
 		};
 
 		/// <summary>Root of the app's private storage: ANDROID_APP_DATA, else ~/.galrinor.</summary>

@@ -1,4 +1,5 @@
 using Android.Media;
+using Stream = Android.Media.Stream;
 
 namespace Plugin.Galrinor.Audio
 {
