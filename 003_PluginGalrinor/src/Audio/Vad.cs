@@ -14,14 +14,18 @@ namespace Plugin.Galrinor.Audio
 	class Vad
 	{
 		const string libVad = "libVad.so";
-		// The native libVad cannot be loaded on net10: its managed stand-in (stubs/NativeLibs) takes
-		// the same calls.
-		static void vad_init() => NativeLibs.LibVad.vad_init();
-		static void vad_deinit() => NativeLibs.LibVad.vad_deinit();
-		static void vad_reset() => NativeLibs.LibVad.vad_reset();
-		static int vad_set_mode(int mode) => NativeLibs.LibVad.vad_set_mode(mode);
-		static int vad_set_sample_rate(int sample_rate) => NativeLibs.LibVad.vad_set_sample_rate(sample_rate);
-		static int vad_process(short[] input, int size) => NativeLibs.LibVad.vad_process(input, size);
+		[DllImport(libVad)]
+		static extern void vad_init();
+		[DllImport(libVad)]
+		static extern void vad_deinit();
+		[DllImport(libVad)]
+		static extern void vad_reset();
+		[DllImport(libVad)]
+		static extern int vad_set_mode(int mode);
+		[DllImport(libVad)]
+		static extern int vad_set_sample_rate(int sample_rate);
+		[DllImport(libVad)]
+		static extern int vad_process(short[] input, int size);
 
 
 		static bool _curStatus;
