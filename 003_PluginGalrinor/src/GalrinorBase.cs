@@ -26,6 +26,7 @@ namespace Plugin.Galrinor
 		internal GalrinorDataSource _dataSource;
 		string _firmwareVersion;
 		bool _useBluetoothSco;
+		UserAgents.Legacy.LegacyUserAgent _userAgent;
 
 		public void Initialize(IConfiguration conf, string deviceId)
 		{
@@ -54,8 +55,14 @@ namespace Plugin.Galrinor
 			_teamAuth = teamAuth;
 			_dataSource = new GalrinorDataSource(_conf, teamAuth);
 			_firmwareVersion = firmwareVersion;
-			// The user agent (signalling, voice and audio over these settings) is not built yet.
-			throw new NotSupportedException("The user agent is not available in this build.");
+			// One agent per device: a new setup logs the previous one out.
+			_userAgent?.Dispose();
+			_userAgent = new UserAgents.Legacy.LegacyUserAgent(_dataSource, _deviceId, customerCd, userAgentCd, uaType, serverInfo, sessionServer, sendVoicePacketFormat, useEarSpeaker, keepaliveInterval, audioSetting, backgroundstun);
+			if (_useBluetoothSco)
+			{
+				_userAgent.AudioController.SetBluetoothSco(true);
+			}
+			return _userAgent;
 		}
 
 		/// <summary>
@@ -94,7 +101,11 @@ namespace Plugin.Galrinor
 		public bool UseBluetoothSco
 		{
 			get { return _useBluetoothSco; }
-			set { _useBluetoothSco = value; }
+			set
+			{
+				_useBluetoothSco = value;
+				_userAgent?.AudioController.SetBluetoothSco(value);
+			}
 		}
 
 		/// <summary>

@@ -25,6 +25,10 @@ namespace Plugin.Galrinor
         /// <summary>
         /// 監視中
         /// </summary>
-        Monitored
+        Monitored,
+        /// <summary>
+        /// The name the app's pages use for None.
+        /// </summary>
+        Idle = None
     }
 }

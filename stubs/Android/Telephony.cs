@@ -52,7 +52,7 @@ namespace Android.Telephony
 		public IList<SubscriptionInfo> ActiveSubscriptionInfoList { get; set; } = new List<SubscriptionInfo>();
 	}
 
-	public class CellSignalStrength : Java.Lang.Object
+	public partial class CellSignalStrength : Java.Lang.Object
 	{
 		public int Level { get; set; }
 		public int Dbm { get; set; }

@@ -282,6 +282,7 @@ sealed class SessionServer : IDisposable
 		Be(t.Origin).CopyTo(c, 10);
 		c[12] = 30;                     // released after 300 s
 		c[13] = 10;                     // 100 ms voice blocks
+		c[18] = 20;                     // hole punching every 20 s in a talk
 		c[19] = c[20] = c[21] = 6;      // 600 ms audio buffers
 		c[23] = t.GroupCd;
 		Relay().CopyTo(c, 24);          // the relay as O9AH names it

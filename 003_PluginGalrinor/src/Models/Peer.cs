@@ -45,7 +45,7 @@ public class Peer
 		}
 	}
 
-	public Channel Channel { get; set; }
+	public UserAgents.Legacy.Signaling.Messages.Channel Channel { get; set; }
 
 	public bool IsCompulsion { get; set; }
 

@@ -18,5 +18,9 @@ namespace Plugin.Galrinor.Models
         OperatorAll = 7,
         Around = 8,
         Monitoring = 9,
+        /// <summary>
+        /// The name the app's pages use for Personal.
+        /// </summary>
+        Individual = Personal,
     }
 }

@@ -6,6 +6,7 @@ using Plugin.Galrinor.Devices;
 using Plugin.Galrinor.Telephony;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages;
+using Channel = Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages.Channel;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages.Extensions.Reject;
 using Plugin.XamarinUtil.Logging;
 
@@ -521,7 +522,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                     }
                 }
 
-                if (o9ah.TsuuwaStatus == TsuuwaStatus.NotConnected)
+                if (o9ah.TsuuwaStatus == TsuuwaStatus.NotConnect)
                 {
                     EventLogger.LogTrace("GalrinorXamarinSDK", $"SessionManagerBase.OnRecieved (10)");
                     if (this.Status == SessionStatus.Talking)
@@ -820,6 +821,9 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                         break;
                     case TsuuwaModes.Channel:
                         o15.TsuuwaKbn = TsuuwaKbns.Channel;
+                        break;
+                    case TsuuwaModes.Group:
+                        o15.TsuuwaKbn = TsuuwaKbns.Group;
                         break;
                     case TsuuwaModes.ExtChannel:
                         o15.TsuuwaKbn = TsuuwaKbns.Channel;

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Galrinor.Net;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages;
+using MessageCommands = Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages.MessageCodes;
 
 namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
 {
@@ -260,6 +261,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
                 Send(msg);
             }
 
+            // Connected: set before the receive loop starts, so that a connection the server drops
+            // at once is closed (and reported) by that loop.
+            IsConnected = true;
+
             // ------------------------ 
             // Recieve処理開始
             //
@@ -292,7 +297,8 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
                 _keepAliveTaskTokenSource = new CancellationTokenSource();
                 // The keepalive loop watches the receive token, not its own token source, so it
                 // stops when the receive source is cancelled.
-                var keepAliveCancelToken = _recieveTaskTokenSource.Token;
+                // A link that the receive loop has already closed leaves no source: nothing to keep.
+                var keepAliveCancelToken = _recieveTaskTokenSource?.Token ?? new CancellationToken(true);
 
                 Task.Factory.StartNew(() => 
                 {
@@ -309,9 +315,6 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
                     }
                 }, TaskCreationOptions.LongRunning);
             }
-
-            // 接続済み
-            IsConnected = true;
         }
 
         /// <summary>
@@ -586,7 +589,9 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
                     }
                     else
                     {
-                        dwResult = 0;
+                        // Nothing read: the server has closed the connection.
+                        Close();
+                        break;
                     }
 
                     rcvSoate += dwResult;

@@ -1,0 +1,89 @@
+// Stand-in for the signal-strength side of Android.Telephony on the Android host (and the
+// permission check the listener makes): the strength is what the host sets, and each listener
+// registered for it is told at once and on every change. Every permission counts as granted at
+// install unless the host revokes it.
+namespace Android.Telephony
+{
+	[Flags]
+	public enum PhoneStateListenerFlags
+	{
+		None = 0,
+		SignalStrengths = 0x100,
+	}
+
+	public class SignalStrength : Java.Lang.Object
+	{
+		/// <summary>0 (none) to 4 (great).</summary>
+		public int Level { get; set; }
+	}
+
+	public class PhoneStateListener : Java.Lang.Object
+	{
+		public virtual void OnSignalStrengthsChanged(SignalStrength signalStrength) { }
+	}
+
+	public partial class CellSignalStrength
+	{
+		public int AsuLevel { get; set; }
+	}
+
+	public partial class TelephonyManager
+	{
+		readonly List<PhoneStateListener> signalListeners = new List<PhoneStateListener>();
+		SignalStrength signalStrength;
+
+		/// <summary>The strength of the serving cell, as the host sets it; null until then.</summary>
+		public SignalStrength SignalStrength
+		{
+			get => signalStrength;
+			set
+			{
+				signalStrength = value;
+				PhoneStateListener[] list;
+				lock (signalListeners) list = signalListeners.ToArray();
+				foreach (var l in list)
+					l.OnSignalStrengthsChanged(value);
+			}
+		}
+
+		/// <summary>SignalStrengths registers the listener (told the current strength at once); None removes it.</summary>
+		public void Listen(PhoneStateListener listener, PhoneStateListenerFlags events)
+		{
+			lock (signalListeners)
+			{
+				signalListeners.Remove(listener);
+				if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths))
+					signalListeners.Add(listener);
+			}
+			if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths) && signalStrength != null)
+				listener.OnSignalStrengthsChanged(signalStrength);
+		}
+	}
+}
+
+namespace Android
+{
+	public static partial class Manifest
+	{
+		public static partial class Permission
+		{
+			public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
+			public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+		}
+	}
+}
+
+namespace AndroidX.Core.Content
+{
+	public static class ContextCompat
+	{
+		/// <summary>The permissions the host has revoked from the app.</summary>
+		public static readonly HashSet<string> RevokedPermissions = new HashSet<string>();
+
+		public static Android.Content.PM.Permission CheckSelfPermission(Android.Content.Context context, string permission)
+		{
+			lock (RevokedPermissions)
+				return RevokedPermissions.Contains(permission) ? Android.Content.PM.Permission.Denied : Android.Content.PM.Permission.Granted;
+		}
+	}
+}
