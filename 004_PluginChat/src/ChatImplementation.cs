@@ -18,6 +18,36 @@ using Plugin.XamarinUtil;
 namespace Plugin.Chat
 {
     /// <summary>
+    /// The chat client on the handset: files go up to and come down from the chat API's /files,
+    /// pushes come through its WebSocket, and sent files are kept in the app's data folder.
+    /// </summary>
+    public class ChatImplementation : ChatBase
+    {
+        public override IFileUploader CreateFileUploader(string channelId, string filePath, string workspaceId)
+        {
+            var teamAuth = ((Workspace)WorkspaceFactory.GetInstance(workspaceId)).TeamAuth;
+            return new FileUploader(this.ApiBaseUri.TrimEnd('/') + "/files", channelId, filePath, () => teamAuth.GetToken());
+        }
+
+        public override IFileDownloader CreateFileDownloader(string workspaceId)
+        {
+            return new FileDownloader(this.ApiBaseUri.TrimEnd('/') + "/files/", () => ((Workspace)WorkspaceFactory.GetInstance(workspaceId)).TeamAuth.GetToken());
+        }
+
+        public override string GetChatAppDataFolderPath()
+        {
+            var path = Path.Combine(FileSystem.AppDataDirectory, "chat") + "/";
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        protected override IChatSubscriber CreateChatSubscriber()
+        {
+            return new ChatSubscriber();
+        }
+    }
+
+    /// <summary>
     /// Body for a time-range search of one channel's posts. From and To are sent as the JSON keys
     /// "from" and "to".
     /// </summary>

@@ -57,6 +57,7 @@ public sealed class ServerHost : IAsyncDisposable
 	/// <summary>Each server: routes on the web app, sockets from basePort + its offset.</summary>
 	static readonly Action<ServerHost, WebApplication, int>[] Modules =
 	{
+		ChatServer.Attach,
 	};
 
 	public async ValueTask DisposeAsync()

@@ -201,8 +201,8 @@ namespace Plugin.Chat.Models
 
             var userId = this._datasource.ChatUserId;
             this._datasource.AddUserToChannel(channel.Id, userId);
-            // No duplicate check is done, so joining twice adds the channel to the list twice.
-            this.LoadedJoinedChannels.Add(ch);
+            // The first load of the list may already hold the channel just joined.
+            if (!this.LoadedJoinedChannels.Contains(ch)) this.LoadedJoinedChannels.Add(ch);
         }
 
         /// <summary>

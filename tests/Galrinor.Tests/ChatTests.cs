@@ -1,0 +1,149 @@
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Plugin.Chat;
+using Plugin.Chat.Models;
+
+namespace Galrinor.Tests;
+
+/// <summary>
+/// Two chat users against the stub chat API, through CrossChat as the app starts and uses it.
+/// </summary>
+public class ChatTests : IClassFixture<ChatTests.ChatServer>
+{
+	static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+	public sealed class ChatServer : IAsyncLifetime
+	{
+		public StubServer.ServerHost Host { get; private set; }
+		public IWorkspace A { get; private set; }
+		public IWorkspace B { get; private set; }
+
+		public async Task InitializeAsync()
+		{
+			Host = await StubServer.ServerHost.StartAsync();
+			CrossChat.Current.Initialize(Host.BaseUri + "chat/api", new ChatSettings(null, null));
+			A = CrossChat.Current.Start(new TeamAuth("token-a"), "GALRINOR-1001");
+			B = CrossChat.Current.Start(new TeamAuth("token-b"), "GALRINOR-1002");
+		}
+
+		public async Task DisposeAsync() => await Host.DisposeAsync();
+	}
+
+	sealed class TeamAuth : IChatTeamAuth
+	{
+		readonly string token;
+		public TeamAuth(string token) => this.token = token;
+		public string GetToken() => token;
+	}
+
+	readonly ChatServer server;
+	IWorkspace A => server.A;
+	IWorkspace B => server.B;
+
+	public ChatTests(ChatServer server) => this.server = server;
+
+	/// <summary>Both users find or create the group's channel and join it, as the app's sync does.</summary>
+	(Channel a, Channel b) JoinGroupChannel()
+	{
+		var key = "GALRINOR/C0001/G/" + Guid.NewGuid().ToString("N");
+		var a = A.Team.GetChannelBySearchKey(key) ?? A.Team.CreatePublicChannel(key, key);
+		A.Team.Join(a);
+		var b = B.Team.GetChannelBySearchKey(key) ?? B.Team.CreatePublicChannel(key, key);
+		B.Team.Join(b);
+		Assert.Equal(a.Id, b.Id);
+		return (a, b);
+	}
+
+	/// <summary>The first event args matching, raised after this call.</summary>
+	static Task<T> Next<T>(Action<EventHandler<T>> add, Func<T, bool> match)
+	{
+		var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+		add((s, e) => { if (match(e)) done.TrySetResult(e); });
+		return done.Task.WaitAsync(Wait);
+	}
+
+	[Fact]
+	public async Task TextPostedInAGroupChannelReachesTheOtherUserAndTheirReadMarkComesBack()
+	{
+		var (chA, chB) = JoinGroupChannel();
+		var created = Next<PostCreatedEventArgs>(h => B.PostCreated += h, e => e.Post.ChannelId == chB.Id);
+
+		chA.Post(A.Me.Id, "hello");
+
+		var post = (await created).Post;
+		Assert.Equal("hello", post.Content.Message);
+		Assert.Equal(A.Me.Id, post.User.Id);
+		Assert.False(post.IsAlreadyRead);
+		Assert.True(chB.HasNewArrivalPost);
+
+		var read = Next<PostReadEventArgs>(h => A.PostRead += h, e => e.Post.Id == post.Id && e.Post.ReadUserNum > 0);
+		await post.MarkReadAsync(B.Me.Id);
+
+		Assert.Equal(1, (await read).Post.ReadUserNum);
+		Assert.False(chB.HasNewArrivalPost);
+		Assert.Contains(chA.Posts, p => p.Id == post.Id && p.ReadUserNum == 1);
+	}
+
+	[Fact]
+	public async Task PhotoWithGpsExifIsDownloadedByTheOtherUserAsUploaded()
+	{
+		var (chA, chB) = JoinGroupChannel();
+		var jpeg = JpegWithGps(new uint[] { 35, 30, 0 }, 'N', new uint[] { 139, 45, 0 }, 'E');
+		var path = Path.Combine(TestHost.NewFolder("photo"), "photo.jpg");
+		System.IO.File.WriteAllBytes(path, jpeg);
+		var created = Next<PostCreatedEventArgs>(h => B.PostCreated += h, e => e.Post.ChannelId == chB.Id);
+
+		var uploader = CrossChat.Current.CreateFileUploader(chA.Id, path, A.Id);
+		Assert.False(chA.IsFileSizeOver(uploader));
+		await chA.PostAsync(A.Me.Id, "", uploader, "35.1,139.1");
+
+		var post = (await created).Post;
+		var props = JObject.Parse(post.Props);
+		Assert.Equal($"{35.5},{139.75}", (string)props["exif-gps"]);
+		Assert.Equal("35.1,139.1", (string)props["gps"]);
+		Assert.Equal("image/jpeg", (string)props["content-type"]);
+
+		var file = Assert.IsType<PhotoFile>(post.Content.File);
+		Assert.False(file.Exists());
+		var downloaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+		file.DownloadProgress.Completed += (s, e) => downloaded.TrySetResult(e.Success);
+		await file.Download().WaitAsync(Wait);
+		Assert.True(await downloaded.Task.WaitAsync(Wait));
+		Assert.Equal(jpeg, System.IO.File.ReadAllBytes(file.Uri.LocalPath));
+	}
+
+	[Fact]
+	public void PostToAChannelTheUserHasLeftIsRefused()
+	{
+		var (chA, _) = JoinGroupChannel();
+		A.Team.Leave(chA);
+
+		Assert.DoesNotContain(A.Team.JoinedChannels, c => c.Id == chA.Id);
+		var refused = Assert.Throws<HttpRequestException>(() => chA.Post(A.Me.Id, "after leaving"));
+		Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+	}
+
+	/// <summary>
+	/// A hand-made JPEG whose only content is an Exif block with a GPS IFD (big-endian TIFF).
+	/// </summary>
+	static byte[] JpegWithGps(uint[] lat, char latRef, uint[] lon, char lonRef)
+	{
+		var tiff = new List<byte>();
+		void U16(int v) { tiff.Add((byte)(v >> 8)); tiff.Add((byte)v); }
+		void U32(long v) { U16((int)(v >> 16)); U16((int)(v & 0xFFFF)); }
+		tiff.AddRange("MM"u8.ToArray()); U16(42); U32(8);
+		// IFD0 at 8: one entry, the GPS IFD pointer (0x8825) to offset 26.
+		U16(1); U16(0x8825); U16(4); U32(1); U32(26); U32(0);
+		// GPS IFD at 26: refs inline, the degree/minute/second rationals at 80 and 104.
+		U16(4);
+		U16(1); U16(2); U32(2); tiff.AddRange(new byte[] { (byte)latRef, 0, 0, 0 });
+		U16(2); U16(5); U32(3); U32(80);
+		U16(3); U16(2); U32(2); tiff.AddRange(new byte[] { (byte)lonRef, 0, 0, 0 });
+		U16(4); U16(5); U32(3); U32(104);
+		U32(0);
+		foreach (var v in lat.Concat(lon)) { U32(v); U32(1); }
+		var app1 = "Exif\0\0"u8.ToArray().Concat(tiff).ToArray();
+		var length = app1.Length + 2;
+		return new byte[] { 0xFF, 0xD8, 0xFF, 0xE1, (byte)(length >> 8), (byte)length }.Concat(app1).Concat(new byte[] { 0xFF, 0xD9 }).ToArray();
+	}
+}
