@@ -123,6 +123,79 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 		Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
 	}
 
+	[Fact]
+	public async Task DirectChannelMadeByOneUserJoinsTheOtherAndIsFoundAgain()
+	{
+		var chA = A.Team.GetOrCreateDirectChannel(A.Me.Id, B.Me.Id);
+		Assert.Equal(ChannelType.D, chA.Type);
+
+		await Until(() => B.Team.JoinedChannels.ToArray().Any(c => c.Id == chA.Id));
+		Assert.Equal(chA.Id, B.Team.GetOrCreateDirectChannel(B.Me.Id, A.Me.Id).Id);
+		Assert.Equal(chA.Id, A.Team.GetOrCreateDirectChannel(A.Me.Id, B.Me.Id).Id);
+	}
+
+	[Fact]
+	public async Task CancelAdminPostAndSpeechPushesReachTheWorkspace()
+	{
+		var (chA, chB) = JoinGroupChannel();
+		var created = Next<PostCreatedEventArgs>(h => B.PostCreated += h, e => e.Post.ChannelId == chB.Id);
+		chA.Post(A.Me.Id, "to be canceled");
+		var post = (await created).Post;
+		Assert.Contains(chB.Posts, p => p.Id == post.Id);
+
+		var canceled = Next<PostCanceledEventArgs>(h => B.PostCanceled += h, e => e.PostId == post.Id);
+		await Send(HttpMethod.Delete, $"posts/{post.Id}?userId={A.Me.Id}");
+		Assert.Equal(chB.Id, (await canceled).ChannelId);
+		Assert.DoesNotContain(chB.Posts, p => p.Id == post.Id);
+
+		var self = "U@" + B.Me.Id;
+		var adminCreated = Next<PostCreatedEventArgs>(h => B.PostCreated += h, e => e.Post.ChannelId == self);
+		await Send(HttpMethod.Post, "admin/posts", new { User = new { Id = "ADMIN-1", Name = "Dispatch" }, SelfChannelId = self, Text = "return to base" });
+		var adminPost = (await adminCreated).Post;
+		Assert.Equal(("A", "Dispatch", "return to base"), (adminPost.User.Type, adminPost.User.Name, adminPost.Content.Message));
+		Assert.True(B.Team.GetChannel(self).IsReadonly);
+		Assert.Throws<HttpRequestException>(() => B.Team.GetChannel(self).Post(B.Me.Id, "reply"));
+
+		var session = Guid.NewGuid();
+		var command = Next<CommandRecievedEventArgs>(h => B.CommandRecieved += h, e => e.Command == "speech");
+		B.StartVoipSessionSubscribe(session);
+		// The subscription goes out in the background: the voice side sends until it is heard.
+		for (var i = 0; i < 50 && !command.IsCompleted; i++)
+		{
+			await Send(HttpMethod.Post, $"voip/{session}/commands", new { Command = "speech", Text = "over" });
+			await Task.WhenAny(command, Task.Delay(100));
+		}
+		Assert.Equal("over", (await command).Text);
+	}
+
+	[Fact]
+	public void SignInOfAnUnknownUserOrWithoutATokenLeavesTheWorkspaceUninitialized()
+	{
+		Assert.False(CrossChat.Current.Start(new TeamAuth("token-x"), "GALRINOR-9999").Initialized);
+		Assert.False(CrossChat.Current.Start(new TeamAuth(""), "GALRINOR-1003").Initialized);
+	}
+
+	static async Task Until(Func<bool> condition)
+	{
+		var end = DateTime.UtcNow + Wait;
+		while (!condition())
+		{
+			Assert.True(DateTime.UtcNow < end, "timed out");
+			await Task.Delay(50);
+		}
+	}
+
+	/// <summary>A call to the chat API from the service side (administrator, voice server).</summary>
+	async Task Send(HttpMethod method, string path, object body = null)
+	{
+		using var client = new HttpClient { Timeout = Wait };
+		using var request = new HttpRequestMessage(method, server.Host.BaseUri + "chat/api/" + path);
+		request.Headers.Add("Authorization", "service");
+		if (body != null)
+			request.Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
+		(await client.SendAsync(request)).EnsureSuccessStatusCode();
+	}
+
 	/// <summary>
 	/// A hand-made JPEG whose only content is an Exif block with a GPS IFD (big-endian TIFF).
 	/// </summary>
