@@ -169,6 +169,17 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 	}
 
 	[Fact]
+	public void RenamedUserIsSeenByTheOtherAfterACacheRefresh()
+	{
+		var name = "[1001] " + Guid.NewGuid().ToString("N");
+		A.Team.EditUsername(A.Me.Id, name);
+		Assert.Equal(name, A.Me.Name);
+
+		B.Team.RefreshCaches();
+		Assert.Equal(name, B.Team.GetUser(A.Me.Id).Name);
+	}
+
+	[Fact]
 	public void SignInOfAnUnknownUserOrWithoutATokenLeavesTheWorkspaceUninitialized()
 	{
 		Assert.False(CrossChat.Current.Start(new TeamAuth("token-x"), "GALRINOR-9999").Initialized);
