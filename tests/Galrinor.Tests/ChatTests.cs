@@ -126,10 +126,17 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 	[Fact]
 	public async Task DirectChannelMadeByOneUserJoinsTheOtherAndIsFoundAgain()
 	{
+		// B's joined list changes on the push thread: watched as the app's lists watch it.
+		var joined = new TaskCompletionSource<Channel>(TaskCreationOptions.RunContinuationsAsynchronously);
+		B.Team.JoinedChannels.CollectionChanged += (s, e) =>
+		{
+			foreach (Channel c in e.NewItems ?? new List<Channel>())
+				if (c.Type == ChannelType.D) joined.TrySetResult(c);
+		};
+
 		var chA = A.Team.GetOrCreateDirectChannel(A.Me.Id, B.Me.Id);
 		Assert.Equal(ChannelType.D, chA.Type);
-
-		await Until(() => B.Team.JoinedChannels.ToArray().Any(c => c.Id == chA.Id));
+		Assert.Equal(chA.Id, (await joined.Task.WaitAsync(Wait)).Id);
 		Assert.Equal(chA.Id, B.Team.GetOrCreateDirectChannel(B.Me.Id, A.Me.Id).Id);
 		Assert.Equal(chA.Id, A.Team.GetOrCreateDirectChannel(A.Me.Id, B.Me.Id).Id);
 	}
@@ -184,16 +191,6 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 	{
 		Assert.False(CrossChat.Current.Start(new TeamAuth("token-x"), "GALRINOR-9999").Initialized);
 		Assert.False(CrossChat.Current.Start(new TeamAuth(""), "GALRINOR-1003").Initialized);
-	}
-
-	static async Task Until(Func<bool> condition)
-	{
-		var end = DateTime.UtcNow + Wait;
-		while (!condition())
-		{
-			Assert.True(DateTime.UtcNow < end, "timed out");
-			await Task.Delay(50);
-		}
 	}
 
 	/// <summary>A call to the chat API from the service side (administrator, voice server).</summary>
