@@ -61,6 +61,7 @@ public sealed class ServerHost : IAsyncDisposable
 		MLocaServer.Attach,
 		SessionServer.Attach,
 		GalrinorApi.Attach,
+		ChatServer.Attach,
 	};
 
 	public async ValueTask DisposeAsync()

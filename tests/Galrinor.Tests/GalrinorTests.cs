@@ -43,7 +43,7 @@ public class GalrinorTests
 
 		var taken = galrinor.Activeate(Team, 102, 0, false, false);
 		Assert.Equal(string.Empty, taken.ErrorCode);
-		Assert.Equal(("C001", "chat-102", "100002", 2, 2),
+		Assert.Equal(("C001", "GALRINOR-1002", "100002", 2, 2),
 			(taken.Result.CustomerCd, taken.Result.ChatUserId, taken.Result.MlocaMobileId, taken.Result.UsingLicenseCount, taken.Result.PurchasedLicenseCount));
 		Assert.Equal(("102", "Car 102", "1"), (galrinor.GetMe().Cd, galrinor.GetMe().Name, galrinor.GetMe().MainGroupCd));
 
