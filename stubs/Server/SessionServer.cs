@@ -1,11 +1,12 @@
 // Stand-in for the PTT session server (TCP, 127.0.0.1 on basePort + 0): login, keepalive, call
-// setup and release, talk-status polls and reject lists. Frames are 01 02 LEN CNT CMD UAT
-// <content> BCC 03 (BCC = XOR of bytes 0..LEN-3, numbers big-endian). Customers, groups and user
-// agents are read from data.json "galrinor"; logins and talks live in memory. The voice relay
-// (VoiceRelay.cs) forwards voice between the members of a talk by the UDP endpoints that the
-// agents report here with O25H.
+// setup (with the talk's voice key when the caller has crypt on) and release, talk-status polls
+// and reject lists. Frames are 01 02 LEN CNT CMD UAT <content> BCC 03 (BCC = XOR of bytes
+// 0..LEN-3, numbers big-endian). Customers, groups and user agents are read from data.json
+// "galrinor"; logins and talks live in memory. The voice relay (VoiceRelay.cs) forwards voice
+// between the members of a talk by the UDP endpoints that the agents report here with O25H.
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
@@ -36,6 +37,8 @@ sealed class Talk
 	/// <summary>Who holds the floor on the relay, and when its last voice came.</summary>
 	public Agent Speaker;
 	public DateTime SpokeAt;
+	/// <summary>The crypt part of O95H (empty: voice in the clear), the same for every member.</summary>
+	public byte[] Crypt = [];
 }
 
 sealed class SessionServer : IDisposable
@@ -258,6 +261,7 @@ sealed class SessionServer : IDisposable
 		var talk = new Talk { Kbn = kbn, Compulsion = c[2] >= 0x80, Origin = me.Cd, GroupCd = groupCd };
 		talk.Members.Add(me);
 		talk.Members.AddRange(callees.Distinct());
+		talk.Crypt = Crypt(me);
 		foreach (var m in talk.Members)
 		{
 			m.Talk = talk;
@@ -271,10 +275,34 @@ sealed class SessionServer : IDisposable
 	IEnumerable<Agent> Reachable(Agent me, IEnumerable<ushort> cds) =>
 		cds.Select(cd => agents.GetValueOrDefault((me.Customer, cd))).Where(a => a != null && a != me && a.Talk == null);
 
-	/// <summary>O95H v2_E, 30 bytes: the relay, the kind, the originator and the audio settings.</summary>
+	/// <summary>
+	/// The crypt part of O95H from offset 30, when the caller's functional setting (web API) has
+	/// cryptOn: the strongest type (1 AES128, 2 AES256) that the caller's app info lists in
+	/// supportCryptTypes, then a fresh random IV and key for the talk, no GGW relay and no speech
+	/// to text. Empty when crypt is off or the caller names no type.
+	/// </summary>
+	byte[] Crypt(Agent caller)
+	{
+		var section = data["galrinor"];
+		byte type;
+		lock (section)
+		{
+			var ua = Customer(caller.Customer)["userAgents"].FirstOrDefault(u => (int)u["cd"] == caller.Cd);
+			if ((bool?)ua?["cryptOn"] != true)
+				return [];
+			type = Convert.FromBase64String((string)ua["appInfo"]?["supportCryptTypes"] ?? "").Where(t => t is 1 or 2).DefaultIfEmpty().Max();
+		}
+		if (type == 0)
+			return [];
+		var iv = RandomNumberGenerator.GetBytes(16);
+		var key = RandomNumberGenerator.GetBytes(type == 2 ? 32 : 16);
+		return [type, 16, .. iv, (byte)key.Length, .. key, 0, 0];
+	}
+
+	/// <summary>O95H v2_E, 30 bytes and the talk's crypt part: the relay, the kind, the originator and the audio settings.</summary>
 	byte[] Offer(Agent to, Talk t)
 	{
-		var c = new byte[30];
+		var c = new byte[30 + t.Crypt.Length];
 		Be(to.Cd).CopyTo(c, 0);
 		// c[2] = 0: connect, and reply with O25H.
 		Relay().CopyTo(c, 3);
@@ -286,6 +314,7 @@ sealed class SessionServer : IDisposable
 		c[19] = c[20] = c[21] = 6;      // 600 ms audio buffers
 		c[23] = t.GroupCd;
 		Relay().CopyTo(c, 24);          // the relay as O9AH names it
+		t.Crypt.CopyTo(c, 30);
 		return c;
 	}
 

@@ -37,7 +37,7 @@ public class UserAgentTests
 	/// A handset: its own storage (talk logs, recordings), set up as the app does with the session
 	/// server left unset (0.0.0.0), so that the server info of the web API names it.
 	/// </summary>
-	static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10)
+	internal static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10)
 	{
 		galrinor.Initialize(new Conf(baseUri), deviceId);
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestHost.NewFolder("config-" + cd));
@@ -47,17 +47,17 @@ public class UserAgentTests
 		return ua;
 	}
 
-	static async Task<T> Within<T>(TaskCompletionSource<T> tcs)
+	internal static async Task<T> Within<T>(TaskCompletionSource<T> tcs)
 	{
 		var done = await Task.WhenAny(tcs.Task, Task.Delay(Wait));
 		Assert.True(done == tcs.Task, "timed out");
 		return await tcs.Task;
 	}
 
-	static TaskCompletionSource<T> Next<T>() => new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+	internal static TaskCompletionSource<T> Next<T>() => new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 
 	/// <summary>Connected and logged in: the server answers the reject-list query only after the login.</summary>
-	static async Task LoggedInAsync(IUserAgent ua)
+	internal static async Task LoggedInAsync(IUserAgent ua)
 	{
 		var until = DateTime.Now + Wait;
 		while (ua.GetServerStatus().SessionServerConnectionStatus != SessionServerConnectionStatus.Connected)

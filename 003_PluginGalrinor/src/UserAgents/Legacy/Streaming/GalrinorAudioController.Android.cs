@@ -1549,6 +1549,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
             var vadResult = false;
             var speaking = false;
             List<Task> tasks = new List<Task>();
+            // The start-sound request count is reset each session, so requests left from a
+            // previous session play nothing. It is reset here, before the session's start sound
+            // completes: a reset inside the task below could drop a request of this session.
+            Interlocked.Exchange(ref _recordingOnCount, 0);
             var startupTask = Task.Run(async () =>
             {
                 try
@@ -1561,9 +1565,6 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
                     Plugin.XamarinUtil.Logging.EventLogger.LogError("GalrinorXamarinSDK", "効果音の読み込みに失敗しました。", e);
                 }
 
-                // The start-sound request count is reset each session, so requests left from a
-                // previous session play nothing.
-                Interlocked.Exchange(ref _recordingOnCount, 0);
                 while (!cancellationToken.IsCancellationRequested)
                 {
                     //録音開始カウントに1以上の数値が入っていれば開始音声再生処理を開始する
