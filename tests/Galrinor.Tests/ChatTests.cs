@@ -7,7 +7,10 @@ namespace Galrinor.Tests;
 
 /// <summary>
 /// Two chat users against the stub chat API, through CrossChat as the app starts and uses it.
+/// The plugin logs its errors (e.g. a refused sign-in) through EventLogger: one collection with the
+/// logging tests.
 /// </summary>
+[Collection("EventLogger")]
 public class ChatTests : IClassFixture<ChatTests.ChatServer>
 {
 	static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);

@@ -153,7 +153,8 @@ public class MLocaTests : IClassFixture<MLocaFixture>
 	{
 		var mloca = new MLocaImplementation();
 		var changes = new List<IMLoca.MobileChangedEventArgs>();
-		mloca.MobileChanged += (s, e) => changes.Add(e);
+		// The recovery loop runs the setup again at once on another thread and raises this too.
+		mloca.MobileChanged += (s, e) => { lock (changes) changes.Add(e); };
 		mloca.Initialize(fixture.Conf, "000000000000000");
 		await mloca.StartAsync(new MLocaFixture.Auth(), "999999");
 		try
@@ -161,8 +162,11 @@ public class MLocaTests : IClassFixture<MLocaFixture>
 			Assert.True(mloca.IsRunning);
 			Assert.False(mloca.IsLicensed);
 			Assert.Null(mloca.Me);
-			Assert.NotEmpty(changes);
-			Assert.All(changes, e => Assert.Null(e.Mobile));
+			lock (changes)
+			{
+				Assert.NotEmpty(changes);
+				Assert.All(changes, e => Assert.Null(e.Mobile));
+			}
 			Assert.False(mloca.IsGpsListening());
 			Assert.Null(mloca.CheckDeviceLicense());
 			Assert.False(mloca.CheckLicense());

@@ -1113,9 +1113,17 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                     return;
                 }
 
+                // EndCalling is set before the request goes out: the server's O96H may be handled
+                // on the receive thread before Send returns, and closes the talk from EndCalling.
+                var oldStatus = Status;
+                Status = SessionStatus.EndCalling;
+                //XamarinAndroidでほぼ瞬断で通信を切断した場合、サーバから応答メッセージが受信できないため、
+                //一定時間後に強制的に通話を終了する。
+                this.EndTalkIfNoResponseAsync(SessionStatus.EndCalling, 2 * 1000);
+
                 // A call not yet answered is cancelled with O16H. Any other state leaves the talk
                 // with O17H.
-                if (Status == SessionStatus.Calling)
+                if (oldStatus == SessionStatus.Calling)
                 {
                     var o16 = new O16H
                     {
@@ -1145,10 +1153,6 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                     
                     this._transport.Send(new McMessage(MessageCodes.O17H_E, _userAgentType, o17));
                 }
-                Status = SessionStatus.EndCalling;
-                //XamarinAndroidでほぼ瞬断で通信を切断した場合、サーバから応答メッセージが受信できないため、
-                //一定時間後に強制的に通話を終了する。
-                this.EndTalkIfNoResponseAsync(SessionStatus.EndCalling, 2 * 1000);
             }
 
             EventLogger.LogEndMedhot("SessionManagerBase.EndTalk()");
