@@ -13,6 +13,10 @@ static class TestHost
 	internal static void Init()
 	{
 		Environment.SetEnvironmentVariable("ANDROID_APP_DATA", DataRoot);
+		// The stub servers and several handsets share this process's thread pool, and the agents
+		// block pool threads (e.g. 1 s of STUN waits): on 2 cores the relay's answer could wait
+		// for a thread longer than that. Threads up to this count start without delay.
+		ThreadPool.SetMinThreads(32, 32);
 	}
 
 	public static string NewFolder(string name)
