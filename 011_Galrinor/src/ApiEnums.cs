@@ -178,7 +178,9 @@ public enum StartupModes
     /// None is the default value (zero), so an unset startup mode reads as None rather than Ptt.
     /// </summary>
     None,
-    Ptt
+    Ptt,
+    ZoneList = None,
+    StartupOnPtt = Ptt,
 }
 
 /// <summary>

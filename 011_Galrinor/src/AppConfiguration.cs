@@ -4,12 +4,10 @@ using Plugin.XamarinUtil.Logging;
 using System;
 using System.Collections.Generic;
 using Galrinor.Shared;
-using Galrinor.Shared.ApiService.firehose;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Devices;
-using Galrinor.Shared.Devices.Models;
+using static Galrinor.Shared.Devices.Models;
 using Microsoft.Maui.Controls;
-using Galrinor.Shared.Security;
 using Galrinor.Shared.MultiProfileSim;
 
 namespace Galrinor

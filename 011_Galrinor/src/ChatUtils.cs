@@ -1,5 +1,6 @@
 using Plugin.Chat;
 using Plugin.Chat.Models;
+using Channel = Plugin.Chat.Models.Channel;
 using Plugin.MLoca;
 using Plugin.MLoca.Models;
 

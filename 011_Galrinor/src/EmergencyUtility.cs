@@ -1,6 +1,7 @@
 using Microsoft.Maui.Controls;
 using Plugin.Chat;
 using Plugin.Chat.Models;
+using Channel = Plugin.Chat.Models.Channel;
 using Plugin.Galrinor.Models;
 using Plugin.XamarinUtil;
 using Plugin.XamarinUtil.Logging;

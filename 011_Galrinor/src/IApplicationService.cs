@@ -1,4 +1,4 @@
-using Plugin.Galrinor.Models.Launcher;
+using static Plugin.Galrinor.Models.Launcher;
 using Galrinor.Shared.Devices;
 using Galrinor.Shared.Telephony;
 

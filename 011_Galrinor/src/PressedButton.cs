@@ -13,4 +13,6 @@ public enum PressedButton
     /// キャンセルボタン押下
     /// </summary>
     Cancel,
+    OK = Save,
+    Positive = Save,
 }

@@ -1,8 +1,6 @@
 using Microsoft.Maui.Controls;
-using Galrinor.Common;
 using Galrinor.Controls;
 using Galrinor.Shared;
-using Plugin.Galrinor.Common;
 using Plugin.Galrinor;
 using Plugin.Chat;
 using Newtonsoft.Json;
@@ -11,9 +9,6 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
 using Plugin.XamarinUtil;
 using Plugin.XamarinUtil.Logging;
-using Plugin.Galrinor.Vptl;
-using Plugin.Galrinor.Firehose;
-using Plugin.Galrinor.Repositories.Vso;
 
 namespace Galrinor.Screens
 {

@@ -1,3 +1,4 @@
+using Galrinor.Shared;
 namespace Galrinor.Screens
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,11 +1,8 @@
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using Galrinor.Shared;
-using Galrinor.Shared.Content;
 using Galrinor.Shared.Data;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Data.Server;
-using Galrinor.Shared.Xamarin.CustomControls;
 
 namespace Galrinor.Screens
 {

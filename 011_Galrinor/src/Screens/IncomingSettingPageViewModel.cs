@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Global;
+using static Galrinor.Shared.Global;
 using Microsoft.Maui.Controls;
 using Galrinor.Shared.Resx;
 

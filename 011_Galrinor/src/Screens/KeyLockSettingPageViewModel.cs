@@ -3,7 +3,7 @@ using System.Linq;
 using Microsoft.Maui.Controls;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.KeyLockUtility;
+using static Galrinor.Shared.KeyLockUtility;
 using Galrinor.Shared.Resx;
 
 namespace Galrinor.Screens

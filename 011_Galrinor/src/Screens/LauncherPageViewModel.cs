@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using Plugin.Galrinor.Models.Launcher;
+using static Plugin.Galrinor.Models.Launcher;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Resx;

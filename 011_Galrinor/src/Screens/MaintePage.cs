@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls;
-using Galrinor.Behaviors;
 using Galrinor.Shared;
 
 namespace Galrinor.Screens

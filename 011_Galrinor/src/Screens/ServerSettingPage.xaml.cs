@@ -1,10 +1,7 @@
 using Microsoft.Maui.Controls.Xaml;
 using Plugin.Galrinor;
 using Galrinor.Shared;
-using Galrinor.Shared.AppModels;
-using Galrinor.Shared.Helpers;
 using Galrinor.Shared.Resx;
-using Galrinor.Shared.ViewModels;
 
 namespace Galrinor.Screens;
 

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Maui.Controls;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Shared;
-using Galrinor.Shared.Setting;
 using Galrinor.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;

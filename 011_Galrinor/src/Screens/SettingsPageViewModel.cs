@@ -13,16 +13,9 @@ using Plugin.MLoca;
 using Plugin.Chat;
 using Plugin.Chat.Models;
 
-using Galrinor.Models;
-using Galrinor.Models.Local;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Data.Remote;
-using Galrinor.Shared.Calling;
-using Galrinor.Shared.Controls;
-using Galrinor.Shared.UserData;
 using Galrinor.Shared.ViewHelpers;
-using Galrinor.Shared.Services;
 using Galrinor.Shared.Devices;
 using Galrinor.Shared.Resx;
 

@@ -4,7 +4,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 using Microsoft.Maui.Controls.Xaml;
 using Galrinor.Shared;
-using Galrinor.Shared.Global;
+using static Galrinor.Shared.Global;
 using Galrinor.Shared.Views;
 using Galrinor.Views;
 

@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls.Xaml;
 using Galrinor.Controls;
 using Galrinor.Shared;
-using Galrinor.Service.Logging;
 using System.Resources;
 
 namespace Galrinor.Screens;

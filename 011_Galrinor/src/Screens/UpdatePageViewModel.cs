@@ -6,7 +6,7 @@ using Microsoft.Maui.Graphics;
 using Microsoft.AppCenter.Crashes;
 
 using Galrinor.Shared;
-using Galrinor.Shared.Global;
+using static Galrinor.Shared.Global;
 using Galrinor.Shared.MultiProfileSim;
 using Galrinor.Shared.Resx;
 using Galrinor.Shared.ViewHelpers;

@@ -4,12 +4,9 @@ using Plugin.Galrinor.Models;
 using System;
 using System.Linq;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Data.Galrinor.Models;
 using Galrinor.Shared.Messages;
 using Galrinor.Shared.Data.WebServices;
-using Galrinor.Shared.Device;
 using Galrinor.Shared.Devices;
-using Galrinor.Shared.Helper;
 
 namespace Galrinor.Shared
 {

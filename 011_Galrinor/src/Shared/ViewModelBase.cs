@@ -4,9 +4,6 @@ using System.Runtime.CompilerServices;
 
 using Microsoft.Maui.Controls;
 
-using Plugin.Galrinor.Data.Local.Settings;
-using Galrinor.Shared.Sys;
-using Galrinor.Shared.GalrinorDevice.Defines;
 
 
 namespace Galrinor.Shared

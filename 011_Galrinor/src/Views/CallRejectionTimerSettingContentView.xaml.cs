@@ -1,5 +1,4 @@
 using Galrinor.Shared;
-using Galrinor.Static;
 
 namespace Galrinor.Views
 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Devices;
-using Galrinor.Shared.Plugins.Devices;
 using Galrinor.Shared.Resx;
 
 namespace Galrinor.Views

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Galrinor.Shared;
-using Galrinor.Shared.Global;
+using static Galrinor.Shared.Global;
 using Galrinor.Shared.Resx;
 
 namespace Galrinor.Views

@@ -9,7 +9,6 @@ using Plugin.XamarinUtil.Logging;
 using Galrinor.Screens;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.EventArg;
 using Galrinor.Shared.Resx;
 using Galrinor.Shared.ViewHelpers;
 

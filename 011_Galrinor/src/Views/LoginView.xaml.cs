@@ -5,7 +5,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 using Galrinor.Shared;
 using Galrinor.Controls;
-using Galrinor.Model;
 
 namespace Galrinor.Views;
 

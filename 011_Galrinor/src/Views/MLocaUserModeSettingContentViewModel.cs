@@ -8,7 +8,6 @@ using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using Galrinor.Shared;
-using Galrinor.Shared.Data.RealTimeAPI;
 using Galrinor.Shared.Data;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Resx;
@@ -17,14 +16,9 @@ using Plugin.Connectivity;
 using Settings = Galrinor.Shared.Data.Local.Settings;
 using Galrinor.Shared.Views;
 using Microsoft.Maui;
-using Galrinor.RealTimeAPI.MLoca;
-using Galrinor.Shared.Data.RealTimeAPI.MLoca;
 using Plugin.Chat.Models;
-using Galrinor.Shared.Data.Configuration;
 using Galrinor.Screens;
-using ChatUtils = Galrinor.Shared.Data.RealTimeAPI.MLoca.Chat.Utils;
 using Plugin.XamarinUtil.Logging;
-using Galrinor.Shared.Data.Local.Models;
 
 namespace Galrinor.Views
 {

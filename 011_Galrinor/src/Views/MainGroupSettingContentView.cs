@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls.Xaml;
 using System;
 using Galrinor.Controls;
-using Galrinor.Definitions;
 using Galrinor.Shared;
 
 namespace Galrinor.Views;

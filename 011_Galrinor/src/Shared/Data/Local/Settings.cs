@@ -5,12 +5,12 @@ using System.Threading.Tasks;
 
 using Microsoft.Maui.Controls;
 
-using Plugin.MLoca.MLocaApiClient;
+using static Plugin.MLoca.MLocaApiClient;
 using Plugin.MLoca.Models;
 
 using Plugin.Galrinor;
 using Plugin.Galrinor.Models;
-using Plugin.Galrinor.Models.Launcher;
+using static Plugin.Galrinor.Models.Launcher;
 using Plugin.Galrinor.Net;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages;
 using Galrinor.Shared.Devices;

@@ -1,4 +1,3 @@
-using MetadataExtractor;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Plugin.Chat;
 using Plugin.MLoca;
