@@ -9,6 +9,8 @@ namespace Plugin.Galrinor
 		UserAgentNotFound,
 		UserAgentCdAlreadyExists,
 		ServerError,
+		Duplicated = UserAgentCdAlreadyExists,
+		NotFound = UserAgentNotFound,
 	}
 
 	/// <summary>
@@ -20,6 +22,8 @@ namespace Plugin.Galrinor
 		UserAgentNotFound,
 		InvalidDisplayName,
 		ServerError,
+		FormatError = InvalidDisplayName,
+		UserAgentNotFoundError = UserAgentNotFound,
 	}
 
 	/// <summary>

@@ -29,6 +29,12 @@ namespace Plugin.Galrinor
         /// <summary>
         /// The name the app's pages use for None.
         /// </summary>
-        Idle = None
+        Idle = None,
+        Free = None,
+        Ready = None,
+        Standby = None,
+        Incoming = InComming,
+        Listening = Talking,
+        Engaged = Talking,
     }
 }

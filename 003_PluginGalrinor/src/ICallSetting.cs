@@ -13,6 +13,9 @@ namespace Plugin.Galrinor
 		CallAny,
 		/// <summary>固定の相手</summary>
 		Fixed,
+		Off,
+		CALLALL = CallAny,
+		ENABLE_FIXEDMODE = Fixed,
 	}
 
 	/// <summary>
@@ -28,6 +31,20 @@ namespace Plugin.Galrinor
 		TalkModeGroup,
 		TalkModeGroupMain,
 		TalkModeChannel,
+		UserAgent = TalkModeIndividual,
+		Group = TalkModeGroup,
+		CHNO = TalkModeChannel,
+		// Kinds of the end-call screens that no setting enables.
+		None = 100,
+		DeviceName,
+		Wire,
+		SENDRECVCALL,
+		RELAYCALL,
+		ABCSKL_A,
+		ABCSKL_B,
+		RADIOCALL_SP,
+		RADIOCALL_STEREO,
+		TELEVISIONCALL,
 	}
 
 	/// <summary>

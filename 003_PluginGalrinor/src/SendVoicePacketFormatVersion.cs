@@ -10,5 +10,7 @@ namespace Plugin.Galrinor
         /// </summary>
         Fmt2 = 2,
         Fmt3 = 3,
+        Version2 = Fmt2,
+        Version3 = Fmt3,
     }
 }

@@ -242,7 +242,10 @@ public enum UsageRegions
     /// <summary>
     /// US
     /// </summary>
-    US
+    US,
+    Japan = JP,
+    Default = JP,
+    Overseas = US,
 }
 
 /// <summary>

@@ -535,7 +535,7 @@ namespace Galrinor
                 GeolocationRequest request = new GeolocationRequest(Plugin.XamarinUtil.GeolocationAccuracy.Medium);
                 // A location request takes up to 10 s. After that the last known location is used
                 // instead.
-                task = Geolocation.GetLocationAsync(request, _token.Token);
+                task = Plugin.XamarinUtil.Geolocation.GetLocationAsync(request, _token.Token);
 
                 await Task.WhenAny(task, Task.Delay(SOS_API_TIMEOUT_MSEC)).ConfigureAwait(false);
             }
@@ -549,7 +549,7 @@ namespace Galrinor
                 Task<Location> last = null;
                 try
                 {
-                    last = Geolocation.GetLastKnownLocationAsync();
+                    last = Plugin.XamarinUtil.Geolocation.GetLastKnownLocationAsync();
                 }
                 catch (Exception ex)
                 {

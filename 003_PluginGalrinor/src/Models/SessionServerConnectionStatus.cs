@@ -11,5 +11,6 @@ namespace Plugin.Galrinor.Models
         Disconnected = -1,
         Connecting = -2,
         Connected = 0,
+        Equal = Connected,
     }
 }

@@ -250,7 +250,10 @@ public class Launcher
 		Browser = 10,
 		Telephone = 30,
 		Messages = 31,
-		Custom = 99
+		Custom = 99,
+		User = Custom,
+		VoiceComView = 50,
+		VoiceComOperation = 51,
 	}
 
 	public class LauncherSetttig

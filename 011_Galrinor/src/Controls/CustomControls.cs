@@ -23,6 +23,13 @@ namespace Galrinor.Controls
 
     public class CustomPicker : Picker
     {
+        /// <summary>
+        /// Opens the picker's list, as a tap on it does.
+        /// </summary>
+        public void Open()
+        {
+            Focus();
+        }
     }
 
     public class CheckBox : Microsoft.Maui.Controls.CheckBox

@@ -22,7 +22,7 @@ namespace Galrinor.Controls
 			BindableProperty.Create(
 				"LongPressCommand",
 				typeof(ICommand),
-				typeof(CustomListView));
+				typeof(LongPressListView));
 				
 		public ICommand LongPressCommand
 		{

@@ -15,7 +15,7 @@ namespace Galrinor.Screens
 			InitializeComponent();
 
 			// Presents over the full screen when shown modally on iOS.
-			Page.SetModalPresentationStyle(On<iOS>(), UIModalPresentationStyle.OverFullScreen );
+			Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.Page.SetModalPresentationStyle(On<iOS>(), UIModalPresentationStyle.OverFullScreen );
 
 			BindingContext = new SettingsPageViewModel();
 

@@ -249,7 +249,7 @@ namespace Galrinor.Screens
 
             switch (keyEvent)
             {
-                case GalrinorKeyEvents.CenterKeyDown:
+                case KeyEvents.CenterKeyDown:
                     {
                         if (SelectedMenu != null)
                         {
@@ -259,8 +259,8 @@ namespace Galrinor.Screens
                         }
                         return true;
                     }
-                case GalrinorKeyEvents.DownKeyDown:
-                case GalrinorKeyEvents.RightKeyDown:
+                case KeyEvents.DownKeyDown:
+                case KeyEvents.RightKeyDown:
                     {
                         // Stops at the last entry and does not wrap. If the current selection is
                         // not in the list, IndexOf gives -1 and this moves to the first entry.
@@ -271,8 +271,8 @@ namespace Galrinor.Screens
                         }
                         return true;
                     }
-                case GalrinorKeyEvents.UpKeyDown:
-                case GalrinorKeyEvents.LeftKeyDown:
+                case KeyEvents.UpKeyDown:
+                case KeyEvents.LeftKeyDown:
                     {
                         prev = Array.IndexOf(tmps, SelectedMenu);
                         // The prev - 1 >= 0 check stops at the first entry and does not wrap.
@@ -681,7 +681,7 @@ namespace Galrinor.Screens
                 try
                 {
                     var view = new EndCallModeSettingContentView();
-                    var page = new EndCallModeSettingPage(AppResources.EndCallSettingPage_Title, view);
+                    var page = new EndCallModeSettingPage(AppResources.EndCallSettingPage_Title, view, null);
 
                     await Application.Current.MainPage.Navigation.SafePushModalAsync(page);
                 }
@@ -993,7 +993,7 @@ namespace Galrinor.Screens
                 try
                 {
                     var view = new MLocaUserModeSettingContentView();
-                    var page = new MLocaUserModeSettingPage(AppResources.MLocaUserSettingPage_Title, view);
+                    var page = new MLocaUserModeSettingPage(AppResources.MLocaUserSettingPage_Title, view, null);
 
                     await Application.Current.MainPage.Navigation.SafePushModalAsync(page);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
 using Microsoft.AppCenter.Crashes;
 
@@ -203,13 +204,13 @@ namespace Galrinor.Screens
                         try
                         {
                             //最新のユーザー勤務情報を取得する
-                            UserAgent.GetMyName(updateCache: true);
+                            UserAgent.GetMyName(refresh: true);
 
                             //その他のユーザー勤務情報を取得する
-                            UserAgent.OtherAgents(updateCache: true);
+                            UserAgent.OtherAgents(refresh: true);
 
                             //グループ取得
-                            UserAgent.GetAllGroups(updateCache: true);
+                            UserAgent.GetAllGroups(refresh: true);
 
                         }
                         catch (Exception ex)
@@ -218,7 +219,7 @@ namespace Galrinor.Screens
                                 "iMESH",
                                 "音声の定期データロード処理中のエラー。",
                                 ex,
-                                sendAppCenter: false);
+                                withNetworkInfo: false);
                         }
 
                         try
@@ -232,10 +233,10 @@ namespace Galrinor.Screens
                                 "iMESH",
                                 "チャットのチャンネルと同期中に予期しないエラーが発生しました。",
                                 ex,
-                                sendAppCenter: false);
+                                withNetworkInfo: false);
                         }
                         //アプリケーション更新情報
-                        AppSettingUtility.CheckForUpdate(force: true);
+                        AppSettingUtility.CheckForUpdate(showToast: true);
                     }
                     catch
                     {

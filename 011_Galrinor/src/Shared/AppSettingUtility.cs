@@ -49,7 +49,7 @@ namespace Galrinor.Shared
             var retrySpan = TimeSpan.FromMinutes(10);
             // Outside Japan, regular checks run every 12 hours with 30-minute retries instead of 3
             // hours and 10 minutes.
-            if (Settings.UsageRegion != UsageRegion.Japan)
+            if (Settings.UsageRegion != UsageRegions.Japan)
             {
                 checkSpan = TimeSpan.FromHours(12);
                 retrySpan = TimeSpan.FromMinutes(30);

@@ -405,10 +405,10 @@ namespace Galrinor.Shared
                 if (navigationPage.RootPage is Screens.StartupPage)
                 {
                     var startupPage = (Screens.StartupPage)navigationPage.RootPage;
-                    if (startupPage.CurrentView != null && startupPage.CurrentView.BindingContext is Views.MainViewModelBase)
+                    if (startupPage.CurrentView != null && startupPage.CurrentView.BindingContext is Galrinor.Views.MainViewModelBase)
                     {
-                        var viewModel = (Views.MainViewModelBase)startupPage.CurrentView.BindingContext;
-                        viewModel.RefreshAdminSettings(refreshLastTiem: true);
+                        var viewModel = (Galrinor.Views.MainViewModelBase)startupPage.CurrentView.BindingContext;
+                        viewModel.RefreshAdminSettings(endTalk: true);
                     }
                 }
             }

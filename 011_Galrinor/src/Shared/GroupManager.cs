@@ -284,7 +284,7 @@ namespace Galrinor.Shared
             return new OkCancelDialogPage(
                 title: AppResources.Phone_MyGroupSettingPage_Title,
                 message: string.Empty,
-                contentView: groupSetting,
+                content: groupSetting,
                 callback: OnGroupSettingDialogResult
                 );
         }
@@ -319,7 +319,7 @@ namespace Galrinor.Shared
             return new OkCancelDialogPage(
                 title: AppResources.Phone_MainGroupSettingPage_Title,
                 message: string.Empty,
-                contentView: mainGroupSetting,
+                content: mainGroupSetting,
                 callback: callback
                 );
         }

@@ -22,7 +22,9 @@ namespace Galrinor.Shared
             Off,
             Headset, //ヘッドセットモード
             Legacy,  //旧式キーモード
-            General  //一般キーモード
+            General,  //一般キーモード
+            BluetoothNormal,
+            HeadsetImon,
         }
 
         /// <summary>

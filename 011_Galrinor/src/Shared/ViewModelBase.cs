@@ -57,7 +57,7 @@ namespace Galrinor.Shared
 
 		#region INotifyPropertyChanged
 
-		protected virtual void OnPropertyChanged( string propertyName )
+		protected virtual void OnPropertyChanged( [CallerMemberName] string propertyName = null )
 		{
 			PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( propertyName ) );
 		}

@@ -64,7 +64,7 @@ namespace Galrinor.Views
                 {
                     switch (keyEvent)
                     {
-                        case IKeyEventHandler.UpKeyDown:
+                        case KeyEvents.UpKeyDown:
                             // Up is passed on only when an entry is selected or the add button
                             // holds focus; with neither, the view model is not asked.
                             if (item != null || btnAdd.IsFocused)
@@ -76,7 +76,7 @@ namespace Galrinor.Views
                             // once.
                             if (result) btnAdd.Unfocus();
                             break;
-                        case IKeyEventHandler.DownKeyDown:
+                        case KeyEvents.DownKeyDown:
                             // Down is refused once the add button has focus and nothing is
                             // selected, so the bottom of the screen stops at the button.
                             if (item != null || !btnAdd.IsFocused)
@@ -88,9 +88,9 @@ namespace Galrinor.Views
                             // button is not focused.
                             if (result && vm.SelectedItem == null) btnAdd.Focus();
                             break;
-                        case IKeyEventHandler.LeftKeyDown:
-                        case IKeyEventHandler.RightKeyDown:
-                        case IKeyEventHandler.CenterKeyDown:
+                        case KeyEvents.LeftKeyDown:
+                        case KeyEvents.RightKeyDown:
+                        case KeyEvents.CenterKeyDown:
                             // フォーカスが当たり、かつ、ListviewのListItemにフォーカスがあたっている場合
                             if (item != null)
                             {

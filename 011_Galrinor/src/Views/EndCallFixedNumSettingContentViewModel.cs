@@ -61,7 +61,7 @@ namespace Galrinor.Views
                         // The new item is marked before the old one is cleared; with the equality
                         // guard above, reselecting the same item never clears its mark.
                         value.Selected = true;
-                        Galrinor.Shared.Data.Local.Settings.EndCallMode = (int)CallAfterProcessingType.CallFixed;
+                        Galrinor.Shared.Data.Local.Settings.EndCallMode = (int)CallSettingMode.Fixed;
                         Galrinor.Shared.Data.Local.Settings.EndCallFixedType = (int)_fixedType;
                         Galrinor.Shared.Data.Local.Settings.EndCallFixedNum = value.Num;
                     }

@@ -74,6 +74,20 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages
         /// <summary>
         /// 拒否(保留中)：全員
         /// </summary>
-        CompAll = 135
+        CompAll = 135,
+        // The names the call-rejection screens use.
+        Around = Moyori,
+        MChannel = Channel,
+        Group = 8,
+        SendTo = 10,
+        Radio = 11,
+        RadioOtherwave = 12,
+        OperatorDuring = CompHaishashitsu,
+        OperatorWaiting = CompHaishashitsuAll,
+        PersonalDuring = CompKobetsu,
+        AroundDuring = CompMoyori,
+        ChannelDuring = CompChannel,
+        AllDuring = CompAll,
+        GroupDuring = 136,
     }
 }
