@@ -62,6 +62,8 @@ public sealed class ServerHost : IAsyncDisposable
 		SessionServer.Attach,
 		GalrinorApi.Attach,
 		ChatServer.Attach,
+		AccountServer.Attach,
+		FirehoseServer.Attach,
 	};
 
 	public async ValueTask DisposeAsync()
