@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Galrinor.Themes
 {
-    [XamlFilePath("Themes\\PhoneAppTheme.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhoneAppTheme : ResourceDictionary
     {
