@@ -4,10 +4,10 @@ using System.Text;
 
 namespace Java.Lang
 {
-	public class Object : IDisposable
+	public partial class Object : IDisposable
 	{
-		public IntPtr Handle => IntPtr.Zero;
-		public virtual void Dispose() { }
+		public IntPtr Handle => handle;
+		public virtual void Dispose() => Dispose(true);
 	}
 
 	public class Throwable : System.Exception
