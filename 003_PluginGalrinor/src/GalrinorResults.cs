@@ -1,34 +1,34 @@
 namespace Plugin.Galrinor
 {
-	/// <summary>
-	/// 局番号変更の結果
-	/// </summary>
-	public enum ChangeUserAgentCdResults
-	{
-		Success,
-		UserAgentNotFound,
-		UserAgentCdAlreadyExists,
-		ServerError,
-	}
+    /// <summary>
+    /// 局番号変更の結果
+    /// </summary>
+    public enum ChangeUserAgentCdResults
+    {
+        Success,
+        UserAgentNotFound,
+        UserAgentCdAlreadyExists,
+        ServerError,
+    }
 
-	/// <summary>
-	/// 局情報編集の結果
-	/// </summary>
-	public enum EditUserAgentResults
-	{
-		Success,
-		UserAgentNotFound,
-		InvalidDisplayName,
-		ServerError,
-	}
+    /// <summary>
+    /// 局情報編集の結果
+    /// </summary>
+    public enum EditUserAgentResults
+    {
+        Success,
+        UserAgentNotFound,
+        InvalidDisplayName,
+        ServerError,
+    }
 
-	/// <summary>
-	/// 設定適用通知の結果
-	/// </summary>
-	public enum ApplyAppSettingResults
-	{
-		Success,
-		UserAgentNotFound,
-		ServerError,
-	}
+    /// <summary>
+    /// 設定適用通知の結果
+    /// </summary>
+    public enum ApplyAppSettingResults
+    {
+        Success,
+        UserAgentNotFound,
+        ServerError,
+    }
 }

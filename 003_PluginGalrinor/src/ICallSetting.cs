@@ -1,43 +1,43 @@
 namespace Plugin.Galrinor
 {
-	/// <summary>
-	/// 発呼先の決め方
-	/// </summary>
-	public enum CallSettingMode
-	{
-		/// <summary>最後に発信した相手</summary>
-		CallTo,
-		/// <summary>最後に着信した相手</summary>
-		CallFrom,
-		/// <summary>最後に通話した相手</summary>
-		CallAny,
-		/// <summary>固定の相手</summary>
-		Fixed,
-	}
+    /// <summary>
+    /// 発呼先の決め方
+    /// </summary>
+    public enum CallSettingMode
+    {
+        /// <summary>最後に発信した相手</summary>
+        CallTo,
+        /// <summary>最後に着信した相手</summary>
+        CallFrom,
+        /// <summary>最後に通話した相手</summary>
+        CallAny,
+        /// <summary>固定の相手</summary>
+        Fixed,
+    }
 
-	/// <summary>
-	/// 固定発呼先の種類
-	/// </summary>
-	public enum CallFixedSettingType
-	{
-		TalkModeAll,
-		TalkModeDispatcher,
-		TalkModeDispatcherAll,
-		TalkModeAround,
-		TalkModeIndividual,
-		TalkModeGroup,
-		TalkModeGroupMain,
-		TalkModeChannel,
-	}
+    /// <summary>
+    /// 固定発呼先の種類
+    /// </summary>
+    public enum CallFixedSettingType
+    {
+        TalkModeAll,
+        TalkModeDispatcher,
+        TalkModeDispatcherAll,
+        TalkModeAround,
+        TalkModeIndividual,
+        TalkModeGroup,
+        TalkModeGroupMain,
+        TalkModeChannel,
+    }
 
-	/// <summary>
-	/// 発呼時の設定. CallFixedNum is the code, group or channel a fixed type needs.
-	/// </summary>
-	public interface ICallSetting
-	{
-		CallSettingMode CallMode { get; set; }
-		CallFixedSettingType CallFixedType { get; set; }
-		string CallFixedNum { get; set; }
-		int MainGroupCd { get; set; }
-	}
+    /// <summary>
+    /// 発呼時の設定. CallFixedNum is the code, group or channel a fixed type needs.
+    /// </summary>
+    public interface ICallSetting
+    {
+        CallSettingMode CallMode { get; set; }
+        CallFixedSettingType CallFixedType { get; set; }
+        string CallFixedNum { get; set; }
+        int MainGroupCd { get; set; }
+    }
 }
