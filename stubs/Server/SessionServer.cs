@@ -1,9 +1,11 @@
-// Stand-in for the PTT session server (TCP, 127.0.0.1 on basePort + 0): login, keepalive, call
-// setup (with the talk's voice key when the caller has crypt on) and release, talk-status polls
-// and reject lists. Frames are 01 02 LEN CNT CMD UAT <content> BCC 03 (BCC = XOR of bytes
-// 0..LEN-3, numbers big-endian). Customers, groups and user agents are read from data.json
-// "galrinor"; logins and talks live in memory. The voice relay (VoiceRelay.cs) forwards voice
-// between the members of a talk by the UDP endpoints that the agents report here with O25H.
+// Stand-in for the PTT session server (TCP, 127.0.0.1 on basePort + 0): login of licensed agents,
+// keepalive, call setup (individual, group, channel, around, dispatcher and monitoring calls, with
+// the talk's voice key when the caller has crypt on) and release, talk-status polls and reject
+// lists. Frames are 01 02 LEN CNT CMD UAT <content> BCC 03 (BCC = XOR of bytes 0..LEN-3, numbers
+// big-endian). Customers, groups and user agents are read from data.json "galrinor", the positions
+// for around calls from MGate (MLoca.cs); logins and talks live in memory. The voice relay
+// (VoiceRelay.cs) forwards voice between the members of a talk by the UDP endpoints that the
+// agents report here with O25H.
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -43,7 +45,7 @@ sealed class Talk
 
 sealed class SessionServer : IDisposable
 {
-	const byte Kobetsu = 1, Group = 16;
+	const byte Haishashitsu = 0, Kobetsu = 1, Moyori = 4, HaishashitsuAll = 5, Channel = 6, Monitoring = 9, Group = 16;
 	// O95H_X reasons: an unknown target, one not logged in, one in another talk.
 	const byte NonTarget = 0x05, NonRegist = 0x06, Busy = 0x08;
 
@@ -54,6 +56,7 @@ sealed class SessionServer : IDisposable
 	readonly HashSet<TcpClient> clients = new HashSet<TcpClient>();
 	readonly Dictionary<(string, ushort), Agent> agents = new Dictionary<(string, ushort), Agent>();
 	IPEndPoint relay;
+	MLocaServer mloca;
 
 	/// <summary>Guards every login and talk; the relay takes it too.</summary>
 	internal readonly object Sync = new object();
@@ -78,6 +81,7 @@ sealed class SessionServer : IDisposable
 		var server = new SessionServer(host.Data, basePort);
 		var voice = new VoiceRelay(server, basePort == 0 ? 0 : basePort + 1);
 		server.relay = voice.EndPoint;
+		server.mloca = MLocaServer.Of(host);
 		server.listener.Start();
 		_ = server.AcceptLoopAsync();
 		host.AddSocket("session", server.Port, server);
@@ -183,12 +187,11 @@ sealed class SessionServer : IDisposable
 		return me;
 	}
 
-	/// <summary>O30H: only a user agent that data.json holds for that customer may log in.</summary>
+	/// <summary>O30H: only a user agent of that customer that holds a licence (bound to a device) may log in.</summary>
 	Agent Login(TcpClient client, Agent me, ushort cd, string customerCd)
 	{
 		Logout(me);
-		var customer = Customer(customerCd);
-		if (customer == null || !Cds(customer["userAgents"]).Contains(cd))
+		if (string.IsNullOrEmpty((string)Field(customerCd, cd, "deviceId")))
 			return null;
 		if (agents.TryGetValue((customerCd, cd), out var old))
 		{
@@ -208,8 +211,13 @@ sealed class SessionServer : IDisposable
 	}
 
 	/// <summary>
-	/// O15H: a group call reaches every logged-in member not in another talk; an individual call
-	/// is refused (O95H_X) when no target can take it. O95H goes to the caller and each callee.
+	/// O15H: a group call reaches every logged-in member not in another talk, a channel call those
+	/// who joined the channel, an around call those whose MLoca mobile was last within the
+	/// customer's "aroundMeters" of the caller's; these go ahead with nobody reached. An individual
+	/// call is refused (O95H_X) when no target can take it, a dispatcher call when no console
+	/// ("dispatcher" agents) can (Haishashitsu reaches one, HaishashitsuAll all), a monitoring call
+	/// when its target cannot, an around call when the caller has no position. O95H goes to the
+	/// caller and each callee.
 	/// </summary>
 	void Call(Agent me, byte[] c)
 	{
@@ -219,6 +227,7 @@ sealed class SessionServer : IDisposable
 		var known = Cds(customer["userAgents"]);
 		var callees = new List<Agent>();
 		byte groupCd = 0, reason = 0;
+		ushort origin = me.Cd;
 		if (kbn == Group)
 		{
 			foreach (var code in c[3..])
@@ -239,10 +248,9 @@ sealed class SessionServer : IDisposable
 			for (int i = 3; i + 1 < c.Length; i += 2)
 			{
 				var cd = U16(c, i);
-				var agent = agents.GetValueOrDefault((me.Customer, cd));
-				var why = !known.Contains(cd) ? NonTarget : agent == null ? NonRegist : agent.Talk != null ? Busy : (byte)0;
-				if (why == 0 && agent != me)
-					callees.Add(agent);
+				var why = Why(me, cd, known);
+				if (why == 0 && cd != me.Cd)
+					callees.Add(agents[(me.Customer, cd)]);
 				else if (reason == 0)
 					reason = why;
 			}
@@ -252,13 +260,63 @@ sealed class SessionServer : IDisposable
 				return;
 			}
 		}
+		else if (kbn == Channel)
+		{
+			// Channel numbers of the caller's main group, or after FF group/channel triplets. O95H
+			// names the (first) channel: its number as UACCd, its group as GroupCd.
+			var ext = c.Length > 3 && c[3] == 0xFF;
+			var wanted = ext
+				? Enumerable.Range(0, (c.Length - 4) / 3).Select(i => (c[4 + 3 * i], U16(c, 5 + 3 * i))).ToList()
+				: Enumerable.Range(0, (c.Length - 3) / 2).Select(i => ((byte)((int?)Field(me.Customer, me.Cd, "mainGroupCd") ?? 0), U16(c, 3 + 2 * i))).ToList();
+			if (wanted.Count == 0)
+			{
+				Refuse(me, NonTarget);
+				return;
+			}
+			(groupCd, origin) = wanted[0];
+			callees.AddRange(Reachable(me, known.Where(cd => Channels(me.Customer, cd).Overlaps(wanted))));
+		}
+		else if (kbn == Moyori)
+		{
+			var here = Position(me.Customer, me.Cd);
+			if (here == null)
+			{
+				Refuse(me, NonTarget);
+				return;
+			}
+			var range = (double?)customer["aroundMeters"] ?? 0;
+			callees.AddRange(Reachable(me, known.Where(cd => Position(me.Customer, cd) is { } p && Meters(here.Value, p) <= range)));
+		}
+		else if (kbn is Haishashitsu or HaishashitsuAll)
+		{
+			var consoles = known.Where(cd => (bool?)Field(me.Customer, cd, "dispatcher") == true).ToList();
+			var free = Reachable(me, consoles).ToList();
+			if (free.Count == 0)
+			{
+				Refuse(me, consoles.Any(cd => agents.ContainsKey((me.Customer, cd))) ? Busy : NonRegist);
+				return;
+			}
+			callees.AddRange(kbn == Haishashitsu ? free.Take(1) : free);
+		}
+		else if (kbn == Monitoring && c.Length >= 6)
+		{
+			// The target's microphone is heard by the caller for b3 * 10 s; then the talk ends.
+			var cd = U16(c, 4);
+			var why = cd == me.Cd ? NonTarget : Why(me, cd, known);
+			if (why != 0)
+			{
+				Refuse(me, why);
+				return;
+			}
+			callees.Add(agents[(me.Customer, cd)]);
+		}
 		else
 		{
-			// Dispatcher, around, channel, monitoring and PSTN calls have no targets in data.json.
+			// PSTN: there is no telephone network here. Eigyousho and HaishaDenpyo have no targets in data.json.
 			Refuse(me, NonTarget);
 			return;
 		}
-		var talk = new Talk { Kbn = kbn, Compulsion = c[2] >= 0x80, Origin = me.Cd, GroupCd = groupCd };
+		var talk = new Talk { Kbn = kbn, Compulsion = c[2] >= 0x80, Origin = origin, GroupCd = groupCd };
 		talk.Members.Add(me);
 		talk.Members.AddRange(callees.Distinct());
 		talk.Crypt = Crypt(me);
@@ -266,6 +324,26 @@ sealed class SessionServer : IDisposable
 		{
 			m.Talk = talk;
 			Send(m, 0x95, Offer(m, talk));
+		}
+		if (kbn == Monitoring)
+			_ = EndAfterAsync(talk, c[3] * 10);
+	}
+
+	/// <summary>Why an individual or monitoring call cannot reach cd (0: it can).</summary>
+	byte Why(Agent me, ushort cd, List<ushort> known)
+	{
+		var agent = agents.GetValueOrDefault((me.Customer, cd));
+		return !known.Contains(cd) ? NonTarget : agent == null ? NonRegist : agent.Talk != null ? Busy : (byte)0;
+	}
+
+	/// <summary>The monitoring time is up: O96H to the members still in the talk.</summary>
+	async Task EndAfterAsync(Talk t, int seconds)
+	{
+		await Task.Delay(TimeSpan.FromSeconds(seconds));
+		lock (Sync)
+		{
+			if (t.Members.Count > 0)
+				End(t.Members[0]);
 		}
 	}
 
@@ -304,7 +382,8 @@ sealed class SessionServer : IDisposable
 	{
 		var c = new byte[30 + t.Crypt.Length];
 		Be(to.Cd).CopyTo(c, 0);
-		// c[2] = 0: connect, and reply with O25H.
+		// c[2]: the instruction, connect (0) or, to a monitoring target, monitor (3); and reply with O25H.
+		c[2] = (byte)(t.Kbn == Monitoring && to != t.Members[0] ? 3 : 0);
 		Relay().CopyTo(c, 3);
 		c[9] = (byte)((t.Compulsion ? 0x80 : 0) | t.Kbn);
 		Be(t.Origin).CopyTo(c, 10);
@@ -347,7 +426,7 @@ sealed class SessionServer : IDisposable
 		var t = me.Talk;
 		if (t == null)
 			return [.. Be(me.Cd), 0, 0];
-		byte[] groups = t.GroupCd == 0 ? [0] : [1, t.GroupCd];
+		byte[] groups = t.Kbn == Channel ? [1, t.GroupCd, .. Be(t.Origin)] : t.GroupCd == 0 ? [0] : [1, t.GroupCd];
 		byte[] talk = [(byte)((t.Compulsion ? 0x80 : 0) | t.Kbn), .. Be(t.Origin), .. groups];
 		return [.. Be(me.Cd), 2, 1, 8, .. Relay(), 2, (byte)(talk.Length + 2), .. talk, 0];
 	}
@@ -365,6 +444,33 @@ sealed class SessionServer : IDisposable
 
 	JObject Customer(string cd) =>
 		(data["galrinor"]?["customers"] as JArray)?.OfType<JObject>().FirstOrDefault(c => (string)c["customerCd"] == cd);
+
+	/// <summary>A field of an agent's entry in data.json, which the web API changes under the section's lock.</summary>
+	JToken Field(string customer, ushort cd, string name)
+	{
+		lock (data["galrinor"])
+			return Customer(customer)?["userAgents"]?.FirstOrDefault(u => (int)u["cd"] == cd)?[name]?.DeepClone();
+	}
+
+	/// <summary>The channels an agent joined: "group#channel,..." as the web API keeps them.</summary>
+	HashSet<(byte, ushort)> Channels(string customer, ushort cd) =>
+		((string)Field(customer, cd, "currentChannelNos") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+			.Select(p => p.Split('#')).Select(p => (byte.Parse(p[0]), ushort.Parse(p[1]))).ToHashSet();
+
+	/// <summary>The last MGate position of the agent's MLoca mobile, if any.</summary>
+	(double, double)? Position(string customer, ushort cd)
+	{
+		var state = mloca?.LastState((string)Field(customer, cd, "mlocaMobileId") ?? "");
+		return state?["lat"] == null || state["lng"] == null ? null : ((double)state["lat"], (double)state["lng"]);
+	}
+
+	/// <summary>The great-circle distance of two positions (degrees), in metres.</summary>
+	static double Meters((double Lat, double Lng) a, (double Lat, double Lng) b)
+	{
+		static double Rad(double d) => d * Math.PI / 180;
+		var h = Math.Pow(Math.Sin(Rad(b.Lat - a.Lat) / 2), 2) + Math.Cos(Rad(a.Lat)) * Math.Cos(Rad(b.Lat)) * Math.Pow(Math.Sin(Rad(b.Lng - a.Lng) / 2), 2);
+		return 2 * 6371000 * Math.Asin(Math.Sqrt(h));
+	}
 
 	/// <summary>The cds of userAgents[] (objects with "cd") or of members[] (plain numbers).</summary>
 	static List<ushort> Cds(JToken list) =>

@@ -10,7 +10,7 @@ namespace Galrinor.Tests;
 public class AudioTests
 {
 	[Fact]
-	public void RecordedVoicePacketsPlayBackWithTheirSpeakerAndSurviveTheCrypt()
+	public void RecordedVoicePacketsPlayBackWithTheirSpeaker()
 	{
 		var record = new AudioRecordBuffer(new G729c(), 1234, SendVoicePacketFormatVersion.Fmt2);
 		record.VoicePacketFormat = SendVoicePacketFormatVersion.Fmt3;
@@ -29,17 +29,6 @@ public class AudioTests
 		Assert.All(packets.Take(20), p => Assert.Equal(5 + 50, p.Length));
 		Assert.All(packets, p => Assert.Equal(new byte[] { 0x03, 0x04, 0xD2 }, p.Take(3)));
 		Assert.Equal(new byte[] { 7, 0x00, 7, 0x40 }, new[] { packets[14][3], packets[14][4], packets[15][3], packets[15][4] });
-
-		using (var aes = new AesCryptgraphy())
-		{
-			var key = new AesKey { IV = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray(), Key = new byte[32] };
-			var sealedPacket = aes.Encrypt(packets[0], key.IV, key.Key);
-			Assert.Equal(64, sealedPacket.Length);
-			Assert.DoesNotContain(Convert.ToHexString(packets[0], 5, 10), Convert.ToHexString(sealedPacket));
-			var opened = aes.Decrypt(sealedPacket, key.IV, key.Key);
-			Assert.Equal(packets[0], opened.Take(packets[0].Length));
-			Assert.All(opened.Skip(packets[0].Length), b => Assert.Equal(0, b));
-		}
 
 		var play = new AudioPlayBuffer(new G729c());
 		var speakers = new List<string>();

@@ -33,13 +33,24 @@ public class UserAgentTests
 		public string GetToken() => "c001-team-token";
 	}
 
-	/// <summary>
-	/// A handset: its own storage (talk logs, recordings), set up as the app does with the session
-	/// server left unset (0.0.0.0), so that the server info of the web API names it.
-	/// </summary>
-	internal static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10)
+	/// <summary>A handset takes its licence as the app does: only an agent that holds one logs in.</summary>
+	internal static void Activate(IGalrinor galrinor, string baseUri, string deviceId, ushort cd)
 	{
 		galrinor.Initialize(new Conf(baseUri), deviceId);
+		Assert.Equal(string.Empty, galrinor.Activeate(new TeamAuth(), cd, 0, false, false).ErrorCode);
+	}
+
+	/// <summary>
+	/// A handset: its own storage (talk logs, recordings), licensed unless told otherwise, and set up
+	/// as the app does with the session server left unset (0.0.0.0), so that the server info of the
+	/// web API names it.
+	/// </summary>
+	internal static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10, bool licensed = true)
+	{
+		if (licensed)
+			Activate(galrinor, baseUri, deviceId, cd);
+		else
+			galrinor.Initialize(new Conf(baseUri), deviceId);
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestHost.NewFolder("config-" + cd));
 		var ua = galrinor.Setup(new TeamAuth(), "C001", cd, UATypes.Mobile, null, sessionServer ?? new Plugin.Galrinor.Net.IPEndPoint("0.0.0.0", 40000),
 			SendVoicePacketFormatVersion.Fmt3, false, "1.0", keepalive, new AudioSetting(), false);
@@ -203,7 +214,7 @@ public class UserAgentTests
 		var silent = new TcpListener(IPAddress.Loopback, 0);
 		silent.Start();
 		var ua = Setup(new GalrinorImplementation(), "http://127.0.0.1:9/galrinor/api", "device-103", 103,
-			new Plugin.Galrinor.Net.IPEndPoint("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port), keepalive: 1);
+			new Plugin.Galrinor.Net.IPEndPoint("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port), keepalive: 1, licensed: false);
 		try
 		{
 			using var first = await silent.AcceptTcpClientAsync().WaitAsync(Wait);
@@ -236,7 +247,7 @@ public class UserAgentTests
 			Assert.Equal(("101", "Base 101", "1"), (ua.GetMe().Cd, ua.GetMe().Name, ua.GetMe().MainGroupCd));
 			var groups = ua.GetAllGroups().ToArray();
 			Assert.Equal(new[] { "1:Dispatch:101,102", "2:Field:101,103" }, groups.Select(g => $"{g.Cd}:{g.Name}:{string.Join(",", g.Members.Select(m => m.Cd))}"));
-			Assert.Equal(new[] { "102:Car 102", "103:Car 103" }, ua.OtherAgents().Select(p => $"{p.Cd}:{p.Name}"));
+			Assert.Equal(new[] { "102:Car 102", "103:Car 103", "900:Console 900" }, ua.OtherAgents().Select(p => $"{p.Cd}:{p.Name}"));
 			var mine = ua.GetMyGroup();
 			Assert.Equal(("1", "2"), (mine.Main.Cd, string.Join(",", mine.Subs.Select(g => g.Cd))));
 

@@ -81,7 +81,9 @@ public class VoiceTests
 		{
 			await LoggedInAsync(a);
 			await LoggedInAsync(b);
-			// The third member: 103 logs in, names its UDP endpoint (O30H, O25H) and asks for its reject list.
+			// The third member: 103 takes a licence, logs in, names its UDP endpoint (O30H, O25H) and asks for its reject list.
+			host.Data["galrinor"]["customers"][0]["licenseCount"] = 3;
+			Activate(new GalrinorImplementation(), api, "device-103", 103);
 			await tcp.ConnectAsync(IPAddress.Loopback, host.Port("session"));
 			var port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
 			Send(tcp, 0x30, [0, 103, 0, 4, .. "C001"u8]);
@@ -136,7 +138,7 @@ public class VoiceTests
 	}
 
 	/// <summary>The loudest sample of a 16-bit WAV file with a 44-byte header, 1 at full scale.</summary>
-	static double Peak(string wav)
+	internal static double Peak(string wav)
 	{
 		if (!File.Exists(wav))
 			return 0;

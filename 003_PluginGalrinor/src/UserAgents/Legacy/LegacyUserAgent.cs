@@ -439,6 +439,11 @@ namespace Plugin.Galrinor.UserAgents.Legacy
             var args = new TalkStartedEventArgs(e.Peer, e.UACCd, e.SessionId, e.IsSpeechTpTextEnabled);
             TalkingStarted?.Invoke(this, args);
             audioStart.GetAwaiter().GetResult();
+            // The monitor instruction (Shiji 3): this handset's microphone goes to the monitoring one.
+            if (isMonitoringIncome && _lastO95?.Shiji == O95H.Shijis.Monitoring)
+            {
+                MicrophoneOn = true;
+            }
             StartTalkingSoundCompleted?.Invoke(this, args);
         }
 
