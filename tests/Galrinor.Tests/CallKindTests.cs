@@ -66,18 +66,17 @@ public class CallKindTests
 		var api = host.BaseUri + "galrinor/api";
 		var (uas, talks) = await HandsetsAsync(host, 101);
 		var c = Setup(new GalrinorImplementation(), api, "device-103", 103, licensed: false);
+		// Each attempt to connect starts with Connecting: a second one follows a login the server closed.
 		var dropped = Next<bool>();
-		var up = false;
+		var attempts = 0;
 		c.ServerStatusChanged += (s, e) =>
 		{
-			if (e.ServerStatus.SessionServerConnectionStatus == SessionServerConnectionStatus.Connected)
-				up = true;
-			else if (up)
+			if (e.ServerStatus.SessionServerConnectionStatus == SessionServerConnectionStatus.Connecting && Interlocked.Increment(ref attempts) == 2)
 				dropped.TrySetResult(true);
 		};
 		try
 		{
-			// The server closes the login of 103, which is not bound to a device, and nobody reaches it.
+			// 103 is not bound to a device: its login is closed, and nobody reaches it.
 			await Within(dropped);
 			uas[0].Call(new Peer("103") { Mode = TsuuwaModes.Personal });
 			await SeenAsync(talks[0], "NoRegist");
