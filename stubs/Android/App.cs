@@ -5,7 +5,7 @@ using Java.Util.Concurrent;
 
 namespace Android.Content
 {
-	public class Context : Java.Lang.Object
+	public partial class Context : Java.Lang.Object
 	{
 		public const string TelephonyService = "phone";
 		public const string TelephonySubscriptionService = "telephony_subscription_service";
@@ -32,18 +32,30 @@ namespace Android.Content
 			[ConnectivityService] = new Android.Net.ConnectivityManager(),
 			[PowerService] = new Android.OS.PowerManager(),
 			[AudioService] = new Android.Media.AudioManager(),
+			[ActivityService] = new Android.App.ActivityManager(),
+			[AlarmService] = new Android.App.AlarmManager(),
+			[NotificationService] = new Android.App.NotificationManager(),
+			[DevicePolicyService] = new Android.App.Admin.DevicePolicyManager(),
+			[JobSchedulerService] = new Android.App.Job.JobScheduler(),
+			[SensorService] = new Android.Hardware.SensorManager(),
+			[VibratorService] = new Android.OS.Vibrator(),
+			[InputMethodService] = new Android.Views.InputMethods.InputMethodManager(),
+			[BatteryService] = new Android.OS.BatteryManager(),
 		};
 
 		/// <summary>Root of the app's private storage: ANDROID_APP_DATA, else ~/.galrinor.</summary>
 		internal static string DataRoot =>
-			Environment.GetEnvironmentVariable("ANDROID_APP_DATA") is string d && d.Length > 0
-				? d : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".galrinor");
+			System.Environment.GetEnvironmentVariable("ANDROID_APP_DATA") is string d && d.Length > 0
+				? d : System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".galrinor");
 
 		public virtual object GetSystemService(string name) => services.TryGetValue(name, out var s) ? s : null;
 
-		/// <summary>With a null receiver, only the sticky intent of the filter's action is returned.</summary>
+		/// <summary>The receiver (if any) hears later broadcasts that match the filter; the sticky intent of
+		/// the filter's action, if the system keeps one, is returned.</summary>
 		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
 		{
+			if (receiver != null)
+				lock (receivers) receivers.Add((receiver, filter));
 			lock (sticky) return sticky.TryGetValue(filter.Action, out var i) ? i : null;
 		}
 
@@ -70,31 +82,31 @@ namespace Android.Content
 		}
 	}
 
-	public class Intent : Java.Lang.Object
+	public partial class Intent : Java.Lang.Object
 	{
 		public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
 
-		readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+		readonly Bundle extras = new Bundle();
 
 		public Intent() { }
 		public Intent(string action) { Action = action; }
 		public string Action { get; set; }
 
-		public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
-		public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
-		public Intent PutExtra(string name, bool value) { extras[name] = value; return this; }
-		public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-		public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
-		public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
+		public Intent PutExtra(string name, int value) { extras.PutInt(name, value); return this; }
+		public Intent PutExtra(string name, string value) { extras.PutString(name, value); return this; }
+		public Intent PutExtra(string name, bool value) { extras.PutBoolean(name, value); return this; }
+		public int GetIntExtra(string name, int defaultValue) => extras.GetInt(name, defaultValue);
+		public string GetStringExtra(string name) => extras.GetString(name);
+		public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
 	}
 
-	public class IntentFilter : Java.Lang.Object
+	public partial class IntentFilter : Java.Lang.Object
 	{
 		public IntentFilter(string action) { Action = action; }
 		public string Action { get; }
 	}
 
-	public abstract class BroadcastReceiver : Java.Lang.Object
+	public abstract partial class BroadcastReceiver : Java.Lang.Object
 	{
 		public abstract void OnReceive(Context context, Intent intent);
 	}
@@ -105,6 +117,9 @@ namespace Android.Content
 		public bool Enabled { get; set; }
 		public bool Exported { get; set; }
 		public string Label { get; set; }
+		public string Name { get; set; }
+		public string Permission { get; set; }
+		public bool DirectBootAware { get; set; }
 	}
 }
 
@@ -131,11 +146,11 @@ namespace Android.App
 {
 	using Android.Content;
 
-	public class Activity : Context
+	public partial class Activity : Context
 	{
 	}
 
-	public class Application : Context
+	public partial class Application : Context
 	{
 		static Context context;
 

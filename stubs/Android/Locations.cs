@@ -49,7 +49,7 @@ namespace Android.Locations
 
 		public LocationManager()
 		{
-			var parts = Environment.GetEnvironmentVariable("ANDROID_LOCATION")?.Split(',');
+			var parts = System.Environment.GetEnvironmentVariable("ANDROID_LOCATION")?.Split(',');
 			if (parts?.Length >= 2
 				&& double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
 				&& double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))

@@ -100,7 +100,7 @@ namespace Android.Media
 
 		public static short[] Samples()
 		{
-			var path = Environment.GetEnvironmentVariable("ANDROID_MIC_WAV");
+			var path = System.Environment.GetEnvironmentVariable("ANDROID_MIC_WAV");
 			lock (clock)
 			{
 				if (path != loadedPath)
@@ -149,7 +149,7 @@ namespace Android.Media
 		/// <summary>The first write makes the file and its header from the writer's format; later ones append.</summary>
 		public static void Append(byte[] data, int offset, int count, int sampleRate, int channels, int bytesPerSample)
 		{
-			var path = Environment.GetEnvironmentVariable("ANDROID_SPEAKER_WAV");
+			var path = System.Environment.GetEnvironmentVariable("ANDROID_SPEAKER_WAV");
 			if (string.IsNullOrEmpty(path) || count <= 0)
 				return;
 			lock (sync)

@@ -17,6 +17,9 @@ namespace Android.Media
 
 	public enum ChannelOut { Mono = 4, Stereo = 12 }
 
+	[Flags]
+	public enum VolumeNotificationFlags { None = 0, ShowUi = 1, PlaySound = 4, Vibrate = 16 }
+
 	public enum Encoding { Pcm16bit = 2, Pcm8bit = 3, PcmFloat = 4 }
 
 	[Flags]
@@ -87,6 +90,16 @@ namespace Android.Media
 
 		/// <summary>Volume index by stream as the user left it; a stream not set is at two thirds.</summary>
 		public Dictionary<Stream, int> StreamVolumes { get; } = new Dictionary<Stream, int>();
+
+		public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags)
+		{
+			lock (StreamVolumes) StreamVolumes[streamType] = Math.Clamp(index, 0, GetStreamMaxVolume(streamType));
+		}
+
+		/// <summary>The component that hears the media buttons, as the app registered it.</summary>
+		public Android.Content.ComponentName MediaButtonReceiver { get; private set; }
+		public void RegisterMediaButtonEventReceiver(Android.Content.ComponentName eventReceiver) => MediaButtonReceiver = eventReceiver;
+		public void UnregisterMediaButtonEventReceiver(Android.Content.ComponentName eventReceiver) { if (MediaButtonReceiver?.ClassName == eventReceiver?.ClassName) MediaButtonReceiver = null; }
 
 		public int GetStreamVolume(Stream stream)
 		{

@@ -2,7 +2,7 @@
 // project calls. The SDK level is API 30 unless ANDROID_SDK_INT says otherwise.
 namespace Android.OS
 {
-	public class Bundle : Java.Lang.Object
+	public partial class Bundle : Java.Lang.Object
 	{
 	}
 
@@ -16,7 +16,7 @@ namespace Android.OS
 	[Flags]
 	public enum BatteryPlugged { None = 0, Ac = 1, Usb = 2, Wireless = 4 }
 
-	public class BatteryManager : Java.Lang.Object
+	public partial class BatteryManager : Java.Lang.Object
 	{
 		public const string ExtraLevel = "level";
 		public const string ExtraScale = "scale";
@@ -25,34 +25,65 @@ namespace Android.OS
 		public const string ExtraPresent = "present";
 	}
 
-	public class PowerManager : Java.Lang.Object
+	public partial class PowerManager : Java.Lang.Object
 	{
 		public bool IsPowerSaveMode { get; set; }
 	}
 
-	public static class Build
+	public static partial class Build
 	{
-		public static string Model { get; } = Environment.MachineName;
+		public static string Model { get; } = System.Environment.MachineName;
 		public static string Manufacturer { get; } = "unknown";
 
 		public static class VERSION
 		{
 			public static string Release => (int)SdkInt >= 30 ? "11" : "10";
 			public static BuildVersionCodes SdkInt { get; } =
-				(BuildVersionCodes)(int.TryParse(Environment.GetEnvironmentVariable("ANDROID_SDK_INT"), out var v) ? v : 30);
+				(BuildVersionCodes)(int.TryParse(System.Environment.GetEnvironmentVariable("ANDROID_SDK_INT"), out var v) ? v : 30);
 		}
 	}
 
-	/// <summary>The message loop of a thread; the host prepares the main one on its UI thread.</summary>
+	/// <summary>The message loop of a thread; the host prepares the main one on its UI thread and runs
+	/// Loop there, which runs what handlers post to it, in order, until Quit.</summary>
 	public sealed class Looper : Java.Lang.Object
 	{
 		[ThreadStatic] static Looper current;
+
+		readonly System.Collections.Concurrent.BlockingCollection<Action> queue = new System.Collections.Concurrent.BlockingCollection<Action>();
 
 		public static Looper MainLooper { get; private set; }
 
 		public static Looper MyLooper() => current;
 
 		public static void PrepareMainLooper() => current = MainLooper = new Looper();
+
+		public static void Prepare() => current ??= new Looper();
+
+		public Java.Lang.Thread Thread { get; } = new Java.Lang.Thread(System.Threading.Thread.CurrentThread);
+
+		/// <summary>Runs the current thread's queue until Quit; an exception thrown by a message ends the loop, as on Android.</summary>
+		public static void Loop()
+		{
+			foreach (var action in current.queue.GetConsumingEnumerable())
+				action();
+		}
+
+		public void Quit() => queue.CompleteAdding();
+
+		internal bool Enqueue(Action action)
+		{
+			if (queue.IsAddingCompleted)
+				return false;
+			queue.Add(action);
+			return true;
+		}
+
+		/// <summary>Runs the action on the main looper, or on a pool thread while no main looper runs.</summary>
+		internal static void PostToMain(Action action)
+		{
+			if (MainLooper == null || !MainLooper.Enqueue(action))
+				System.Threading.Tasks.Task.Run(action);
+		}
 	}
 }
 
@@ -64,7 +95,7 @@ namespace Android.Util
 	}
 
 	/// <summary>logcat: the host's standard error.</summary>
-	public static class Log
+	public static partial class Log
 	{
 		public static int WriteLine(LogPriority priority, string tag, string msg)
 		{
@@ -78,14 +109,14 @@ namespace Android.Net
 {
 	public enum ConnectivityType { Mobile = 0, Wifi = 1, Bluetooth = 7, Ethernet = 9 }
 
-	public class NetworkInfo : Java.Lang.Object
+	public partial class NetworkInfo : Java.Lang.Object
 	{
 		public bool IsConnected { get; set; }
 		public ConnectivityType Type { get; set; }
 	}
 
 	/// <summary>The host's network: one wired connection unless a host sets another.</summary>
-	public class ConnectivityManager : Java.Lang.Object
+	public partial class ConnectivityManager : Java.Lang.Object
 	{
 		public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
 
@@ -95,7 +126,7 @@ namespace Android.Net
 
 namespace Android.Provider
 {
-	public static class Settings
+	public static partial class Settings
 	{
 	}
 }

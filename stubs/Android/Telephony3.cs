@@ -8,6 +8,7 @@ namespace Android.Telephony
 	public enum PhoneStateListenerFlags
 	{
 		None = 0,
+		DataConnectionState = 0x40,
 		SignalStrengths = 0x100,
 	}
 
@@ -17,7 +18,7 @@ namespace Android.Telephony
 		public int Level { get; set; }
 	}
 
-	public class PhoneStateListener : Java.Lang.Object
+	public partial class PhoneStateListener : Java.Lang.Object
 	{
 		public virtual void OnSignalStrengthsChanged(SignalStrength signalStrength) { }
 	}

@@ -1,0 +1,537 @@
+// Stand-in for Android.App of the Android host (activities, services, dialogs, notifications,
+// alarms, jobs, device policy): only the members the app head calls. Lifecycle methods are plain
+// virtuals that the host (stubs/AndroidHost) calls; nothing is drawn. Dialogs keep their texts and
+// buttons and call their listeners when a host clicks or dismisses them; notifications, alarms and
+// jobs are kept in lists a host can read; the device policy manager keeps what it is told.
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+	public partial class Activity
+	{
+		/// <summary>The activities the host has created and not yet destroyed, newest last.</summary>
+		public static readonly List<Activity> Running = new List<Activity>();
+
+		public Intent Intent { get; set; }
+		public virtual Window Window { get; } = new Window();
+		public bool IsFinishing { get; private set; }
+		public bool IsDestroyed { get; private set; }
+		public virtual ScreenOrientation RequestedOrientation { get; set; }
+		public virtual FragmentManager FragmentManager { get; } = new FragmentManager();
+		public virtual LayoutInflater LayoutInflater => new LayoutInflater(this);
+		public virtual View CurrentFocus { get; set; }
+		public Activity Parent => null;
+		public Result ResultCode { get; private set; }
+		public Intent ResultData { get; private set; }
+		public override Context ApplicationContext => Application.Context;
+
+		protected virtual void OnCreate(Bundle savedInstanceState)
+		{
+			lock (Running) if (!Running.Contains(this)) Running.Add(this);
+			(Application.Context as Application)?.DispatchActivityLifecycle(this, "Created", savedInstanceState);
+		}
+
+		public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState) => OnCreate(savedInstanceState);
+		protected virtual void OnStart() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Started");
+		protected virtual void OnRestart() { }
+		protected virtual void OnResume() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Resumed");
+		protected virtual void OnPause() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Paused");
+		protected virtual void OnStop() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Stopped");
+
+		protected virtual void OnDestroy()
+		{
+			IsDestroyed = true;
+			lock (Running) Running.Remove(this);
+			(Application.Context as Application)?.DispatchActivityLifecycle(this, "Destroyed");
+		}
+
+		protected virtual void OnNewIntent(Intent intent) { }
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
+		public virtual void OnBackPressed() => Finish();
+		public virtual bool OnKeyDown([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+		public virtual bool OnKeyUp([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+		public virtual bool OnKeyLongPress([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+
+		/// <summary>Key events reach OnKeyDown / OnKeyUp, as Activity.dispatchKeyEvent does without a focused view.</summary>
+		public virtual bool DispatchKeyEvent(KeyEvent e) =>
+			e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : e.Action == KeyEventActions.Up && OnKeyUp(e.KeyCode, e);
+
+		public virtual bool DispatchTouchEvent(MotionEvent ev) => false;
+
+		/// <summary>What the host calls to run the activity's lifecycle and deliver intents and results.</summary>
+		public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+		public void PerformStart() => OnStart();
+		public void PerformRestart() => OnRestart();
+		public void PerformResume() => OnResume();
+		public void PerformPause() => OnPause();
+		public void PerformStop() => OnStop();
+		public void PerformDestroy() => OnDestroy();
+		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+		public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
+
+		public virtual void Finish()
+		{
+			IsFinishing = true;
+			Host?.Finish(this);
+		}
+
+		public virtual void FinishAndRemoveTask() => Finish();
+		public virtual void FinishAffinity() => Finish();
+		public virtual bool MoveTaskToBack(bool nonRoot) => true;
+
+		public void SetResult(Result resultCode) { ResultCode = resultCode; }
+		public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
+
+		/// <summary>The intent goes to the host as any start; the request code is kept on it for the reply.</summary>
+		public virtual void StartActivityForResult(Intent intent, int requestCode)
+		{
+			intent.RequestCode = requestCode;
+			intent.Caller = this;
+			StartActivity(intent);
+		}
+
+		/// <summary>No dialog is shown: the answer is each permission's state as the host left it, delivered on the main looper.</summary>
+		public void RequestPermissions(string[] permissions, int requestCode)
+		{
+			var results = permissions.Select(p => AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, p)).ToArray();
+			Looper.PostToMain(() => OnRequestPermissionsResult(requestCode, permissions, results));
+		}
+
+		public void RunOnUiThread(Action action) => Looper.PostToMain(action);
+
+		public void StartLockTask() => InLockTask = true;
+		public void StopLockTask() => InLockTask = false;
+		public bool InLockTask { get; private set; }
+
+		public virtual void SetContentView(View view) { ContentView = view; }
+		public virtual void SetContentView(int layoutResID) { ContentView = LayoutInflater.Inflate(layoutResID, null); }
+		public View ContentView { get; private set; }
+		public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
+	}
+
+	public partial class Application
+	{
+		public virtual void OnCreate() { }
+		public virtual void OnTerminate() { }
+	}
+
+	/// <summary>Manifest attribute of an activity; read by the Android build only.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public string Name { get; set; }
+		public string Label { get; set; }
+		public string Icon { get; set; }
+		public string Theme { get; set; }
+		public bool MainLauncher { get; set; }
+		public bool Enabled { get; set; }
+		public bool Exported { get; set; }
+		public bool DirectBootAware { get; set; }
+		public bool NoHistory { get; set; }
+		public bool ExcludeFromRecents { get; set; }
+		public bool AlwaysRetainTaskState { get; set; }
+		public bool ClearTaskOnLaunch { get; set; }
+		public string TaskAffinity { get; set; }
+		public LaunchMode LaunchMode { get; set; }
+		public ScreenOrientation ScreenOrientation { get; set; }
+		public ConfigChanges ConfigurationChanges { get; set; }
+		public SoftInput WindowSoftInputMode { get; set; }
+	}
+
+	/// <summary>Manifest attribute of a service; read by the Android build only.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ServiceAttribute : Attribute
+	{
+		public string Name { get; set; }
+		public string Label { get; set; }
+		public bool Enabled { get; set; }
+		public bool Exported { get; set; }
+		public bool DirectBootAware { get; set; }
+		public string Permission { get; set; }
+		public string Process { get; set; }
+		public ForegroundService ForegroundServiceType { get; set; }
+	}
+
+	/// <summary>Manifest attribute of the application; read by the Android build only.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ApplicationAttribute : Attribute
+	{
+		public string Name { get; set; }
+		public string Label { get; set; }
+		public string Icon { get; set; }
+		public string Theme { get; set; }
+		public bool AllowBackup { get; set; }
+		public bool Debuggable { get; set; }
+		public bool DirectBootAware { get; set; }
+		public bool UsesCleartextTraffic { get; set; }
+		public bool RequestLegacyExternalStorage { get; set; }
+	}
+
+	/// <summary>Manifest &lt;meta-data&gt;; read by the Android build only.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class MetaDataAttribute : Attribute
+	{
+		public MetaDataAttribute(string name) { Name = name; }
+		public string Name { get; }
+		public string Value { get; set; }
+		public string Resource { get; set; }
+	}
+
+	[Flags]
+	public enum ForegroundService { TypeNone = 0, TypeDataSync = 1, TypeMediaPlayback = 2, TypePhoneCall = 4, TypeLocation = 8, TypeConnectedDevice = 0x10, TypeMicrophone = 0x80 }
+
+	public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+
+	[Flags]
+	public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+
+	public enum StopForegroundFlags { Remove = 1, Detach = 2 }
+
+	/// <summary>A service: the host creates it on StartService and calls OnCreate, then OnStartCommand per start.</summary>
+	public abstract class Service : ContextWrapper
+	{
+		public virtual void OnCreate() { }
+		public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
+		public abstract IBinder OnBind(Intent intent);
+		public virtual void OnDestroy() { }
+		public virtual bool OnUnbind(Intent intent) => false;
+
+		/// <summary>The notification the service runs in the foreground with, or null.</summary>
+		public Notification ForegroundNotification { get; private set; }
+		public bool IsStopped { get; private set; }
+
+		public void StartForeground(int id, Notification notification) { ForegroundNotification = notification; }
+		public void StartForeground(int id, Notification notification, ForegroundService foregroundServiceType) => StartForeground(id, notification);
+		public void StopForeground(bool removeNotification) { ForegroundNotification = null; }
+		public void StopForeground(StopForegroundFlags flags) { ForegroundNotification = null; }
+
+		public void StopSelf()
+		{
+			IsStopped = true;
+			Host?.StopService(this, new Intent(this, GetType()));
+		}
+
+		public void StopSelf(int startId) => StopSelf();
+	}
+
+	public class ContextWrapper : Context
+	{
+	}
+
+	public class Dialog : Java.Lang.Object, IDialogInterface
+	{
+		IDialogInterfaceOnCancelListener cancelListener;
+		IDialogInterfaceOnDismissListener dismissListener;
+
+		public Dialog() { }
+		public Dialog(Context context) { Context = context; }
+		public Dialog(Context context, int themeResId) { Context = context; }
+
+		/// <summary>The dialogs showing now, newest last (a host reads their texts).</summary>
+		public static readonly List<Dialog> Showing = new List<Dialog>();
+
+		public Context Context { get; }
+		public Window Window { get; } = new Window();
+		public bool IsShowing { get; private set; }
+		public bool Cancelable { get; private set; } = true;
+		public bool CanceledOnTouchOutside { get; private set; } = true;
+		public View ContentView { get; private set; }
+		internal IDialogInterfaceOnKeyListener KeyListener { get; set; }
+
+		public virtual void Show()
+		{
+			IsShowing = true;
+			lock (Showing) if (!Showing.Contains(this)) Showing.Add(this);
+		}
+
+		public virtual void Dismiss()
+		{
+			if (!IsShowing)
+				return;
+			IsShowing = false;
+			lock (Showing) Showing.Remove(this);
+			dismissListener?.OnDismiss(this);
+			Dismissed?.Invoke(this, EventArgs.Empty);
+		}
+
+		public virtual void Cancel()
+		{
+			cancelListener?.OnCancel(this);
+			CancelEvent?.Invoke(this, EventArgs.Empty);
+			Dismiss();
+		}
+
+		public void Hide() => IsShowing = false;
+		public void SetCancelable(bool flag) => Cancelable = flag;
+		public void SetCanceledOnTouchOutside(bool cancel) => CanceledOnTouchOutside = cancel;
+		public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
+		public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
+		public void SetOnKeyListener(IDialogInterfaceOnKeyListener listener) => KeyListener = listener;
+		public void SetContentView(View view) => ContentView = view;
+		public void SetTitle(string title) => Title = title;
+		public string Title { get; set; }
+
+		public event EventHandler Dismissed;
+		public event EventHandler CancelEvent;
+
+		/// <summary>What a host calls for a key pressed while the dialog shows: the key listener first, then Back cancels.</summary>
+		public bool DispatchKeyEvent(KeyEvent e)
+		{
+			if (KeyListener != null && KeyListener.OnKey(this, e.KeyCode, e))
+				return true;
+			if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up && Cancelable)
+			{
+				Cancel();
+				return true;
+			}
+			return false;
+		}
+	}
+
+	/// <summary>An alert dialog: title, message, custom view and up to three buttons that call their handlers and dismiss.</summary>
+	public class AlertDialog : Dialog
+	{
+		readonly Dictionary<int, Android.Widget.Button> buttons = new Dictionary<int, Android.Widget.Button>();
+
+		protected AlertDialog(Context context) : base(context) { }
+
+		public string Message { get; private set; }
+		public View View { get; private set; }
+		public View CustomTitle { get; private set; }
+		public int IconId { get; private set; }
+
+		public void SetMessage(string message) => Message = message;
+		public void SetView(View view) => View = view;
+		public void SetCustomTitle(View view) => CustomTitle = view;
+		public void SetIcon(int iconId) => IconId = iconId;
+
+		/// <summary>The button of that type (DialogButtonType), or null when the dialog has none.</summary>
+		public Android.Widget.Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
+
+		public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
+		{
+			var button = new Android.Widget.Button(Context) { Text = text };
+			button.Click += (s, e) =>
+			{
+				handler?.Invoke(this, new DialogClickEventArgs(whichButton));
+				Dismiss();
+			};
+			buttons[whichButton] = button;
+		}
+
+		public class Builder : Java.Lang.Object
+		{
+			readonly Context context;
+			readonly List<Action<AlertDialog>> steps = new List<Action<AlertDialog>>();
+
+			public Builder(Context context) { this.context = context; }
+			public Builder(Context context, int themeResId) { this.context = context; }
+
+			public Context Context => context;
+
+			Builder Step(Action<AlertDialog> step) { steps.Add(step); return this; }
+
+			public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
+			public Builder SetTitle(int titleId) => Step(d => d.SetTitle(titleId.ToString()));
+			public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
+			public Builder SetIcon(int iconId) => Step(d => d.SetIcon(iconId));
+			public Builder SetView(View view) => Step(d => d.SetView(view));
+			public Builder SetCustomTitle(View view) => Step(d => d.SetCustomTitle(view));
+			public Builder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
+			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Positive, text, handler));
+			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Negative, text, handler));
+			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Neutral, text, handler));
+			public Builder SetOnKeyListener(IDialogInterfaceOnKeyListener listener) => Step(d => d.SetOnKeyListener(listener));
+			public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => Step(d => d.SetOnDismissListener(listener));
+			public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => Step(d => d.SetOnCancelListener(listener));
+
+			public AlertDialog Create()
+			{
+				var dialog = new AlertDialog(context);
+				foreach (var step in steps)
+					step(dialog);
+				return dialog;
+			}
+
+			public AlertDialog Show()
+			{
+				var dialog = Create();
+				dialog.Show();
+				return dialog;
+			}
+		}
+	}
+
+	public class Fragment : Java.Lang.Object
+	{
+		public Bundle Arguments { get; set; }
+		public Activity Activity { get; internal set; }
+		public Context Context => Activity;
+		public string Tag { get; internal set; }
+		public virtual void OnStart() { }
+		public virtual void OnStop() { }
+		public virtual void OnDestroy() { }
+	}
+
+	/// <summary>A fragment showing its dialog: Show creates it through OnCreateDialog and shows it.</summary>
+	public class DialogFragment : Fragment, IDialogInterfaceOnDismissListener, IDialogInterfaceOnCancelListener
+	{
+		public Dialog Dialog { get; private set; }
+		public bool Cancelable { get; set; } = true;
+
+		public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
+
+		public void Show(FragmentManager manager, string tag)
+		{
+			Activity = manager.Activity ?? Activity.Running.LastOrDefault();
+			Tag = tag;
+			manager.Add(this);
+			Dialog = OnCreateDialog(null);
+			if (Dialog != null)
+			{
+				Dialog.SetCancelable(Cancelable);
+				Dialog.SetOnDismissListener(this);
+				Dialog.Show();
+			}
+			OnStart();
+		}
+
+		public virtual void Dismiss() => Dialog?.Dismiss();
+		public virtual void DismissAllowingStateLoss() => Dismiss();
+		public virtual void OnDismiss(IDialogInterface dialog) { }
+		public virtual void OnCancel(IDialogInterface dialog) { }
+		public void SetCancelable(bool cancelable) { Cancelable = cancelable; Dialog?.SetCancelable(cancelable); }
+	}
+
+	public class FragmentManager : Java.Lang.Object
+	{
+		readonly List<Fragment> fragments = new List<Fragment>();
+		internal Activity Activity { get; set; }
+		internal void Add(Fragment f) { lock (fragments) fragments.Add(f); }
+		public Fragment FindFragmentByTag(string tag) { lock (fragments) return fragments.LastOrDefault(f => f.Tag == tag); }
+	}
+
+	[Flags]
+	public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000, Mutable = 0x2000000 }
+
+	/// <summary>An intent to start later on the app's behalf; Send starts it.</summary>
+	public sealed class PendingIntent : Java.Lang.Object
+	{
+		readonly Context context;
+		readonly bool service;
+
+		PendingIntent(Context context, Intent intent, bool service) { this.context = context; Intent = intent; this.service = service; }
+
+		public Intent Intent { get; }
+		public int RequestCode { get; private set; }
+
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+			new PendingIntent(context, intent, false) { RequestCode = requestCode };
+
+		public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+			new PendingIntent(context, intent, true) { RequestCode = requestCode };
+
+		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+			new PendingIntent(context, intent, false) { RequestCode = requestCode, broadcast = true };
+
+		bool broadcast;
+
+		public void Send()
+		{
+			if (broadcast) context.SendBroadcast(Intent);
+			else if (service) context.StartService(Intent);
+			else context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
+		}
+
+		public void Cancel() { }
+
+		public IntentSender IntentSender => new IntentSender(fillIn => { Intent.PutExtras(fillIn.Extras); Send(); });
+	}
+
+	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
+
+	/// <summary>Alarms: each set alarm is kept (time in ms since the epoch or boot, as its type says); a host fires them.</summary>
+	public class AlarmManager : Java.Lang.Object
+	{
+		public readonly List<(AlarmType type, long triggerAtMillis, PendingIntent operation)> Alarms = new List<(AlarmType, long, PendingIntent)>();
+
+		public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) { lock (Alarms) Alarms.Add((type, triggerAtMillis, operation)); }
+		public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
+		public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
+		public void Cancel(PendingIntent operation) { lock (Alarms) Alarms.RemoveAll(a => a.operation == operation); }
+	}
+
+	public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
+
+	public enum NotificationVisibility { Secret = -1, Private = 0, Public = 1 }
+
+	public class NotificationChannel : Java.Lang.Object
+	{
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+		public string Id { get; }
+		public string Name { get; set; }
+		public NotificationImportance Importance { get; set; }
+		public string Description { get; set; }
+		public NotificationVisibility LockscreenVisibility { get; set; }
+		public long[] VibrationPattern { get; private set; }
+		public Android.Net.Uri Sound { get; private set; }
+		public Android.Media.AudioAttributes AudioAttributes { get; private set; }
+		public bool ShouldVibrate { get; private set; }
+		public bool ShouldShowLights { get; private set; }
+		public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
+		public void EnableVibration(bool vibration) => ShouldVibrate = vibration;
+		public void EnableLights(bool lights) => ShouldShowLights = lights;
+		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { Sound = sound; AudioAttributes = audioAttributes; }
+		public void SetShowBadge(bool showBadge) { }
+		public void SetBypassDnd(bool bypassDnd) { }
+	}
+
+	public class Notification : Java.Lang.Object
+	{
+		public string ChannelId { get; set; }
+		public string ContentTitle { get; set; }
+		public string ContentText { get; set; }
+		public int SmallIcon { get; set; }
+		public PendingIntent ContentIntent { get; set; }
+		public bool Ongoing { get; set; }
+		public bool AutoCancel { get; set; }
+	}
+
+	/// <summary>The notifications posted and the channels created, as the status bar would hold them.</summary>
+	public class NotificationManager : Java.Lang.Object
+	{
+		public readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
+		public readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
+
+		public void CreateNotificationChannel(NotificationChannel channel) { lock (Channels) Channels[channel.Id] = channel; }
+		public NotificationChannel GetNotificationChannel(string channelId) { lock (Channels) return Channels.TryGetValue(channelId, out var c) ? c : null; }
+		public void DeleteNotificationChannel(string channelId) { lock (Channels) Channels.Remove(channelId); }
+		public void Notify(int id, Notification notification) { lock (Posted) Posted[id] = notification; }
+		public void Cancel(int id) { lock (Posted) Posted.Remove(id); }
+		public void CancelAll() { lock (Posted) Posted.Clear(); }
+	}
+
+	/// <summary>The running tasks: one per running activity, newest first.</summary>
+	public class ActivityManager : Java.Lang.Object
+	{
+		public IList<RunningTaskInfo> GetRunningTasks(int maxNum)
+		{
+			lock (Activity.Running)
+				return Activity.Running.AsEnumerable().Reverse().Take(maxNum)
+					.Select(a => new RunningTaskInfo { BaseActivity = new ComponentName(a, a.GetType()), TopActivity = new ComponentName(a, a.GetType()) }).ToList();
+		}
+
+		public class RunningTaskInfo : Java.Lang.Object
+		{
+			public ComponentName BaseActivity { get; set; }
+			public ComponentName TopActivity { get; set; }
+			public int NumActivities { get; set; } = 1;
+		}
+	}
+}

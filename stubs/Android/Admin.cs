@@ -1,0 +1,119 @@
+// Stand-in for Android.App.Admin and Android.App.Job of the Android host: the device policy
+// manager keeps what a device owner sets (the app is device owner and admin when the host says so),
+// and the job scheduler keeps the jobs scheduled (a host runs them).
+using Android.Content;
+
+namespace Android.App.Admin
+{
+	public class DeviceAdminReceiver : BroadcastReceiver
+	{
+		public override void OnReceive(Context context, Intent intent)
+		{
+			if (intent.Action == "android.app.action.DEVICE_ADMIN_ENABLED") OnEnabled(context, intent);
+			else if (intent.Action == "android.app.action.DEVICE_ADMIN_DISABLED") OnDisabled(context, intent);
+		}
+
+		public virtual void OnEnabled(Context context, Intent intent) { }
+		public virtual void OnDisabled(Context context, Intent intent) { }
+	}
+
+	public class DevicePolicyManager : Java.Lang.Object
+	{
+		public const string ActionAddDeviceAdmin = "android.app.action.ADD_DEVICE_ADMIN";
+		public const string ExtraDeviceAdmin = "android.app.extra.DEVICE_ADMIN";
+		public const string ExtraAddExplanation = "android.app.extra.ADD_EXPLANATION";
+
+		/// <summary>The package that is device owner (set by the host, as adb dpm set-device-owner does), or null.</summary>
+		public string DeviceOwnerPackage { get; set; }
+		/// <summary>The admin components active (by class name).</summary>
+		public readonly HashSet<string> ActiveAdmins = new HashSet<string>();
+		public readonly HashSet<string> HiddenPackages = new HashSet<string>();
+		public readonly List<(IntentFilter filter, ComponentName activity)> PersistentPreferred = new List<(IntentFilter, ComponentName)>();
+		public string[] LockTaskPackages { get; private set; } = new string[0];
+		public bool StatusBarDisabled { get; private set; }
+		public bool KeyguardDisabled { get; private set; }
+		public bool OverrideApnEnabled { get; set; }
+		public IList<Android.Telephony.Data.ApnSetting> OverrideApns { get; } = new List<Android.Telephony.Data.ApnSetting>();
+		public int Reboots { get; private set; }
+
+		void RequireOwner()
+		{
+			if (DeviceOwnerPackage == null || DeviceOwnerPackage != Application.Context.PackageName)
+				throw new Java.Lang.SecurityException("Admin is not the device owner");
+		}
+
+		public bool IsDeviceOwnerApp(string packageName) => packageName != null && packageName == DeviceOwnerPackage;
+		public bool IsAdminActive(ComponentName admin) { lock (ActiveAdmins) return ActiveAdmins.Contains(admin.ClassName) || IsDeviceOwnerApp(admin.PackageName); }
+		public void ClearDeviceOwnerApp(string packageName) { if (IsDeviceOwnerApp(packageName)) DeviceOwnerPackage = null; else throw new Java.Lang.SecurityException("Not the device owner"); }
+		public bool IsApplicationHidden(ComponentName admin, string packageName) { RequireOwner(); lock (HiddenPackages) return HiddenPackages.Contains(packageName); }
+
+		public bool SetApplicationHidden(ComponentName admin, string packageName, bool hidden)
+		{
+			RequireOwner();
+			lock (HiddenPackages) return hidden ? HiddenPackages.Add(packageName) : HiddenPackages.Remove(packageName);
+		}
+
+		public void SetLockTaskPackages(ComponentName admin, string[] packages) { RequireOwner(); LockTaskPackages = packages; }
+		public bool IsLockTaskPermitted(string pkg) => LockTaskPackages.Contains(pkg);
+		public bool SetStatusBarDisabled(ComponentName admin, bool disabled) { RequireOwner(); StatusBarDisabled = disabled; return true; }
+		public bool SetKeyguardDisabled(ComponentName admin, bool disabled) { RequireOwner(); KeyguardDisabled = disabled; return true; }
+		public void AddPersistentPreferredActivity(ComponentName admin, IntentFilter filter, ComponentName activity) { RequireOwner(); lock (PersistentPreferred) PersistentPreferred.Add((filter, activity)); }
+		public void ClearPackagePersistentPreferredActivities(ComponentName admin, string packageName) { RequireOwner(); lock (PersistentPreferred) PersistentPreferred.RemoveAll(p => p.activity.PackageName == packageName); }
+		public bool IsOverrideApnEnabled(ComponentName admin) { RequireOwner(); return OverrideApnEnabled; }
+		public IList<Android.Telephony.Data.ApnSetting> GetOverrideApns(ComponentName admin) { RequireOwner(); return OverrideApns; }
+
+		/// <summary>A device owner's reboot: counted, and the power manager tells the host.</summary>
+		public void Reboot(ComponentName admin)
+		{
+			RequireOwner();
+			Reboots++;
+			((Android.OS.PowerManager)Application.Context.GetSystemService(Context.PowerService)).Reboot(null);
+		}
+	}
+}
+
+namespace Android.App.Job
+{
+	public class JobParameters : Java.Lang.Object
+	{
+		public JobParameters(int jobId) { JobId = jobId; }
+		public int JobId { get; }
+	}
+
+	public abstract class JobService : Service
+	{
+		public abstract bool OnStartJob(JobParameters @params);
+		public abstract bool OnStopJob(JobParameters @params);
+		public override Android.OS.IBinder OnBind(Intent intent) => null;
+		public void JobFinished(JobParameters @params, bool wantsReschedule) { }
+	}
+
+	public class JobInfo : Java.Lang.Object
+	{
+		public int Id { get; private set; }
+		public ComponentName Service { get; private set; }
+		public long IntervalMillis { get; private set; }
+		public long MinLatencyMillis { get; private set; }
+		public bool IsPeriodic => IntervalMillis > 0;
+
+		public class Builder : Java.Lang.Object
+		{
+			readonly JobInfo info = new JobInfo();
+			public Builder(int jobId, ComponentName jobService) { info.Id = jobId; info.Service = jobService; }
+			public Builder SetPeriodic(long intervalMillis) { info.IntervalMillis = intervalMillis; return this; }
+			public Builder SetMinimumLatency(long minLatencyMillis) { info.MinLatencyMillis = minLatencyMillis; return this; }
+			public Builder SetPersisted(bool isPersisted) => this;
+			public JobInfo Build() => info;
+		}
+	}
+
+	/// <summary>The scheduled jobs by id (a later one replaces an earlier of the same id); a host runs them.</summary>
+	public class JobScheduler : Java.Lang.Object
+	{
+		public const int ResultSuccess = 1;
+		public readonly Dictionary<int, JobInfo> Pending = new Dictionary<int, JobInfo>();
+		public int Schedule(JobInfo job) { lock (Pending) Pending[job.Id] = job; return ResultSuccess; }
+		public void Cancel(int jobId) { lock (Pending) Pending.Remove(jobId); }
+		public void CancelAll() { lock (Pending) Pending.Clear(); }
+	}
+}

@@ -1,0 +1,406 @@
+// Stand-in for Android.Hardware, Android.Net, Android.Provider.Settings, more of Android.Telephony
+// and Android.Media (media player, ringtones) of the Android host: only the members the app head
+// calls. The proximity sensor reports what a host sets; the network is the one connection of
+// ConnectivityManager; system settings are a table of values; a media player plays a WAV file's
+// length in real time without output and then raises Completion.
+using Android.Content;
+
+namespace Android.Hardware
+{
+	public enum SensorType { All = -1, Accelerometer = 1, Light = 5, Proximity = 8 }
+
+	public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
+
+	public enum SensorStatus { NoContact = -1, Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+
+	public class Sensor : Java.Lang.Object
+	{
+		public Sensor(SensorType type, string name, float maximumRange) { Type = type; Name = name; MaximumRange = maximumRange; }
+		public SensorType Type { get; }
+		public string Name { get; }
+		public string Vendor => "stub";
+		public string StringType => "android.sensor." + Type.ToString().ToLowerInvariant();
+		public float MaximumRange { get; }
+	}
+
+	public class SensorEvent : Java.Lang.Object
+	{
+		public SensorEvent(Sensor sensor, float[] values) { Sensor = sensor; Values = values; Timestamp = System.Environment.TickCount64 * 1000000; }
+		public Sensor Sensor { get; }
+		public IList<float> Values { get; }
+		public long Timestamp { get; }
+	}
+
+	public interface ISensorEventListener
+	{
+		void OnAccuracyChanged(Sensor sensor, SensorStatus accuracy);
+		void OnSensorChanged(SensorEvent e);
+	}
+
+	/// <summary>The handset's sensors: a proximity sensor (5 cm range); a host reports a reading with Report.</summary>
+	public class SensorManager : Java.Lang.Object
+	{
+		readonly List<(ISensorEventListener listener, Sensor sensor)> listeners = new List<(ISensorEventListener, Sensor)>();
+
+		public List<Sensor> Sensors { get; } = new List<Sensor> { new Sensor(SensorType.Proximity, "Proximity Sensor", 5f) };
+
+		public IList<Sensor> GetSensorList(SensorType type) { lock (Sensors) return Sensors.Where(s => type == SensorType.All || s.Type == type).ToList(); }
+
+		public Sensor GetDefaultSensor(SensorType type) => GetSensorList(type).FirstOrDefault();
+
+		public bool RegisterListener(ISensorEventListener listener, Sensor sensor, SensorDelay rate)
+		{
+			if (sensor == null)
+				return false;
+			lock (listeners) listeners.Add((listener, sensor));
+			return true;
+		}
+
+		public void UnregisterListener(ISensorEventListener listener) { lock (listeners) listeners.RemoveAll(l => l.listener == listener); }
+
+		public void UnregisterListener(ISensorEventListener listener, Sensor sensor) { lock (listeners) listeners.RemoveAll(l => l.listener == listener && l.sensor == sensor); }
+
+		/// <summary>A reading of the sensor of that type, delivered to its listeners.</summary>
+		public void Report(SensorType type, params float[] values)
+		{
+			(ISensorEventListener listener, Sensor sensor)[] list;
+			lock (listeners) list = listeners.Where(l => l.sensor.Type == type).ToArray();
+			foreach (var (listener, sensor) in list)
+				listener.OnSensorChanged(new SensorEvent(sensor, values));
+		}
+	}
+}
+
+namespace Android.Net
+{
+	/// <summary>A URI, as android.net.Uri: the string it was parsed from.</summary>
+	public class Uri : Java.Lang.Object
+	{
+		readonly System.Uri uri;
+		readonly string text;
+
+		Uri(string text) { this.text = text; System.Uri.TryCreate(text, UriKind.Absolute, out uri); }
+
+		public static Uri Parse(string uriString) => new Uri(uriString);
+		public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
+
+		public string Scheme => uri?.Scheme ?? (text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null);
+		public string Path => uri != null ? System.Uri.UnescapeDataString(uri.AbsolutePath) : text;
+		public string Host => uri?.Host;
+		public string LastPathSegment => Path?.Split('/').LastOrDefault();
+		public override string ToString() => text;
+	}
+
+	public class Network : Java.Lang.Object
+	{
+		public Network(int netId) { NetId = netId; }
+		public int NetId { get; }
+		public override string ToString() => NetId.ToString();
+	}
+
+	public partial class NetworkInfo
+	{
+		public string TypeName => Type == ConnectivityType.Wifi ? "WIFI" : Type == ConnectivityType.Mobile ? "MOBILE" : Type.ToString().ToUpperInvariant();
+		public string SubtypeName { get; set; } = "";
+		public string Reason { get; set; }
+		public string ExtraInfo { get; set; }
+		public bool IsAvailable => true;
+		public bool IsConnectedOrConnecting => IsConnected;
+	}
+
+	public partial class ConnectivityManager
+	{
+		readonly List<NetworkCallback> callbacks = new List<NetworkCallback>();
+
+		/// <summary>The one network (id 100) while ActiveNetworkInfo says connected.</summary>
+		public Network ActiveNetwork => ActiveNetworkInfo?.IsConnected == true ? new Network(100) : null;
+
+		public NetworkInfo GetNetworkInfo(Network network) => network == null ? null : ActiveNetworkInfo;
+
+		/// <summary>The callback is told at once of the network, if connected, and later through NetworkChanged.</summary>
+		public void RegisterDefaultNetworkCallback(NetworkCallback networkCallback)
+		{
+			lock (callbacks) callbacks.Add(networkCallback);
+			if (ActiveNetwork is Network n)
+				networkCallback.OnAvailable(n);
+		}
+
+		public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback) => RegisterDefaultNetworkCallback(networkCallback);
+
+		public void UnregisterNetworkCallback(NetworkCallback networkCallback) { lock (callbacks) callbacks.Remove(networkCallback); }
+
+		/// <summary>What a host calls as the connection comes or goes: the callbacks hear OnAvailable or OnLost.</summary>
+		public void SetConnected(bool connected)
+		{
+			var before = ActiveNetwork;
+			ActiveNetworkInfo.IsConnected = connected;
+			NetworkCallback[] list;
+			lock (callbacks) list = callbacks.ToArray();
+			foreach (var c in list)
+				if (connected) c.OnAvailable(ActiveNetwork);
+				else if (before != null) c.OnLost(before);
+		}
+
+		public class NetworkCallback : Java.Lang.Object
+		{
+			public virtual void OnAvailable(Network network) { }
+			public virtual void OnLost(Network network) { }
+		}
+	}
+
+	public class NetworkRequest : Java.Lang.Object
+	{
+		public class Builder : Java.Lang.Object
+		{
+			public Builder AddCapability(NetCapability capability) => this;
+			public Builder AddTransportType(TransportType transportType) => this;
+			public NetworkRequest Build() => new NetworkRequest();
+		}
+	}
+
+	public enum NetCapability { Internet = 12 }
+
+	public enum TransportType { Cellular = 0, Wifi = 1 }
+}
+
+namespace Android.Provider
+{
+	/// <summary>System settings: a table of values per scope, as the settings provider keeps them.</summary>
+	public static partial class Settings
+	{
+		public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
+		public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
+		public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
+		public const string ActionWirelessSettings = "android.settings.WIRELESS_SETTINGS";
+		public const string ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS";
+		public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+
+		public class NameValueTable : Java.Lang.Object
+		{
+			internal static int GetInt(Dictionary<string, int> table, string name, int def) { lock (table) return table.TryGetValue(name, out var v) ? v : def; }
+			internal static bool PutInt(Dictionary<string, int> table, string name, int value) { lock (table) table[name] = value; return true; }
+			internal static int GetInt(Dictionary<string, int> table, string name)
+			{
+				lock (table)
+					return table.TryGetValue(name, out var v) ? v : throw new SettingNotFoundException(name);
+			}
+		}
+
+		public class System : NameValueTable
+		{
+			public const string ScreenOffTimeout = "screen_off_timeout";
+			public static readonly Dictionary<string, int> Values = new Dictionary<string, int> { [ScreenOffTimeout] = 60000 };
+			/// <summary>Whether the app may write system settings (WRITE_SETTINGS granted); the host may revoke it.</summary>
+			public static bool WriteAllowed { get; set; } = true;
+			public static bool CanWrite(Context context) => WriteAllowed;
+			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
+			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
+			public static bool PutInt(ContentResolver cr, string name, int value)
+			{
+				if (!WriteAllowed)
+					throw new Java.Lang.SecurityException("WRITE_SETTINGS not granted");
+				return PutInt(Values, name, value);
+			}
+		}
+
+		public class Secure : NameValueTable
+		{
+			public static readonly Dictionary<string, int> Values = new Dictionary<string, int>();
+			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
+			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
+			public static bool PutInt(ContentResolver cr, string name, int value) => PutInt(Values, name, value);
+		}
+
+		public class Global : NameValueTable
+		{
+			public static readonly Dictionary<string, int> Values = new Dictionary<string, int>();
+			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
+			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
+			public static bool PutInt(ContentResolver cr, string name, int value) => PutInt(Values, name, value);
+		}
+
+		public class SettingNotFoundException : Android.Util.AndroidException
+		{
+			public SettingNotFoundException(string name) : base(name) { }
+		}
+	}
+
+	public static class MediaStore
+	{
+		public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+		public const string ExtraOutput = "output";
+	}
+}
+
+namespace Android.Util
+{
+	public class AndroidException : Java.Lang.Exception
+	{
+		public AndroidException(string message) : base(message) { }
+	}
+}
+
+namespace Android.Telephony
+{
+	public enum DataConnectionStatus { Disconnected = 0, Connecting = 1, Connected = 2, Suspended = 3 }
+
+	public partial class PhoneStateListener
+	{
+		public virtual void OnDataConnectionStateChanged(DataConnectionStatus state, NetworkType networkType) { }
+		public virtual void OnDataConnectionStateChanged(DataConnectionStatus state) { }
+	}
+}
+
+namespace Android.Telephony.Data
+{
+	public class ApnSetting : Java.Lang.Object
+	{
+		public string EntryName { get; set; }
+		public string ApnName { get; set; }
+		public string User { get; set; }
+		public string Password { get; set; }
+		public int Id { get; set; }
+	}
+}
+
+namespace Android.Media
+{
+	public enum RingtoneType { Ringtone = 1, Notification = 2, Alarm = 4, All = 7 }
+
+	/// <summary>The default sounds: files under Resources/sounds beside the program, by type (notification.wav ...).</summary>
+	public static class RingtoneManager
+	{
+		public static Android.Net.Uri GetDefaultUri(RingtoneType type) =>
+			Android.Net.Uri.FromFile(new Java.IO.File(global::System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "sounds", type.ToString().ToLowerInvariant() + ".wav")));
+	}
+
+	/// <summary>Plays a file: the length of a WAV file (else zero) passes in real time, no sound is output, then Completion.</summary>
+	public class MediaPlayer : Java.Lang.Object
+	{
+		string path;
+		int duration;
+		int startPosition;
+		long startedAt;
+		System.Threading.CancellationTokenSource run;
+
+		public bool IsPlaying { get; private set; }
+		public bool Looping { get; set; }
+		public float LeftVolume { get; private set; } = 1;
+		public float RightVolume { get; private set; } = 1;
+		public Stream StreamType { get; private set; } = Stream.Music;
+		public AudioAttributes AudioAttributes { get; private set; }
+		public int AudioSessionId { get; set; }
+
+		/// <summary>Length in ms, once prepared.</summary>
+		public int Duration => duration;
+
+		public int CurrentPosition => IsPlaying ? Math.Min(duration, startPosition + (int)(global::System.Environment.TickCount64 - startedAt)) : startPosition;
+
+		public event EventHandler Completion;
+		public event EventHandler Prepared;
+
+		public static MediaPlayer Create(Context context, Android.Net.Uri uri)
+		{
+			var p = new MediaPlayer();
+			p.SetDataSource(context, uri);
+			p.Prepare();
+			return p;
+		}
+
+		public static MediaPlayer Create(Context context, int resid)
+		{
+			var p = new MediaPlayer();
+			using (var fd = context.Resources.OpenRawResourceFd(resid))
+				p.SetDataSource(fd.Path);
+			p.Prepare();
+			return p;
+		}
+
+		public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(uri.Path);
+		public void SetDataSource(string path) => this.path = path;
+		public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length) => path = fd.Path;
+		public void SetAudioStreamType(Stream streamtype) => StreamType = streamtype;
+		public void SetAudioAttributes(AudioAttributes attributes) => AudioAttributes = attributes;
+		public void SetVolume(float leftVolume, float rightVolume) { LeftVolume = leftVolume; RightVolume = rightVolume; }
+
+		public void Prepare()
+		{
+			if (path == null || !global::System.IO.File.Exists(path))
+				throw new Java.IO.IOException("Prepare failed.: " + path);
+			duration = WavDurationMs(path);
+			startPosition = 0;
+			Prepared?.Invoke(this, EventArgs.Empty);
+		}
+
+		public void PrepareAsync() => System.Threading.Tasks.Task.Run(Prepare);
+
+		public void Start()
+		{
+			if (IsPlaying)
+				return;
+			IsPlaying = true;
+			startedAt = global::System.Environment.TickCount64;
+			var token = (run = new System.Threading.CancellationTokenSource()).Token;
+			System.Threading.Tasks.Task.Delay(Math.Max(0, duration - startPosition), token).ContinueWith(t =>
+			{
+				if (t.IsCanceled)
+					return;
+				IsPlaying = false;
+				startPosition = Looping ? 0 : duration;
+				if (Looping) Start();
+				else Completion?.Invoke(this, EventArgs.Empty);
+			});
+		}
+
+		public void Pause()
+		{
+			if (!IsPlaying)
+				return;
+			startPosition = CurrentPosition;
+			IsPlaying = false;
+			run?.Cancel();
+		}
+
+		public void SeekTo(int msec)
+		{
+			var playing = IsPlaying;
+			Pause();
+			startPosition = Math.Clamp(msec, 0, duration);
+			if (playing)
+				Start();
+		}
+
+		public void Stop() { Pause(); startPosition = 0; }
+		public void Reset() { Stop(); path = null; duration = 0; }
+		public void Release() => Reset();
+
+		static int WavDurationMs(string path)
+		{
+			try
+			{
+				using var r = new BinaryReader(global::System.IO.File.OpenRead(path));
+				if (new string(r.ReadChars(4)) != "RIFF")
+					return 0;
+				r.ReadInt32();
+				r.ReadChars(4);
+				int byteRate = 0;
+				while (r.BaseStream.Position + 8 <= r.BaseStream.Length)
+				{
+					var id = new string(r.ReadChars(4));
+					var size = r.ReadInt32();
+					if (id == "fmt ")
+					{
+						var fmt = r.ReadBytes(size);
+						byteRate = BitConverter.ToInt32(fmt, 8);
+					}
+					else if (id == "data")
+						return byteRate > 0 ? (int)(size * 1000L / byteRate) : 0;
+					else
+						r.BaseStream.Seek(size, SeekOrigin.Current);
+				}
+			}
+			catch (EndOfStreamException) { }
+			return 0;
+		}
+	}
+}

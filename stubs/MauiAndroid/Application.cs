@@ -1,0 +1,108 @@
+// Stand-in for MauiApplication, MauiAppCompatActivity and Platform.Init / Platform.CurrentActivity of
+// the MAUI Android layer (missing from MAUI's net10.0 build). MauiApplication.OnCreate builds the
+// MauiApp (CreateMauiApp) and its IApplication, as MAUI does; the current activity is the one last
+// created or resumed (Platform.Init starts the tracking, as on Android).
+using Android.App;
+using Android.OS;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Hosting;
+
+namespace Microsoft.Maui
+{
+	public abstract class MauiApplication : Android.App.Application, IPlatformApplication
+	{
+		protected MauiApplication() { }
+
+		protected abstract MauiApp CreateMauiApp();
+
+		public IServiceProvider Services { get; protected set; }
+
+		public IApplication Application { get; protected set; }
+
+		public override void OnCreate()
+		{
+			IPlatformApplication.Current = this;
+			var mauiApp = CreateMauiApp();
+			Services = mauiApp.Services;
+			Application = Services.GetRequiredService<IApplication>();
+			Microsoft.Maui.ApplicationModel.Platform.Init(this);
+			base.OnCreate();
+		}
+	}
+
+	public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+	{
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			Microsoft.Maui.ApplicationModel.PlatformAndroid.SetCurrent(this);
+		}
+
+		protected override void OnResume()
+		{
+			base.OnResume();
+			Microsoft.Maui.ApplicationModel.PlatformAndroid.SetCurrent(this);
+		}
+	}
+}
+
+namespace Microsoft.Maui.ApplicationModel
+{
+	/// <summary>Platform.Init / Platform.CurrentActivity, as static extensions of MAUI's Platform class.</summary>
+	public static class PlatformAndroid
+	{
+		static readonly WeakReference<Activity> current = new WeakReference<Activity>(null);
+		static readonly Tracker tracker = new Tracker();
+		static bool tracking;
+
+		internal static void SetCurrent(Activity activity) { lock (current) current.SetTarget(activity); }
+
+		static void Track(Android.App.Application application)
+		{
+			lock (current)
+			{
+				if (tracking || application == null)
+					return;
+				tracking = true;
+			}
+			application.RegisterActivityLifecycleCallbacks(tracker);
+		}
+
+		extension(Platform)
+		{
+			/// <summary>The activity last created or resumed and not destroyed since; null before any.</summary>
+			public static Activity CurrentActivity
+			{
+				get
+				{
+					lock (current)
+						return current.TryGetTarget(out var a) && !a.IsDestroyed ? a : null;
+				}
+			}
+
+			public static Android.Content.Context AppContext => Android.App.Application.Context;
+
+			public static void Init(Android.App.Application application) => Track(application);
+
+			public static void Init(Activity activity, Bundle bundle)
+			{
+				SetCurrent(activity);
+				Track(Android.App.Application.Context as Android.App.Application);
+			}
+
+			public static void OnResume(Activity activity) => SetCurrent(activity);
+		}
+
+		sealed class Tracker : Java.Lang.Object, Android.App.Application.IActivityLifecycleCallbacks
+		{
+			public void OnActivityCreated(Activity activity, Bundle savedInstanceState) => SetCurrent(activity);
+			public void OnActivityResumed(Activity activity) => SetCurrent(activity);
+			public void OnActivityDestroyed(Activity activity) { }
+			public void OnActivityPaused(Activity activity) { }
+			public void OnActivitySaveInstanceState(Activity activity, Bundle outState) { }
+			public void OnActivityStarted(Activity activity) { }
+			public void OnActivityStopped(Activity activity) { }
+		}
+	}
+}
