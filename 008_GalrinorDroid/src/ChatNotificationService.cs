@@ -44,7 +44,7 @@ namespace Galrinor.Droid
         {
             NotificationUtility.SetChatNotification(channelId);
 
-            var context = Android.App.Application.Context;
+            var context = global::Android.App.Application.Context;
             var notificationIntent = new Intent(context, typeof(MainActivity));
             notificationIntent.PutExtra("channelId", channelId);
             notificationIntent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
@@ -133,7 +133,7 @@ namespace Galrinor.Droid
 
         public void Off()
         {
-            var notificationManager = (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);
+            var notificationManager = (NotificationManager)global::Android.App.Application.Context.GetSystemService(Context.NotificationService);
             // id is never changed here, so this always cancels notification 0.
             notificationManager.Cancel(id);
         }

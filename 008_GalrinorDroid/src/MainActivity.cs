@@ -12,6 +12,7 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Lifecycle;
 using Java.Util;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Newtonsoft.Json;

@@ -44,7 +44,7 @@ namespace Galrinor.Droid
         {
             string filename = Path.GetFileName(imageFile);
             
-            string sd_path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures) + "/";
+            string sd_path = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryPictures) + "/";
             var file = new Java.IO.File($"{sd_path}{filename}");
 
             // A same-named file already in Pictures counts as saved. Contents are not compared, so
@@ -71,7 +71,7 @@ namespace Galrinor.Droid
                 // The scan broadcast lets the gallery index the new file; without it the copy may
                 // not appear until a later scan.
                 Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
-                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(file);
+                global::Android.Net.Uri contentUri = global::Android.Net.Uri.FromFile(file);
                 mediaScanIntent.SetData(contentUri);
                 Platform.CurrentActivity.SendBroadcast(mediaScanIntent);
             }
@@ -89,7 +89,7 @@ namespace Galrinor.Droid
         {
             string filename = Path.GetFileName(videoFile);
 
-            string sd_path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryMovies) + "/";
+            string sd_path = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryMovies) + "/";
             var file = new Java.IO.File($"{sd_path}{filename}");
 
             // Same rule as for photos: an existing file in Movies is treated as already saved.
@@ -111,7 +111,7 @@ namespace Galrinor.Droid
                 File.WriteAllBytes(file.Path, data);
 
                 Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
-                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(file);
+                global::Android.Net.Uri contentUri = global::Android.Net.Uri.FromFile(file);
                 mediaScanIntent.SetData(contentUri);
                 Platform.CurrentActivity.SendBroadcast(mediaScanIntent);
             }

@@ -81,9 +81,9 @@ namespace Galrinor.Droid
                 try
                 {
                     // filePath must be a plain absolute path; the scheme is added here.
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("file://" + filePath);
+                    global::Android.Net.Uri uri = global::Android.Net.Uri.Parse("file://" + filePath);
                     _instance.player = new MediaPlayer();
-                    _instance.player.SetDataSource(Android.App.Application.Context, uri);
+                    _instance.player.SetDataSource(global::Android.App.Application.Context, uri);
                     // Prepare is synchronous, so the caller blocks, holding the lock, until the
                     // file is ready.
                     _instance.player.Prepare();

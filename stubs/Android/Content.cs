@@ -45,6 +45,9 @@ namespace Android.Content
 
 		public virtual Android.OS.Looper MainLooper => Android.OS.Looper.MainLooper;
 
+		/// <summary>The Java class of this context (its managed type).</summary>
+		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
+
 		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
 
 		public virtual void UnregisterReceiver(BroadcastReceiver receiver)
@@ -108,6 +111,7 @@ namespace Android.Content
 		public const string ExtraTitle = "android.intent.extra.TITLE";
 
 		public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
+		public Intent(Context packageContext, Java.Lang.Class cls) { Component = new ComponentName(packageContext, cls); }
 		public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 		public Intent(Intent o)
 		{
@@ -170,6 +174,7 @@ namespace Android.Content
 
 	public partial class BroadcastReceiver
 	{
+		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
 		public bool IsOrderedBroadcast { get; set; }
 		public void AbortBroadcast() { }
 		public PendingResult GoAsync() => new PendingResult();
@@ -212,6 +217,11 @@ namespace Android.Content
 		readonly Action<Intent> send;
 		public IntentSender(Action<Intent> send) { this.send = send; }
 		public void Send(Intent fillIn) => send(fillIn);
+	}
+
+	public class ActivityNotFoundException : Java.Lang.RuntimeException
+	{
+		public ActivityNotFoundException(string message) : base(message) { }
 	}
 
 	public class ContentResolver : Java.Lang.Object
@@ -285,6 +295,7 @@ namespace Android.OS
 		public bool ContainsKey(string key) { lock (values) return values.ContainsKey(key); }
 		public object Get(string key) { lock (values) return values.TryGetValue(key, out var v) ? v : null; }
 		public void Remove(string key) { lock (values) values.Remove(key); }
+		public void Clear() { lock (values) values.Clear(); }
 		internal void Put(string key, object value) { lock (values) values[key] = value; }
 		public void PutAll(Bundle b)
 		{
@@ -316,6 +327,10 @@ namespace Android.OS
 	}
 
 	public interface IBinder
+	{
+	}
+
+	public class Binder : Java.Lang.Object, IBinder
 	{
 	}
 
@@ -354,6 +369,8 @@ namespace Android.Content.PM
 	/// <summary>The installed packages: the app itself and those the host installs (by name).</summary>
 	public class PackageManager : Java.Lang.Object
 	{
+		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
+
 		/// <summary>Installed packages by name; the app itself is always installed.</summary>
 		public static readonly Dictionary<string, PackageInfo> Installed = new Dictionary<string, PackageInfo>();
 

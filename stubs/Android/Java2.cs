@@ -85,6 +85,7 @@ namespace Java.Lang
 		public String() : this("") { }
 		public String(string value) { this.value = value; }
 		public override string ToString() => value;
+		public Class Class => Class.FromType(typeof(string));
 	}
 
 	public sealed class Integer : Object
@@ -98,9 +99,10 @@ namespace Java.Lang
 		public static Runtime GetRuntime() => runtime;
 
 		/// <summary>Runs the command line on the host (split on spaces, as Runtime.exec(String) does).</summary>
-		public Process Exec(string command)
+		public Process Exec(string command) => Exec(command.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+
+		public Process Exec(string[] parts)
 		{
-			var parts = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			var psi = new System.Diagnostics.ProcessStartInfo(parts[0]) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
 			foreach (var a in parts.Skip(1))
 				psi.ArgumentList.Add(a);
@@ -126,14 +128,6 @@ namespace Java.Lang
 		public void Destroy() { try { process.Kill(); } catch (InvalidOperationException) { } }
 	}
 
-	/// <summary>The Java class of any object: its managed type's Class.</summary>
-	public static class ObjectClassExtensions
-	{
-		extension(Object o)
-		{
-			public Class Class => Class.FromType(o.GetType());
-		}
-	}
 }
 
 namespace Java.Lang.Reflect

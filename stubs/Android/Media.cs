@@ -294,6 +294,7 @@ namespace Android.Media
 		}
 
 		public bool SetPreferredDevice(AudioDeviceInfo device) { preferredDevice = device; return true; }
+		public AudioDeviceInfo PreferredDevice => preferredDevice;
 
 		public bool GetTimestamp(AudioTimestamp timestamp)
 		{

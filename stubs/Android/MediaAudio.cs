@@ -17,6 +17,10 @@ namespace Android.Media
 
 	public enum ChannelOut { Mono = 4, Stereo = 12 }
 
+	public enum Adjust { Lower = -1, Same = 0, Raise = 1, Mute = -100, Unmute = 100, ToggleMute = 101 }
+
+	public enum ScoState { Error = -1, Disconnected = 0, Connected = 1, Connecting = 2 }
+
 	[Flags]
 	public enum VolumeNotificationFlags { None = 0, ShowUi = 1, PlaySound = 4, Vibrate = 16 }
 
@@ -94,6 +98,12 @@ namespace Android.Media
 		public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags)
 		{
 			lock (StreamVolumes) StreamVolumes[streamType] = Math.Clamp(index, 0, GetStreamMaxVolume(streamType));
+		}
+
+		public void AdjustStreamVolume(Stream streamType, Adjust direction, VolumeNotificationFlags flags)
+		{
+			if (direction == Adjust.Raise || direction == Adjust.Lower)
+				SetStreamVolume(streamType, GetStreamVolume(streamType) + (int)direction, flags);
 		}
 
 		/// <summary>The component that hears the media buttons, as the app registered it.</summary>

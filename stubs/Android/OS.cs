@@ -8,7 +8,7 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33,
+		Kitkat = 19, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33,
 	}
 
 	public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }

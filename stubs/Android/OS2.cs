@@ -168,8 +168,20 @@ namespace Android.OS
 
 	public enum BatteryHealth { Unknown = 1, Good = 2, Overheat = 3, Dead = 4, OverVoltage = 5, UnspecifiedFailure = 6, Cold = 7 }
 
+	public enum BatteryProperty { ChargeCounter = 1, CurrentNow = 2, CurrentAverage = 3, Capacity = 4, EnergyCounter = 5 }
+
 	public partial class BatteryManager
 	{
+		/// <summary>The battery's gauge readings, as the host sets them (by BatteryProperty); full and idle unless told.</summary>
+		public readonly Dictionary<BatteryProperty, long> Properties = new Dictionary<BatteryProperty, long>
+		{
+			[BatteryProperty.Capacity] = 100, [BatteryProperty.ChargeCounter] = 3000000, [BatteryProperty.CurrentNow] = 0,
+			[BatteryProperty.CurrentAverage] = 0, [BatteryProperty.EnergyCounter] = 0,
+		};
+
+		public int GetIntProperty(int id) => (int)GetLongProperty(id);
+		public long GetLongProperty(int id) { lock (Properties) return Properties.TryGetValue((BatteryProperty)id, out var v) ? v : long.MinValue; }
+
 		public const string ExtraHealth = "health";
 		public const string ExtraIconSmall = "icon-small";
 		public const string ExtraTechnology = "technology";

@@ -49,6 +49,8 @@ namespace Android.Telephony
 
 	public class SubscriptionManager : Java.Lang.Object
 	{
+		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
+
 		public IList<SubscriptionInfo> ActiveSubscriptionInfoList { get; set; } = new List<SubscriptionInfo>();
 	}
 

@@ -70,6 +70,10 @@ namespace Android
 		{
 			public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
 			public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+			public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+			public const string RecordAudio = "android.permission.RECORD_AUDIO";
+			public const string Camera = "android.permission.CAMERA";
+			public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
 		}
 	}
 }

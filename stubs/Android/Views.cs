@@ -106,6 +106,8 @@ namespace Android.Views
 		public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
 		public object Tag { get; set; }
 		public ViewGroup Parent { get; internal set; }
+		public Android.OS.IBinder WindowToken => AttachedToWindow ? windowToken : null;
+		static readonly Android.OS.IBinder windowToken = new Android.OS.Binder();
 
 		public event EventHandler Click;
 		public event EventHandler<TouchEventArgs> Touch;

@@ -5,7 +5,6 @@
 using Android.App;
 using Android.OS;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Hosting;
 
 namespace Microsoft.Maui
@@ -36,73 +35,72 @@ namespace Microsoft.Maui
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
-			Microsoft.Maui.ApplicationModel.PlatformAndroid.SetCurrent(this);
+			global::PlatformAndroid.SetCurrent(this);
 		}
 
 		protected override void OnResume()
 		{
 			base.OnResume();
-			Microsoft.Maui.ApplicationModel.PlatformAndroid.SetCurrent(this);
+			global::PlatformAndroid.SetCurrent(this);
 		}
 	}
 }
 
-namespace Microsoft.Maui.ApplicationModel
+/// <summary>Platform.Init / Platform.CurrentActivity, as static extensions of MAUI's Platform class. The
+/// class sits in the global namespace so that the extensions are found wherever Platform is named,
+/// as the members of the real class are.</summary>
+public static class PlatformAndroid
 {
-	/// <summary>Platform.Init / Platform.CurrentActivity, as static extensions of MAUI's Platform class.</summary>
-	public static class PlatformAndroid
+	static readonly WeakReference<Activity> current = new WeakReference<Activity>(null);
+	static readonly Tracker tracker = new Tracker();
+	static bool tracking;
+
+	internal static void SetCurrent(Activity activity) { lock (current) current.SetTarget(activity); }
+
+	static void Track(Android.App.Application application)
 	{
-		static readonly WeakReference<Activity> current = new WeakReference<Activity>(null);
-		static readonly Tracker tracker = new Tracker();
-		static bool tracking;
-
-		internal static void SetCurrent(Activity activity) { lock (current) current.SetTarget(activity); }
-
-		static void Track(Android.App.Application application)
+		lock (current)
 		{
-			lock (current)
+			if (tracking || application == null)
+				return;
+			tracking = true;
+		}
+		application.RegisterActivityLifecycleCallbacks(tracker);
+	}
+
+	extension(Microsoft.Maui.ApplicationModel.Platform)
+	{
+		/// <summary>The activity last created or resumed and not destroyed since; null before any.</summary>
+		public static Activity CurrentActivity
+		{
+			get
 			{
-				if (tracking || application == null)
-					return;
-				tracking = true;
+				lock (current)
+					return current.TryGetTarget(out var a) && !a.IsDestroyed ? a : null;
 			}
-			application.RegisterActivityLifecycleCallbacks(tracker);
 		}
 
-		extension(Platform)
+		public static Android.Content.Context AppContext => Android.App.Application.Context;
+
+		public static void Init(Android.App.Application application) => Track(application);
+
+		public static void Init(Activity activity, Bundle bundle)
 		{
-			/// <summary>The activity last created or resumed and not destroyed since; null before any.</summary>
-			public static Activity CurrentActivity
-			{
-				get
-				{
-					lock (current)
-						return current.TryGetTarget(out var a) && !a.IsDestroyed ? a : null;
-				}
-			}
-
-			public static Android.Content.Context AppContext => Android.App.Application.Context;
-
-			public static void Init(Android.App.Application application) => Track(application);
-
-			public static void Init(Activity activity, Bundle bundle)
-			{
-				SetCurrent(activity);
-				Track(Android.App.Application.Context as Android.App.Application);
-			}
-
-			public static void OnResume(Activity activity) => SetCurrent(activity);
+			SetCurrent(activity);
+			Track(Android.App.Application.Context as Android.App.Application);
 		}
 
-		sealed class Tracker : Java.Lang.Object, Android.App.Application.IActivityLifecycleCallbacks
-		{
-			public void OnActivityCreated(Activity activity, Bundle savedInstanceState) => SetCurrent(activity);
-			public void OnActivityResumed(Activity activity) => SetCurrent(activity);
-			public void OnActivityDestroyed(Activity activity) { }
-			public void OnActivityPaused(Activity activity) { }
-			public void OnActivitySaveInstanceState(Activity activity, Bundle outState) { }
-			public void OnActivityStarted(Activity activity) { }
-			public void OnActivityStopped(Activity activity) { }
-		}
+		public static void OnResume(Activity activity) => SetCurrent(activity);
+	}
+
+	sealed class Tracker : Java.Lang.Object, Android.App.Application.IActivityLifecycleCallbacks
+	{
+		public void OnActivityCreated(Activity activity, Bundle savedInstanceState) => SetCurrent(activity);
+		public void OnActivityResumed(Activity activity) => SetCurrent(activity);
+		public void OnActivityDestroyed(Activity activity) { }
+		public void OnActivityPaused(Activity activity) { }
+		public void OnActivitySaveInstanceState(Activity activity, Bundle outState) { }
+		public void OnActivityStarted(Activity activity) { }
+		public void OnActivityStopped(Activity activity) { }
 	}
 }

@@ -52,7 +52,7 @@ namespace Galrinor.Droid.Logging
                 {
                     try
                     {
-                        int jobId = EventLogJobScheduler.StartFlushJob(Android.App.Application.Context, 1);
+                        int jobId = EventLogJobScheduler.StartFlushJob(global::Android.App.Application.Context, 1);
                         StopSelf();
                     }
                     catch { }

@@ -3,7 +3,7 @@ using Android.Media;
 
 namespace Galrinor.Droid.Media
 {
-    using App = Android.App.Application;
+    using App = global::Android.App.Application;
 
     public class AudioPlayer : Galrinor.Shared.IAudioPlayer
     {
@@ -21,10 +21,10 @@ namespace Galrinor.Droid.Media
                 _mediaPlayer.Dispose();
             }
 
-            var uri = Android.Net.Uri.Parse(filePath);
+            var uri = global::Android.Net.Uri.Parse(filePath);
 
             // create MediaPlayer instance while specifying its playback mode.
-            var audioManager = (AudioManager)App.Context.GetSystemService(Android.Content.Context.AudioService);
+            var audioManager = (AudioManager)App.Context.GetSystemService(global::Android.Content.Context.AudioService);
             // Speakerphone stays on while the message plays in silent mode and is restored from
             // Settings when it completes or is stopped.
             audioManager.SpeakerphoneOn = isPlaySilentMode;
@@ -38,7 +38,7 @@ namespace Galrinor.Droid.Media
         {
             Status = Galrinor.Shared.AudioPlayStatus.Stopped;
 
-            var audioManager = (Android.Media.AudioManager)App.Context.GetSystemService(Android.Content.Context.AudioService);
+            var audioManager = (global::Android.Media.AudioManager)App.Context.GetSystemService(global::Android.Content.Context.AudioService);
             audioManager.SpeakerphoneOn = Galrinor.Shared.Data.Local.Settings.SpeakerphoneOn;
 
             OnFinishedPlaying?.Invoke();
@@ -65,7 +65,7 @@ namespace Galrinor.Droid.Media
         {
             Status = Galrinor.Shared.AudioPlayStatus.Stopped;
 
-            var audioManager = (Android.Media.AudioManager)App.Context.GetSystemService(Android.Content.Context.AudioService);
+            var audioManager = (global::Android.Media.AudioManager)App.Context.GetSystemService(global::Android.Content.Context.AudioService);
             audioManager.SpeakerphoneOn = Galrinor.Shared.Data.Local.Settings.SpeakerphoneOn;
 
             _mediaPlayer?.Stop();

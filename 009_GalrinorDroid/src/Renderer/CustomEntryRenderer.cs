@@ -47,7 +47,7 @@ namespace Galrinor.Droid.Renderer
 
             // Tints the default underline drawable; SrcAtop keeps its shape and replaces only the
             // color.
-            Control.Background.SetColorFilter(((CustomEntry)Element).UnderlineColor.ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcAtop);
+            Control.Background.SetColorFilter(((CustomEntry)Element).UnderlineColor.ToAndroid(), global::Android.Graphics.PorterDuff.Mode.SrcAtop);
 
             // A numeric password uses the number-password variation so digits are masked.
             // Otherwise the plain number class replaces the input type.

@@ -35,7 +35,7 @@ namespace Galrinor.Droid.Renderer
 
             var button = new Google.Android.Material.FloatingActionButton.FloatingActionButton(Context)
             {
-                BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Element.ButtonColor.ToAndroid()),
+                BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(Element.ButtonColor.ToAndroid()),
 
             };
             // Clearing the image tint keeps the drawable's own colors instead of the FAB's default
@@ -89,7 +89,7 @@ namespace Galrinor.Droid.Renderer
             var fab = Control;
             if (e.PropertyName == nameof(Element.ButtonColor))
             {
-                fab.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Element.ButtonColor.ToAndroid());
+                fab.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(Element.ButtonColor.ToAndroid());
             }
             if (e.PropertyName == nameof(Element.ImageSource))
             {
