@@ -22,10 +22,17 @@ namespace Galrinor.Screens
         private Galrinor.Controls.ButtonBase btnMenu9;
         private Galrinor.Controls.ButtonBase btnMenu10;
 
+        /// <summary>
+        /// Which menus (by command number) this build has; the pages of the others are not
+        /// in the app.
+        /// </summary>
+        private static readonly string[] DevelopMenus = { "True", "True", "True", "False", "False", "True", "True", "False", "False", "True", "False" };
+
         public DeveloperPage()
-            : base(ContentPageBase.TransitionType.Modal)
         {
             InitializeComponent();
+            // The rows bind MenuCommand and the layout flags.
+            BindingContext = new DeveloperPageViewModel { MenuCommand = new Command<string>(key => MenuCommand(Convert.ToInt32(key))) };
         
             // 端末管理のセットメニュー有無
             Galrinor.Controls.ButtonBase[] theMenuList = { btnMenu0, btnMenu1, btnMenu2, null, btnMenu4, btnMenu5, btnMenu6, btnMenu7, btnMenu8, btnMenu9, btnMenu10 };
@@ -33,7 +40,7 @@ namespace Galrinor.Screens
             bool haveMenu = false;
             double maxHeight = 0;
 
-            string[] theDevelopMenus = gConfigHandler.DevelopMenus;
+            string[] theDevelopMenus = DevelopMenus;
             for (int i = 0; i < theMenuList.Length; i++)
             {
                 // メニューがない
@@ -232,13 +239,13 @@ namespace Galrinor.Screens
         {
             // The command parameter is the string set in CreateMenuRow; a non-numeric value would
             // make Convert.ToInt32 throw.
-            int cmd = Convert.ToInt32((e as Galrinor.Controls.MenuButtonEvent).CommandParameter.ToString());
+            int cmd = Convert.ToInt32(((Galrinor.Controls.ButtonBase)sender).CommandParameter.ToString());
             MenuCommand(cmd);
         }
 
         void MenuCommand(int cmd)
         {
-            LogUtility.WriteLog_D("Event", "DeveloperPage:" + cmd.ToString() + "_Clicked");
+            Plugin.XamarinUtil.Logging.EventLogger.LogDebug("Event", "DeveloperPage:" + cmd.ToString() + "_Clicked");
 
             // Case numbers must match the command parameters given to CreateMenuRow; unknown
             // values fall through to default and do nothing.
@@ -249,40 +256,30 @@ namespace Galrinor.Screens
                     break;
                 case 1:
                     // 連続稼働
-                    Navigation.PushAsync(new AgingPage());
+                    Navigation.PushAsync(new AgingTestSettingPage());
                     break;
                 case 2:
                     Navigation.PushAsync(new MLocaSettingPage());
                     break;
-                case 4:
-                    Navigation.PushAsync(new DeviceOwnerPage());
-                    break;
                 case 5:
-                    Navigation.PushAsync(new UpdateCheckPage());
+                    Navigation.PushAsync(new UpdatePage());
                     break;
                 case 6:
                     // キープアライブ予約設定
-                    Navigation.PushAsync(new KeepAliveReserveSettingPage());
-                    break;
-                case 7:
-                    // PTT通話遅延時通知
-                    Navigation.PushAsync(new PttDelayPage());
-                    break;
-                case 8:
-                    // バッテリ情報
-                    Navigation.PushAsync(new BatteryInfoPage());
+                    Navigation.PushAsync(new KeepaliveIntervalSettingPage());
                     break;
                 case 9:
                     // ログ送信間隔
-                    Navigation.PushAsync(new FlushLogIntervalPage());
-                    break;
-                case 10:
-                    // 起動オプション設定
-                    Navigation.PushAsync(new KittingOptionPage());
+                    Navigation.PushAsync(new FlushLogIntervalSettingPage());
                     break;
                 default:
                     break;
             }
         }
+    }
+
+    public class DeveloperPageViewModel : ViewModelBase
+    {
+        public System.Windows.Input.ICommand MenuCommand { get; set; }
     }
 }

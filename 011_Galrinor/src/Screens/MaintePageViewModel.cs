@@ -195,7 +195,7 @@ namespace Galrinor.Screens
         {
             List<MainteMenu> menus = new List<MainteMenu>();
 
-            if (AdminSettings.FunctionRestrictions.CodeChange)
+            if (Settings.AdminSettings.FunctionRestrictions.CodeChange)
             {
                 _galrinorNoMenu = new MainteMenu(this, AppResources.NoSettingPage_Title, AppResources.Phone_NoSettingPage_Comment, SelectGalrinorNoChange);
                 _galrinorNoMenu.Option = Global.UserAgent.MyCd.ToString();
@@ -209,7 +209,7 @@ namespace Galrinor.Screens
 
             // Auth code generation is offered only when the server is not on-premise, so at most
             // one of the server-setting and auth-code entries can appear.
-            if (!AppConfiguration.IsOnpremise && AdminSettings.FunctionRestrictions.AuthCodeGenerate)
+            if (!AppConfiguration.IsOnpremise && Settings.AdminSettings.FunctionRestrictions.AuthCodeGenerate)
             {
                 //オンライン版のみ、認証コード生成が可能
                 menus.Add(new MainteMenu(this, AppResources.AuthCodeGenerationPage_Title, AppResources.AuthCodeGenerationPage_Title, SelectAuthCode));
@@ -218,13 +218,13 @@ namespace Galrinor.Screens
             {// 初期登録のアプリケーション選択ではAppコードからdeviceOwnerはtrueに戻したが、
              // 後にデバイスマスターとの整合性の為 ハンディ版のみ設定メニューを表示させる
 
-                if (Settings.DeviceOwner && AdminSettings.FunctionRestrictions.ChangeAppMode)
+                if (Settings.DeviceOwner && Settings.AdminSettings.FunctionRestrictions.ChangeAppMode)
                 {
                     //オーナー端末のみライセンス管理可能
                     menus.Add(new MainteMenu(this, AppResources.ApplicationModeSettingPage_Title, AppResources.ApplicationModeSettingPage_Title, SelectApplicationModeSetting));
                 }
             }
-            if (AdminSettings.FunctionRestrictions.Deauthorize)
+            if (Settings.AdminSettings.FunctionRestrictions.Deauthorize)
             {
                 menus.Add(new MainteMenu(this, AppResources.Phone_LicenseDeactiveatePage_Title, AppResources.Phone_LicenseDeactiveatePage_Comment, SelectLicenseDeactiveate));
                 // Re-authorization is shown only together with license release and only on the
