@@ -136,6 +136,7 @@ namespace Galrinor
         /// <returns></returns>
         public string GetMcAccountApiBaseUri()
         {
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + "account/api";
             // Region lookup with JP fallback. Null comes back only when neither the region nor JP
             // has an entry.
             if (McAccountApiBaseUri.ContainsKey(Settings.UsageRegion))
@@ -173,6 +174,7 @@ namespace Galrinor
         /// <returns></returns>
         public string GetGalrinorApiBaseUri()
         {
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + "galrinor/api";
             if (GalrinorApiBaseUri.ContainsKey(Settings.UsageRegion))
             {
                 return GalrinorApiBaseUri[Settings.UsageRegion];
@@ -222,6 +224,7 @@ namespace Galrinor
         /// <returns></returns>
         public string GetChatApiBaseUri()
         {
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + "chat/api";
             if (ChatApiBaseUri.ContainsKey(Settings.UsageRegion))
             {
                 return ChatApiBaseUri[Settings.UsageRegion];
@@ -240,6 +243,7 @@ namespace Galrinor
         /// <returns></returns>
         public string GetMlocaApiBaseUri()
         {
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + "mloca/api";
             if (MlocaApiBaseUri.ContainsKey(Settings.UsageRegion))
             {
                 return MlocaApiBaseUri[Settings.UsageRegion];

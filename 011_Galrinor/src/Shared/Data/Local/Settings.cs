@@ -746,6 +746,17 @@ namespace Galrinor.Shared.Data.Local
             set { Preferences.Set(OnpremiseGalrinorApiUriKey, value); }
         }
 
+        /// <summary>
+        /// One server for every web API (e.g. "http://127.0.0.1:5080/", the stub server): when set,
+        /// AppConfiguration answers {it}galrinor/api, {it}account/api, {it}chat/api and
+        /// {it}mloca/api instead of the region's servers. Null (the default) keeps the regions'.
+        /// </summary>
+        public static string ServerBaseUri
+        {
+            get { return Preferences.Get("ServerBaseUri_Key", null); }
+            set { Preferences.Set("ServerBaseUri_Key", value); }
+        }
+
         public static bool IsDeveloperMode
         {
             get { return Preferences.Get(IsDeveloperModeKey, false); }
@@ -1782,7 +1793,10 @@ namespace Galrinor.Shared.Data.Local
             // Only the preference store is cleared; secure storage is not called here. The cached
             // fields (_adminSettings, the cached lists, _callRejection, _userAgentRejectList) are
             // not reset either, so they keep returning what they held until their setters run.
+            // The server the device is pointed at is the device's, not the licence's: it stays.
+            var serverBaseUri = ServerBaseUri;
             Preferences.Clear();
+            ServerBaseUri = serverBaseUri;
         }
     }
 }
