@@ -79,7 +79,7 @@ public class CallKindTests
 			// 103 is not bound to a device: its login is closed, and nobody reaches it.
 			await Within(dropped);
 			uas[0].Call(new Peer("103") { Mode = TsuuwaModes.Personal });
-			await SeenAsync(talks[0], "NoRegist");
+			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoRegist}");
 			Activate(new GalrinorImplementation(), api, "device-103", 103);
 			await LoggedInAsync(c);
 		}
@@ -102,15 +102,15 @@ public class CallKindTests
 
 			// Channel 5 of the caller's main group, then channel 6 of group 1 by its triplet.
 			uas[0].Call(new Peer("5") { Mode = TsuuwaModes.Channel });
-			await SeenAsync(talks[1], "ExtChannel 5");
+			await SeenAsync(talks[1], $"{TsuuwaModes.ExtChannel} 5");
 			uas[0].EndTalk();
-			await SeenAsync(talks[1], "ExtChannel 5", "end");
+			await SeenAsync(talks[1], $"{TsuuwaModes.ExtChannel} 5", "end");
 			uas[0].Call(new Peer("1#6") { Mode = TsuuwaModes.ExtChannel, Channel = new() { GroupCd = "1", ChannelNo = "6" } });
-			await SeenAsync(talks[2], "ExtChannel 6");
+			await SeenAsync(talks[2], $"{TsuuwaModes.ExtChannel} 6");
 			uas[0].EndTalk();
-			await SeenAsync(talks[2], "ExtChannel 6", "end");
-			await SeenAsync(talks[0], "ExtChannel 5", "end", "ExtChannel 6", "end");
-			await SeenAsync(talks[1], "ExtChannel 5", "end");
+			await SeenAsync(talks[2], $"{TsuuwaModes.ExtChannel} 6", "end");
+			await SeenAsync(talks[0], $"{TsuuwaModes.ExtChannel} 5", "end", $"{TsuuwaModes.ExtChannel} 6", "end");
+			await SeenAsync(talks[1], $"{TsuuwaModes.ExtChannel} 5", "end");
 		}
 		finally
 		{
@@ -139,16 +139,16 @@ public class CallKindTests
 		{
 			// Without a position of its own the caller is refused.
 			uas[0].Call(new Peer(string.Empty) { Mode = TsuuwaModes.Around });
-			await SeenAsync(talks[0], "NoExist");
+			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoExist}");
 			// 102 is about 560 m away, 103 about 5.6 km; data.json's range is 1000 m.
 			await PositionAsync(host, "100001", 35.0, 139.0);
 			await PositionAsync(host, "100002", 35.005, 139.0);
 			await PositionAsync(host, "100003", 35.05, 139.0);
 			uas[0].Call(new Peer(string.Empty) { Mode = TsuuwaModes.Around });
-			await SeenAsync(talks[1], "Around ");
+			await SeenAsync(talks[1], $"{TsuuwaModes.Around} ");
 			uas[0].EndTalk();
-			await SeenAsync(talks[1], "Around ", "end");
-			await SeenAsync(talks[0], "NoExist", "Around ", "end");
+			await SeenAsync(talks[1], $"{TsuuwaModes.Around} ", "end");
+			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoExist}", $"{TsuuwaModes.Around} ", "end");
 			await SeenAsync(talks[2]);
 		}
 		finally
@@ -167,13 +167,13 @@ public class CallKindTests
 		{
 			// 102 is no console: with none logged in the call is refused.
 			uas[0].Call(new Peer(string.Empty) { Mode = TsuuwaModes.Operator });
-			await SeenAsync(talks[0], "NoRegist");
+			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoRegist}");
 			(consoles, var heard) = await HandsetsAsync(host, 900);
 			uas[0].Call(new Peer(string.Empty) { Mode = TsuuwaModes.Operator });
-			await SeenAsync(heard[0], "Operator ");
+			await SeenAsync(heard[0], $"{TsuuwaModes.Operator} ");
 			uas[0].EndTalk();
-			await SeenAsync(heard[0], "Operator ", "end");
-			await SeenAsync(talks[0], "NoRegist", "Operator ", "end");
+			await SeenAsync(heard[0], $"{TsuuwaModes.Operator} ", "end");
+			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoRegist}", $"{TsuuwaModes.Operator} ", "end");
 			await SeenAsync(talks[1]);
 		}
 		finally
@@ -197,7 +197,7 @@ public class CallKindTests
 		{
 			var start = DateTime.Now;
 			uas[0].Call(new Peer("102") { Mode = TsuuwaModes.Monitoring, MonitoringSec = 10 });
-			await SeenAsync(talks[1], "Monitoring 101");
+			await SeenAsync(talks[1], $"{TsuuwaModes.Monitoring} 101");
 			Assert.Equal(GalrinorTalkStatus.Monitored, uas[1].TalkStatus);
 			// Nobody presses PTT: the tone of 102's microphone sounds in 101's speaker.
 			while (VoiceTests.Peak(speaker) < 0.2)
@@ -205,8 +205,8 @@ public class CallKindTests
 				Assert.True(DateTime.Now < start.AddSeconds(10), "the caller's speaker stayed silent");
 				await Task.Delay(50);
 			}
-			await SeenAsync(talks[0], "Monitoring 102", "end");
-			await SeenAsync(talks[1], "Monitoring 101", "end");
+			await SeenAsync(talks[0], $"{TsuuwaModes.Monitoring} 102", "end");
+			await SeenAsync(talks[1], $"{TsuuwaModes.Monitoring} 101", "end");
 			Assert.InRange((DateTime.Now - start).TotalSeconds, 9.5, 15);
 		}
 		finally
