@@ -30,18 +30,40 @@ namespace Microsoft.Maui
 		}
 	}
 
+	/// <summary>
+	/// The activity that shows the app: as MAUI's does, it creates the app's window on its first
+	/// creation (the window's Created starts the app) and moves the window through its lifecycle
+	/// (Resumed, Stopped), which raise the app's OnResume and OnSleep.
+	/// </summary>
 	public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
 	{
+		IWindow window;
+
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
 			global::PlatformAndroid.SetCurrent(this);
+			var application = IPlatformApplication.Current?.Application;
+			if (application != null && !application.Windows.Any())
+			{
+				window = application.CreateWindow(null);
+				window.Created();
+			}
 		}
 
 		protected override void OnResume()
 		{
 			base.OnResume();
 			global::PlatformAndroid.SetCurrent(this);
+			window?.Activated();
+			window?.Resumed();
+		}
+
+		protected override void OnStop()
+		{
+			window?.Deactivated();
+			window?.Stopped();
+			base.OnStop();
 		}
 	}
 }
