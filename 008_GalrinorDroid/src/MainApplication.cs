@@ -1,0 +1,18 @@
+using System;
+using Android.App;
+using Android.Runtime;
+using Microsoft.Maui;
+using Microsoft.Maui.Hosting;
+
+namespace Galrinor.Droid
+{
+    /// <summary>
+    /// アプリケーション: builds the MAUI app, whose App takes its start-up argument and the IApp from
+    /// MainActivity.
+    /// </summary>
+    [Application]
+    public class MainApplication : MauiApplication
+    {
+        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp(MainActivity.GetStartupArgument, MainActivity.GetApp);
+    }
+}

@@ -1,0 +1,290 @@
+// Stand-in for the Android host, the host's part and no more: like the system reading the app's
+// manifest, it creates the app head's Application (the class marked [Application]) and its launcher
+// activity (MainLauncher), runs their lifecycle on the UI thread, starts the activities and
+// services the app asks for, delivers broadcasts to the receivers whose [IntentFilter] names their
+// action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
+// After each step it prints the top page's type and its visible texts (labels, buttons, entries,
+// list rows), the stand-in for a screen, and the texts of the dialogs and HUDs showing.
+// Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
+// 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos
+// wait <seconds> show quit.
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
+using Application = Android.App.Application;
+
+namespace AndroidHost;
+
+public sealed class Host : IContextHost
+{
+    readonly Assembly head;
+    readonly List<Activity> activities = new List<Activity>();
+    readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+    UIThreadDispatcherProvider ui;
+
+    public Host(Assembly head)
+    {
+        this.head = head;
+    }
+
+    /// <summary>The activity on top, the one that receives the keys.</summary>
+    public Activity Top { get { lock (activities) return activities.LastOrDefault(); } }
+
+    /// <summary>Points the app at the server, creates the Application and launches the launcher activity.</summary>
+    public void Start(string server)
+    {
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_FIREHOSE", server);
+        ui = new UIThreadDispatcherProvider();
+        DispatcherProvider.SetCurrent(ui);
+        Context.Host = this;
+        OnUi(() =>
+        {
+            Galrinor.Shared.Data.Local.Settings.ServerBaseUri = server;
+            var appType = head.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            var app = (Application)Activator.CreateInstance(appType);
+            app.OnCreate();
+            var launcher = head.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var intent = new Intent(app, launcher).SetAction(Intent.ActionMain);
+            app.StartActivity(intent);
+        });
+    }
+
+    /// <summary>Runs the action on the UI thread and waits for it.</summary>
+    public void OnUi(Action action)
+    {
+        if (ui.Dispatcher.IsDispatchRequired)
+        {
+            var done = new TaskCompletionSource();
+            ui.Dispatcher.Dispatch(() =>
+            {
+                try { action(); done.SetResult(); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            done.Task.Wait();
+        }
+        else
+            action();
+    }
+
+    public void StartActivity(Context from, Intent intent)
+    {
+        var type = intent.Component?.ManagedType;
+        if (type == null || !typeof(Activity).IsAssignableFrom(type))
+            return;
+        ui.Dispatcher.Dispatch(() =>
+        {
+            Activity running;
+            lock (activities) running = activities.FirstOrDefault(a => a.GetType() == type);
+            if (running != null)
+            {
+                running.Intent = intent;
+                running.PerformNewIntent(intent);
+                lock (activities) { activities.Remove(running); activities.Add(running); }
+                return;
+            }
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            lock (activities) activities.Add(activity);
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+        });
+    }
+
+    public void StartService(Context from, Intent intent)
+    {
+        var type = intent.Component?.ManagedType;
+        if (type == null || !typeof(Service).IsAssignableFrom(type))
+            return;
+        ui.Dispatcher.Dispatch(() =>
+        {
+            if (!services.TryGetValue(type, out var service))
+            {
+                services[type] = service = (Service)Activator.CreateInstance(type);
+                service.OnCreate();
+            }
+            service.OnStartCommand(intent, 0, services.Count);
+        });
+    }
+
+    public void StopService(Context from, Intent intent)
+    {
+        var type = intent.Component?.ManagedType;
+        ui.Dispatcher.Dispatch(() =>
+        {
+            if (type != null && services.Remove(type, out var service))
+                service.OnDestroy();
+        });
+    }
+
+    public void Finish(Activity activity)
+    {
+        ui.Dispatcher.Dispatch(() =>
+        {
+            bool removed;
+            lock (activities) removed = activities.Remove(activity);
+            if (!removed)
+                return;
+            activity.PerformPause();
+            activity.PerformStop();
+            activity.PerformDestroy();
+            Top?.PerformResume();
+        });
+    }
+
+    /// <summary>Delivers a broadcast to the receivers the head declares for its action.</summary>
+    public void Broadcast(Intent intent)
+    {
+        OnUi(() =>
+        {
+            foreach (var type in head.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))))
+                ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
+        });
+    }
+
+    /// <summary>A key of the handset, pressed (down) or released (up), through the top activity.</summary>
+    public void Key(Keycode code, KeyEventActions action)
+    {
+        OnUi(() => Top?.DispatchKeyEvent(new KeyEvent(action, code)));
+    }
+
+    /// <summary>The top page's type and the texts it shows, with the dialogs showing over it.</summary>
+    public List<string> Screen()
+    {
+        var lines = new List<string>();
+        OnUi(() =>
+        {
+            var window = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault();
+            Page page = window?.Page;
+            if (page != null)
+                page = page.Navigation.ModalStack.LastOrDefault() ?? (page as NavigationPage)?.CurrentPage ?? page;
+            lines.Add("== " + (page?.GetType().FullName ?? "(no page)"));
+            if (page != null)
+                Texts(page, lines);
+            lock (Dialog.Showing)
+                foreach (var d in Dialog.Showing)
+                    lines.Add("[dialog] " + d);
+        });
+        return lines;
+    }
+
+    static void Texts(Element element, List<string> lines)
+    {
+        if (element is VisualElement v && !v.IsVisible)
+            return;
+        switch (element)
+        {
+            case Label l when !string.IsNullOrWhiteSpace(l.Text ?? l.FormattedText?.ToString()):
+                lines.Add("  " + (l.Text ?? l.FormattedText.ToString()));
+                break;
+            case Button b when !string.IsNullOrWhiteSpace(b.Text):
+                lines.Add("  [" + b.Text + "]");
+                break;
+            case InputView i when !string.IsNullOrWhiteSpace(i.Text ?? i.Placeholder):
+                lines.Add("  <" + (i.Text ?? i.Placeholder) + ">");
+                break;
+            case ItemsView<Cell> list:
+                Rows(list.ItemsSource, list.ItemTemplate, lines);
+                break;
+            case ItemsView items:
+                Rows(items.ItemsSource, items.ItemTemplate, lines);
+                break;
+        }
+        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+            Texts(child, lines);
+    }
+
+    static void Rows(System.Collections.IEnumerable source, DataTemplate template, List<string> lines)
+    {
+        if (source == null)
+            return;
+        foreach (var item in source)
+        {
+            var row = new List<string>();
+            var content = (template is DataTemplateSelector s ? s.SelectTemplate(item, null) : template)?.CreateContent();
+            var view = content is ViewCell cell ? cell.View : content as View;
+            if (view != null)
+            {
+                view.BindingContext = item;
+                Texts(view, row);
+            }
+            lines.Add("  - " + (row.Count > 0 ? string.Join(" | ", row.Select(r => r.Trim())) : item?.ToString()));
+        }
+    }
+
+    static readonly Dictionary<string, Keycode> Keys = new Dictionary<string, Keycode>
+    {
+        ["*"] = Keycode.Star, ["#"] = Keycode.Pound, ["call"] = Keycode.Call, ["end"] = Keycode.Endcall,
+        ["menu"] = Keycode.Menu, ["up"] = Keycode.DpadUp, ["down"] = Keycode.DpadDown, ["left"] = Keycode.DpadLeft,
+        ["right"] = Keycode.DpadRight, ["ok"] = Keycode.DpadCenter, ["back"] = Keycode.Back,
+    };
+
+    /// <summary>The handset's PTT key.</summary>
+    public const Keycode Ptt = (Keycode)285;
+
+    /// <summary>One line typed on standard input; false for quit.</summary>
+    public bool Step(string line)
+    {
+        var words = line.Trim().ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0] == "show")
+            return true;
+        var word = words[0];
+        if (word == "quit")
+            return false;
+        if (word == "wait")
+            Thread.Sleep(TimeSpan.FromSeconds(words.Length > 1 ? double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1));
+        else if (word.Length == 1 && char.IsDigit(word[0]))
+            Press(Keycode.Num0 + (word[0] - '0'));
+        else if (word == "ptt")
+            Press(Ptt);
+        else if (word == "pttdown")
+            Key(Ptt, KeyEventActions.Down);
+        else if (word == "pttup")
+            Key(Ptt, KeyEventActions.Up);
+        else if (word == "sos")
+            Broadcast(new Intent(SosAction));
+        else if (Keys.TryGetValue(word, out var code))
+            Press(code);
+        else
+            Console.WriteLine("? " + line);
+        return true;
+    }
+
+    /// <summary>The action the head's SOS receiver listens for.</summary>
+    public string SosAction => head.GetTypes().Where(t => t.Name.StartsWith("Sos") && typeof(BroadcastReceiver).IsAssignableFrom(t))
+        .SelectMany(t => t.GetCustomAttributes<IntentFilterAttribute>()).SelectMany(f => f.Actions).FirstOrDefault();
+
+    void Press(Keycode code)
+    {
+        Key(code, KeyEventActions.Down);
+        Key(code, KeyEventActions.Up);
+    }
+
+    public static void Main(string[] args)
+    {
+        var server = args.Length > 0 ? args[0] : "http://127.0.0.1:5080/";
+        var host = new Host(typeof(Galrinor.Droid.MainActivity).Assembly);
+        host.Start(server);
+        Thread.Sleep(3000);
+        Print(host);
+        string line;
+        while ((line = Console.ReadLine()) != null && host.Step(line))
+        {
+            Thread.Sleep(1000);
+            Print(host);
+        }
+        Environment.Exit(0);
+    }
+
+    static void Print(Host host)
+    {
+        foreach (var l in host.Screen())
+            Console.WriteLine(l);
+        Console.Out.Flush();
+    }
+}
