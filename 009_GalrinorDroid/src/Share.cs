@@ -18,6 +18,7 @@ using Plugin.Galrinor;
 using Plugin.XamarinUtil;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Controls;
+using Platform = Microsoft.Maui.ApplicationModel.Platform;
 using Galrinor.Shared;
 using Galrinor.Shared.Resx;
 using Colors = Microsoft.Maui.Graphics.Colors;

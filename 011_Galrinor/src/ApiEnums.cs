@@ -193,7 +193,10 @@ public enum GalrinorViewLayouts
     Tablet,
     Handy,
     IM530,
-    HighReso
+    HighReso,
+    Controler = Handy,
+    Type_3 = IM530,
+    Portrait = Phone,
 }
 
 /// <summary>

@@ -495,11 +495,11 @@ namespace Galrinor.Droid.MultiProfileSim
         {
             DateTime resetTime;
 
-            // Settings at or above 時間指定_0時 mean a fixed hour on the day after the switch; the enum
+            // Settings at or above Next0oclock mean a fixed hour on the day after the switch; the enum
             // value minus 100 gives that hour. Example: value 103 with a switch at 22:40 on the
             // 5th gives 03:00 on the 6th. Lower values are an hour count added to the switch time.
             // The resetvalue argument is not read; _setting.Reset is used instead.
-            if (_setting.Reset >= AutoProfileSettings.reset_values.時間指定_0時)
+            if (_setting.Reset >= AutoProfileSettings.reset_values.Next0oclock)
             {
                 // 列挙型の数値からリセット時刻を計算する  (251020_add id1416)
                 resetTime = new DateTime(switchTime.AddDays(1).Year, switchTime.AddDays(1).Month, switchTime.AddDays(1).Day,
@@ -540,9 +540,9 @@ namespace Galrinor.Droid.MultiProfileSim
                     }
                 }
 
-                // 予約 returns DateTime.MaxValue rather than null, so callers see a reset time that
+                // NotReset returns DateTime.MaxValue rather than null, so callers see a reset time that
                 // is never reached instead of "not applicable".
-                if (_setting.Reset == AutoProfileSettings.reset_values.予約)
+                if (_setting.Reset == AutoProfileSettings.reset_values.NotReset)
                 {
                     // 予約設定 → 永久にリセットしないようにする
                     return DateTime.MaxValue;

@@ -63,7 +63,7 @@ namespace Galrinor.Droid.Renderer
         /// <summary>
         /// Pre-IME, so Back is seen before the soft keyboard uses it to close itself.
         /// </summary>
-        public override bool DispatchKeyEventPreIme(KeyEvent e)
+        public override bool DispatchKeyEventPreIme(global::Android.Views.KeyEvent e)
         {
             if (e.KeyCode == Keycode.Back)
             {

@@ -15,6 +15,15 @@ namespace Galrinor.Controls
             get { return (Color)GetValue(UnderlineColorProperty); }
             set { SetValue(UnderlineColorProperty, value); }
         }
+
+        /// <summary>
+        /// Deletes the last character, as the Back key does on a handset while text is entered.
+        /// </summary>
+        public void Del()
+        {
+            if (!string.IsNullOrEmpty(Text))
+                Text = Text.Substring(0, Text.Length - 1);
+        }
     }
 
     public class CustomEditor : Editor

@@ -7,5 +7,7 @@ public enum AudioPlayStatus
 {
     Stop,
     Playing,
-    Pause
+    Pause,
+    Stopped = Stop,
+    Paused = Pause,
 }
