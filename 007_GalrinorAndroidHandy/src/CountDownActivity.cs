@@ -3,6 +3,7 @@ using Android.Content;
 using Android.OS;
 using Android.Util;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Android.Views.Animations;
 using Plugin.XamarinUtil.Logging;
 using System;

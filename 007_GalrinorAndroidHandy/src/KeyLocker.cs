@@ -65,7 +65,7 @@ namespace Galrinor.Android.Handy {
 		/// <summary>
 		/// ボタン制限判定
 		/// </summary>
-		public static bool IsIgnore(Keycode key, KeyEventActions act, int rep, bool withmsg = true) {
+		public static bool IsIgnore(Keycode key, KeyEventActions act, int rep = 0, bool withmsg = true) {
 
 			// The lock covers only the long-press and mode handling; the lock-state checks below
 			// run outside it.
@@ -156,7 +156,7 @@ namespace Galrinor.Android.Handy {
 			}
 
 			// キーロック判定・一部機能を停止する・・・PMの操作
-			if (Settings.KeyLockType == KeyLockUtility.KeyLockType.Restrict) {
+			if (Settings.KeyLockType == KeyLockUtility.KeyLockType.All) {
 
 				// 発着信不可
 				if (((int)key == 285) || (key == Keycode.Headsethook) || ((int)key == 295)) {
@@ -184,7 +184,7 @@ namespace Galrinor.Android.Handy {
 			}
 
 			// フル機能を停止する
-			if (Settings.KeyLockType == KeyLockUtility.KeyLockType.Full) {
+			if (Settings.KeyLockType == KeyLockUtility.KeyLockType.ExcludingPtt) {
 
 				// 発着信不可
 				if (((int)key == 285) || (key == Keycode.Headsethook) || ((int)key == 295)) {
@@ -215,7 +215,7 @@ namespace Galrinor.Android.Handy {
 		private void Switch(bool withmsg) {
 
 			// 何もしない
-			if ((Settings.KeyLockType == KeyLockUtility.KeyLockType.DoNotLock) && !_inLock) {
+			if ((Settings.KeyLockType == KeyLockUtility.KeyLockType.Off) && !_inLock) {
 
 				return;
 			}

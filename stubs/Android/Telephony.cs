@@ -40,7 +40,9 @@ namespace Android.Telephony
 
 	public class SubscriptionInfo : Java.Lang.Object
 	{
+		public int SubscriptionId { get; set; }
 		public int SimSlotIndex { get; set; }
+		public string CarrierName { get; set; }
 		public string IccId { get; set; }
 		public string CountryIso { get; set; }
 		public string DisplayName { get; set; }

@@ -10,7 +10,7 @@ using Galrinor.Shared;
 using Galrinor.Shared.MultiProfileSim;
 using Galrinor.Android.Handy;
 using Microsoft.Maui.Controls;
-using Galrinor.Android.Shared;
+using Galrinor.Droid;
 
 
 namespace Galrinor.Android.Handy.Services

@@ -7,7 +7,7 @@ using Microsoft.Maui.Devices;
 using System;
 using Plugin.Galrinor;
 using Galrinor.Shared;
-using Galrinor.Android.Shared;
+using Galrinor.Droid;
 namespace Galrinor.Android.Handy.Services
 {
     /// <summary>
@@ -98,7 +98,7 @@ namespace Galrinor.Android.Handy.Services
                             WakeLockManager.GetWakeLockProximity();
 
                             //AudioManagerで設定する
-                            Global.UserAgent.OutAudioDeviceType = OutAudioDeviceType.ProximitySensor;
+                            Global.UserAgent.OutAudioDeviceType = OutAudioDeviceType.BuiltinEarpiece;
 
                             //使用する録音デバイスをSource.VoiceCommunicationにする
                             var deviceInfo = DependencyService.Get<IDeviceInfo>();
@@ -122,7 +122,7 @@ namespace Galrinor.Android.Handy.Services
                             WakeLockManager.Release();
 
                             //AudioManagerで設定する
-                            Global.UserAgent.OutAudioDeviceType = OutAudioDeviceType.SpeakerPhone;
+                            Global.UserAgent.OutAudioDeviceType = OutAudioDeviceType.BuiltinSpeaker;
 
                             //使用する録音デバイスをSource.Micにする
 

@@ -1,7 +1,7 @@
 using Android.Media;
 using Plugin.Galrinor.Audio;
 using System;
-using Galrinor.Android.Shared.Initializing;
+using Galrinor.Droid.Initializing;
 using Galrinor.Droid.Devices;
 using Galrinor.Droid.Services;
 using Galrinor.IM550.Devices;
