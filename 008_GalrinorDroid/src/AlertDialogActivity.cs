@@ -3,6 +3,7 @@ using AndroidX.Fragment.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Plugin.MLoca;
 using System;
 using Android.Widget;

@@ -19,6 +19,8 @@ using Galrinor.Shared.Devices;
 using static Galrinor.Shared.Global;
 using Galrinor.Shared.Telephony;
 using JFile = System.IO.File;
+using File = Java.IO.File;
+using Plugin.XamarinUtil.Logging;
 using Application = Microsoft.Maui.Controls.Application;
 
 namespace Galrinor.Droid
@@ -265,7 +267,7 @@ namespace Galrinor.Droid
 
                 var context = MainActivity.GetCurrent();
                 var intent = new Intent();
-                switch (setting.LaunchApplicationType)
+                switch ((Plugin.Galrinor.Models.Launcher.ApplicationType)setting.LaunchApplicationType)
                 {
                     case Plugin.Galrinor.Models.Launcher.ApplicationType.Camera:
                         // クラス名以下を変更する場合はその旨を通知する
@@ -330,7 +332,7 @@ namespace Galrinor.Droid
             try
             {
                 var intent = new Intent("android.settings.SEND_PROTECTION_MODE");
-                intent.PutExtra("enabled", mode == BatteryProtectionMode.Enabled);
+                intent.PutExtra("enabled", mode == BatteryProtectionMode.enable);
                 MainActivity.GetCurrent().SendBroadcast(intent);
                 return true;
             }

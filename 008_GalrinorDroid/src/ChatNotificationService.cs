@@ -9,12 +9,10 @@ using Plugin.Galrinor.Audio;
 using System;
 using Galrinor.Android.Handy.Services;
 using Galrinor.Shared;
-using Galrinor.Shared.Chat.ViewModels;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Extentions.Device;
 using Android.Graphics.Drawables;
 using Path = System.IO.Path;
-using Galrinor.Shared.Services;
+using Stream = Android.Media.Stream;
 
 namespace Galrinor.Droid
 {

@@ -13,7 +13,6 @@ using Android.Views.InputMethods;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Graphics;
 using Galrinor.Android.Handy;
-using Galrinor.Ex;
 using Galrinor.Shared.ViewHelpers;
 using Application = Microsoft.Maui.Controls.Application;
 using Platform = Microsoft.Maui.ApplicationModel.Platform;

@@ -5,6 +5,7 @@ using Android.Content.PM;
 using Android.Media;
 using Android.OS;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using AndroidX.Fragment.App;
 using Microsoft.Maui.Controls;
 using Plugin.Galrinor;

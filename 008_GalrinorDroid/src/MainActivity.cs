@@ -8,6 +8,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Telephony.Data;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Android.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Lifecycle;
@@ -25,6 +26,8 @@ using Plugin.XamarinUtil.Logging;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Encoding = System.Text.Encoding;
+using Stream = Android.Media.Stream;
 using System.Threading;
 using System.Threading.Tasks;
 using Galrinor;
@@ -86,7 +89,7 @@ namespace Galrinor.Droid
 
 			// Startup holds a wake lock for 60,000 ms (one minute) so the screen and CPU stay on
 			// while it runs.
-			var wakelock = Android.Handy.Services.WakeLockManager.GetWakeLock(60000);
+			Android.Handy.Services.WakeLockManager.GetWakeLock(60000);
 
 			Settings.DrivingModeOn = false;
 			DeviceInfo device = new DeviceInfo();
@@ -771,10 +774,10 @@ namespace Galrinor.Droid
 			if (e.KeyCode == Keycode.Headsethook || e.KeyCode == Keycode.MediaPlay || e.KeyCode == Keycode.MediaPause)
 			{
 				// Headset and media keys are mapped through PttHeadsetUtility, which turns a raw
-				// press and its repeat count into Down, Up or Hold. Hold is consumed here and
+				// press and its repeat count into Down, Up or Ignore. Ignore is consumed here and
 				// never reaches the page.
 				Galrinor.Shared.PttHeadsetUtility.KeyActions keyActions = PttHeadsetUtility.GetPttKeyAction(keyEventAction == KeyEventActions.Up ? Galrinor.Shared.PttHeadsetUtility.KeyActions.Up : Galrinor.Shared.PttHeadsetUtility.KeyActions.Down, e.RepeatCount);
-				if (keyActions == Galrinor.Shared.PttHeadsetUtility.KeyActions.Hold)
+				if (keyActions == Galrinor.Shared.PttHeadsetUtility.KeyActions.Ignore)
 				{
 					return true;
 				}

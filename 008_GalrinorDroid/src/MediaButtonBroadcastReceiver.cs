@@ -2,6 +2,7 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Android.Handy;
 using Galrinor.Android.Handy.Services;

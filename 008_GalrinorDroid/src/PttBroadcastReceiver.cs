@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Views;
+using KeyEvent = Android.Views.KeyEvent;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Android.Handy;
 using Galrinor.Shared;

@@ -358,6 +358,8 @@ namespace Android.Content.PM
 
 	public enum PackageInstallStatus { PendingUserAction = -1, Success = 0, Failure = 1, FailureBlocked = 2, FailureAborted = 3, FailureInvalid = 4, FailureConflict = 5, FailureStorage = 6, FailureIncompatible = 7 }
 
+	public enum PackageInstallMode { FullInstall = 1, InheritExisting = 2 }
+
 	public class PackageInfo : Java.Lang.Object
 	{
 		public string PackageName { get; set; }
@@ -391,6 +393,9 @@ namespace Android.Content.PM
 			throw new NameNotFoundException(packageName);
 		}
 
+		/// <summary>An APK's manifest cannot be read here: no package is parsed.</summary>
+		public PackageInfo GetPackageArchiveInfo(string archiveFilePath, PackageInfoFlags flags) => null;
+
 		public Intent GetLaunchIntentForPackage(string packageName)
 		{
 			lock (Installed)
@@ -422,6 +427,31 @@ namespace Android.Content.PM
 		public const string ExtraStatus = "android.content.pm.extra.STATUS";
 		public const string ExtraStatusMessage = "android.content.pm.extra.STATUS_MESSAGE";
 		public const string ExtraPackageName = "android.content.pm.extra.PACKAGE_NAME";
+
+		readonly Dictionary<int, Session> sessions = new Dictionary<int, Session>();
+
+		public int CreateSession(SessionParams sessionParams)
+		{
+			lock (sessions) { int id = sessions.Count + 1; sessions[id] = new Session(); return id; }
+		}
+
+		public Session OpenSession(int sessionId) { lock (sessions) return sessions[sessionId]; }
+
+		public class SessionParams : Java.Lang.Object
+		{
+			public SessionParams(PackageInstallMode mode) { Mode = mode; }
+			public PackageInstallMode Mode { get; }
+		}
+
+		/// <summary>Keeps the bytes written; a commit reports failure through the sender, as there is no installer.</summary>
+		public class Session : Java.Lang.Object
+		{
+			public readonly Dictionary<string, System.IO.MemoryStream> Written = new Dictionary<string, System.IO.MemoryStream>();
+			public System.IO.Stream OpenWrite(string name, long offsetBytes, long lengthBytes) => Written[name] = new System.IO.MemoryStream();
+			public void Fsync(System.IO.Stream stream) { }
+			public void Commit(IntentSender statusReceiver)
+				=> statusReceiver?.Send(new Intent().PutExtra(ExtraStatus, (int)PackageInstallStatus.Failure).PutExtra(ExtraStatusMessage, "no package installer"));
+		}
 
 		/// <summary>Removes the package from the installed ones; the status goes back through the sender.</summary>
 		public void Uninstall(string packageName, IntentSender statusReceiver)

@@ -31,6 +31,7 @@ namespace Java.IO
 		public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
 		public string AbsolutePath { get; }
 		public string Path => AbsolutePath;
+		public string CanonicalPath => AbsolutePath;
 		public override string ToString() => AbsolutePath;
 	}
 

@@ -12,10 +12,11 @@ using Galrinor.Shared.Resx;
 using Microsoft.Maui.ApplicationModel;
 using BatteryProtectionMode = Galrinor.Shared.Devices.BatteryProtectionMode;
 using Math = System.Math;
+using Stream = Android.Media.Stream;
 
 namespace Galrinor.Droid.Devices
 {
-    public class DeviceInfo : IDeviceInfo
+    public partial class DeviceInfo : IDeviceInfo
     {
         public string FirmVersion => GetFirmVersion();
 

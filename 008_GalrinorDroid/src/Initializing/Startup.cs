@@ -4,8 +4,6 @@ using System;
 using Galrinor.Droid.Initializing;
 using Galrinor.Droid.Devices;
 using Galrinor.Droid.Services;
-using Galrinor.IM550.Devices;
-using Galrinor.IM550.Initializing.Device;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Devices;
 using Galrinor.Shared.Initializing;
@@ -33,7 +31,7 @@ namespace Galrinor.Droid.Initializing
         /// </summary>
         protected override AudioSetting CreateAudioSetting()
         {
-            var drv = base.GetDeviceInfo();
+            var drv = GetDeviceInfo();
             var playEffect = drv.DefaultPlayEffect;
             var recordEffect = drv.DefaultRecordEffect;
             var soundEffect = drv.DefaultSoundEffect;

@@ -28,7 +28,7 @@ namespace Galrinor.Droid.Media
 
         /// <summary>
         /// Static, so this state is shared by all instances. Null means nothing is loaded, which
-        /// CurrentPlaying reports as Unknown.
+        /// CurrentPlaying reports as None.
         /// </summary>
         private static bool? _isEmergency;
         private static bool? _isAnnounce;
@@ -45,22 +45,22 @@ namespace Galrinor.Droid.Media
                 {
                     if (_isEmergency.Value)
                     {
-                        return PlayMode.EmrPreferred;
+                        return PlayMode.Emergency;
                     }
                     else if (_isAnnounce.Value)
                     {
-                        return PlayMode.AnnouncePreferred;
+                        return PlayMode.Announce;
                     }
                     else if (!_isAnnounce.Value && !_isEmergency.Value)
                     {
-                        return PlayMode.General;
+                        return PlayMode.Other;
                     }
                     else
                     {
                         return PlayMode.Other;
                     }
                 }
-                return PlayMode.Unknown;
+                return PlayMode.None;
             }
         }
 
@@ -79,11 +79,11 @@ namespace Galrinor.Droid.Media
 
             if (!_isAnnounce.Value)
             {
-                _isEmergency = type == SignalType.EmrCall;
+                _isEmergency = type == SignalType.Emergency;
                 // Every type other than the three listed plays the sig06 tone.
-                var resId = type == SignalType.EmrCall ? Resource.Raw.emr :
-                            type == SignalType.IModeOn ? Resource.Raw.sig02 :
-                            type == SignalType.NormalCall ? Resource.Raw.sig01 :
+                var resId = type == SignalType.Emergency ? Resource.Raw.emr :
+                            type == SignalType.Sig02 ? Resource.Raw.sig02 :
+                            type == SignalType.Sig01 ? Resource.Raw.sig01 :
                             Resource.Raw.sig06;
 
                 _wavData = LoadData(resId);

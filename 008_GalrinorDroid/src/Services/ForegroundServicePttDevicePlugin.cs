@@ -4,8 +4,6 @@ using Android.Media;
 using Android.Views;
 using Plugin.XamarinUtil.Logging;
 using System;
-using Galrinor.Android.Handy.Devices;
-using Galrinor.Devices;
 using Galrinor.Droid.Devices;
 using Galrinor.Droid.Services;
 using Galrinor.Shared;
@@ -118,7 +116,7 @@ namespace Galrinor.Droid.Services
             // アプリケーションが有効かどうかの確認
             Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(() =>
             {
-                tcs.SetResult(new MainActivity().IsRunning());
+                tcs.SetResult(MainActivity.GetCurrent()?.IsRunning() == true);
             });
 
             // While the app is running the press is forwarded as a mic press; otherwise the screen

@@ -3,7 +3,6 @@ using Android.Media;
 using Plugin.Galrinor;
 using System;
 using Galrinor.Android.Handy.Services;
-using Galrinor.IM550.BusinessServices;
 
 namespace Galrinor.Droid.Services
 {

@@ -25,6 +25,15 @@ namespace Galrinor.Shared
             General,  //一般キーモード
             BluetoothNormal,
             HeadsetImon,
+            // The names the Android head uses.
+            None = Off,
+            NONE = Off,
+            HandyPtt = Legacy,
+            MULTIMEDIA_BUTTON = General,
+            HEADSET_CORDED = Headset,
+            HEADSET_BLUETOOTH = BluetoothNormal,
+            HandyBT = BluetoothNormal,
+            HandySP = HeadsetImon,
         }
 
         /// <summary>

@@ -150,6 +150,11 @@ namespace Galrinor.Shared.Data.Local
         private static readonly int MlocaGpsMinDistanceDefault = int.MinValue;
 
         /// <summary>
+        /// The gain (in mB) that leaves the level unchanged: set when a volume adjustment is off.
+        /// </summary>
+        public const int NO_GAIN_VALUE = 0;
+
+        /// <summary>
         /// Each gain default is int.MinValue, so an unset gain can be told apart from a stored 0.
         /// </summary>
         private const string PlayGainmbKey = "PlayGainmb_key";
