@@ -5,9 +5,10 @@ using Android.OS;
 namespace Galrinor.Droid
 {
     /// <summary>
-    /// 起動画面: the launcher, which hands the launch (with its extras) on to MainActivity.
+    /// The launcher activity: shows the splash theme while the app starts and hands on to
+    /// MainActivity, with the extras it was started with.
     /// </summary>
-    [Activity(Label = "iMESH", MainLauncher = true, NoHistory = true, Theme = "@style/Theme.Handy")]
+    [Activity(Name = "jp.renvero.imesh.type.m.SplashActivity", Theme = "@style/Theme.SplashHandy", MainLauncher = true, NoHistory = true)]
     public class SplashActivity : Activity
     {
         protected override void OnCreate(Bundle savedInstanceState)
