@@ -7,12 +7,18 @@ using Microsoft.Maui.Hosting;
 namespace Galrinor.Droid
 {
     /// <summary>
-    /// アプリケーション: builds the MAUI app, whose App takes its start-up argument and the IApp from
-    /// MainActivity.
+    /// アプリケーション: registers the platform services once, then builds the MAUI app, whose App
+    /// takes its start-up argument and the IApp from MainActivity.
     /// </summary>
     [Application]
     public class MainApplication : MauiApplication
     {
+        public override void OnCreate()
+        {
+            PlatformServiceRegistration.Register();
+            base.OnCreate();
+        }
+
         protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp(MainActivity.GetStartupArgument, MainActivity.GetApp);
     }
 }
