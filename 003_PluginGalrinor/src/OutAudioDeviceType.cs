@@ -19,6 +19,9 @@ namespace Plugin.Galrinor
         /// <summary>
         /// ヘッドセット、イヤフォン、有線マイク等
         /// </summary>
-        Headset = 4
+        Headset = 4,
+        // The names the handset screens use (aliases).
+        Speaker = BuiltinSpeaker,
+        HandwriteVoice = BuiltinEarpiece,
     }
 }

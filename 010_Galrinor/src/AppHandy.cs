@@ -7,14 +7,13 @@ using Galrinor.Screens;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Devices;
-using Galrinor.Shared.Handy;
 using Galrinor.Shared.Messages;
 using Galrinor.Shared.Resx;
 using Galrinor.Shared.Views;
 using Galrinor.Views;
 using Galrinor.Views.Handy;
 using Plugin.MLoca;
-using Plugin.MLoca.MLocaApiClient;
+using static Plugin.MLoca.MLocaApiClient;
 using Plugin.Galrinor.Models;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Handy.Views.v2;
@@ -679,7 +678,7 @@ namespace Galrinor
         private void UserAgent_SessionServerChanged(object sender, Plugin.Galrinor.SessionServerChangedEventArgs e)
         {
             // The new endpoint is saved to Settings so it is still used after a restart.
-            Settings.SessionServer = e.Endpoint;
+            Settings.SessionServer = new Plugin.Galrinor.Net.IPEndPoint(e.Endpoint.Address.ToString(), e.Endpoint.Port);
         }
 
         /// <summary>

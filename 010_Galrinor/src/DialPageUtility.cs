@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using Plugin.Chat.Abstractions;
 using System;
 using System.Threading.Tasks;
 using Galrinor.Screens;
@@ -10,10 +9,9 @@ using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Data;
 using Plugin.Galrinor;
 using System.Collections.Generic;
-using TabletSidebar.ViewModels;
 using Plugin.XamarinUtil.Logging;
+using Microsoft.AppCenter.Analytics;
 using Plugin.Galrinor.Models;
-using Galrinor.Shared.Model;
 
 namespace Galrinor
 {
@@ -134,7 +132,7 @@ namespace Galrinor
                     {
                         // 着信からの掛け直しの場合
                         page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Personal;
-                        page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = ViewModels.PersonalTypes.Caller;
+                        page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = PersonalTypes.Caller;
                         page.ViewModel.DialViewModel.DialInputViewModel.PeerNo = peer.No;
                         return page;
                     }
@@ -154,7 +152,7 @@ namespace Galrinor
                     // Mode and caller type are set after the number in both branches, so an empty
                     // number still opens in personal caller mode.
                     page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Personal;
-                    page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = ViewModels.PersonalTypes.Caller;
+                    page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = PersonalTypes.Caller;
 
                     return page;
                 },
@@ -173,13 +171,13 @@ namespace Galrinor
                     {
                         // 着信からの掛け直しの場合
                         page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
-                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Fixed;
+                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Fixed;
                         page.ViewModel.DialViewModel.DialInputViewModel.PeerNo = peer.No;
                         return page;
                     }
 
                     page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
-                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Fixed;
+                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Fixed;
                     var lastTalkLog = EndCallUtility.GetLastTalkLog(pttPress ? (TsuuwaModes?)null : TsuuwaModes.Group);
                     // A group log whose number is "-1" is treated like no history and leaves the
                     // number empty.
@@ -210,13 +208,13 @@ namespace Galrinor
                     {
                         // 着信からの掛け直しの場合
                         page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
-                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Channel;
+                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Channel;
                         page.ViewModel.DialViewModel.DialInputViewModel.PeerNo = peer.No;
                         return page;
                     }
                     
                     page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
-                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Channel;
+                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Channel;
                     var lastTalkLog = EndCallUtility.GetLastTalkLog(pttPress ? (TsuuwaModes?)null : TsuuwaModes.Channel);
                     if (lastTalkLog != null)
                     {
@@ -250,12 +248,12 @@ namespace Galrinor
                         // 着信からの掛け直しの場合
                         page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
                         // Fixed is used here, unlike ShowChannelDialPage which uses Channel.
-                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Fixed;
+                        page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Fixed;
                         page.ViewModel.DialViewModel.DialInputViewModel.PeerNo = peer.No;
                         return page;
                     }
                     page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Group;
-                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = ViewModels.GroupTypes.Fixed;
+                    page.ViewModel.DialViewModel.DialInputViewModel.GroupType = GroupTypes.Fixed;
                     var lastTalkLog = EndCallUtility.GetLastTalkLog(pttPress ? (TsuuwaModes?)null : TsuuwaModes.ExtChannel);
                     if (lastTalkLog != null)
                     {
@@ -288,13 +286,13 @@ namespace Galrinor
                         // 着信からの掛け直しの場合
                         page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Monitoring;
                         // Caller type is set for monitoring the same way as for personal redial.
-                        page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = ViewModels.PersonalTypes.Caller;
+                        page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = PersonalTypes.Caller;
                         page.ViewModel.DialViewModel.DialInputViewModel.PeerNo = peer.No;
                         return page;
                     }
                     
                     page.ViewModel.DialViewModel.DialInputViewModel.Mode = DialModes.Monitoring;
-                    page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = ViewModels.PersonalTypes.Caller;
+                    page.ViewModel.DialViewModel.DialInputViewModel.PersonalType = PersonalTypes.Caller;
                     var lastTalkLog = EndCallUtility.GetLastTalkLog(pttPress ? (TsuuwaModes?)null : TsuuwaModes.Monitoring);
                     if (lastTalkLog != null)
                     {
@@ -324,7 +322,6 @@ namespace Galrinor
                 switch (peer.Mode)
                 {
                     case TsuuwaModes.Personal:
-                    case TsuuwaModes.DtmfPersonal:
                         ShowPersonalDialPage(done, peer: peer);
                         break;
                     case TsuuwaModes.Around:
@@ -337,7 +334,6 @@ namespace Galrinor
                         ShowOperatorAllDialPage(done);
                         break;
                     case TsuuwaModes.Group:
-                    case TsuuwaModes.DtmfGroup:
                         // Group number "0" is routed to the simultaneous (broadcast) page instead
                         // of a normal group redial, so a group peer with No "0" never reaches
                         // ShowGroupDialPage.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FFImageLoading;
-using FFImageLoading.Cache;
-using FFImageLoading.Config;
 using FFImageLoading.Maui;
 using Microsoft.Maui.Controls.Compatibility.Hosting;
 using Microsoft.Maui.Controls.Hosting;
@@ -11,12 +9,14 @@ using Microsoft.Maui.Hosting;
 using Plugin.XamarinUtil;
 using Plugin.MLoca;
 using Galrinor.Shared;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Galrinor
 {
 	public static class MauiProgram
 	{
-		public static MauiApp CreateMauiApp()
+		/// <param name="startupArgument">What the app was started with (the start hands it on); App's constructor takes it.</param>
+		public static MauiApp CreateMauiApp(StartupArgument startupArgument = null)
 		{
             // Utility and UI globals are set up before the builder, so anything the app constructs
             // during Build can already use them.
@@ -31,6 +31,9 @@ namespace Galrinor
             var buildHandlers = new Dictionary<Type, Type>();
 
             var builder = MauiApp.CreateBuilder();
+            // App(StartupArgument, Lazy<IApp>): the start's argument and this build's IApp.
+            builder.Services.AddSingleton(startupArgument ?? new StartupArgument());
+            builder.Services.AddSingleton(new Lazy<IApp>(AppHandy.GetInstance));
             builder
                 .UseGalrinorMLocaProvider()
 				.UseMauiApp<App>()

@@ -12,7 +12,11 @@ public enum ChatViewLayouts
     Phone,
     Tablet,
     Handy,
-    IM530
+    IM530,
+    /// <summary>
+    /// The screens' name for the posts' own layout; none of the device layouts.
+    /// </summary>
+    BoardToast,
 }
 
 /// <summary>
@@ -44,6 +48,27 @@ public enum DialModes
     /// モニタリング通話
     /// </summary>
     Monitoring,
+    // The names the handset screens use (aliases).
+    Individual = Personal,
+    PersonalCall = Personal,
+    Wide = Group,
+    GroupCall = Group,
+    Simultaneous = All,
+    TalkModeAll = All,
+    Dispatcher = Operator,
+    TalkModeDispatcher = Operator,
+    TalkModeAround = Around,
+    AttendantCall = Monitoring,
+    /// <summary>
+    /// Input kinds of the first dial screen that no call mode here stands for.
+    /// </summary>
+    UID = 100,
+    SINGLE_LIST,
+    GROUP_LIST,
+    CONTACT,
+    LIBRARY,
+    CUSTOM,
+    DIRECT,
 }
 
 /// <summary>
@@ -74,6 +99,16 @@ public enum GroupTypes
     /// チャンネル
     /// </summary>
     Channel,
+    // The names the handset screens use (aliases).
+    Fixed = Group,
+    User = Group,
+    PTT = Group,
+    PresetAreaChannel = Channel,
+    CREATED = Channel,
+    /// <summary>
+    /// A single member, not a group.
+    /// </summary>
+    Individual,
 }
 
 /// <summary>
@@ -109,6 +144,16 @@ public enum DisplayStatus
     /// 電話併用モードの通話中
     /// </summary>
     PhoneTalking,
+    // The names the handset's talk screen uses (aliases; its keys stay distinct).
+    Conning = Connecting,
+    GalrinorConnStatusOn = Waiting,
+    Speaing = Speaking,
+    Talking = Listening,
+    WaitTalk = PhoneTalking,
+    /// <summary>
+    /// Not connected to the session server.
+    /// </summary>
+    GalrinorConnStatusOff,
 }
 
 /// <summary>
@@ -167,6 +212,11 @@ public enum MenuContents
     /// GALRINOR/MLOCA一覧
     /// </summary>
     MlocaChat,
+    // The names the handset screens use (aliases).
+    Dispatcher = Operator,
+    Individual = Personal,
+    Phone = Tel,
+    Chat = MlocaChat,
 }
 
 /// <summary>
@@ -193,7 +243,10 @@ public enum GalrinorViewLayouts
     Tablet,
     Handy,
     IM530,
-    HighReso
+    HighReso,
+    // The names the handset screens use for the phone layout (aliases).
+    Portrait = Phone,
+    Single = Phone,
 }
 
 /// <summary>
@@ -228,6 +281,13 @@ public enum TalkStatus
     Connected,
     DisConnecting,
     CannotCall,
+    // The names the handset's talk screen uses (aliases).
+    Wait = Waiting,
+    TalkStateNone = Waiting,
+    Incoming = CallRequest,
+    TalkStart = Listening,
+    Talking = Speaking,
+    TalkStartFromPhone = PhoneTalking,
 }
 
 /// <summary>
@@ -246,6 +306,10 @@ public enum UsageRegions
     Japan = JP,
     Default = JP,
     Overseas = US,
+    /// <summary>
+    /// A region the chat screen tests for; none the licence screen offers.
+    /// </summary>
+    Telrivia_iBorB = 100,
 }
 
 /// <summary>

@@ -28,6 +28,11 @@ public interface IEntryAlertService
     void ShowToast(string message, bool isSmapho);
 
     /// <summary>
+    /// The handset screens' form: a toast in the device's own layout.
+    /// </summary>
+    void ShowToast(string message) => ShowToast(message, false);
+
+    /// <summary>
     /// Waits on two tasks together. Progress is shown unless the caller passes false.
     /// </summary>
     Task WaitTaskAny(Task task1, Task task2, bool showProgress = true);

@@ -12,5 +12,15 @@ public enum PersonalTypes
     /// <summary>
     /// 電話番号
     /// </summary>
-    Tel
+    Tel,
+    // The names the handset screens use (aliases).
+    Personal = Galrinor,
+    Individual = Galrinor,
+    UserAgent = Galrinor,
+    Caller = Galrinor,
+    Phone = Tel,
+    /// <summary>
+    /// The users of a preset area.
+    /// </summary>
+    PresetArea,
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Microsoft.AppCenter, .Analytics and .Crashes packages (not served). Nothing is
-// sent anywhere: Start remembers the services, the user id is kept, and an unhandled exception is
+// sent anywhere: tracked events are kept in Analytics.Events, Start remembers the services, the user id is kept, and an unhandled exception is
 // written with the app's error attachments to the folder APPCENTER_CRASH_DIR (default: the
 // system's temporary folder, "appcenter-crashes").
 using System.Text;
@@ -30,6 +30,14 @@ namespace Microsoft.AppCenter.Analytics
 {
     public static class Analytics
     {
+        /// <summary>The events tracked so far, in order (nothing is sent).</summary>
+        public static List<(string Name, IDictionary<string, string> Properties)> Events { get; } = new();
+
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
+        {
+            lock (Events)
+                Events.Add((name, properties));
+        }
     }
 }
 

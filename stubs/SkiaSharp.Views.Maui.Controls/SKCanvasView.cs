@@ -1,6 +1,7 @@
 // Stand-in for SkiaSharp.Views.Maui.Controls (not served): an SKCanvasView that, when its surface
 // is invalidated, paints into a raster SKSurface of its size through the served SkiaSharp and
-// raises PaintSurface with it. There is no screen to show the pixels on.
+// raises PaintSurface with it. There is no screen to show the pixels on; touches reach Touch only
+// when the host calls OnTouch (while EnableTouchEvents is set).
 using Microsoft.Maui.Controls;
 
 namespace SkiaSharp.Views.Maui
@@ -17,6 +18,40 @@ namespace SkiaSharp.Views.Maui
 
         public SKImageInfo Info { get; }
     }
+
+    public enum SKTouchAction
+    {
+        Entered,
+        Pressed,
+        Moved,
+        Released,
+        Cancelled,
+        Exited,
+        WheelChanged,
+    }
+
+    public class SKTouchEventArgs : EventArgs
+    {
+        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
+        {
+            Id = id;
+            ActionType = type;
+            Location = location;
+            InContact = inContact;
+        }
+
+        public bool Handled { get; set; }
+        public long Id { get; }
+        public SKTouchAction ActionType { get; }
+        public SKPoint Location { get; }
+        public bool InContact { get; }
+    }
+
+    public static class Extensions
+    {
+        public static SKColor ToSKColor(this Microsoft.Maui.Graphics.Color color) =>
+            new SKColor((byte)(color.Red * 255), (byte)(color.Green * 255), (byte)(color.Blue * 255), (byte)(color.Alpha * 255));
+    }
 }
 
 namespace SkiaSharp.Views.Maui.Controls
@@ -24,6 +59,19 @@ namespace SkiaSharp.Views.Maui.Controls
     public class SKCanvasView : View
     {
         public event EventHandler<SkiaSharp.Views.Maui.SKPaintSurfaceEventArgs> PaintSurface;
+
+        public event EventHandler<SkiaSharp.Views.Maui.SKTouchEventArgs> Touch;
+
+        public bool EnableTouchEvents { get; set; }
+
+        /// <summary>A touch on the canvas, as the platform view reports it.</summary>
+        public void OnTouch(SkiaSharp.Views.Maui.SKTouchEventArgs e)
+        {
+            if (EnableTouchEvents)
+            {
+                Touch?.Invoke(this, e);
+            }
+        }
 
         public void InvalidateSurface()
         {

@@ -13,5 +13,8 @@ namespace Plugin.Galrinor.Models
         /// 着信
         /// </summary>
         Chakushin = 2,
+        // The names the history screen uses (aliases).
+        Outgoing = Hacsshin,
+        Incoming = Chakushin,
     }
 }

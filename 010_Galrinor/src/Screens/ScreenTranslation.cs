@@ -4,12 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Plugin.Chat.Models;
+using Channel = Plugin.Chat.Models.Channel;
 using Plugin.Galrinor.Models;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Screens.Handy;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Global;
+using static Galrinor.Shared.Global;
 using Galrinor.Shared.Resx;
 using Galrinor.Shared.ViewHelpers;
 
@@ -47,8 +48,15 @@ namespace Galrinor.Screens
         /// <param name="done"></param>
         /// <param name="createPage"></param>
         /// <param name="errorMsg"></param>
-        public static async void ShowModalPageAsync(Action done, Func<Page> createPage, string errorMsg = null, bool showProgress = true)
+        /// <param name="isShowDrivingModeOnMessage">While driving mode is on the page stays closed and the driving mode message is shown.</param>
+        public static async void ShowModalPageAsync(Action done, Func<Page> createPage, string errorMsg = null, bool showProgress = true, bool isShowDrivingModeOnMessage = false)
         {
+            if (isShowDrivingModeOnMessage && Settings.AdminSettings.FunctionRestrictions.DrivingMode && Settings.DrivingModeOn)
+            {
+                DependencyService.Get<IEntryAlertService>().ShowToast(AppResources.DrivingMode_Comment, false);
+                done?.Invoke();
+                return;
+            }
             try
             {
                 if (showProgress)
@@ -233,8 +241,8 @@ namespace Galrinor.Screens
         {
             try
             {
-                // Both branches call the V1 handler, so UiVersion has no effect on the talk-end
-                // screen.
+                // An unset or "1" UiVersion selects the V1 layout; any other value returns to the V2
+                // main view.
                 if (string.IsNullOrEmpty(Settings.UiVersion) || Settings.UiVersion == "1")
                 {
                     // HandyUI1の場合
@@ -243,7 +251,7 @@ namespace Galrinor.Screens
                 else
                 {
                     // HandyUI2の場合
-                    ShowTalkEndDefaultV1();
+                    ShowHandyDefaultDialPageV2(false);
                 }
             }
             catch (Exception e)
@@ -382,7 +390,7 @@ namespace Galrinor.Screens
 
             if (Settings.NotificationMissedCallBackEnable)
             {
-                System.Collections.Generic.List<TalkLog> missedCalls = UserAgent.GetMissedCallTalkLog();
+                System.Collections.Generic.List<TalkLog> missedCalls = Global.UserAgent.GetMissedCallTalkLog();
                 // Pending missed calls take precedence: the history page is shown instead of the
                 // dial page.
                 if (missedCalls != null && missedCalls.Count > 0)
@@ -403,7 +411,7 @@ namespace Galrinor.Screens
             }
 
             // All-Green(iOS)
-            var peer = UserAgent.GetDefaultPeer(Settings.GetCallSetting());  // この処理時間が 500ms 以上かかると問題
+            var peer = Global.UserAgent.GetDefaultPeer(Settings.GetCallSetting());  // この処理時間が 500ms 以上かかると問題
 
             // False means no dial page was shown, because there is no default peer.
             if (peer == null)
@@ -502,9 +510,10 @@ namespace Galrinor.Screens
                         await mainPage.Navigation.SafePopModalAsync(false);
                         // SetDefault runs once per popped page, and only when both setdefault and
                         // ReturnOnTime are on.
-                        if (setdefault && Settings.ReturnOnTime && mainPage is StartupPage) // タイムアウト時だけ直前の通話先にセット
+                        // The startup page is the root of the main page (a CustomNavigationPage).
+                        if (setdefault && Settings.ReturnOnTime && (mainPage as CustomNavigationPage)?.RootPage is StartupPage) // タイムアウト時だけ直前の通話先にセット
                         {
-                            StartupPage startupPage = mainPage as StartupPage;
+                            StartupPage startupPage = ((CustomNavigationPage)mainPage).RootPage as StartupPage;
                             if (startupPage != null)
                             {
                                 Galrinor.Handy.Views.v2.MainView mainViewV2 = startupPage.CurrentView as Galrinor.Handy.Views.v2.MainView;
@@ -518,7 +527,7 @@ namespace Galrinor.Screens
                 }
                 catch (Exception e)
                 {
-                    EventLogger.LogError("iMESH", "AppHandy.ShowLicensePage() PopToRootAsync Failed.", e);
+                    EventLogger.LogError("iMESH", "ScreenTranslation.ShowHandyDefaultDialPageV2() PopModalAsync Failed.", e);
                 }
             });
         }

@@ -15,6 +15,16 @@ namespace Galrinor.Controls
             get { return (Color)GetValue(UnderlineColorProperty); }
             set { SetValue(UnderlineColorProperty, value); }
         }
+
+        /// <summary>
+        /// The screen's key handler, which gets the handset's keys while the entry has the focus.
+        /// </summary>
+        public Galrinor.Shared.IKeyEventHandlerV2 ParentKeyEventHandler { get; private set; }
+
+        public void SetParentKeyEventhandler(Galrinor.Shared.IKeyEventHandlerV2 handler)
+        {
+            ParentKeyEventHandler = handler;
+        }
     }
 
     public class CustomEditor : Editor

@@ -51,7 +51,11 @@ public enum SignalType
     /// <summary>
     /// 緊急通話サイレン音
     /// </summary>
-    Emergency
+    Emergency,
+    /// <summary>
+    /// An announce (wav) the main screen plays.
+    /// </summary>
+    Error,
 }
 
 /// <summary>

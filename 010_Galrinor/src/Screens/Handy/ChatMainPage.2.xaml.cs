@@ -2,7 +2,6 @@ using System.Windows.Input;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Shared;
 using Galrinor.Shared.ViewHelpers;
-using ViewType = Galrinor.Shared.Enums.Handy.ViewType;
 
 namespace Galrinor.Screens.Handy
 {

@@ -6,10 +6,8 @@ using Plugin.XamarinUtil;
 using Plugin.XamarinUtil.Logging;
 using Galrinor.Controls;
 using Galrinor.Shared;
-using Galrinor.Shared.Enums.Handy;
 using Galrinor.Shared.ViewHelpers;
 using Galrinor.Views.Handy;
-using ViewType = Galrinor.Shared.Enums.Handy.ViewType;
 
 namespace Galrinor.Screens.Handy
 {

@@ -18,16 +18,16 @@ public partial class HistoryPage : ContentPageBase, IFocusController
         _focusables.Add(list);
 
         // バインディングコンテキスト（ビューモデル）を作成
-        var vm = new ViewModels.HistoryPageViewModel();
+        var vm = new HistoryPageViewModel();
         this.BindingContext = vm;
         vm.PropertyChanged += Vm_PropertyChanged;
     }
 
     private void Vm_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(ViewModels.HistoryPageViewModel.SelectedTalkLog))
+        if (e.PropertyName == nameof(HistoryPageViewModel.SelectedTalkLog))
         {
-            var vm = (ViewModels.HistoryPageViewModel)this.BindingContext;
+            var vm = (HistoryPageViewModel)this.BindingContext;
             if (vm.SelectedTalkLog != null)
             {
                 // Scrolls without animation and centres the row, so an item picked by the view
@@ -44,7 +44,7 @@ public partial class HistoryPage : ContentPageBase, IFocusController
         base.OnAppearing();
 
         // ビューモデルのレイアウト更新処理
-        var vm = (ViewModels.HistoryPageViewModel)this.BindingContext;
+        var vm = (HistoryPageViewModel)this.BindingContext;
         // Runs on every appearance, so the list is rebuilt when returning to this page.
         vm.RefleshLayout();
     }

@@ -114,7 +114,7 @@ namespace Galrinor.Screens.Handy
             Group[] groups;
             try
             {
-                groups = Global.UserAgent.GetAllGroups();
+                groups = Global.UserAgent.GetAllGroups().ToArray();
             }
             catch
             {

@@ -282,7 +282,7 @@ public class TalkingPageViewModel : ViewModelBase, IKeyEventHandler
         {
             // During a call, Back only ends the talk when the TalkDisconnect restriction allows
             // it. Otherwise it does nothing and the page stays open.
-            if (Global.UserAgent.TalkStatus != TalkStatus.TalkStateNone)
+            if (Global.UserAgent.TalkStatus != Plugin.Galrinor.GalrinorTalkStatus.None)
             {
                 EventLogger.LogDebug("iMESH",$"通話切断 TalkingPageViewModel.BackCommand TalkDisconnect={Shared.Data.Local.Settings.AdminSettings.FunctionRestrictions.TalkDisconnect}");
                 // TalkViewModel.UserAgentStateChanged発火前に、先行修正。

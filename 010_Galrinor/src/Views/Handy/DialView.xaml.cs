@@ -1,10 +1,8 @@
-using Maui.Tabs;
 using Plugin.Galrinor;
 using System;
 using System.ComponentModel;
 using Galrinor.Shared;
 using Galrinor.Shared.Messages;
-using IIcon = Maui.Tabs.IIcon;
 
 namespace Galrinor.Views.Handy;
 

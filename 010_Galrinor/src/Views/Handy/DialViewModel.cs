@@ -1,6 +1,6 @@
-using Maui.Tabs;
 using Microsoft.Maui.Controls;
 using Plugin.Galrinor;
+using ErrorEventArgs = Plugin.Galrinor.ErrorEventArgs;
 using Plugin.Galrinor.Models;
 using Plugin.XamarinUtil.Logging;
 using System;
@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Galrinor.Handy.Views.SharedParts;
 using Galrinor.Shared;
 using Galrinor.Shared.ViewHelpers;
-using IIcon = Maui.Tabs.IIcon;
 
 namespace Galrinor.Views.Handy
 {

@@ -12,7 +12,7 @@ namespace Galrinor.Views.Handy {
         /// </summary>
         public DialView_Handy() {
             this.InitializeComponent();
-            this.imgList.Source = ImageSource.FromResource("Galrinor.Images.phone.list.png", null);
+            this.imgList.Source = ImageSource.FromResource("Galrinor.Images.phone.list.png", (System.Reflection.Assembly)null);
             // A tap both fills PeerNo and places the call, so there is no separate confirm step.
             this.contactList.ItemTapped += this.ListView_ItemTapped;
         }

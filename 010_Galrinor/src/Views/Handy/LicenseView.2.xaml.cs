@@ -1,5 +1,4 @@
 using Galrinor.Shared;
-using Galrinor.Images;
 using Galrinor.Controls;
 using System.Diagnostics.CodeAnalysis;
 using Galrinor.Effects;
@@ -85,7 +84,7 @@ public partial class LicenseView : ContentViewBase, IFocusController
             Style = (Style)FindStaticResource("DefaultFrameStyle"),
             InputTransparent = true
         };
-        borderFrame.SetDynamicResource(Frame.BorderColorProperty, HeaderLineColorKey);
+        borderFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, HeaderLineColorKey);
         Grid.SetColumn(borderFrame, 1);
         contentGrid.Children.Add(borderFrame);
 

@@ -77,7 +77,7 @@ public partial class PostContentVideo : Shared.ContentViewBase
 	{
 		// Only a change of File asks for a repaint; other property changes leave the canvas as it
 		// is.
-		if (e.PropertyName == nameof(Galrinor.Shared.PostContentViewModel.File))
+		if (e.PropertyName == nameof(Galrinor.Views.Handy.PostContentViewModel.File))
 		{
 			global::Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(() =>
 			{

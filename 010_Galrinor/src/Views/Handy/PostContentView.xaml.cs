@@ -4,8 +4,8 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Plugin.Chat;
 using Plugin.Chat.Models;
+using File = Plugin.Chat.Models.File;
 using Galrinor.Shared;
-using Galrinor.Shared.Handy;
 using Galrinor.Shared.Resx;
 
 #nullable enable

@@ -292,21 +292,21 @@ namespace Galrinor.Views.Handy
 							// does not parse falls back to the ordinary sender image.
 							if (Global.UserAgent.MyCd == fromNo)
 							{
-								return ImageSource.FromResource("Galrinor.Images.phone.sender_own.png", null);
+								return ImageSource.FromResource("Galrinor.Images.phone.sender_own.png", (System.Reflection.Assembly)null);
 							}
 						}
-						return ImageSource.FromResource("Galrinor.Images.phone.sender.png", null);
+						return ImageSource.FromResource("Galrinor.Images.phone.sender.png", (System.Reflection.Assembly)null);
 					}
 					else if (Peer != null && !string.IsNullOrEmpty(Peer.FromNo)
 						&& Global.UserAgent.MyCd == ushort.Parse(Peer.FromNo))
 					{
-						return ImageSource.FromResource("Galrinor.Images.phone.sender_own.png", null);
+						return ImageSource.FromResource("Galrinor.Images.phone.sender_own.png", (System.Reflection.Assembly)null);
 					}
 				}
 				catch
 				{
 				}
-				return ImageSource.FromResource("Galrinor.Images.phone.sender.png", null);
+				return ImageSource.FromResource("Galrinor.Images.phone.sender.png", (System.Reflection.Assembly)null);
 			}
 		}
 
@@ -877,40 +877,40 @@ namespace Galrinor.Views.Handy
 		/// </summary>
 		private void LoadImages(GalrinorViewLayouts layout)
 		{
-			_tsuuwaModeImages[TsuuwaModes.Channel] = ImageSource.FromResource("Galrinor.Images.phone.channel.png", null);
+			_tsuuwaModeImages[TsuuwaModes.Channel] = ImageSource.FromResource("Galrinor.Images.phone.channel.png", (System.Reflection.Assembly)null);
 			_tsuuwaModeImages[TsuuwaModes.ChannelForce] = _tsuuwaModeImages[TsuuwaModes.Channel];
-			_tsuuwaModeImages[TsuuwaModes.Simultaneous] = ImageSource.FromResource("Galrinor.Images.phone.simultaneous.png", null);
-			_tsuuwaModeImages[TsuuwaModes.Group] = ImageSource.FromResource("Galrinor.Images.phone.group.png", null);
-			_tsuuwaModeImages[TsuuwaModes.Personal] = ImageSource.FromResource("Galrinor.Images.phone.personal.png", null);
+			_tsuuwaModeImages[TsuuwaModes.Simultaneous] = ImageSource.FromResource("Galrinor.Images.phone.simultaneous.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeImages[TsuuwaModes.Group] = ImageSource.FromResource("Galrinor.Images.phone.group.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeImages[TsuuwaModes.Personal] = ImageSource.FromResource("Galrinor.Images.phone.personal.png", (System.Reflection.Assembly)null);
 			_tsuuwaModeImages[TsuuwaModes.SpecialPersonal] = _tsuuwaModeImages[TsuuwaModes.Personal];
-			_tsuuwaModeImages[TsuuwaModes.Operator] = ImageSource.FromResource("Galrinor.Images.phone.operator.png", null);
-			_tsuuwaModeImages[TsuuwaModes.OperatorAll] = ImageSource.FromResource("Galrinor.Images.phone.operator.png", null);
-			_tsuuwaModeImages[TsuuwaModes.Around] = ImageSource.FromResource("Galrinor.Images.phone.around.png", null);
-			_tsuuwaModeImages[TsuuwaModes.Monitoring] = ImageSource.FromResource("Galrinor.Images.phone.monitoring.png", null);
+			_tsuuwaModeImages[TsuuwaModes.Operator] = ImageSource.FromResource("Galrinor.Images.phone.operator.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeImages[TsuuwaModes.OperatorAll] = ImageSource.FromResource("Galrinor.Images.phone.operator.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeImages[TsuuwaModes.Around] = ImageSource.FromResource("Galrinor.Images.phone.around.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeImages[TsuuwaModes.Monitoring] = ImageSource.FromResource("Galrinor.Images.phone.monitoring.png", (System.Reflection.Assembly)null);
 
-			_tsuuwaModeForceImages[TsuuwaModes.Channel] = ImageSource.FromResource("Galrinor.Images.phone.channel_f.png", null);
+			_tsuuwaModeForceImages[TsuuwaModes.Channel] = ImageSource.FromResource("Galrinor.Images.phone.channel_f.png", (System.Reflection.Assembly)null);
 			_tsuuwaModeForceImages[TsuuwaModes.ChannelForce] = _tsuuwaModeForceImages[TsuuwaModes.Channel];
-			_tsuuwaModeForceImages[TsuuwaModes.Simultaneous] = ImageSource.FromResource("Galrinor.Images.phone.simultaneous_f.png", null);
-			_tsuuwaModeForceImages[TsuuwaModes.Group] = ImageSource.FromResource("Galrinor.Images.phone.group_f.png", null);
-			_tsuuwaModeForceImages[TsuuwaModes.Personal] = ImageSource.FromResource("Galrinor.Images.phone.personal_f.png", null);
+			_tsuuwaModeForceImages[TsuuwaModes.Simultaneous] = ImageSource.FromResource("Galrinor.Images.phone.simultaneous_f.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeForceImages[TsuuwaModes.Group] = ImageSource.FromResource("Galrinor.Images.phone.group_f.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeForceImages[TsuuwaModes.Personal] = ImageSource.FromResource("Galrinor.Images.phone.personal_f.png", (System.Reflection.Assembly)null);
 			_tsuuwaModeForceImages[TsuuwaModes.SpecialPersonal] = _tsuuwaModeForceImages[TsuuwaModes.Personal];
-			_tsuuwaModeForceImages[TsuuwaModes.Operator] = ImageSource.FromResource("Galrinor.Images.phone.operator_f.png", null);
-			_tsuuwaModeForceImages[TsuuwaModes.OperatorAll] = ImageSource.FromResource("Galrinor.Images.phone.operator_f.png", null);
-			_tsuuwaModeForceImages[TsuuwaModes.Around] = ImageSource.FromResource("Galrinor.Images.phone.around_f.png", null);
-			_tsuuwaModeForceImages[TsuuwaModes.Monitoring] = ImageSource.FromResource("Galrinor.Images.phone.monitoring_f.png", null);
+			_tsuuwaModeForceImages[TsuuwaModes.Operator] = ImageSource.FromResource("Galrinor.Images.phone.operator_f.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeForceImages[TsuuwaModes.OperatorAll] = ImageSource.FromResource("Galrinor.Images.phone.operator_f.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeForceImages[TsuuwaModes.Around] = ImageSource.FromResource("Galrinor.Images.phone.around_f.png", (System.Reflection.Assembly)null);
+			_tsuuwaModeForceImages[TsuuwaModes.Monitoring] = ImageSource.FromResource("Galrinor.Images.phone.monitoring_f.png", (System.Reflection.Assembly)null);
 
-			_talkStateImages[DisplayStatus.GalrinorConnStatusOff] = ImageSource.FromResource("Galrinor.Images.phone.disconnsts.png", null);
-			_talkStateImages[DisplayStatus.Conning] = ImageSource.FromResource("Galrinor.Images.phone.wait.png", null);
-			_talkStateImages[DisplayStatus.GalrinorConnStatusOn] = ImageSource.FromResource("Galrinor.Images.phone.top.png", null);
-			_talkStateImages[DisplayStatus.Preparation] = ImageSource.FromResource("Galrinor.Images.phone.wait.png", null);
-			_talkStateImages[DisplayStatus.Speaing] = ImageSource.FromResource("Galrinor.Images.phone.talking.png", null);
+			_talkStateImages[DisplayStatus.GalrinorConnStatusOff] = ImageSource.FromResource("Galrinor.Images.phone.disconnsts.png", (System.Reflection.Assembly)null);
+			_talkStateImages[DisplayStatus.Conning] = ImageSource.FromResource("Galrinor.Images.phone.wait.png", (System.Reflection.Assembly)null);
+			_talkStateImages[DisplayStatus.GalrinorConnStatusOn] = ImageSource.FromResource("Galrinor.Images.phone.top.png", (System.Reflection.Assembly)null);
+			_talkStateImages[DisplayStatus.Preparation] = ImageSource.FromResource("Galrinor.Images.phone.wait.png", (System.Reflection.Assembly)null);
+			_talkStateImages[DisplayStatus.Speaing] = ImageSource.FromResource("Galrinor.Images.phone.talking.png", (System.Reflection.Assembly)null);
 			_talkStateImages[DisplayStatus.Talking] = _talkStateImages[DisplayStatus.Speaing];
 			_talkStateImages[DisplayStatus.WaitTalk] = _talkStateImages[DisplayStatus.Speaing];
 
-			_timeStateImages[TalkStatus.Wait] = ImageSource.FromResource("Galrinor.Images.phone.timegray.png", null);
+			_timeStateImages[TalkStatus.Wait] = ImageSource.FromResource("Galrinor.Images.phone.timegray.png", (System.Reflection.Assembly)null);
 			_timeStateImages[TalkStatus.Calling] = _timeStateImages[TalkStatus.Wait];
 			_timeStateImages[TalkStatus.Incoming] = _timeStateImages[TalkStatus.Wait];
-			_timeStateImages[TalkStatus.TalkStart] = ImageSource.FromResource("Galrinor.Images.phone.time.png", null);
+			_timeStateImages[TalkStatus.TalkStart] = ImageSource.FromResource("Galrinor.Images.phone.time.png", (System.Reflection.Assembly)null);
 			_timeStateImages[TalkStatus.Talking] = _timeStateImages[TalkStatus.TalkStart];
 			_timeStateImages[TalkStatus.TalkStartFromPhone] = _timeStateImages[TalkStatus.TalkStart];
 		}
@@ -963,7 +963,6 @@ namespace Galrinor.Views.Handy
 						case TsuuwaModes.Group:
 						case TsuuwaModes.Channel:
 						case TsuuwaModes.ChannelForce:
-						case TsuuwaModes.Simultaneous:
 						case TsuuwaModes.Around:
 							break; // OK
 						default:

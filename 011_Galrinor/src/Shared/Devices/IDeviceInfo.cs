@@ -125,4 +125,8 @@ public enum Models
 
     /// 端末区分：IM560
     IM560,
+    // The names the handset screens use (aliases).
+    SmartPhone = PhoneAndroid,
+    iPhone = PhoneIOS,
+    One = IM550,
 }

@@ -1,6 +1,4 @@
 using Galrinor.Controls;
-using Galrinor.Handy.Models.IM550.Personal;
-using Galrinor.Images;
 using Galrinor.Shared;
 
 using Microsoft.Maui.Controls.Xaml;
@@ -99,9 +97,9 @@ public partial class ChatPersonalList : ContentViewBase
         };
     }
 
-    internal ContactListModel ViewModel
+    internal ChatPersonalListModel ViewModel
     {
-        get { return BindingContext as ContactListModel; }
+        get { return BindingContext as ChatPersonalListModel; }
     }
 
     public string BackgroundColorStyle
@@ -152,6 +150,7 @@ public partial class ChatPersonalList : ContentViewBase
             {
                 // 변경되기 전 ViewModel에 PropertyChanged를 Unbind
                 _viewModel.PropertyChanged -= Vm_PropertyChanged;
+                _viewModel.ItemTapped -= Vm_ItemTapped;
             }
 
             _viewModel = this.BindingContext as ChatPersonalListModel;
@@ -160,6 +159,8 @@ public partial class ChatPersonalList : ContentViewBase
             if (_viewModel != null)
             {
                 _viewModel.PropertyChanged += Vm_PropertyChanged;
+                // The rows' TapCommand is where a tap arrives (a CollectionView has no ItemTapped).
+                _viewModel.ItemTapped += Vm_ItemTapped;
 
                 // The view hands its controls and text color style to the new view model, so these
                 // must be reassigned on every context change.
@@ -193,6 +194,12 @@ public partial class ChatPersonalList : ContentViewBase
         {
             this.ScrollToCurrentItem(false);
         }
+    }
+
+    private void Vm_ItemTapped(object sender, EventArgs e)
+    {
+        var vm = (ChatPersonalListModel)sender;
+        ListView_ItemTapped(listView, new ItemTappedEventArgs(null, vm.SelectedListItem, -1));
     }
 
     private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -10,8 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Galrinor.Controls;
 using Galrinor.Shared;
-using Galrinor.Shared.Chat;
-using Galrinor.Shared.Data.Local.Settings;
+using static Galrinor.Shared.Data.Local.Settings;
 using Galrinor.Shared.ViewHelpers;
 using MauiApp = Microsoft.Maui.Controls.Application;
 

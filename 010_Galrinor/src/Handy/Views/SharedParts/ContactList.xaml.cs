@@ -5,7 +5,6 @@ using Plugin.XamarinUtil.Logging;
 using System;
 using System.ComponentModel;
 using Galrinor.Controls;
-using Galrinor.Images;
 using Galrinor.Shared;
 
 namespace Galrinor.Handy.Views.SharedParts;
@@ -146,11 +145,14 @@ public partial class ContactList : ContentViewBase
                 // Unhooking the old model first keeps one handler per model, so scroll requests do
                 // not run twice after rebinding.
                 _viewModel.PropertyChanged -= Vm_PropertyChanged;
+                _viewModel.ItemTapped -= Vm_ItemTapped;
             }
             _viewModel = this.BindingContext as ContactListModel;
             if (_viewModel != null)
             {
                 _viewModel.PropertyChanged += Vm_PropertyChanged;
+                // The rows' TapCommand is where a tap arrives (a CollectionView has no ItemTapped).
+                _viewModel.ItemTapped += Vm_ItemTapped;
                 // Style values set on the view before a model arrives are pushed to it here,
                 // because TextColorStyle only forwards while a model exists.
                 _viewModel.ListItemTextColorStyle = this.TextColorStyle;
@@ -207,6 +209,12 @@ public partial class ContactList : ContentViewBase
     }
 
     int _lastSelectedIdx = 0;
+
+    void Vm_ItemTapped(object sender, EventArgs e)
+    {
+        var vm = (ContactListModel)sender;
+        ListView_ItemTapped(listView, new ItemTappedEventArgs(null, vm.SelectedListItem, vm.ListItems.IndexOf(vm.SelectedListItem)));
+    }
 
     private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
     {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Galrinor.Shared;
 using Galrinor.Shared.Data.Local;
-using Galrinor.Shared.Utilities.Device;
 using Galrinor.Shared.ViewHelpers;
 using Microsoft.Maui.Controls;
 using Plugin.Galrinor;
@@ -12,6 +11,8 @@ using Plugin.Galrinor.Models;
 using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages;
 using Galrinor.Shared.Resx;
 using System.Text.RegularExpressions;
+using Channel = Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages.Channel;
+using Group = Plugin.Galrinor.Models.Group;
 
 namespace Galrinor.Handy.Views.SharedParts
 {

@@ -2,8 +2,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls.Xaml;
-using Galrinor.IM550;
-using Galrinor.Handy.Helper;
 using Galrinor.Shared;
 
 namespace Galrinor.Handy.Views.v2;

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Plugin.Chat;
 using Plugin.Chat.Models;
+using Channel = Plugin.Chat.Models.Channel;
 using Plugin.MLoca;
 using Plugin.Galrinor;
 using Plugin.Galrinor.Audio;

@@ -8,7 +8,6 @@ using Microsoft.Maui.Graphics;
 
 using Galrinor.Shared;
 
-using static Galrinor.Shared.LanguageUtil;
 using Newtonsoft.Json.Linq;
 
 using Plugin.XamarinUtil.Logging;
