@@ -24,6 +24,16 @@ namespace Galrinor.Controls
             if (!string.IsNullOrEmpty(Text))
                 Text = Text.Substring(0, Text.Length - 1);
         }
+
+        /// <summary>
+        /// The screen's key handler, which gets the handset's keys while the entry has the focus.
+        /// </summary>
+        public Galrinor.Shared.IKeyEventHandlerV2 ParentKeyEventHandler { get; private set; }
+
+        public void SetParentKeyEventhandler(Galrinor.Shared.IKeyEventHandlerV2 handler)
+        {
+            ParentKeyEventHandler = handler;
+        }
     }
 
     public class CustomEditor : Editor
