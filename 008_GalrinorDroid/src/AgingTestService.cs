@@ -11,6 +11,8 @@ using AndroidX.Core.App;
 
 namespace Galrinor.Droid
 {
+    using Service = global::Android.App.Service;
+
     [Service(Exported = false)]
     public class AgingTestService : Service
     {

@@ -8,7 +8,7 @@ namespace Galrinor.Droid
 {
     /// <summary>
     /// アプリケーション: registers the platform services once, then builds the MAUI app, whose App
-    /// takes its start-up argument and the IApp from MainActivity.
+    /// takes its start-up argument from MainActivity.
     /// </summary>
     [Application]
     public class MainApplication : MauiApplication
@@ -19,6 +19,6 @@ namespace Galrinor.Droid
             base.OnCreate();
         }
 
-        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp(MainActivity.GetStartupArgument, MainActivity.GetApp);
+        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp(MainActivity.GetStartupArgument());
     }
 }

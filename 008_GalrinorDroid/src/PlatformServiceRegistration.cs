@@ -17,6 +17,7 @@ namespace Galrinor.Droid
     {
         public static void Register()
         {
+            DependencyService.Register<Galrinor.Shared.Initializing.IStartup, Galrinor.Droid.Initializing.Startup>();
             DependencyService.Register<IDeviceInfo, DeviceInfo>();
             DependencyService.Register<IApplicationService, ApplicationService>();
             DependencyService.Register<IEntryAlertService, EntryAlertService>();

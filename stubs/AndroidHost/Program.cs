@@ -4,10 +4,12 @@
 // services the app asks for, delivers broadcasts to the receivers whose [IntentFilter] names their
 // action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
-// list rows), the stand-in for a screen, and the texts of the dialogs and HUDs showing.
+// list rows), the stand-in for a screen, and the texts of the dialogs and HUDs showing. The
+// handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
-// 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos
-// wait <seconds> show quit.
+// 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
+// text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), wait <seconds>,
+// show, quit.
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -43,6 +45,9 @@ public sealed class Host : IContextHost
         Context.Host = this;
         OnUi(() =>
         {
+            // The handset's identity: its IMEI (ANDROID_IMEI), which the app takes as its device id.
+            ((Android.Telephony.TelephonyManager)Application.Context.GetSystemService(Context.TelephonyService)).Imei =
+                Environment.GetEnvironmentVariable("ANDROID_IMEI") ?? "358240051111110";
             Galrinor.Shared.Data.Local.Settings.ServerBaseUri = server;
             var appType = head.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var app = (Application)Activator.CreateInstance(appType);
@@ -125,14 +130,18 @@ public sealed class Host : IContextHost
     {
         ui.Dispatcher.Dispatch(() =>
         {
-            bool removed;
-            lock (activities) removed = activities.Remove(activity);
-            if (!removed)
-                return;
+            bool wasTop;
+            lock (activities)
+            {
+                wasTop = activities.LastOrDefault() == activity;
+                if (!activities.Remove(activity))
+                    return;
+            }
             activity.PerformPause();
             activity.PerformStop();
             activity.PerformDestroy();
-            Top?.PerformResume();
+            if (wasTop)
+                Top?.PerformResume();
         });
     }
 
@@ -159,10 +168,7 @@ public sealed class Host : IContextHost
         var lines = new List<string>();
         OnUi(() =>
         {
-            var window = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault();
-            Page page = window?.Page;
-            if (page != null)
-                page = page.Navigation.ModalStack.LastOrDefault() ?? (page as NavigationPage)?.CurrentPage ?? page;
+            var page = TopPage();
             lines.Add("== " + (page?.GetType().FullName ?? "(no page)"));
             if (page != null)
                 Texts(page, lines);
@@ -185,8 +191,8 @@ public sealed class Host : IContextHost
             case Button b when !string.IsNullOrWhiteSpace(b.Text):
                 lines.Add("  [" + b.Text + "]");
                 break;
-            case InputView i when !string.IsNullOrWhiteSpace(i.Text ?? i.Placeholder):
-                lines.Add("  <" + (i.Text ?? i.Placeholder) + ">");
+            case InputView i:
+                lines.Add("  <" + (lines.Count(l => l.StartsWith("  <")) + 1) + ": " + (i.Text ?? i.Placeholder) + ">");
                 break;
             case ItemsView<Cell> list:
                 Rows(list.ItemsSource, list.ItemTemplate, lines);
@@ -207,7 +213,7 @@ public sealed class Host : IContextHost
         {
             var row = new List<string>();
             var content = (template is DataTemplateSelector s ? s.SelectTemplate(item, null) : template)?.CreateContent();
-            var view = content is ViewCell cell ? cell.View : content as View;
+            var view = content is ViewCell cell ? cell.View : content as Microsoft.Maui.Controls.View;
             if (view != null)
             {
                 view.BindingContext = item;
@@ -215,6 +221,59 @@ public sealed class Host : IContextHost
             }
             lines.Add("  - " + (row.Count > 0 ? string.Join(" | ", row.Select(r => r.Trim())) : item?.ToString()));
         }
+    }
+
+    static IEnumerable<Element> Descendants(Element element)
+    {
+        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+        {
+            if (child is VisualElement v && !v.IsVisible)
+                continue;
+            yield return child;
+            foreach (var d in Descendants(child))
+                yield return d;
+        }
+    }
+
+    Page TopPage()
+    {
+        Page page = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
+        return page?.Navigation.ModalStack.LastOrDefault() ?? (page as NavigationPage)?.CurrentPage ?? page;
+    }
+
+    /// <summary>Types a text into the n-th entry of the top page, as the keyboard would.</summary>
+    public void Type(int n, string text)
+    {
+        OnUi(() =>
+        {
+            var entry = Descendants(TopPage()).OfType<InputView>().ElementAtOrDefault(n - 1);
+            if (entry != null)
+                entry.Text = text;
+        });
+    }
+
+    /// <summary>Taps what shows the text: the button that shows it or the button laid over it, or a tap gesture.</summary>
+    public void Tap(string text)
+    {
+        OnUi(() =>
+        {
+            var shown = Descendants(TopPage()).FirstOrDefault(e => (e as Label)?.Text == text || (e as Button)?.Text == text);
+            for (var e = shown; e != null; e = e.Parent)
+            {
+                var button = e as Button ?? Descendants(e).OfType<Button>().FirstOrDefault(b => b.IsVisible && string.IsNullOrEmpty(b.Text));
+                if (button != null)
+                {
+                    ((IButtonController)button).SendClicked();
+                    return;
+                }
+                var tap = (e as Microsoft.Maui.Controls.View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                if (tap != null)
+                {
+                    tap.Command?.Execute(tap.CommandParameter);
+                    return;
+                }
+            }
+        });
     }
 
     static readonly Dictionary<string, Keycode> Keys = new Dictionary<string, Keycode>
@@ -246,6 +305,10 @@ public sealed class Host : IContextHost
             Key(Ptt, KeyEventActions.Down);
         else if (word == "pttup")
             Key(Ptt, KeyEventActions.Up);
+        else if (word == "text" && words.Length > 1)
+            Type(int.Parse(words[1]), string.Join(' ', line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2)));
+        else if (word == "tap")
+            Tap(line.Trim().Substring(3).Trim());
         else if (word == "sos")
             Broadcast(new Intent(SosAction));
         else if (Keys.TryGetValue(word, out var code))

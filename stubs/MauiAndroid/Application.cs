@@ -22,6 +22,7 @@ namespace Microsoft.Maui
 		public override void OnCreate()
 		{
 			IPlatformApplication.Current = this;
+			AndroidDeviceInfo.SetCurrent();
 			var mauiApp = CreateMauiApp();
 			Services = mauiApp.Services;
 			Application = Services.GetRequiredService<IApplication>();

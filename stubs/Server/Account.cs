@@ -5,7 +5,8 @@
 // "account" section of data.json: the client ids it serves, the accounts (id, password, the
 // customer of the "galrinor" section they belong to), the token and code lifetimes and the pages'
 // texts. Tokens and codes live in memory. An id token is added to its customer's "authTokens" in
-// the galrinor section (and its predecessor removed), so the Galrinor API takes it as the team token.
+// the galrinor section (and its predecessor removed), so the Galrinor API takes it as the team token,
+// and to the MLoca tokens for the account's "mlocaCustomerCd", so the MLoca API takes it too.
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -146,12 +147,23 @@ public sealed class AccountServer
 		return Json(new JObject { ["IdToken"] = session.IdToken, ["RefreshToken"] = refreshToken, ["ExpiresIn"] = TokenLifetime });
 	}
 
-	/// <summary>Replaces the session's id token, here and in its customer's Galrinor team tokens.</summary>
+	/// <summary>Replaces the session's id token, here, in its customer's Galrinor team tokens and in its MLoca customer's tokens.</summary>
 	void NewIdToken(Session session)
 	{
 		string old = session.IdToken;
 		session.IdToken = NewToken();
 		session.IdTokenExpiry = DateTime.UtcNow.AddSeconds(TokenLifetime);
+		// The account's MLoca customer accepts the same id token.
+		string mloca = (string)Accounts().FirstOrDefault(a => (string)a["id"] == session.AccountId)?["mlocaCustomerCd"];
+		if (mloca != null && host.Data["mloca"]?["tokens"] is JObject mlocaTokens)
+		{
+			lock (host.Data["mloca"])
+			{
+				if (old != null)
+					mlocaTokens.Remove(old);
+				mlocaTokens[session.IdToken] = mloca;
+			}
+		}
 		if (host.Data["galrinor"]?["customers"] is not JArray customers)
 			return;
 		lock (host.Data["galrinor"])

@@ -11,6 +11,8 @@ using IpEndpoint = Plugin.MLoca.MLocaApiClient.IpEndpoint;
 
 namespace Galrinor.Droid.Services
 {
+    using Service = global::Android.App.Service;
+
     /// <summary>
     /// The foreground service that keeps the app alive: it posts its notification, starts the MLoca
     /// uploads and runs each plugin of the setting from start to stop.

@@ -8,6 +8,8 @@ using Galrinor.Shared.Data.Local;
 
 namespace Galrinor.Droid.Services
 {
+    using Service = global::Android.App.Service;
+
     /// <summary>
     /// While the foreground service runs, an incoming call wakes the screen and brings the app to
     /// the front, unless Settings.NotBringToFrontAppAtIncoming says to leave it behind.

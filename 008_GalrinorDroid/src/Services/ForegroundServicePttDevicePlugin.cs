@@ -4,6 +4,7 @@ using Android.Media;
 using Android.Views;
 using Plugin.XamarinUtil.Logging;
 using System;
+using Galrinor.Devices;
 using Galrinor.Droid.Devices;
 using Galrinor.Droid.Services;
 using Galrinor.Shared;
@@ -11,6 +12,8 @@ using Application = Android.App.Application;
 
 namespace Galrinor.Droid.Services
 {
+    using Service = global::Android.App.Service;
+
     /// <summary>
     /// Ties the talk button, media button, wired headset and battery receivers and the Bluetooth
     /// SPP connector to the lifetime of the foreground service.

@@ -128,5 +128,6 @@ public enum Models
     // The names the handset screens use (aliases).
     SmartPhone = PhoneAndroid,
     iPhone = PhoneIOS,
-    One = IM550,
+    // A model of its own (it has a display size setting, which the IM550 has not).
+    One = IM560 + 1,
 }
