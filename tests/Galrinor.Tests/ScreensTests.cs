@@ -66,7 +66,21 @@ public class ScreensTests
 		return tcs.Task.GetAwaiter().GetResult();
 	}
 
-	static async Task<(ServerHost, IUserAgent, IUserAgent)> HandsetsAsync()
+	/// <summary>The server and both handsets; disposing ends the handsets, then the server.</summary>
+	sealed class Handsets(ServerHost host, IUserAgent a, IUserAgent b) : IAsyncDisposable
+	{
+		public async ValueTask DisposeAsync()
+		{
+			Global.UserAgent = null;
+			((IDisposable)a).Dispose();
+			((IDisposable)b).Dispose();
+			await host.DisposeAsync();
+			// The agents' last relay (STUN) tries run out before the next test logs.
+			await Task.Delay(2000);
+		}
+	}
+
+	static async Task<(Handsets, IUserAgent, IUserAgent)> HandsetsAsync()
 	{
 		var host = await ServerHost.StartAsync();
 		var api = host.BaseUri + "galrinor/api";
@@ -75,7 +89,7 @@ public class ScreensTests
 		await LoggedInAsync(a);
 		await LoggedInAsync(b);
 		Global.UserAgent = a;
-		return (host, a, b);
+		return (new Handsets(host, a, b), a, b);
 	}
 
 	static void Key(string key) => OnUi(() => KeyEventManager.GetInstance().Handle(key));
