@@ -8,8 +8,9 @@
 // handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
-// text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), wait <seconds>,
-// show, quit.
+// text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
+// <action>, wait <seconds>, show, quit. It notes each activity it starts and each service it starts
+// or stops ("[activity] Name", "[service] Name started").
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -40,6 +41,8 @@ public sealed class Host : IContextHost
     public void Start(string server)
     {
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_FIREHOSE", server);
+        // .NET's application data folder is the app's files folder, as on Android.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Application.Context.FilesDir.AbsolutePath);
         ui = new UIThreadDispatcherProvider();
         DispatcherProvider.SetCurrent(ui);
         Context.Host = this;
@@ -91,6 +94,7 @@ public sealed class Host : IContextHost
                 lock (activities) { activities.Remove(running); activities.Add(running); }
                 return;
             }
+            Console.WriteLine("[activity] " + type.Name);
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             lock (activities) activities.Add(activity);
@@ -109,6 +113,7 @@ public sealed class Host : IContextHost
         {
             if (!services.TryGetValue(type, out var service))
             {
+                Console.WriteLine("[service] " + type.Name + " started");
                 services[type] = service = (Service)Activator.CreateInstance(type);
                 service.OnCreate();
             }
@@ -122,7 +127,10 @@ public sealed class Host : IContextHost
         ui.Dispatcher.Dispatch(() =>
         {
             if (type != null && services.Remove(type, out var service))
+            {
                 service.OnDestroy();
+                Console.WriteLine("[service] " + type.Name + " stopped");
+            }
         });
     }
 
@@ -309,6 +317,8 @@ public sealed class Host : IContextHost
             Type(int.Parse(words[1]), string.Join(' ', line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2)));
         else if (word == "tap")
             Tap(line.Trim().Substring(3).Trim());
+        else if (word == "broadcast" && words.Length > 1)
+            Broadcast(new Intent(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]));
         else if (word == "sos")
             Broadcast(new Intent(SosAction));
         else if (Keys.TryGetValue(word, out var code))

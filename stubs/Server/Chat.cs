@@ -281,10 +281,13 @@ sealed class ChatServer
 			}
 		}
 
-		app.MapPost(Prefix + "/posts/search", async (HttpContext ctx) => Search(ctx, await Body(ctx), PostJson, false));
-		app.MapPost(Prefix + "/posts/readcounts", async (HttpContext ctx) => Search(ctx, await Body(ctx), (p, u) => ReadJson(p, p.Time), false));
+		// Block bodies: an expression-bodied async lambda over HttpContext binds as a RequestDelegate and drops its result.
+		app.MapPost(Prefix + "/posts/search", async (HttpContext ctx) => { return Search(ctx, await Body(ctx), PostJson, false); });
+		app.MapPost(Prefix + "/posts/readcounts", async (HttpContext ctx) => { return Search(ctx, await Body(ctx), (p, u) => ReadJson(p, p.Time), false); });
 		app.MapPost(Prefix + "/posts/canceled", async (HttpContext ctx) =>
-			Search(ctx, await Body(ctx), (p, u) => new { p.ChannelId, PostId = p.Id, p.UserId, Time = p.CanceledTime.Value }, true));
+		{
+			return Search(ctx, await Body(ctx), (p, u) => new { p.ChannelId, PostId = p.Id, p.UserId, Time = p.CanceledTime.Value }, true);
+		});
 
 		// A member other than the poster reads the post: the new count goes to every member.
 		app.MapPost(Prefix + "/posts/{id}/read", async (HttpContext ctx, string id) =>

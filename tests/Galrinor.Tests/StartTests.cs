@@ -1,0 +1,173 @@
+using System.Diagnostics;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Plugin.Galrinor;
+using StubServer;
+using static Galrinor.Tests.UserAgentTests;
+
+namespace Galrinor.Tests;
+
+/// <summary>
+/// The app as the README starts it: stubs/AndroidHost runs the app head in its own process,
+/// pointed at a stub server of the test's, and is driven through its standard input; the screen is
+/// what it prints. Handset 101 of the test's own process plays the other side.
+/// </summary>
+[Collection("EventLogger")]
+public class StartTests
+{
+	static readonly TimeSpan Wait = TimeSpan.FromSeconds(40);
+
+	/// <summary>The host program and the lines it printed.</summary>
+	sealed class App : IDisposable
+	{
+		readonly Process process;
+		readonly List<string> lines = new List<string>();
+		int seen;
+
+		public App(string server, params (string name, string value)[] env)
+		{
+			var bin = AppContext.BaseDirectory.Replace("tests/Galrinor.Tests", "stubs/AndroidHost");
+			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = TestHost.NewFolder("host") };
+			start.ArgumentList.Add(Path.Combine(bin, "AndroidHost.dll"));
+			start.ArgumentList.Add(server);
+			start.Environment["ANDROID_APP_DATA"] = start.WorkingDirectory;
+			foreach (var (name, value) in env)
+				start.Environment[name] = value;
+			process = Process.Start(start);
+			process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+			process.BeginOutputReadLine();
+		}
+
+		public void Send(params string[] steps)
+		{
+			foreach (var step in steps)
+				process.StandardInput.WriteLine(step);
+			process.StandardInput.Flush();
+		}
+
+		/// <summary>Waits for a screen, after the last one seen, of that page showing that text (asking for the screen meanwhile).</summary>
+		public Task SeenAsync(string page, string text) => UntilAsync($"no {page} with '{text}'", true, () =>
+		{
+			for (int i = seen; i < lines.Count; i++)
+			{
+				if (lines[i] == "== " + page && lines.Skip(i + 1).TakeWhile(l => !l.StartsWith("== ")).Any(l => l.Contains(text)))
+				{
+					seen = i + 1;
+					return true;
+				}
+			}
+			return false;
+		});
+
+		/// <summary>Waits until that many lines printed since the start hold the text.</summary>
+		public Task NotedAsync(string text, int times = 1) => UntilAsync($"not {times} '{text}'", false, () => lines.Count(l => l.Contains(text)) >= times);
+
+		async Task UntilAsync(string what, bool show, Func<bool> done)
+		{
+			var until = DateTime.Now + Wait;
+			for (int round = 1; ; round++)
+			{
+				lock (lines)
+				{
+					if (done())
+						return;
+					Assert.True(DateTime.Now < until, what + " in:\n" + string.Join("\n", lines.Skip(Math.Max(0, lines.Count - 40))));
+				}
+				if (show && round % 20 == 0)
+					Send("show");
+				await Task.Delay(100);
+			}
+		}
+
+		/// <summary>The licence screen takes user agent 102 with the account of the server's data file.</summary>
+		public async Task LicensedAsync()
+		{
+			await SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+			Send("text 1 admin@c001", "text 2 c001-password", "text 3 102", "tap Get license");
+			await SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				Send("quit");
+				if (!process.WaitForExit(5000))
+					process.Kill(true);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+		}
+	}
+
+	[Fact]
+	public async Task TheAppStartsOnItsLicenceScreenAndCallsTheGroupWithPtt()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var other = Setup(CrossGalrinor.Current, server.BaseUri + "galrinor/api", "device-101", 101);
+		try
+		{
+			await LoggedInAsync(other);
+			var started = Next<TalkStartedEventArgs>();
+			other.TalkingStarted += (s, e) => started.TrySetResult(e);
+			using var app = new App(server.BaseUri.ToString());
+			await app.LicensedAsync();
+			await app.NotedAsync("[service] ForegroundService started");
+			// The destinations come with the app setting; the third is the group one, and 1 then
+			// PTT calls group 1.
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			app.Send("right", "right", "right", "1", "pttdown");
+			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
+			Assert.Equal("1", (await Within(started)).Peer.No);
+			app.Send("pttup", "end");
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+			app.Send("menu", "ok");
+			await app.SeenAsync("Galrinor.Screens.SettingsPage", "Audio setting");
+		}
+		finally
+		{
+			((IDisposable)other).Dispose();
+		}
+	}
+
+	[Fact]
+	public async Task ABootBroadcastStartsTheLauncherAgain()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+		app.Send("broadcast android.intent.action.BOOT_COMPLETED");
+		await app.NotedAsync("[activity] SplashActivity", 2);
+	}
+
+	[Fact]
+	public async Task SosPostsTheMapLinkToTheChatAndSoundsTheAlarm()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var speaker = Path.Combine(TestHost.NewFolder("sos"), "speaker.wav");
+		using var app = new App(server.BaseUri.ToString(), ("ANDROID_LOCATION", "35.681,139.767"), ("ANDROID_SPEAKER_WAV", speaker));
+		await app.LicensedAsync();
+		// The app setting asks for the SOS message to every user's channel.
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		app.Send("sos");
+		using var http = new HttpClient { BaseAddress = new Uri(server.BaseUri, "chat/api/") };
+		http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "test");
+		var until = DateTime.Now + Wait;
+		while (true)
+		{
+			bool posted = false;
+			foreach (var channel in JArray.Parse(await http.GetStringAsync("channels?userId=GALRINOR-1002")))
+			{
+				var body = new StringContent(new JObject { ["channelId"] = channel["ChannelId"] }.ToString(), Encoding.UTF8, "application/json");
+				var found = await (await http.PostAsync("posts/search?userId=GALRINOR-1002", body)).Content.ReadAsStringAsync();
+				posted |= found.Contains("SOS") && found.Contains("maps/search/?api=1&query=35.681,139.767");
+			}
+			if (posted && File.Exists(speaker) && new FileInfo(speaker).Length > 44)
+				break;
+			Assert.True(DateTime.Now < until, $"posted {posted}, alarm {File.Exists(speaker)}");
+			await Task.Delay(500);
+		}
+	}
+}
