@@ -146,4 +146,143 @@ public class ScreensTests
 		Assert.Equal(Galrinor.Shared.Resx.AppResources.LicensePage_AccountId_Error, refusal);
 		Assert.Contains("ShowToast(" + refusal + ",False)", Host.Calls);
 	}
+
+	/// <summary>A talk of a with 102 that 102 does not answer, ended on both sides.</summary>
+	static async Task UnansweredCallAsync(IUserAgent a, IUserAgent b)
+	{
+		var incoming = Next<Peer>();
+		var endedA = Next<bool>();
+		var endedB = Next<bool>();
+		b.CallIncoming += (s, e) => incoming.TrySetResult(e.Peer);
+		a.TalkingEnded += (s, e) => endedA.TrySetResult(true);
+		b.TalkingEnded += (s, e) => endedB.TrySetResult(true);
+		a.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
+		await Within(incoming);
+		a.EndTalk();
+		await Within(endedA);
+		b.EndTalk();
+		await Within(endedB);
+	}
+
+	[Fact]
+	public async Task TheHistoryListsTheTalkAndTheCallKeyCallsItsPeerBack()
+	{
+		var (host, a, b) = await HandsetsAsync();
+		await using var _ = host;
+		await UnansweredCallAsync(a, b);
+		var history = OnUi(() => new Screens.Handy.HistoryPageViewModel());
+		var rows = OnUi(() => { history.RefleshLayout(); return history.TalkLogData; });
+		OnUi(() => Application.Current.MainPage = new ContentPage { BindingContext = history });
+
+		var row = Assert.Single(rows);
+		Assert.Equal((TsuuwaModes.Personal, "102"), (row.Mode, row.No));
+		Assert.Same(row, history.SelectedTalkLog);
+		// The handset's UI (2) calls straight back, as the app sets it on activation.
+		var ui = Settings.UiVersion;
+		Settings.UiVersion = "2";
+		try
+		{
+			var incoming = Next<Peer>();
+			b.CallIncoming += (s, e) => incoming.TrySetResult(e.Peer);
+			Key("CallKeyDown");
+			var back = await Within(incoming);
+			Assert.Equal((TsuuwaModes.Personal, "101"), (back.Mode, back.No));
+		}
+		finally
+		{
+			Settings.UiVersion = ui;
+		}
+	}
+
+	[Fact]
+	public async Task TheTalkLogPlayerPlaysTheRecordingOfTheTalk()
+	{
+		var (host, a, b) = await HandsetsAsync();
+		await using var _ = host;
+		var started = Next<bool>();
+		var ended = Next<bool>();
+		a.TalkingStarted += (s, e) => started.TrySetResult(true);
+		a.TalkingEnded += (s, e) => ended.TrySetResult(true);
+		a.Call(new Peer("1") { Mode = TsuuwaModes.Group });
+		await Within(started);
+		await Task.Delay(1000);
+		a.EndTalk();
+		await Within(ended);
+		// The player the Android head registers.
+		DependencyService.RegisterSingleton<ITalkLogPlayer>(Galrinor.Droid.TalkLogPlayer.GetInstance());
+		var history = OnUi(() => new Screens.Handy.HistoryPageViewModel());
+		var row = OnUi(() => { history.RefleshLayout(); return history.TalkLogData.Single(); });
+		var page = OnUi(() => new Screens.Handy.TalkLogPlayerPage(row, new Peer("1") { Mode = TsuuwaModes.Group }));
+		var player = page.ViewModel;
+
+		player.OnMenu("2");
+		Assert.True(player.IsPlaying);
+		Assert.InRange(player.Duration, 0.5, 5);
+		Assert.True(SpinWait.SpinUntil(() => !player.IsPlaying, 10000));
+		Assert.Equal(player.Duration, player.CurrentTime, 2);
+		player.Dispose();
+	}
+
+	[Fact]
+	public async Task ANumberKeyOnTheMLocaPageUploadsThatButtonAsTheState()
+	{
+		var mloca = new MLocaFixture();
+		await mloca.InitializeAsync();
+		try
+		{
+			var vm = OnUi(() => new Screens.Handy.MLocaPageViewModel());
+			OnUi(() => Application.Current.MainPage = new ContentPage { BindingContext = vm });
+			var state = vm.MLocaBizStateModel;
+			// The list comes with the state the server holds (1).
+			Assert.True(SpinWait.SpinUntil(() => state.CurrentStateItem?.Value == 1 && !state.IsBusy, 5000));
+			var updated = Next<bool>();
+			state.Updated += (s, e) => updated.TrySetResult(true);
+
+			OnUi(() => KeyEventManager.GetInstance().Handle(2));
+
+			await Within(updated);
+			Assert.Equal(2, state.CurrentStateItem?.Value);
+			Assert.Equal(2, Plugin.MLoca.CrossMLoca.Current.GetMyState(true));
+		}
+		finally
+		{
+			await mloca.DisposeAsync();
+		}
+	}
+
+	sealed class ChatAuth(string token) : Plugin.Chat.IChatTeamAuth
+	{
+		public string GetToken() => token;
+	}
+
+	[Fact]
+	public async Task TextSentFromTheChatScreenReachesTheChannel()
+	{
+		// Chat users of their own: CrossChat keeps a workspace per user, bound to its first server.
+		var data = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+		var users = (Newtonsoft.Json.Linq.JArray)data["chat"]["users"];
+		users.Add(Newtonsoft.Json.Linq.JObject.FromObject(new { id = "GALRINOR-1201", name = "1201" }));
+		users.Add(Newtonsoft.Json.Linq.JObject.FromObject(new { id = "GALRINOR-1202", name = "1202" }));
+		var dataFile = Path.Combine(TestHost.NewFolder("chat-data"), "data.json");
+		File.WriteAllText(dataFile, data.ToString());
+		await using var server = await ServerHost.StartAsync(dataFile);
+		Plugin.Chat.CrossChat.Current.Initialize(server.BaseUri + "chat/api", new Plugin.Chat.ChatSettings(null, null));
+		var a = Plugin.Chat.CrossChat.Current.Start(new ChatAuth("token-a"), "GALRINOR-1201");
+		var b = Plugin.Chat.CrossChat.Current.Start(new ChatAuth("token-b"), "GALRINOR-1202");
+		var key = "GALRINOR/C0001/G/" + Guid.NewGuid().ToString("N");
+		var channel = a.Team.CreatePublicChannel(key, key);
+		a.Team.Join(channel);
+		b.Team.Join(b.Team.GetChannelBySearchKey(key));
+		var created = Next<Plugin.Chat.Models.Post>();
+		b.PostCreated += (s, e) => { if (e.Post.ChannelId == channel.Id) created.TrySetResult(e.Post); };
+		var input = OnUi(() => new ChatViewModel(a.Id, channel.Id, true)).PostInputViewModel;
+
+		input.Message = "hello from the handset";
+		Assert.True(input.CanPost);
+		OnUi(() => { input.SendCommand.Execute(null); return 0; });
+
+		var post = await Within(created);
+		Assert.Equal(("hello from the handset", a.Me.Id), (post.Content.Message, post.User.Id));
+		Assert.Equal(string.Empty, input.Message);
+	}
 }
