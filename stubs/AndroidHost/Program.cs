@@ -4,8 +4,8 @@
 // services the app asks for, delivers broadcasts to the receivers whose [IntentFilter] names their
 // action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
-// list rows), the stand-in for a screen, and the texts of the dialogs and HUDs showing. The
-// handset's IMEI is ANDROID_IMEI (a default one otherwise).
+// list rows, check boxes as [x]/[ ] with their row's label), the stand-in for a screen, and the
+// texts of the dialogs and HUDs showing. The handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
 // text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
@@ -198,6 +198,11 @@ public sealed class Host : IContextHost
                 break;
             case Button b when !string.IsNullOrWhiteSpace(b.Text):
                 lines.Add("  [" + b.Text + "]");
+                break;
+            case CheckBox c:
+                // With its row's label, as the row shows it.
+                var label = Descendants(c.Parent).OfType<Label>().FirstOrDefault()?.Text;
+                lines.Add("  " + (c.IsChecked ? "[x]" : "[ ]") + (label != null ? " " + label : ""));
                 break;
             case InputView i:
                 lines.Add("  <" + (lines.Count(l => l.StartsWith("  <")) + 1) + ": " + (i.Text ?? i.Placeholder) + ">");

@@ -133,6 +133,29 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ASettingsPageStoresItsValueThroughSettingsAndItReadsBackOnTheNextStart()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var data = TestHost.NewFolder("settings");
+		// Settings row 14 is the emergency setting page.
+		var emergency = new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 13)).Append("ok").ToArray();
+		using (var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
+		{
+			await app.LicensedAsync();
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			app.Send(emergency);
+			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[x] Emergency icon enable");
+			app.Send("tap Emergency icon enable");
+			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[ ] Emergency icon enable");
+		}
+		// The same handset's storage: licensed, straight to the main view.
+		using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await again.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		again.Send(emergency);
+		await again.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[ ] Emergency icon enable");
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
