@@ -5,7 +5,8 @@
 // action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
 // list rows, check boxes as [x]/[ ] with their row's label), the stand-in for a screen, and the
-// texts of the dialogs and HUDs showing. The handset's IMEI is ANDROID_IMEI (a default one otherwise).
+// texts of the dialogs and HUDs showing (a dialog's fields and buttons too: while it shows, it
+// takes text and taps). The handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
 // text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
@@ -15,6 +16,8 @@ using System.Reflection;
 using Android.App;
 using Android.Content;
 using Android.Views;
+using EditText = Android.Widget.EditText;
+using TextView = Android.Widget.TextView;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
@@ -182,9 +185,47 @@ public sealed class Host : IContextHost
                 Texts(page, lines);
             lock (Dialog.Showing)
                 foreach (var d in Dialog.Showing)
-                    lines.Add("[dialog] " + d);
+                    DialogTexts(d, lines);
         });
         return lines;
+    }
+
+    /// <summary>An alert dialog's title, message, views (text fields as entries) and buttons; another dialog by its type.</summary>
+    static void DialogTexts(Dialog d, List<string> lines)
+    {
+        if (d is not AlertDialog a)
+        {
+            lines.Add("[dialog] " + d);
+            return;
+        }
+        int fields = 0;
+        var texts = new[] { (a.CustomTitle as TextView)?.Text ?? a.Title, a.Message }
+            .Concat(DialogViews(a).Select(v => v is EditText e ? "<" + ++fields + ": " + e.Text + ">" : v is Android.Widget.Button b && !string.IsNullOrEmpty(b.Text) ? "[" + b.Text + "]" : v is Android.Widget.Button ? null : v.Text));
+        foreach (var text in texts.Where(t => !string.IsNullOrEmpty(t)))
+            lines.Add("[dialog] " + text);
+    }
+
+    /// <summary>The text views of the dialog's own view, then its buttons.</summary>
+    static IEnumerable<TextView> DialogViews(AlertDialog a)
+    {
+        var views = new List<TextView>();
+        void Add(Android.Views.View v)
+        {
+            if (v is TextView t)
+                views.Add(t);
+            for (int i = 0; i < ((v as ViewGroup)?.ChildCount ?? 0); i++)
+                Add(((ViewGroup)v).GetChildAt(i));
+        }
+        Add(a.View);
+        return views.Concat(new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral }
+            .Select(t => a.GetButton((int)t)).Where(b => b != null));
+    }
+
+    /// <summary>The alert dialog showing on top, if any: it takes the typing and the taps.</summary>
+    static AlertDialog TopDialog()
+    {
+        lock (Dialog.Showing)
+            return Dialog.Showing.LastOrDefault() as AlertDialog;
     }
 
     static void Texts(Element element, List<string> lines)
@@ -259,6 +300,13 @@ public sealed class Host : IContextHost
     {
         OnUi(() =>
         {
+            var dialog = TopDialog();
+            if (dialog != null)
+            {
+                if (DialogViews(dialog).OfType<EditText>().ElementAtOrDefault(n - 1) is EditText field)
+                    field.Text = text;
+                return;
+            }
             var entry = Descendants(TopPage()).OfType<InputView>().ElementAtOrDefault(n - 1);
             if (entry != null)
                 entry.Text = text;
@@ -270,6 +318,12 @@ public sealed class Host : IContextHost
     {
         OnUi(() =>
         {
+            var dialog = TopDialog();
+            if (dialog != null)
+            {
+                DialogViews(dialog).OfType<Android.Widget.Button>().FirstOrDefault(b => b.Text == text)?.PerformClick();
+                return;
+            }
             var shown = Descendants(TopPage()).FirstOrDefault(e => (e as Label)?.Text == text || (e as Button)?.Text == text);
             for (var e = shown; e != null; e = e.Parent)
             {

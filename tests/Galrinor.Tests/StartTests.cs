@@ -156,6 +156,25 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task TheForegroundServiceStartsWithTheLicenceAndStopsWhenMaintenanceReleasesIt()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.LicensedAsync();
+		await app.NotedAsync("[service] ForegroundService started");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// Settings row 16, maintenance, asks for the app setting's password.
+		app.Send(new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 15)).Append("ok").ToArray());
+		await app.SeenAsync("Galrinor.Screens.SettingsPage", "[dialog] <1: >");
+		app.Send("text 1 12345678", "tap OK");
+		await app.SeenAsync("Galrinor.Screens.MaintePage", "License deactivate");
+		app.Send("down", "down", "ok");
+		await app.SeenAsync("Galrinor.Screens.MaintePage", "[dialog] [Yes]");
+		app.Send("tap Yes");
+		await app.NotedAsync("[service] ForegroundService stopped");
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
