@@ -10,8 +10,9 @@
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
 // text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
-// <action>, wait <seconds>, show, quit. It notes each activity it starts and each service it starts
-// or stops ("[activity] Name", "[service] Name started").
+// <action>, home (the top activity paused and stopped), wait <seconds>, show, quit. It notes each
+// activity it starts or brings back from home and each service it starts or stops ("[activity]
+// Name", "[activity] Name back", "[service] Name started").
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -30,6 +31,7 @@ public sealed class Host : IContextHost
     readonly Assembly head;
     readonly List<Activity> activities = new List<Activity>();
     readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+    readonly HashSet<Activity> stopped = new HashSet<Activity>();
     UIThreadDispatcherProvider ui;
 
     public Host(Assembly head)
@@ -93,7 +95,17 @@ public sealed class Host : IContextHost
             if (running != null)
             {
                 running.Intent = intent;
+                // One sent home comes back: restarted, given the intent, resumed.
+                bool back = stopped.Remove(running);
+                if (back)
+                {
+                    Console.WriteLine("[activity] " + type.Name + " back");
+                    running.PerformRestart();
+                    running.PerformStart();
+                }
                 running.PerformNewIntent(intent);
+                if (back)
+                    running.PerformResume();
                 lock (activities) { activities.Remove(running); activities.Add(running); }
                 return;
             }
@@ -164,6 +176,20 @@ public sealed class Host : IContextHost
             foreach (var type in head.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))))
                 ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
+        });
+    }
+
+    /// <summary>The home key: the top activity is paused and stopped, the app goes to the background.</summary>
+    public void Home()
+    {
+        OnUi(() =>
+        {
+            var top = Top;
+            if (top != null && stopped.Add(top))
+            {
+                top.PerformPause();
+                top.PerformStop();
+            }
         });
     }
 
@@ -378,6 +404,8 @@ public sealed class Host : IContextHost
             Tap(line.Trim().Substring(3).Trim());
         else if (word == "broadcast" && words.Length > 1)
             Broadcast(new Intent(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]));
+        else if (word == "home")
+            Home();
         else if (word == "sos")
             Broadcast(new Intent(SosAction));
         else if (Keys.TryGetValue(word, out var code))

@@ -175,6 +175,17 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task APttBroadcastInTheBackgroundBringsTheMainActivityBack()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.LicensedAsync();
+		await app.NotedAsync("[service] ForegroundService started");
+		app.Send("home", "broadcast android.intent.action.PTT.down", "broadcast android.intent.action.PTT.up");
+		await app.NotedAsync("[activity] MainActivity back");
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
