@@ -133,6 +133,59 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ASettingsPageStoresItsValueThroughSettingsAndItReadsBackOnTheNextStart()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var data = TestHost.NewFolder("settings");
+		// Settings row 14 is the emergency setting page.
+		var emergency = new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 13)).Append("ok").ToArray();
+		using (var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
+		{
+			await app.LicensedAsync();
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			app.Send(emergency);
+			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[x] Emergency icon enable");
+			app.Send("tap Emergency icon enable");
+			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[ ] Emergency icon enable");
+		}
+		// The same handset's storage: licensed, straight to the main view.
+		using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await again.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		again.Send(emergency);
+		await again.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[ ] Emergency icon enable");
+	}
+
+	[Fact]
+	public async Task TheForegroundServiceStartsWithTheLicenceAndStopsWhenMaintenanceReleasesIt()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.LicensedAsync();
+		await app.NotedAsync("[service] ForegroundService started");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// Settings row 16, maintenance, asks for the app setting's password.
+		app.Send(new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 15)).Append("ok").ToArray());
+		await app.SeenAsync("Galrinor.Screens.SettingsPage", "[dialog] <1: >");
+		app.Send("text 1 12345678", "tap OK");
+		await app.SeenAsync("Galrinor.Screens.MaintePage", "License deactivate");
+		app.Send("down", "down", "ok");
+		await app.SeenAsync("Galrinor.Screens.MaintePage", "[dialog] [Yes]");
+		app.Send("tap Yes");
+		await app.NotedAsync("[service] ForegroundService stopped");
+	}
+
+	[Fact]
+	public async Task APttBroadcastInTheBackgroundBringsTheMainActivityBack()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.LicensedAsync();
+		await app.NotedAsync("[service] ForegroundService started");
+		app.Send("home", "broadcast android.intent.action.PTT.down", "broadcast android.intent.action.PTT.up");
+		await app.NotedAsync("[activity] MainActivity back");
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
