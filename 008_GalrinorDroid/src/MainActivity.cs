@@ -411,9 +411,9 @@ namespace Galrinor.Droid
 						EventLogger.LogError("iMESH", "MessagingCenter.Send(NotificationStop) Failed.", ex, false);
 					}
 				}
-				if (bundle.ContainsKey("starupmode") && bundle.ContainsKey("starupkeycode"))
+				if (bundle.ContainsKey("starupmode"))
 				{
-					// The defaults 285 and true replay a PTT press.
+					// A start on PTT without a key code (a PTT broadcast) replays a PTT press: the defaults 285 and true.
 					int starupkeycode = bundle.GetInt("starupkeycode", 285);
 					bool starupkeyisdown = bundle.GetBoolean("starupkeyisdown", true);
 					bundle.Clear();

@@ -175,14 +175,15 @@ public class StartTests
 	}
 
 	[Fact]
-	public async Task APttBroadcastInTheBackgroundBringsTheMainActivityBack()
+	public async Task APttBroadcastInTheBackgroundBringsTheAppBackAndCallsWithIt()
 	{
 		await using var server = await ServerHost.StartAsync();
 		using var app = new App(server.BaseUri.ToString());
 		await app.LicensedAsync();
-		await app.NotedAsync("[service] ForegroundService started");
-		app.Send("home", "broadcast android.intent.action.PTT.down", "broadcast android.intent.action.PTT.up");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		app.Send("right", "right", "right", "1", "home", "broadcast android.intent.action.PTT.down");
 		await app.NotedAsync("[activity] MainActivity back");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
 	}
 
 	[Fact]
