@@ -187,6 +187,23 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task TheEventLogReachesTheFirehoseStreamWhenItIsFlushed()
+	{
+		await using var server = await ServerHost.StartAsync();
+		// In Japan's time zone the app's event log goes to Firehose too; the shutdown broadcast flushes it.
+		using var app = new App(server.BaseUri.ToString(), ("TZ", "Asia/Tokyo"));
+		await app.LicensedAsync();
+		app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
+		using var http = new HttpClient();
+		var until = DateTime.Now + Wait;
+		while (!(await http.GetStringAsync(new Uri(server.BaseUri, "firehose/logging-s3-imesh"))).Contains("c_app_start"))
+		{
+			Assert.True(DateTime.Now < until, "no app start event in the stream");
+			await Task.Delay(500);
+		}
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
