@@ -128,6 +128,8 @@ public class ScreensTests
 		OnUi(() => Application.Current.MainPage = new ContentPage { BindingContext = talk });
 		a.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
 		await Within(started);
+		// The screen takes the talk up on the UI thread, after the agent's event.
+		Assert.True(SpinWait.SpinUntil(() => talk.TalkingViewModel.TalkState == TalkStatus.TalkStart, 5000));
 
 		Key("MicPressed");
 		Assert.True(SpinWait.SpinUntil(() => a.MicrophoneOn, 5000));
