@@ -8,7 +8,7 @@
 // texts of the dialogs and HUDs showing (a dialog's fields and buttons too: while it shows, it
 // takes text and taps). The handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
-// 0-9 * # call end ptt (press and release) pttdown pttup menu up down left right ok back sos,
+// 0-9 * # call end ptt (press and release) pttdown (held, repeating) pttup menu up down left right ok back sos,
 // text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
 // <action>, home (the top activity paused and stopped), wait <seconds>, show, quit. It notes each
 // activity it starts or brings back from home and each service it starts or stops ("[activity]
@@ -197,6 +197,28 @@ public sealed class Host : IContextHost
     public void Key(Keycode code, KeyEventActions action)
     {
         OnUi(() => Top?.DispatchKeyEvent(new KeyEvent(action, code)));
+    }
+
+    CancellationTokenSource held;
+
+    /// <summary>A key held down: as on Android, its down repeats (after 500 ms, every 50 ms) until it is released.</summary>
+    public void Hold(Keycode code)
+    {
+        Key(code, KeyEventActions.Down);
+        held?.Cancel();
+        var until = held = new CancellationTokenSource();
+        var down = System.Environment.TickCount64;
+        new Thread(() =>
+        {
+            for (var count = 1; !until.Token.WaitHandle.WaitOne(count == 1 ? 500 : 50); count++)
+                OnUi(() => { if (!until.IsCancellationRequested) Top?.DispatchKeyEvent(new KeyEvent(down, System.Environment.TickCount64, KeyEventActions.Down, code, count)); });
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Release(Keycode code)
+    {
+        held?.Cancel();
+        Key(code, KeyEventActions.Up);
     }
 
     /// <summary>The top page's type and the texts it shows, with the dialogs showing over it.</summary>
@@ -395,9 +417,9 @@ public sealed class Host : IContextHost
         else if (word == "ptt")
             Press(Ptt);
         else if (word == "pttdown")
-            Key(Ptt, KeyEventActions.Down);
+            Hold(Ptt);
         else if (word == "pttup")
-            Key(Ptt, KeyEventActions.Up);
+            Release(Ptt);
         else if (word == "text" && words.Length > 1)
             Type(int.Parse(words[1]), string.Join(' ', line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2)));
         else if (word == "tap")

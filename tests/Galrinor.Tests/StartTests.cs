@@ -112,6 +112,8 @@ public class StartTests
 			await LoggedInAsync(other);
 			var started = Next<TalkStartedEventArgs>();
 			other.TalkingStarted += (s, e) => started.TrySetResult(e);
+			var heard = Next<bool>();
+			other.SpeakerChanged += (s, e) => { if (e.No == "102") heard.TrySetResult(true); };
 			using var app = new App(server.BaseUri.ToString());
 			await app.LicensedAsync();
 			await app.NotedAsync("[service] ForegroundService started");
@@ -121,6 +123,9 @@ public class StartTests
 			app.Send("right", "right", "right", "1", "pttdown");
 			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
 			Assert.Equal("1", (await Within(started)).Peer.No);
+			// The held key opens the microphone: the other handset hears 102.
+			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Speaking");
+			await Within(heard);
 			app.Send("pttup", "end");
 			await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
 			app.Send("menu", "ok");
