@@ -55,7 +55,7 @@ public sealed class Host : IContextHost
         {
             // The handset's identity: its IMEI (ANDROID_IMEI), which the app takes as its device id.
             ((Android.Telephony.TelephonyManager)Application.Context.GetSystemService(Context.TelephonyService)).Imei =
-                Environment.GetEnvironmentVariable("ANDROID_IMEI") ?? "358240051111110";
+                Environment.GetEnvironmentVariable("ANDROID_IMEI") ?? "358240051111128";
             Galrinor.Shared.Data.Local.Settings.ServerBaseUri = server;
             var appType = head.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var app = (Application)Activator.CreateInstance(appType);

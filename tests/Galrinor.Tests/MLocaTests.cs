@@ -43,7 +43,7 @@ public sealed class MLocaFixture : IAsyncLifetime
 		Conf = new Config { ApiBaseUri = Server.BaseUri + "mloca/api" };
 		CrossMLoca.Current.MobileChanged += (s, e) => { lock (MobileChanges) MobileChanges.Add(e); };
 		CrossMLoca.Current.MGateAddressChanged += (s, e) => { lock (MGateChanges) MGateChanges.Add(e); };
-		CrossMLoca.Current.Initialize(Conf, "358240051111110");
+		CrossMLoca.Current.Initialize(Conf, "IMEI:358240051111110");
 		await CrossMLoca.Current.StartAsync(new Auth(), "100001");
 	}
 

@@ -192,6 +192,20 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task TheBusinessStateButtonUploadsTheStateChosenFromItsList()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.LicensedAsync();
+		// The MLoca licence check finds the handset's mobile (the host's IMEI is 102's mobile, 100002).
+		await app.NotedAsync("/v1/Mobile/Device?deviceId=IMEI:");
+		// * picks the business-state button and ok opens its list; the second state is uploaded
+		// and the button shows the state read back from the server.
+		app.Send("wait 1", "*", "ok", "down", "ok");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "[Moving]");
+	}
+
+	[Fact]
 	public async Task TheEventLogReachesTheFirehoseStreamWhenItIsFlushed()
 	{
 		await using var server = await ServerHost.StartAsync();
