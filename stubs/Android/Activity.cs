@@ -39,6 +39,7 @@ namespace Android.App
 		public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState) => OnCreate(savedInstanceState);
 		protected virtual void OnStart() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Started");
 		protected virtual void OnRestart() { }
+		protected virtual void OnPostCreate(Bundle savedInstanceState) { }
 		protected virtual void OnResume() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Resumed");
 		protected virtual void OnPause() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Paused");
 		protected virtual void OnStop() => (Application.Context as Application)?.DispatchActivityLifecycle(this, "Stopped");
@@ -67,6 +68,7 @@ namespace Android.App
 		/// <summary>What the host calls to run the activity's lifecycle and deliver intents and results.</summary>
 		public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
 		public void PerformStart() => OnStart();
+		public void PerformPostCreate(Bundle savedInstanceState) => OnPostCreate(savedInstanceState);
 		public void PerformRestart() => OnRestart();
 		public void PerformResume() => OnResume();
 		public void PerformPause() => OnPause();

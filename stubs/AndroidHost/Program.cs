@@ -5,7 +5,7 @@
 // action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
 // list rows, check boxes as [x]/[ ] with their row's label), the stand-in for a screen, and the
-// texts of the dialogs and HUDs showing (a dialog's fields and buttons too: while it shows, it
+// texts of the dialogs and toasts showing (a dialog's fields and buttons too: while it shows, it
 // takes text and taps). The handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown (held, repeating) pttup menu up down left right ok back sos,
@@ -115,6 +115,7 @@ public sealed class Host : IContextHost
             lock (activities) activities.Add(activity);
             activity.PerformCreate(null);
             activity.PerformStart();
+            activity.PerformPostCreate(null);
             activity.PerformResume();
         });
     }
@@ -221,7 +222,9 @@ public sealed class Host : IContextHost
         Key(code, KeyEventActions.Up);
     }
 
-    /// <summary>The top page's type and the texts it shows, with the dialogs showing over it.</summary>
+    int toasts;
+
+    /// <summary>The top page's type and the texts it shows, with the dialogs and toasts showing over it.</summary>
     public List<string> Screen()
     {
         var lines = new List<string>();
@@ -234,6 +237,12 @@ public sealed class Host : IContextHost
             lock (Dialog.Showing)
                 foreach (var d in Dialog.Showing)
                     DialogTexts(d, lines);
+            // A toast shows over the page for a moment: each one on the next screen.
+            lock (Android.Widget.Toast.Shown)
+            {
+                lines.AddRange(Android.Widget.Toast.Shown.Skip(toasts).Select(t => "[toast] " + t));
+                toasts = Android.Widget.Toast.Shown.Count;
+            }
         });
         return lines;
     }

@@ -33,8 +33,9 @@ namespace Microsoft.Maui
 
 	/// <summary>
 	/// The activity that shows the app: as MAUI's does, it creates the app's window on its first
-	/// creation (the window's Created starts the app) and moves the window through its lifecycle
-	/// (Resumed, Stopped), which raise the app's OnResume and OnSleep.
+	/// creation and raises the window's Created after the activity's OnCreate and OnStart, in
+	/// OnPostCreate (Created starts the app), then moves the window through its lifecycle (Resumed,
+	/// Stopped), which raise the app's OnResume and OnSleep.
 	/// </summary>
 	public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
 	{
@@ -46,10 +47,13 @@ namespace Microsoft.Maui
 			global::PlatformAndroid.SetCurrent(this);
 			var application = IPlatformApplication.Current?.Application;
 			if (application != null && !application.Windows.Any())
-			{
 				window = application.CreateWindow(null);
-				window.Created();
-			}
+		}
+
+		protected override void OnPostCreate(Bundle savedInstanceState)
+		{
+			base.OnPostCreate(savedInstanceState);
+			window?.Created();
 		}
 
 		protected override void OnResume()

@@ -2,8 +2,8 @@
 // infos, functional and app settings, maps key, multi-profile reset) under /galrinor/api. Its
 // state is the "galrinor" section of data.json, kept and changed in memory (lock the section to
 // read it from another module). The Authorization header (a raw token) picks the customer whose
-// "authTokens" hold it. A licence is a registered user agent bound to a device: it is consumed
-// only while the customer has one free and the agent's code is not bound to another device.
+// "authTokens" hold it. A licence is a registered user agent bound to a device; the licence
+// calls refuse every request (no licence can be had here), so only the data binds a device.
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -40,36 +40,12 @@ static class GalrinorApi
 			});
 		}
 
-		Route("POST", "/v1.1/Licenses", (customer, ctx, body) =>
-		{
-			string deviceId = (string)body["DviceId"];
-			if (string.IsNullOrEmpty(deviceId) || body["UserAgentCd"]?.Type != JTokenType.Integer)
-				return Error(422, "invalidParam");
-			var held = UserAgents(customer).FirstOrDefault(u => (string)u["deviceId"] == deviceId);
-			if (held != null)
-				return Json(License(customer, held, (bool?)body["UseGgw"] == true));
-			var ua = UserAgents(customer).FirstOrDefault(u => (int)u["cd"] == (int)body["UserAgentCd"]);
-			if (ua == null)
-				return Error(400, "invalidUserAgentCd");
-			if (!string.IsNullOrEmpty((string)ua["deviceId"]))
-				return Error(400, "userAgentCdAlreadyExists");
-			if (UsingCount(customer) >= (int)customer["licenseCount"])
-				return Error(400, "licenseCountOver");
-			ua["deviceId"] = deviceId;
-			ua["uaType"] = body["UaType"];
-			return Json(License(customer, ua, (bool?)body["UseGgw"] == true));
-		});
+		// The licence server stands in for one that can't be had here: it refuses every licence
+		// (activation by account or auth code, re-activation) and knows none to release. A device is
+		// bound to its agent only by the data the server starts with.
+		Route("POST", "/v1.1/Licenses", (customer, ctx, body) => Error(400, "licenseCountOver"));
 
-		Route("PUT", "/v1/Licenses", (customer, ctx, body) =>
-		{
-			if ((string)body["CustomerCd"] != (string)customer["customerCd"])
-				return Error(404, "customerNotFound");
-			var ua = ByDevice(customer, (string)body["DviceId"]);
-			if (ua == null)
-				return Error(404, "licenseNotFound");
-			ua["deviceId"] = null;
-			return Json(License(customer, ua, false));
-		});
+		Route("PUT", "/v1/Licenses", (customer, ctx, body) => Error(404, "licenseNotFound"));
 
 		Route("GET", "/v1/ServerInfos/{customerCd}", (customer, ctx, body) =>
 		{
@@ -270,26 +246,12 @@ static class GalrinorApi
 
 	static JArray Members(JObject group) => (JArray)(group["members"] ??= new JArray());
 
-	static int UsingCount(JObject customer) => UserAgents(customer).Count(u => !string.IsNullOrEmpty((string)u["deviceId"]));
-
 	static JObject ByDevice(JObject customer, string deviceId) =>
 		string.IsNullOrEmpty(deviceId) ? null : UserAgents(customer).FirstOrDefault(u => (string)u["deviceId"] == deviceId);
 
 	/// <summary>A user agent by its ID in the path; only one that holds a licence counts.</summary>
 	static JObject ById(JObject customer, HttpContext ctx) =>
 		UserAgents(customer).FirstOrDefault(u => ((long)u["id"]).ToString() == (string)ctx.Request.RouteValues["id"] && !string.IsNullOrEmpty((string)u["deviceId"]));
-
-	static JObject License(JObject customer, JObject ua, bool useGgw) => new JObject
-	{
-		["UsingLicenseCount"] = UsingCount(customer),
-		["PurchasedLicenseCount"] = customer["licenseCount"],
-		["CustomerCd"] = customer["customerCd"],
-		["ChatUserId"] = ua["chatUserId"],
-		["MlocaMobileId"] = ua["mlocaMobileId"],
-		["GgwTerminalId"] = useGgw ? ua["ggwTerminalId"] : null,
-		["IsTrialLicense"] = false,
-		["PstnOn"] = (bool?)ua["pstnOn"] == true,
-	};
 
 	static JObject Info(JObject customer, JObject ua)
 	{

@@ -24,8 +24,7 @@ public class CallKindTests
 	/// </summary>
 	static async Task<(IUserAgent[], List<string>[])> HandsetsAsync(ServerHost host, params ushort[] cds)
 	{
-		host.Data["galrinor"]["customers"][0]["licenseCount"] = 4;
-		var uas = cds.Select(cd => Setup(cd == 101 ? CrossGalrinor.Current : new GalrinorImplementation(), host.BaseUri + "galrinor/api", "device-" + cd, cd)).ToArray();
+		var uas = cds.Select(cd => Setup(cd == 101 ? CrossGalrinor.Current : new GalrinorImplementation(), host, "device-" + cd, cd)).ToArray();
 		var talks = uas.Select(ua =>
 		{
 			var seen = new List<string>();
@@ -60,12 +59,11 @@ public class CallKindTests
 	}
 
 	[Fact]
-	public async Task AnUnlicensedAgentIsRefusedAtLoginUntilItTakesALicence()
+	public async Task AnAgentWithoutALicenceIsRefusedAtLoginUntilItsDeviceHoldsOne()
 	{
 		await using var host = await ServerHost.StartAsync();
-		var api = host.BaseUri + "galrinor/api";
 		var (uas, talks) = await HandsetsAsync(host, 101);
-		var c = Setup(new GalrinorImplementation(), api, "device-103", 103, licensed: false);
+		var c = Setup(new GalrinorImplementation(), host, "device-103", 103, licensed: false);
 		// Each attempt to connect starts with Connecting: a second one follows a login the server closed.
 		var dropped = Next<bool>();
 		var attempts = 0;
@@ -80,7 +78,7 @@ public class CallKindTests
 			await Within(dropped);
 			uas[0].Call(new Peer("103") { Mode = TsuuwaModes.Personal });
 			await SeenAsync(talks[0], $"{CallingFailureException.FailReasons.NoRegist}");
-			Activate(new GalrinorImplementation(), api, "device-103", 103);
+			TestHost.Bind(host, 103, "device-103");
 			await LoggedInAsync(c);
 		}
 		finally

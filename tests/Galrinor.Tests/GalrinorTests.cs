@@ -1,5 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Plugin.Galrinor;
+using Plugin.Galrinor.Audio;
+using Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages;
 using StubServer;
 
 namespace Galrinor.Tests;
@@ -33,46 +35,21 @@ public class GalrinorTests
 	static readonly TeamAuth Team = new TeamAuth("c001-team-token");
 
 	[Fact]
-	public async Task ActivationTakesAFreeLicenceRefusesOneOverTheCountAndDeactivationFreesIt()
-	{
-		await using var host = await ServerHost.StartAsync();
-		var galrinor = CrossGalrinor.Current;
-		galrinor.Initialize(new Conf(host), "handset-a");
-		// The login message and the TCP transport encode in Shift_JIS: usable once initialized.
-		Assert.Equal(2, System.Text.Encoding.GetEncoding("Shift_JIS").GetByteCount("局"));
-
-		var taken = galrinor.Activeate(Team, 102, 0, false, false);
-		Assert.Equal(string.Empty, taken.ErrorCode);
-		Assert.Equal(("C001", "GALRINOR-1002", "100002", 2, 2),
-			(taken.Result.CustomerCd, taken.Result.ChatUserId, taken.Result.MlocaMobileId, taken.Result.UsingLicenseCount, taken.Result.PurchasedLicenseCount));
-		Assert.Equal(("102", "Car 102", "1"), (galrinor.GetMe().Cd, galrinor.GetMe().Name, galrinor.GetMe().MainGroupCd));
-
-		var handsetB = new GalrinorImplementation();
-		handsetB.Initialize(new Conf(host), "handset-b");
-		Assert.Equal("licenseCountOver", handsetB.Activeate(Team, 103, 0, false, false).ErrorCode);
-		Assert.Null(handsetB.GetMe());
-
-		var released = galrinor.Deactiveate("C001");
-		Assert.Equal((string.Empty, 1), (released.ErrorCode, released.Result.UsingLicenseCount));
-		Assert.Null(galrinor.GetMe());
-		Assert.Equal("100003", handsetB.Activeate(Team, 103, 0, false, false).Result.MlocaMobileId);
-		// Reactiveate goes on with the team auth of the activation.
-		Assert.Equal(("C001", "103"), (handsetB.Reactiveate(103, 0, false, false).Result.CustomerCd, handsetB.GetMe().Cd));
-	}
-
-	[Fact]
-	public async Task RefusedLicenceCallsCarryTheCodesTheAppReads()
+	public async Task LicenceCallsAreRefusedWithTheCodesTheAppReads()
 	{
 		await using var host = await ServerHost.StartAsync();
 		var galrinor = CrossGalrinor.Current;
 		galrinor.Initialize(new Conf(host), "handset-c");
+		// The login message and the TCP transport encode in Shift_JIS: usable once initialized.
+		Assert.Equal(2, System.Text.Encoding.GetEncoding("Shift_JIS").GetByteCount("局"));
 
 		Assert.Equal("authorizeError", galrinor.Activeate(new TeamAuth("not-a-team"), 102, 0, false, false).ErrorCode);
-		Assert.Equal("userAgentCdAlreadyExists", galrinor.Activeate(Team, 101, 0, false, false).ErrorCode);
-		Assert.Equal("invalidUserAgentCd", galrinor.Activeate(Team, 555, 0, false, false).ErrorCode);
+		var refused = galrinor.Activeate(Team, 102, 0, false, false);
+		Assert.Equal(("licenseCountOver", null), (refused.ErrorCode, refused.Result));
+		Assert.Equal("licenseCountOver", galrinor.Reactiveate(102, 0, false, false).ErrorCode);
+		Assert.Null(galrinor.GetMe());
 		var notHeld = galrinor.Deactiveate("C001");
 		Assert.Equal(("licenseNotFound", null), (notHeld.ErrorCode, notHeld.Result));
-		Assert.Equal("customerNotFound", galrinor.Deactiveate("C999").ErrorCode);
 	}
 
 	[Fact]
@@ -80,8 +57,9 @@ public class GalrinorTests
 	{
 		await using var host = await ServerHost.StartAsync();
 		var galrinor = CrossGalrinor.Current;
+		TestHost.Bind(host, 101, "device-101");
 		galrinor.Initialize(new Conf(host), "device-101");
-		Assert.Equal(string.Empty, galrinor.Activeate(Team, 101, 0, false, false).ErrorCode);
+		using var ua = (IDisposable)galrinor.Setup(Team, "C001", 101, UATypes.Mobile, null, new Plugin.Galrinor.Net.IPEndPoint("0.0.0.0", 40000), SendVoicePacketFormatVersion.Fmt3, false, "1.0", 10, new AudioSetting(), false);
 
 		galrinor.UpdateAppInfo();
 

@@ -4,6 +4,7 @@ using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Data.WebServices;
 using Galrinor.Shared.Devices;
 using Galrinor.Shared.Initializing;
+using Galrinor.Shared.Resx;
 using Newtonsoft.Json.Linq;
 using Plugin.Galrinor;
 using Plugin.Galrinor.Audio;
@@ -59,60 +60,6 @@ public class LicenseTests
 	}
 
 	[Fact]
-	public async Task ActivationStoresWhatTheServerGrantsAndDeactivationFreesItAndClearsTheSettings()
-	{
-		await using var host = await Device("lic-handset-a");
-		LicenseActivatedEventArgs activated = null;
-		EventHandler<LicenseActivatedEventArgs> onActivated = (s, e) => activated = e;
-		Global.LicenseActivated += onActivated;
-		try
-		{
-			var result = Global.LicenseManager.Activate("admin@c001", "c001-password", 102, 0);
-
-			Assert.Equal(string.Empty, result.ErrorCode);
-			Assert.Equal(("C001", (ushort)102, "GALRINOR-1002", "100002"), (Settings.CustomerCd, Settings.UserAgentCd, Settings.ChatUserId, Settings.MlocaMobileId));
-			Assert.Same(activated.McAccount, Global.McAccount);
-			Assert.Equal(Global.McAccount.RefreshToken, Settings.McAccountRefreshToken);
-			Assert.Equal("102", CrossGalrinor.Current.GetMe().Cd);
-		}
-		finally
-		{
-			Global.LicenseActivated -= onActivated;
-		}
-
-		var released = Global.LicenseManager.Deactiveate();
-
-		Assert.Equal(string.Empty, released.ErrorCode);
-		Assert.Null(CrossGalrinor.Current.GetMe());
-		Assert.Equal((string.Empty, (ushort)0), (Settings.CustomerCd, Settings.UserAgentCd));
-	}
-
-	[Fact]
-	public async Task AWrongPasswordAndALicenceOverTheCountAreRefusedAndNothingIsStored()
-	{
-		await using var host = await Device("lic-handset-b");
-		// device-101 holds one of the two licences: one left, then none.
-		host.Data["galrinor"]["customers"][0]["licenseCount"] = 1;
-		int raised = 0;
-		EventHandler<LicenseActivatedEventArgs> onActivated = (s, e) => raised++;
-		Global.LicenseActivated += onActivated;
-		try
-		{
-			Assert.Equal("authorizeError", Global.LicenseManager.Activate("admin@c001", "wrong", 102, 0).ErrorCode);
-			var over = Global.LicenseManager.Activate("admin@c001", "c001-password", 102, 0);
-
-			Assert.Equal("licenseCountOver", over.ErrorCode);
-			Assert.False(string.IsNullOrEmpty(over.ErrorMessage));
-			Assert.Equal((0, string.Empty, (ushort)0), (raised, Settings.CustomerCd, Settings.UserAgentCd));
-			Assert.Null(CrossGalrinor.Current.GetMe());
-		}
-		finally
-		{
-			Global.LicenseActivated -= onActivated;
-		}
-	}
-
-	[Fact]
 	public async Task ARefusedTokenRefreshEndsInLogout()
 	{
 		await using var host = await Device("lic-handset-c");
@@ -136,7 +83,7 @@ public class LicenseTests
 	}
 
 	[Fact]
-	public async Task TheMaintenanceScreensAuthCodeActivatesAnotherDeviceOnce()
+	public async Task TheMaintenanceScreensAuthCodeSignsInOnceAndTheLicenceAPIRefusesTheLicence()
 	{
 		await using var host = await Device("lic-handset-d");
 		var account = new McAccount(AppConfiguration.GetIntance());
@@ -147,8 +94,9 @@ public class LicenseTests
 		await screen.GenerateAsync();
 
 		Assert.Matches("^[0-9]{8}$", screen.AuthCode);
-		Assert.Equal(string.Empty, Global.LicenseManager.ActivateByAuthCode(screen.AuthCode, 0, 0, 103, 0).ErrorCode);
-		Assert.Equal("C001", Settings.CustomerCd);
+		var refused = Global.LicenseManager.ActivateByAuthCode(screen.AuthCode, 0, 0, 103, 0);
+		Assert.Equal(("licenseCountOver", AppResources.Msg_License_Activation_Error_LicenseCount), (refused.ErrorCode, refused.ErrorMessage));
+		Assert.Equal((string.Empty, (ushort)0), (Settings.CustomerCd, Settings.UserAgentCd));
 		Assert.Equal("authorizeError", Global.LicenseManager.ActivateByAuthCode(screen.AuthCode, 0, 0, 103, 0).ErrorCode);
 	}
 }

@@ -40,6 +40,7 @@ public sealed class MLocaFixture : IAsyncLifetime
 	public async Task InitializeAsync()
 	{
 		Server = await ServerHost.StartAsync();
+		TestHost.Bind(Server, 101, "IMEI:358240051111110");
 		Conf = new Config { ApiBaseUri = Server.BaseUri + "mloca/api" };
 		CrossMLoca.Current.MobileChanged += (s, e) => { lock (MobileChanges) MobileChanges.Add(e); };
 		CrossMLoca.Current.MGateAddressChanged += (s, e) => { lock (MGateChanges) MGateChanges.Add(e); };

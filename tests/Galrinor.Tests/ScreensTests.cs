@@ -83,9 +83,8 @@ public class ScreensTests
 	static async Task<(Handsets, IUserAgent, IUserAgent)> HandsetsAsync()
 	{
 		var host = await ServerHost.StartAsync();
-		var api = host.BaseUri + "galrinor/api";
-		var a = Setup(CrossGalrinor.Current, api, "device-101", 101);
-		var b = Setup(new GalrinorImplementation(), api, "device-102", 102);
+		var a = Setup(CrossGalrinor.Current, host, "device-101", 101);
+		var b = Setup(new GalrinorImplementation(), host, "device-102", 102);
 		await LoggedInAsync(a);
 		await LoggedInAsync(b);
 		Global.UserAgent = a;
@@ -137,16 +136,6 @@ public class ScreensTests
 		Key("EndcallKeyDown");
 		await Within(ended);
 		Assert.Equal(GalrinorTalkStatus.None, a.TalkStatus);
-	}
-
-	[Fact]
-	public async Task LicenceWithoutAnAccountIdIsRefusedBeforeAnyCall()
-	{
-		var vm = OnUi(() => new LicenseViewModel { Password = "c001-password", UserAgentCd = "102" });
-		var refusal = await vm.ConsumeLicenseAsync();
-
-		Assert.Equal(Galrinor.Shared.Resx.AppResources.LicensePage_AccountId_Error, refusal);
-		Assert.Contains("ShowToast(" + refusal + ",False)", Host.Calls);
 	}
 
 	/// <summary>A talk of a with 102 that 102 does not answer, ended on both sides.</summary>

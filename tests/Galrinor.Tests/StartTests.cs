@@ -11,7 +11,9 @@ namespace Galrinor.Tests;
 /// <summary>
 /// The app as the README starts it: stubs/AndroidHost runs the app head in its own process,
 /// pointed at a stub server of the test's, and is driven through its standard input; the screen is
-/// what it prints. Handset 101 of the test's own process plays the other side.
+/// what it prints. The licence stand-in grants none: the tests begin behind the licence with the
+/// handset's storage and the server's data as an activation leaves them. Handset 101 of the
+/// test's own process plays the other side.
 /// </summary>
 [Collection("EventLogger")]
 public class StartTests
@@ -19,7 +21,7 @@ public class StartTests
 	static readonly TimeSpan Wait = TimeSpan.FromSeconds(40);
 
 	/// <summary>The host program and the lines it printed.</summary>
-	sealed class App : IDisposable
+	internal sealed class App : IDisposable
 	{
 		readonly Process process;
 		readonly List<string> lines = new List<string>();
@@ -80,12 +82,40 @@ public class StartTests
 			}
 		}
 
-		/// <summary>The licence screen takes user agent 102 with the account of the server's data file.</summary>
-		public async Task LicensedAsync()
+		/// <summary>The host's default IMEI: the app's device is IMEI:&lt;imei&gt;.</summary>
+		public const string Imei = "358240051111128";
+
+		/// <summary>
+		/// A handset behind the licence of agent 102: its storage holds what App's licence handling
+		/// stores after an activation (StartupBase.OnLicenseActivated, AppHandy's UI version), with
+		/// the refresh token of the test's own sign-in on the account API, and the server's data
+		/// binds its device to the agent and its MLoca mobile.
+		/// </summary>
+		public static async Task<string> LicensedStorageAsync(ServerHost server, string folder = null)
 		{
-			await SeenAsync("Galrinor.Screens.StartupPage", "Get license");
-			Send("text 1 admin@c001", "text 2 c001-password", "text 3 102", "tap Get license");
-			await SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+			folder ??= TestHost.NewFolder("host");
+			TestHost.Bind(server, 102, "IMEI:" + Imei);
+			using var http = new HttpClient();
+			var account = server.Data["account"];
+			var signIn = new JObject { ["username"] = "admin@c001", ["password"] = "c001-password", ["clientId"] = account["clientIds"][0] };
+			var token = JObject.Parse(await (await http.PostAsync(new Uri(server.BaseUri, "account/api/v1.0/Token"), new StringContent(signIn.ToString(), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
+			var prefs = Path.Combine(folder, "shared_prefs");
+			Directory.CreateDirectory(prefs);
+			File.WriteAllText(Path.Combine(prefs, "preferences.json"), new JObject
+			{
+				["customercd_key"] = "C001", ["useragentcd_key"] = "102", ["useragenttype_key"] = "0", ["uatype_key"] = "0",
+				["ChatUserId_key"] = "GALRINOR-1002", ["MlocaMobileId_key"] = "100002", ["MlocaLicensed_key"] = "True", ["UiVersion_key"] = "2",
+			}.ToString());
+			File.WriteAllText(Path.Combine(prefs, "AndroidHost.securestorage.json"), new JObject { ["mcaccount_refresh_token_key"] = token["RefreshToken"] }.ToString());
+			return folder;
+		}
+
+		/// <summary>The app on a handset behind the licence, at its main view.</summary>
+		public static async Task<App> LicensedAsync(ServerHost server, params (string name, string value)[] env)
+		{
+			var app = new App(server.BaseUri.ToString(), env.Prepend(("ANDROID_APP_DATA", await LicensedStorageAsync(server))).ToArray());
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+			return app;
 		}
 
 		public void Dispose()
@@ -103,10 +133,28 @@ public class StartTests
 	}
 
 	[Fact]
-	public async Task TheAppStartsOnItsLicenceScreenAndCallsTheGroupWithPtt()
+	public async Task TheLicenceScreenRefusesTheActivationWithItsMessages()
 	{
 		await using var server = await ServerHost.StartAsync();
-		var other = Setup(CrossGalrinor.Current, server.BaseUri + "galrinor/api", "device-101", 101);
+		using var app = new App(server.BaseUri.ToString());
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+		// An empty account id is refused before any call; a wrong password by the account API; the
+		// data file's account by the licence API, which grants none.
+		app.Send("text 2 c001-password", "text 3 102", "tap Get license");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "[toast] Account ID error.");
+		app.Send("text 1 admin@c001", "text 2 wrong", "tap Get license");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "[toast] License activation error account ID.");
+		app.Send("text 2 c001-password", "tap Get license");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "[toast] License activation error license count.");
+		app.Send("show");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+	}
+
+	[Fact]
+	public async Task BehindTheLicenceTheMainViewCallsTheGroupWithPtt()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var other = Setup(CrossGalrinor.Current, server, "device-101", 101);
 		try
 		{
 			await LoggedInAsync(other);
@@ -114,8 +162,7 @@ public class StartTests
 			other.TalkingStarted += (s, e) => started.TrySetResult(e);
 			var heard = Next<bool>();
 			other.SpeakerChanged += (s, e) => { if (e.No == "102") heard.TrySetResult(true); };
-			using var app = new App(server.BaseUri.ToString());
-			await app.LicensedAsync();
+			using var app = await App.LicensedAsync(server);
 			await app.NotedAsync("[service] ForegroundService started");
 			// The destinations come with the app setting; the third is the group one, and 1 then
 			// PTT calls group 1.
@@ -141,19 +188,18 @@ public class StartTests
 	public async Task ASettingsPageStoresItsValueThroughSettingsAndItReadsBackOnTheNextStart()
 	{
 		await using var server = await ServerHost.StartAsync();
-		var data = TestHost.NewFolder("settings");
+		var data = await App.LicensedStorageAsync(server);
 		// Settings row 14 is the emergency setting page.
 		var emergency = new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 13)).Append("ok").ToArray();
 		using (var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
 		{
-			await app.LicensedAsync();
 			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 			app.Send(emergency);
 			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[x] Emergency icon enable");
 			app.Send("tap Emergency icon enable");
 			await app.SeenAsync("Galrinor.Screens.EmergencySettingPage", "[ ] Emergency icon enable");
 		}
-		// The same handset's storage: licensed, straight to the main view.
+		// The same handset's storage, straight to the main view.
 		using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
 		await again.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		again.Send(emergency);
@@ -161,30 +207,36 @@ public class StartTests
 	}
 
 	[Fact]
-	public async Task TheForegroundServiceStartsWithTheLicenceAndStopsWhenMaintenanceReleasesIt()
+	public async Task TheForegroundServiceStartsWithTheLicenceAndAReleaseTheServerDoesNotKnowDropsIt()
 	{
 		await using var server = await ServerHost.StartAsync();
-		using var app = new App(server.BaseUri.ToString());
-		await app.LicensedAsync();
-		await app.NotedAsync("[service] ForegroundService started");
-		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
-		// Settings row 16, maintenance, asks for the app setting's password.
-		app.Send(new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 15)).Append("ok").ToArray());
-		await app.SeenAsync("Galrinor.Screens.SettingsPage", "[dialog] <1: >");
-		app.Send("text 1 12345678", "tap OK");
-		await app.SeenAsync("Galrinor.Screens.MaintePage", "License deactivate");
-		app.Send("down", "down", "ok");
-		await app.SeenAsync("Galrinor.Screens.MaintePage", "[dialog] [Yes]");
-		app.Send("tap Yes");
-		await app.NotedAsync("[service] ForegroundService stopped");
+		var data = await App.LicensedStorageAsync(server);
+		using (var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
+		{
+			await app.NotedAsync("[service] ForegroundService started");
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			// Settings row 16, maintenance, asks for the app setting's password.
+			app.Send(new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 15)).Append("ok").ToArray());
+			await app.SeenAsync("Galrinor.Screens.SettingsPage", "[dialog] <1: >");
+			app.Send("text 1 12345678", "tap OK");
+			await app.SeenAsync("Galrinor.Screens.MaintePage", "License deactivate");
+			app.Send("down", "down", "ok");
+			await app.SeenAsync("Galrinor.Screens.MaintePage", "[dialog] [Yes]");
+			// The licence API knows no licence to release (licenseNotFound): the app drops its own
+			// and closes.
+			app.Send("tap Yes");
+			await app.NotedAsync("[service] ForegroundService stopped");
+			await app.NotedAsync("[toast] App closing.");
+		}
+		using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await again.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
 	}
 
 	[Fact]
 	public async Task APttBroadcastInTheBackgroundBringsTheAppBackAndCallsWithIt()
 	{
 		await using var server = await ServerHost.StartAsync();
-		using var app = new App(server.BaseUri.ToString());
-		await app.LicensedAsync();
+		using var app = await App.LicensedAsync(server);
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		app.Send("right", "right", "right", "1", "home", "broadcast android.intent.action.PTT.down");
 		await app.NotedAsync("[activity] MainActivity back");
@@ -195,9 +247,8 @@ public class StartTests
 	public async Task TheBusinessStateButtonUploadsTheStateChosenFromItsList()
 	{
 		await using var server = await ServerHost.StartAsync();
-		using var app = new App(server.BaseUri.ToString());
-		await app.LicensedAsync();
-		// The MLoca licence check finds the handset's mobile (the host's IMEI is 102's mobile, 100002).
+		using var app = await App.LicensedAsync(server);
+		// The MLoca licence check finds the handset's mobile (100002, bound to the host's device).
 		await app.NotedAsync("/v1/Mobile/Device?deviceId=IMEI:");
 		// * picks the business-state button and ok opens its list; the second state is uploaded
 		// and the button shows the state read back from the server.
@@ -210,8 +261,7 @@ public class StartTests
 	{
 		await using var server = await ServerHost.StartAsync();
 		// In Japan's time zone the app's event log goes to Firehose too; the shutdown broadcast flushes it.
-		using var app = new App(server.BaseUri.ToString(), ("TZ", "Asia/Tokyo"));
-		await app.LicensedAsync();
+		using var app = await App.LicensedAsync(server, ("TZ", "Asia/Tokyo"));
 		app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
 		using var http = new HttpClient();
 		var until = DateTime.Now + Wait;
@@ -237,8 +287,7 @@ public class StartTests
 	{
 		await using var server = await ServerHost.StartAsync();
 		var speaker = Path.Combine(TestHost.NewFolder("sos"), "speaker.wav");
-		using var app = new App(server.BaseUri.ToString(), ("ANDROID_LOCATION", "35.681,139.767"), ("ANDROID_SPEAKER_WAV", speaker));
-		await app.LicensedAsync();
+		using var app = await App.LicensedAsync(server, ("ANDROID_LOCATION", "35.681,139.767"), ("ANDROID_SPEAKER_WAV", speaker));
 		// The app setting asks for the SOS message to every user's channel.
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		app.Send("sos");

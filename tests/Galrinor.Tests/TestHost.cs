@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
+using StubServer;
 
 namespace Galrinor.Tests;
 
@@ -24,5 +26,18 @@ static class TestHost
 		var path = Path.Combine(DataRoot, name + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(path);
 		return path;
+	}
+
+	/// <summary>
+	/// The test's own server state, as an activation would leave it: the device bound to agent cd
+	/// and to the agent's MLoca mobile. The licence stand-in grants none: tests begin behind it.
+	/// </summary>
+	public static void Bind(ServerHost server, ushort cd, string deviceId)
+	{
+		var ua = server.Data["galrinor"]["customers"][0]["userAgents"].First(u => (int)u["cd"] == cd);
+		ua["deviceId"] = deviceId;
+		var mobile = server.Data["mloca"]["mobiles"].FirstOrDefault(m => (string)m["mobileID"] == (string)ua["mlocaMobileId"]);
+		if (mobile != null)
+			mobile["deviceId"] = deviceId;
 	}
 }

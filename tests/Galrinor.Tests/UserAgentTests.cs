@@ -33,24 +33,24 @@ public class UserAgentTests
 		public string GetToken() => "c001-team-token";
 	}
 
-	/// <summary>A handset takes its licence as the app does: only an agent that holds one logs in.</summary>
-	internal static void Activate(IGalrinor galrinor, string baseUri, string deviceId, ushort cd)
+	/// <summary>
+	/// A handset whose device the test's server data binds to its agent unless told otherwise (only
+	/// an agent that holds a licence logs in).
+	/// </summary>
+	internal static IUserAgent Setup(IGalrinor galrinor, ServerHost host, string deviceId, ushort cd, bool licensed = true)
 	{
-		galrinor.Initialize(new Conf(baseUri), deviceId);
-		Assert.Equal(string.Empty, galrinor.Activeate(new TeamAuth(), cd, 0, false, false).ErrorCode);
+		if (licensed)
+			TestHost.Bind(host, cd, deviceId);
+		return Setup(galrinor, host.BaseUri + "galrinor/api", deviceId, cd);
 	}
 
 	/// <summary>
-	/// A handset: its own storage (talk logs, recordings), licensed unless told otherwise, and set up
-	/// as the app does with the session server left unset (0.0.0.0), so that the server info of the
-	/// web API names it.
+	/// A handset: its own storage (talk logs, recordings), set up as the app does with the session
+	/// server left unset (0.0.0.0), so that the server info of the web API names it.
 	/// </summary>
-	internal static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10, bool licensed = true)
+	internal static IUserAgent Setup(IGalrinor galrinor, string baseUri, string deviceId, ushort cd, Plugin.Galrinor.Net.IPEndPoint sessionServer = null, int keepalive = 10)
 	{
-		if (licensed)
-			Activate(galrinor, baseUri, deviceId, cd);
-		else
-			galrinor.Initialize(new Conf(baseUri), deviceId);
+		galrinor.Initialize(new Conf(baseUri), deviceId);
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestHost.NewFolder("config-" + cd));
 		var ua = galrinor.Setup(new TeamAuth(), "C001", cd, UATypes.Mobile, null, sessionServer ?? new Plugin.Galrinor.Net.IPEndPoint("0.0.0.0", 40000),
 			SendVoicePacketFormatVersion.Fmt3, false, "1.0", keepalive, new AudioSetting(), false);
@@ -83,11 +83,10 @@ public class UserAgentTests
 	public async Task GroupCallReachesTheMemberAndBothKeepTheTalkWithItsRecording()
 	{
 		await using var host = await ServerHost.StartAsync();
-		var api = host.BaseUri + "galrinor/api";
 		var servers = new List<SessionServerChangedEventArgs>();
-		var a = Setup(CrossGalrinor.Current, api, "device-101", 101);
+		var a = Setup(CrossGalrinor.Current, host, "device-101", 101);
 		a.SessionServerChanged += (s, e) => servers.Add(e);
-		var b = Setup(new GalrinorImplementation(), api, "device-102", 102);
+		var b = Setup(new GalrinorImplementation(), host, "device-102", 102);
 		try
 		{
 			await LoggedInAsync(a);
@@ -156,9 +155,8 @@ public class UserAgentTests
 	public async Task IndividualCallsWaitForTheAnswerAndEndAsMissedOrRefused()
 	{
 		await using var host = await ServerHost.StartAsync();
-		var api = host.BaseUri + "galrinor/api";
-		var a = Setup(CrossGalrinor.Current, api, "device-101", 101);
-		var b = Setup(new GalrinorImplementation(), api, "device-102", 102);
+		var a = Setup(CrossGalrinor.Current, host, "device-101", 101);
+		var b = Setup(new GalrinorImplementation(), host, "device-102", 102);
 		try
 		{
 			await LoggedInAsync(a);
@@ -214,7 +212,7 @@ public class UserAgentTests
 		var silent = new TcpListener(IPAddress.Loopback, 0);
 		silent.Start();
 		var ua = Setup(new GalrinorImplementation(), "http://127.0.0.1:9/galrinor/api", "device-103", 103,
-			new Plugin.Galrinor.Net.IPEndPoint("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port), keepalive: 1, licensed: false);
+			new Plugin.Galrinor.Net.IPEndPoint("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port), keepalive: 1);
 		try
 		{
 			using var first = await silent.AcceptTcpClientAsync().WaitAsync(Wait);
@@ -241,7 +239,7 @@ public class UserAgentTests
 	public async Task DirectoryComesFromTheServerAndIsServedFromTheCacheWithinItsSpan()
 	{
 		await using var host = await ServerHost.StartAsync();
-		var ua = Setup(CrossGalrinor.Current, host.BaseUri + "galrinor/api", "device-101", 101);
+		var ua = Setup(CrossGalrinor.Current, host, "device-101", 101);
 		try
 		{
 			Assert.Equal(("101", "Base 101", "1"), (ua.GetMe().Cd, ua.GetMe().Name, ua.GetMe().MainGroupCd));

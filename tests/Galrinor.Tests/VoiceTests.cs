@@ -27,9 +27,8 @@ public class VoiceTests
 			new WaveFile(new DiscreteSignal(8000, Enumerable.Range(0, 8000).Select(i => (float)(0.4 * Math.Sin(2 * Math.PI * 430 * i / 8000))).ToArray()), 16).SaveTo(file);
 		Environment.SetEnvironmentVariable("ANDROID_MIC_WAV", mic);
 		await using var host = await ServerHost.StartAsync();
-		var api = host.BaseUri + "galrinor/api";
-		var a = Setup(CrossGalrinor.Current, api, "device-101", 101);
-		var b = Setup(new GalrinorImplementation(), api, "device-102", 102);
+		var a = Setup(CrossGalrinor.Current, host, "device-101", 101);
+		var b = Setup(new GalrinorImplementation(), host, "device-102", 102);
 		using var tcp = new TcpClient();
 		using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		TaskCompletionSource<bool> startedA = null, startedB = null, endedA = null, heard = null;
@@ -81,9 +80,8 @@ public class VoiceTests
 		{
 			await LoggedInAsync(a);
 			await LoggedInAsync(b);
-			// The third member: 103 takes a licence, logs in, names its UDP endpoint (O30H, O25H) and asks for its reject list.
-			host.Data["galrinor"]["customers"][0]["licenseCount"] = 3;
-			Activate(new GalrinorImplementation(), api, "device-103", 103);
+			// The third member: 103, its device bound, logs in, names its UDP endpoint (O30H, O25H) and asks for its reject list.
+			TestHost.Bind(host, 103, "device-103");
 			await tcp.ConnectAsync(IPAddress.Loopback, host.Port("session"));
 			var port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
 			Send(tcp, 0x30, [0, 103, 0, 4, .. "C001"u8]);
