@@ -215,33 +215,6 @@ public class ScreensTests
 		player.Dispose();
 	}
 
-	[Fact]
-	public async Task ANumberKeyOnTheMLocaPageUploadsThatButtonAsTheState()
-	{
-		var mloca = new MLocaFixture();
-		await mloca.InitializeAsync();
-		try
-		{
-			var vm = OnUi(() => new Screens.Handy.MLocaPageViewModel());
-			OnUi(() => Application.Current.MainPage = new ContentPage { BindingContext = vm });
-			var state = vm.MLocaBizStateModel;
-			// The list comes with the state the server holds (1).
-			Assert.True(SpinWait.SpinUntil(() => state.CurrentStateItem?.Value == 1 && !state.IsBusy, 5000));
-			var updated = Next<bool>();
-			state.Updated += (s, e) => updated.TrySetResult(true);
-
-			OnUi(() => KeyEventManager.GetInstance().Handle(2));
-
-			await Within(updated);
-			Assert.Equal(2, state.CurrentStateItem?.Value);
-			Assert.Equal(2, Plugin.MLoca.CrossMLoca.Current.GetMyState(true));
-		}
-		finally
-		{
-			await mloca.DisposeAsync();
-		}
-	}
-
 	sealed class ChatAuth(string token) : Plugin.Chat.IChatTeamAuth
 	{
 		public string GetToken() => token;

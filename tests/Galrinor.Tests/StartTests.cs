@@ -254,6 +254,7 @@ public class StartTests
 		// and the button shows the state read back from the server.
 		app.Send("wait 1", "*", "ok", "down", "ok");
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "[Moving]");
+		Assert.Equal(2, (int)server.Data["mloca"]["mobiles"].First(m => (string)m["mobileID"] == "100002")["buttonState"]);
 	}
 
 	[Fact]
