@@ -349,7 +349,9 @@ public sealed class Host : IContextHost
     Page TopPage()
     {
         Page page = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
-        return page?.Navigation.ModalStack.LastOrDefault() ?? (page as NavigationPage)?.CurrentPage ?? page;
+        page = page?.Navigation.ModalStack.LastOrDefault() ?? page;
+        // A navigation page shows its current page (a modal one too).
+        return (page as NavigationPage)?.CurrentPage ?? page;
     }
 
     /// <summary>Types a text into the n-th entry of the top page, as the keyboard would.</summary>

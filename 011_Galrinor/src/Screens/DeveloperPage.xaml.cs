@@ -22,13 +22,8 @@ namespace Galrinor.Screens
         private Galrinor.Controls.ButtonBase btnMenu9;
         private Galrinor.Controls.ButtonBase btnMenu10;
 
-        /// <summary>
-        /// Which menus (by command number) this build has; the pages of the others are not
-        /// in the app.
-        /// </summary>
-        private static readonly string[] DevelopMenus = { "True", "True", "True", "False", "False", "True", "True", "False", "False", "True", "False" };
-
         public DeveloperPage()
+            : base(ContentPageBase.TransitionType.Modal)
         {
             InitializeComponent();
             // The rows bind MenuCommand and the layout flags.
@@ -40,7 +35,7 @@ namespace Galrinor.Screens
             bool haveMenu = false;
             double maxHeight = 0;
 
-            string[] theDevelopMenus = DevelopMenus;
+            string[] theDevelopMenus = gConfigHandler.DevelopMenus;
             for (int i = 0; i < theMenuList.Length; i++)
             {
                 // メニューがない
@@ -239,7 +234,7 @@ namespace Galrinor.Screens
         {
             // The command parameter is the string set in CreateMenuRow; a non-numeric value would
             // make Convert.ToInt32 throw.
-            int cmd = Convert.ToInt32(((Galrinor.Controls.ButtonBase)sender).CommandParameter.ToString());
+            int cmd = Convert.ToInt32((e as Galrinor.Controls.MenuButtonEvent).CommandParameter.ToString());
             MenuCommand(cmd);
         }
 
@@ -261,6 +256,9 @@ namespace Galrinor.Screens
                 case 2:
                     Navigation.PushAsync(new MLocaSettingPage());
                     break;
+                case 4:
+                    Navigation.PushAsync(new DeviceOwnerPage());
+                    break;
                 case 5:
                     Navigation.PushAsync(new UpdatePage());
                     break;
@@ -268,9 +266,21 @@ namespace Galrinor.Screens
                     // キープアライブ予約設定
                     Navigation.PushAsync(new KeepaliveIntervalSettingPage());
                     break;
+                case 7:
+                    // PTT通話遅延時通知
+                    Navigation.PushAsync(new PttDelayPage());
+                    break;
+                case 8:
+                    // バッテリ情報
+                    Navigation.PushAsync(new BatteryInfoPage());
+                    break;
                 case 9:
                     // ログ送信間隔
                     Navigation.PushAsync(new FlushLogIntervalSettingPage());
+                    break;
+                case 10:
+                    // 起動オプション設定
+                    Navigation.PushAsync(new KittingOptionPage());
                     break;
                 default:
                     break;

@@ -22,6 +22,24 @@ namespace Galrinor.Shared
             App.Paused += OnAppPaused;
         }
 
+        /// <summary>
+        /// How the page opens: Push onto the navigation it is in, or Modal, modally in a
+        /// navigation of its own (SafePushModalAsync), where the pages it pushes go.
+        /// </summary>
+        public enum TransitionType
+        {
+            Push,
+            Modal,
+        }
+
+        public TransitionType Transition { get; } = TransitionType.Push;
+
+        public ContentPageBase(TransitionType transitionType)
+            : this()
+        {
+            Transition = transitionType;
+        }
+
         private void OnAppResumed(object sender, EventArgs e)
         {
             try

@@ -37,6 +37,10 @@ namespace Galrinor.Shared.ViewHelpers
 
             // This is set only while the push runs, and the finally block always clears it.
             _lastPage = page;
+            if (page is ContentPageBase { Transition: ContentPageBase.TransitionType.Modal })
+            {
+                page = new NavigationPage(page);
+            }
 
             try
             {
