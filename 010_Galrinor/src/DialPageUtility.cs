@@ -322,6 +322,7 @@ namespace Galrinor
                 switch (peer.Mode)
                 {
                     case TsuuwaModes.Personal:
+                    case TsuuwaModes.DtmfPersonal:
                         ShowPersonalDialPage(done, peer: peer);
                         break;
                     case TsuuwaModes.Around:
@@ -334,6 +335,7 @@ namespace Galrinor
                         ShowOperatorAllDialPage(done);
                         break;
                     case TsuuwaModes.Group:
+                    case TsuuwaModes.DtmfGroup:
                         // Group number "0" is routed to the simultaneous (broadcast) page instead
                         // of a normal group redial, so a group peer with No "0" never reaches
                         // ShowGroupDialPage.

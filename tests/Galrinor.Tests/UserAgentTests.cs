@@ -104,7 +104,8 @@ public class UserAgentTests
 			a.TalkingEnded += (s, e) => endedA.TrySetResult(e);
 			b.TalkingEnded += (s, e) => endedB.TrySetResult(e);
 
-			a.Call(new Peer("1") { Mode = TsuuwaModes.Group });
+			// As the main view places a group number; the talk and its log are a group's.
+			a.Call(new Peer("1") { Mode = TsuuwaModes.Simultaneous });
 
 			var offered = await Within(incoming);
 			Assert.Equal((TsuuwaModes.Group, "1", "101"), (offered.Mode, offered.No, offered.FromNo));

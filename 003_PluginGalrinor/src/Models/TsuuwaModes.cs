@@ -24,7 +24,6 @@ namespace Plugin.Galrinor.Models
         Individual = Personal,
         // The names the app's screens use for the same call kinds.
         Private = Personal,
-        DtmfPersonal = Personal,
         TsuuwaModeKobebet = Personal,
         TelPersonal = Tel,
         SpecialPersonal = Tel,
@@ -32,9 +31,7 @@ namespace Plugin.Galrinor.Models
         Pro = Tel,
         Dual = Tel,
         Chat = Group,
-        Simultaneous = Group,
         Multisite = Group,
-        DtmfGroup = Group,
         TsuuwaModeAll = Group,
         EmergencyGroup = Group,
         SpecifiedChannel = Channel,
@@ -59,5 +56,9 @@ namespace Plugin.Galrinor.Models
         DIRECT = 105,
         T_DIRECT_THREE = 106,
         handy = 107,
+        // Call kinds of their own that the session server places as a personal or group call.
+        DtmfPersonal = 108,
+        DtmfGroup = 109,
+        Simultaneous = 110,
     }
 }

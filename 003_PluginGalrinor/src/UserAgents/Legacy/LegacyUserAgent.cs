@@ -353,7 +353,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy
                 Id = id,
                 TimePoint = DateTimeOffset.Now,
                 HacchakuKbn = hacchakuKbn,
-                Mode = peer.Mode,
+                // The kind of call placed (SessionManagerBase's O15H), as the history reads it: an
+                // all-call is group 0.
+                Mode = peer.Mode == TsuuwaModes.DtmfPersonal ? TsuuwaModes.Personal
+                    : peer.Mode == TsuuwaModes.DtmfGroup || peer.Mode == TsuuwaModes.Simultaneous ? TsuuwaModes.Group : peer.Mode,
                 // A channel is kept as "group#channel", the form GetDefaultPeer reads back.
                 No = peer.Channel != null ? peer.Channel.GroupCd + "#" + peer.Channel.ChannelNo : peer.No,
                 FromNo = peer.FromNo,

@@ -175,6 +175,8 @@ namespace Galrinor.Views.Handy
 						case TsuuwaModes.SpecialPersonal:
 							return Peer.No;
 
+						// A group talk as the agent reports it (an all-call is group 0).
+						case TsuuwaModes.Group:
 						case TsuuwaModes.Simultaneous:
 							if (peer.No == "0")
 							{
@@ -963,6 +965,7 @@ namespace Galrinor.Views.Handy
 						case TsuuwaModes.Group:
 						case TsuuwaModes.Channel:
 						case TsuuwaModes.ChannelForce:
+						case TsuuwaModes.Simultaneous:
 						case TsuuwaModes.Around:
 							break; // OK
 						default:

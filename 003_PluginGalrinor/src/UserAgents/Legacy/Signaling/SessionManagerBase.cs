@@ -830,6 +830,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                         o15.IsExChannel = true;
                         o15.ChannelNos = new Channel[] { peer.Channel };
                         break;
+                    case TsuuwaModes.DtmfGroup:
+                    case TsuuwaModes.Simultaneous:
+                        o15.TsuuwaKbn = TsuuwaKbns.Group;
+                        break;
                     default:
                         o15.TsuuwaKbn = TsuuwaKbns.Kobetsu;
                         break;
