@@ -108,9 +108,9 @@ namespace Plugin.Galrinor
     /// </summary>
     public class SessionServerChangedEventArgs : EventArgs
     {
-        public System.Net.IPEndPoint Endpoint { get; private set; }
+        public Net.IPEndPoint Endpoint { get; private set; }
 
-        public SessionServerChangedEventArgs(System.Net.IPEndPoint endpoint)
+        public SessionServerChangedEventArgs(Net.IPEndPoint endpoint)
         {
             Endpoint = endpoint;
         }

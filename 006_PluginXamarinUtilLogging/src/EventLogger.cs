@@ -190,7 +190,10 @@ namespace Plugin.XamarinUtil.Logging
 			));
 		}
 
-		public static void LogError(string tag, string message, Exception ex, bool withNetworkInfo = false, bool addStackTrace = true)
+		/// <summary>
+		/// sendAppCenter false keeps the error from App Center; this log sends nothing there.
+		/// </summary>
+		public static void LogError(string tag, string message, Exception ex, bool withNetworkInfo = false, bool addStackTrace = true, bool sendAppCenter = true)
 		{
 			if (ex != null)
 			{

@@ -678,7 +678,7 @@ namespace Galrinor
         private void UserAgent_SessionServerChanged(object sender, Plugin.Galrinor.SessionServerChangedEventArgs e)
         {
             // The new endpoint is saved to Settings so it is still used after a restart.
-            Settings.SessionServer = new Plugin.Galrinor.Net.IPEndPoint(e.Endpoint.Address.ToString(), e.Endpoint.Port);
+            Settings.SessionServer = e.Endpoint;
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ BindableProperty.Create(
             switch (args.Type)
             {
                 case TouchActionType.Pressed:
-                    EventLogger.LogTrace("GalrinorXamarinSDK", "ImageButton.Pressed");
+                    EventLogger.LogTrace(nameof(GalrinorXamarinSDK), "ImageButton.Pressed");
                     if (Command != null)
                     {
                         // If the command refuses, neither the highlight nor Pressed is raised;

@@ -72,7 +72,7 @@ namespace Galrinor.Screens
             if (Content != null && Content.BindingContext is MainViewModelBase)
             {
                 var viewModel = (MainViewModelBase)Content.BindingContext;
-                viewModel.RefreshAdminSettings();
+                viewModel.RefreshAdminSettings(showWaitMessage: false);
             }
 
             if (Device.RuntimePlatform == Device.iOS)

@@ -219,7 +219,7 @@ namespace Galrinor.Screens
                                 "iMESH",
                                 "音声の定期データロード処理中のエラー。",
                                 ex,
-                                withNetworkInfo: false);
+                                sendAppCenter: false);
                         }
 
                         try
@@ -233,7 +233,7 @@ namespace Galrinor.Screens
                                 "iMESH",
                                 "チャットのチャンネルと同期中に予期しないエラーが発生しました。",
                                 ex,
-                                withNetworkInfo: false);
+                                sendAppCenter: false);
                         }
                         //アプリケーション更新情報
                         AppSettingUtility.CheckForUpdate(showToast: true);

@@ -408,7 +408,7 @@ namespace Galrinor.Shared
                     if (startupPage.CurrentView != null && startupPage.CurrentView.BindingContext is Galrinor.Views.MainViewModelBase)
                     {
                         var viewModel = (Galrinor.Views.MainViewModelBase)startupPage.CurrentView.BindingContext;
-                        viewModel.RefreshAdminSettings(endTalk: true);
+                        viewModel.RefreshAdminSettings(refreshLastTiem: true);
                     }
                 }
             }

@@ -106,7 +106,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
                         if (!server.Equals(_connectedServer))
                         {
                             _connectedServer = server;
-                            RaiseSessionServerChanged(new SessionServerChangedEventArgs(new System.Net.IPEndPoint(System.Net.IPAddress.Parse(server.Address), server.Port)));
+                            RaiseSessionServerChanged(new SessionServerChangedEventArgs(server));
                         }
                         Status = SessionStatus.Closed;
                         RaiseConnectionStatusChanged(new ConnectionStatusChangedEventArgs(SessionServerConnectionStatus.Connected));

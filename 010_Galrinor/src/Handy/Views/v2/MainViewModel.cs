@@ -879,7 +879,7 @@ namespace Galrinor.Handy.Views.v2
       if (bk != GetAnnounceFileName(CurrentContent)) VoiceAnnounce();
     }
 
-    public override void RefreshAdminSettings(bool endTalk = false)
+    public override void RefreshAdminSettings(bool endTalk = false, bool showWaitMessage = true)
     {
       // Rebuilds the contents, closes popups and returns to the default only when the call ended
       // or ReturnOnTime is on. If not on the main thread, the same work is dispatched, because it
