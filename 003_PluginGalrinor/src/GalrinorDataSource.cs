@@ -338,7 +338,7 @@ namespace Plugin.Galrinor
             Console.WriteLine($"BADREQUEST| {(int)ret.StatusCode} : {ret.StatusCode.ToString()}  [{uri}]");
             // Reads the response as a stream instead of a string, so a large group list is
             // deserialized without first building one big string.
-            using (Stream src = await ret.Content.ReadAsStreamAsync().ConfigureAwait(false))
+            using (Stream src = await ret.Content.ReadAsStreamAsync())
             using (StreamReader reader = new StreamReader(src))
             {
                 if (ret.StatusCode != HttpStatusCode.OK)
@@ -449,7 +449,7 @@ namespace Plugin.Galrinor
             Console.WriteLine("DACHECK|@V@|API|/v1/UserAgents/");
             HttpResponseMessage ret = await client.GetAsync(uri).ConfigureAwait(false);
             Console.WriteLine($"BADREQUEST| {(int)ret.StatusCode} : {ret.StatusCode.ToString()}  [{uri}]");
-            using (Stream src = await ret.Content.ReadAsStreamAsync().ConfigureAwait(false))
+            using (Stream src = await ret.Content.ReadAsStreamAsync())
             using (StreamReader reader = new StreamReader(src))
             {
                 // One JsonTextReader serves both success and error parsing, depending on the
@@ -509,6 +509,10 @@ namespace Plugin.Galrinor
             Console.WriteLine($"BADREQUEST| {(int)ret.StatusCode} : {ret.StatusCode.ToString()}  [{uri}]");
             if (ret.StatusCode != HttpStatusCode.OK)
             {
+                // This parse result is not used. BadRequestReceived below parses the body again
+                // through GetErrorInfo. This line throws on a non-JSON body because it does not go
+                // through GetErrorInfo.
+                ErrorInfo errinfo = JsonConvert.DeserializeObject<ErrorInfo>(contents);
                 if (ret.StatusCode == HttpStatusCode.BadRequest)
                 {
                     BadRequestReceived(uri, this.GetErrorInfo(contents));

@@ -102,33 +102,6 @@ namespace Galrinor
             return false;
         }
 
-        /// <summary>
-        /// Runs the handler on the UI thread and returns its result: at once when called there,
-        /// else dispatched and waited for (a handler that throws counts as not handled).
-        /// </summary>
-        private static bool RunOnUiThread(Func<bool> handler)
-        {
-            var dispatcher = Application.Current.Dispatcher;
-            if (!dispatcher.IsDispatchRequired)
-            {
-                return handler();
-            }
-            var taskCompletionSource = new TaskCompletionSource<bool>();
-            dispatcher.Dispatch(() =>
-            {
-                try
-                {
-                    taskCompletionSource.SetResult(handler());
-                }
-                catch (Exception ex)
-                {
-                    EventLogger.LogError("iMESH", "KeyEventManager handler Error", ex);
-                    taskCompletionSource.SetResult(false);
-                }
-            });
-            return taskCompletionSource.Task.Result;
-        }
-
         public bool Handle(string keyEvent, string sender = "")
         {
             var micPressHold = false;
@@ -175,8 +148,11 @@ namespace Galrinor
                     if (sender == "SoundFit Alpha")
                     {
                         // Events from the "SoundFit Alpha" sender arrive off the UI thread, so the
-                        // handler runs on the UI thread and this thread waits for it.
-                        var handled = RunOnUiThread(() =>
+                        // handler runs on the dispatcher and this thread blocks on Task.Result
+                        // until it finishes. If this method is ever called on the UI thread with
+                        // that sender, the wait can never complete.
+                        var taskCompletionSource = new TaskCompletionSource<bool>();
+                        Application.Current.Dispatcher.Dispatch(() =>
                         {
                             if (bContext is IKeyEventHandler)
                             {
@@ -186,10 +162,10 @@ namespace Galrinor
                             {
                                 blocked = (bContext as IKeyEventHandlerV2).OnKeyEvent(keyEvent);
                             }
-                            return blocked;
+                            taskCompletionSource.SetResult(blocked);
                         });
 
-                        if (handled == true)
+                        if (taskCompletionSource.Task.Result == true)
                         {
                             return true;
                         }
@@ -216,10 +192,26 @@ namespace Galrinor
                 {
                     if (sender == "SoundFit Alpha")
                     {
+                        var taskCompletionSource = new TaskCompletionSource<bool>();
+                        Application.Current.Dispatcher.Dispatch(() =>
+                        {
+                            if (topPage is IKeyEventHandler)
+                            {
+                                // If neither branch matches, SetResult is never called and the
+                                // wait on Task.Result below never returns. The outer check only
+                                // admits IKeyEventHandler, so the first branch is always taken
+                                // here.
+                                taskCompletionSource.SetResult((topPage as IKeyEventHandler).OnKeyEvent(keyEvent.KeyCode));
+                            }
+                            else if (topPage is IKeyEventHandlerV2)
+                            {
+                                taskCompletionSource.SetResult((topPage as IKeyEventHandlerV2).OnKeyEvent(keyEvent));
+                            }
+                        });
                         // Whatever the page handler returns is final for this sender; unlike the
                         // other path, a false result does not fall through to the manager's own
                         // handling.
-                        return RunOnUiThread(() => (topPage as IKeyEventHandler).OnKeyEvent(keyEvent.KeyCode));
+                        return taskCompletionSource.Task.Result;
                     }
                     else
                     {
@@ -241,7 +233,12 @@ namespace Galrinor
 
                 if (sender == "SoundFit Alpha")
                 {
-                    return RunOnUiThread(() => OnKeyEvent(keyEvent, topPage));
+                    var taskCompletionSource = new TaskCompletionSource<bool>();
+                    Application.Current.Dispatcher.Dispatch(() =>
+                    {
+                        taskCompletionSource.SetResult(OnKeyEvent(keyEvent, topPage));
+                    });
+                    return taskCompletionSource.Task.Result;
                 }
                 else
                 {

@@ -115,7 +115,7 @@ namespace Plugin.Chat.IO
 		public async Task Start()
 		{
 			// post同期処理用のコンテキスト保存
-			var context = System.Threading.SynchronizationContext.Current ?? new System.Threading.SynchronizationContext();
+			var context = System.Threading.SynchronizationContext.Current;
 
 			// Set before the upload and never reset, so it stays true after a failure.
 			IsStarted = true;
@@ -207,7 +207,7 @@ namespace Plugin.Chat.IO
 		private async Task<string> UploadFileAsync(string authToken = null)
 		{
 			// post同期処理用のコンテキスト保存
-			var context = System.Threading.SynchronizationContext.Current ?? new System.Threading.SynchronizationContext();
+			var context = System.Threading.SynchronizationContext.Current;
 
 			using (var cli = new HttpClient())
 			{

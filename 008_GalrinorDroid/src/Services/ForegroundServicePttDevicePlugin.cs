@@ -119,7 +119,7 @@ namespace Galrinor.Droid.Services
             // アプリケーションが有効かどうかの確認
             Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(() =>
             {
-                tcs.SetResult(MainActivity.GetCurrent()?.IsRunning() == true);
+                tcs.SetResult(new MainActivity().IsRunning());
             });
 
             // While the app is running the press is forwarded as a mic press; otherwise the screen

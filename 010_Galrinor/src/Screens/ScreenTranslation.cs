@@ -241,8 +241,8 @@ namespace Galrinor.Screens
         {
             try
             {
-                // An unset or "1" UiVersion selects the V1 layout; any other value returns to the V2
-                // main view.
+                // Both branches call the V1 handler, so UiVersion has no effect on the talk-end
+                // screen.
                 if (string.IsNullOrEmpty(Settings.UiVersion) || Settings.UiVersion == "1")
                 {
                     // HandyUI1の場合
@@ -251,7 +251,7 @@ namespace Galrinor.Screens
                 else
                 {
                     // HandyUI2の場合
-                    ShowHandyDefaultDialPageV2(false);
+                    ShowTalkEndDefaultV1();
                 }
             }
             catch (Exception e)
@@ -527,7 +527,7 @@ namespace Galrinor.Screens
                 }
                 catch (Exception e)
                 {
-                    EventLogger.LogError("iMESH", "ScreenTranslation.ShowHandyDefaultDialPageV2() PopModalAsync Failed.", e);
+                    EventLogger.LogError("iMESH", "AppHandy.ShowLicensePage() PopToRootAsync Failed.", e);
                 }
             });
         }

@@ -2,9 +2,7 @@ using System.Text.Json;
 using Microsoft.Maui.Graphics;
 using Plugin.XamarinUtil;
 
-namespace Galrinor.Shared;
-
-public class Geolocation
+namespace Galrinor.Shared;public class Geolocation
 {
     /// <summary>
     /// Passes through to the plugin so shared code can use one Geolocation name; IsEnabled is a
