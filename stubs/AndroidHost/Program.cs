@@ -4,12 +4,14 @@
 // services the app asks for, delivers broadcasts to the receivers whose [IntentFilter] names their
 // action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
-// list rows, check boxes as [x]/[ ] with their row's label), the stand-in for a screen, and the
-// texts of the dialogs and toasts showing (a dialog's fields and buttons too: while it shows, it
-// takes text and taps). The handset's IMEI is ANDROID_IMEI (a default one otherwise).
+// list rows, check boxes as [x]/[ ] with their row's label, pickers as {n: item of count}), the
+// stand-in for a screen, and the texts of the dialogs and toasts showing (a dialog's fields and
+// buttons too: while it shows, it takes text and taps). The handset's IMEI is ANDROID_IMEI (a
+// default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown (held, repeating) pttup menu up down left right ok back sos,
-// text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
+// text <n> <text> (into the n-th entry shown), pick <n> <item> (of the n-th picker), tap <text> (what
+// shows that text: a list row, a button as its renderer's touch, a tap gesture), broadcast
 // <action>, home (the top activity paused and stopped), wait <seconds>, show, quit. It notes each
 // activity it starts or brings back from home and each service it starts or stops ("[activity]
 // Name", "[activity] Name back", "[service] Name started").
@@ -289,6 +291,7 @@ public sealed class Host : IContextHost
     {
         if (element is VisualElement v && !v.IsVisible)
             return;
+        TakeFocus(element as Galrinor.Controls.ButtonBase);
         switch (element)
         {
             case Label l when !string.IsNullOrWhiteSpace(l.Text ?? l.FormattedText?.ToString()):
@@ -296,6 +299,9 @@ public sealed class Host : IContextHost
                 break;
             case Button b when !string.IsNullOrWhiteSpace(b.Text):
                 lines.Add("  [" + b.Text + "]");
+                break;
+            case Picker p:
+                lines.Add("  {" + (lines.Count(l => l.StartsWith("  {")) + 1) + ": " + (p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : p.Title) + " of " + p.Items.Count + "}");
                 break;
             case CheckBox c:
                 // With its row's label, as the row shows it.
@@ -306,8 +312,9 @@ public sealed class Host : IContextHost
                 lines.Add("  <" + (lines.Count(l => l.StartsWith("  <")) + 1) + ": " + (i.Text ?? i.Placeholder) + ">");
                 break;
             case ItemsView<Cell> list:
+                // Its rows as the template shows them (a tapped row's cell is not shown again).
                 Rows(list.ItemsSource, list.ItemTemplate, lines);
-                break;
+                return;
             case ItemsView items:
                 Rows(items.ItemsSource, items.ItemTemplate, lines);
                 break;
@@ -321,17 +328,46 @@ public sealed class Host : IContextHost
         if (source == null)
             return;
         foreach (var item in source)
+            lines.Add("  - " + string.Join(" | ", RowTexts(item, template)));
+    }
+
+    /// <summary>The texts of the item's row, as its template shows them (or the item itself).</summary>
+    static IEnumerable<string> RowTexts(object item, DataTemplate template)
+    {
+        var row = new List<string>();
+        var content = (template is DataTemplateSelector s ? s.SelectTemplate(item, null) : template)?.CreateContent();
+        var view = content is ViewCell cell ? cell.View : content as Microsoft.Maui.Controls.View;
+        if (view != null)
         {
-            var row = new List<string>();
-            var content = (template is DataTemplateSelector s ? s.SelectTemplate(item, null) : template)?.CreateContent();
-            var view = content is ViewCell cell ? cell.View : content as Microsoft.Maui.Controls.View;
-            if (view != null)
-            {
-                view.BindingContext = item;
-                Texts(view, row);
-            }
-            lines.Add("  - " + (row.Count > 0 ? string.Join(" | ", row.Select(r => r.Trim())) : item?.ToString()));
+            view.BindingContext = item;
+            Texts(view, row);
         }
+        return row.Count > 0 ? row.Select(r => r.Trim()) : new[] { item?.ToString() };
+    }
+
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object> focusable = new();
+    static VisualElement focused;
+
+    /// <summary>
+    /// Takes the button's focus requests as its renderer's base (VisualElementRenderer) does on
+    /// Android: the one view focused gains the focus, the one focused before loses it.
+    /// </summary>
+    static void TakeFocus(VisualElement v)
+    {
+        if (v == null || focusable.TryGetValue(v, out _))
+            return;
+        focusable.Add(v, null);
+#pragma warning disable CS0618 // the renderers' way of taking focus
+        v.FocusChangeRequested += (s, e) =>
+        {
+            if (e.Focus && focused != v)
+                focused?.SetValue(VisualElement.IsFocusedPropertyKey, false);
+            if (e.Focus || focused == v)
+                focused = e.Focus ? v : null;
+            v.SetValue(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
+        };
+#pragma warning restore CS0618
     }
 
     static IEnumerable<Element> Descendants(Element element)
@@ -372,6 +408,16 @@ public sealed class Host : IContextHost
         });
     }
 
+    /// <summary>Picks the item of the n-th picker of the top page, as its list of items would.</summary>
+    public void Pick(int n, string item)
+    {
+        OnUi(() =>
+        {
+            if (Descendants(TopPage()).OfType<Picker>().ElementAtOrDefault(n - 1) is Picker picker && picker.Items.Contains(item))
+                picker.SelectedIndex = picker.Items.IndexOf(item);
+        });
+    }
+
     /// <summary>Taps what shows the text: the button that shows it or the button laid over it, or a tap gesture.</summary>
     public void Tap(string text)
     {
@@ -383,10 +429,28 @@ public sealed class Host : IContextHost
                 DialogViews(dialog).OfType<Android.Widget.Button>().FirstOrDefault(b => b.Text == text)?.PerformClick();
                 return;
             }
+            // A list row that shows the text: tapped as the list's adapter does (ItemSelected, ItemTapped).
+            foreach (var list in Descendants(TopPage()).OfType<ListView>())
+            {
+                var row = list.ItemsSource?.Cast<object>().ToList().FindIndex(item => RowTexts(item, list.ItemTemplate).Contains(text)) ?? -1;
+                if (row >= 0)
+                {
+                    list.NotifyRowTapped(row, null);
+                    return;
+                }
+            }
             var shown = Descendants(TopPage()).FirstOrDefault(e => (e as Label)?.Text == text || (e as Button)?.Text == text);
             for (var e = shown; e != null; e = e.Parent)
             {
                 var button = e as Button ?? Descendants(e).OfType<Button>().FirstOrDefault(b => b.IsVisible && string.IsNullOrEmpty(b.Text));
+                if (button is Galrinor.Controls.ButtonBase touched)
+                {
+                    // As its renderer turns a touch into calls: down, then up within the button.
+                    touched.OnPressed();
+                    touched.OnReleased();
+                    touched.OnTapped();
+                    return;
+                }
                 if (button != null)
                 {
                     ((IButtonController)button).SendClicked();
@@ -433,6 +497,8 @@ public sealed class Host : IContextHost
             Release(Ptt);
         else if (word == "text" && words.Length > 1)
             Type(int.Parse(words[1]), string.Join(' ', line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2)));
+        else if (word == "pick" && words.Length > 2)
+            Pick(int.Parse(words[1]), string.Join(' ', line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(2)));
         else if (word == "tap")
             Tap(line.Trim().Substring(3).Trim());
         else if (word == "broadcast" && words.Length > 1)

@@ -274,6 +274,20 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task TheDisplayNameDialogRegistersTheNameOnTheServerAndRefusesAnEmptyOne()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		app.Send("menu", "ok", "tap Display name setting");
+		await app.SeenAsync("Galrinor.Screens.OkCancelDialogPage", "Now display name:Car 102");
+		app.Send("text 1 ", "tap Register");
+		await app.SeenAsync("Galrinor.Screens.OkCancelDialogPage", "[toast] Display name setting invalid display name.");
+		app.Send("text 1 Van 9", "tap Register");
+		await app.SeenAsync("Galrinor.Screens.SettingsPage", "Display name setting");
+		Assert.Equal("Van 9", (string)server.Data["galrinor"]["customers"][0]["userAgents"].First(u => (int)u["cd"] == 102)["name"]);
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();
