@@ -288,6 +288,32 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ARefusedRefreshAsksForTheLoginWhoseTokenTheNextStartUses()
+	{
+		var first = await ServerHost.StartAsync();
+		// Id tokens live a second: the app refreshes them on its next call.
+		first.Data["account"]["tokenLifetime"] = 1;
+		var data = await App.LicensedStorageAsync(first);
+		ServerHost server;
+		using (var app = new App(first.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
+		{
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			// The account API starts again and knows the handset's refresh token no more: the
+			// refresh is refused and the Login view asks for the account.
+			await first.DisposeAsync();
+			server = await ServerHost.StartAsync(httpPort: first.BaseUri.Port);
+			TestHost.Bind(server, 102, "IMEI:" + App.Imei);
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Account ID");
+			app.Send("text 1 admin@c001", "text 2 c001-password", "tap Login");
+		}
+		await using (server)
+		{
+			using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+			await again.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		}
+	}
+
+	[Fact]
 	public async Task ABootBroadcastStartsTheLauncherAgain()
 	{
 		await using var server = await ServerHost.StartAsync();

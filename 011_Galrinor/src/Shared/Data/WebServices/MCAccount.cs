@@ -246,6 +246,7 @@ namespace Galrinor.Shared.Data.WebServices
 
             if (this._authorized && !ret)
             {
+                this._authorized = false;
                 this.UnAuthorided?.Invoke(this, new EventArgs());
             }
 
