@@ -100,6 +100,9 @@ static class GalrinorApi
 				if (joined.Contains((string)g["cd"]))
 					members.Add(cd);
 			}
+			// The channels joined are the main group's: a new main group drops the old one's.
+			if ((string)ua["mainGroupCd"] != (string)body["MainGroupCd"])
+				ua["currentChannelNos"] = null;
 			ua["mainGroupCd"] = body["MainGroupCd"];
 			return Json(Info(customer, ua));
 		});

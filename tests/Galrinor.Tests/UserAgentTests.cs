@@ -267,6 +267,9 @@ public class UserAgentTests
 			ua.SetChannel(new Plugin.Galrinor.Models.Channel { Group = groups[0], Nos = new[] { 3, 5 } });
 			var channel = Assert.Single(ua.GetMyChannels(true));
 			Assert.Equal(("Renamed", "3,5"), (channel.Group.Name, string.Join(",", channel.Nos)));
+			// They are the main group's: another main group drops them.
+			ua.SetGroup(groups, groups[1]);
+			Assert.Empty(ua.GetMyChannels(true));
 
 			Assert.Equal(ChangeUserAgentCdResults.UserAgentCdAlreadyExists, ua.ChangeMyCd(102));
 			Assert.Equal(101, ua.MyCd);
