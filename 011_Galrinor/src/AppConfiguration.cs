@@ -255,6 +255,16 @@ namespace Galrinor
         }
 
         /// <summary>
+        /// A web page the resources name (AppResources.*_Uri): on the server of
+        /// Settings.ServerBaseUri when it is set, as the web APIs are.
+        /// </summary>
+        public static string GetPageUri(string uri)
+        {
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + new Uri(uri).PathAndQuery.TrimStart('/');
+            return uri;
+        }
+
+        /// <summary>
         /// 映像用APIのホスト名を取得します。
         /// </summary>
         public string GetRealTimeApiBaseUri()

@@ -290,7 +290,7 @@ namespace Galrinor.Screens
                     SelectAboutPersonalInfoPage(done);
                     break;
                 case "3":
-                    ShowWebViewPage(AppResources.Help_Page_Title, AppResources.Help_Uri, done);
+                    ShowWebViewPage(AppResources.Help_Page_Title, AppConfiguration.GetPageUri(AppResources.Help_Uri), done);
                     break;
             }
         }

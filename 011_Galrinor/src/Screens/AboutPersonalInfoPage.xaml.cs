@@ -22,7 +22,7 @@ namespace Galrinor.Screens
         {
             using (var cli = new System.Net.Http.HttpClient())
             {
-                System.Net.Http.HttpResponseMessage ret = await cli.GetAsync(Shared.Resx.AppResources.PersonalInfo_Handle_Page_Uri).ConfigureAwait(false);
+                System.Net.Http.HttpResponseMessage ret = await cli.GetAsync(AppConfiguration.GetPageUri(Shared.Resx.AppResources.PersonalInfo_Handle_Page_Uri)).ConfigureAwait(false);
                 string contents = await ret.Content.ReadAsStringAsync().ConfigureAwait(false);
                 // Any status other than 200, including other success codes, returns false and
                 // leaves the web view empty.

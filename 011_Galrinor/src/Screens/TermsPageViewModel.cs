@@ -37,7 +37,7 @@ namespace Galrinor.Screens
 
         public string NavigationBarTitle => AppResources.TermsPage_Title;
 
-        public string TermsUri => AppResources.TermsPage_Uri;
+        public string TermsUri => AppConfiguration.GetPageUri(AppResources.TermsPage_Uri);
 
         public bool IsVisibleAgreeButton { get; }
 

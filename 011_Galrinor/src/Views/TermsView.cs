@@ -28,7 +28,7 @@ namespace Galrinor.Views
         {
             using(var cli = new HttpClient())
             {
-                var ret = await cli.GetAsync(AppResources.TermsPage_Uri).ConfigureAwait(false);
+                var ret = await cli.GetAsync(AppConfiguration.GetPageUri(AppResources.TermsPage_Uri)).ConfigureAwait(false);
                 var contents = await ret.Content.ReadAsStringAsync().ConfigureAwait(false);
 
                 // The body is read before the status check, so a non-OK response still downloads
