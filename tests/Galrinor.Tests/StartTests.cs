@@ -261,8 +261,15 @@ public class StartTests
 	public async Task TheEventLogReachesTheFirehoseStreamWhenItIsFlushed()
 	{
 		await using var server = await ServerHost.StartAsync();
-		// In Japan's time zone the app's event log goes to Firehose too; the shutdown broadcast flushes it.
-		using var app = await App.LicensedAsync(server, ("TZ", "Asia/Tokyo"));
+		// With the licence's region Japan (the licence screen stores it) the app's event log goes to
+		// Firehose too; the shutdown broadcast flushes it.
+		var data = await App.LicensedStorageAsync(server);
+		var prefs = Path.Combine(data, "shared_prefs", "preferences.json");
+		var stored = JObject.Parse(File.ReadAllText(prefs));
+		stored["UsageRegion_key"] = "0";
+		File.WriteAllText(prefs, stored.ToString());
+		using var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
 		app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
 		using var http = new HttpClient();
 		var until = DateTime.Now + Wait;
