@@ -261,8 +261,15 @@ public class StartTests
 	public async Task TheEventLogReachesTheFirehoseStreamWhenItIsFlushed()
 	{
 		await using var server = await ServerHost.StartAsync();
-		// In Japan's time zone the app's event log goes to Firehose too; the shutdown broadcast flushes it.
-		using var app = await App.LicensedAsync(server, ("TZ", "Asia/Tokyo"));
+		// With the licence's region Japan (the licence screen stores it) the app's event log goes to
+		// Firehose too; the shutdown broadcast flushes it.
+		var data = await App.LicensedStorageAsync(server);
+		var prefs = Path.Combine(data, "shared_prefs", "preferences.json");
+		var stored = JObject.Parse(File.ReadAllText(prefs));
+		stored["UsageRegion_key"] = "0";
+		File.WriteAllText(prefs, stored.ToString());
+		using var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
 		app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
 		using var http = new HttpClient();
 		var until = DateTime.Now + Wait;
@@ -270,6 +277,46 @@ public class StartTests
 		{
 			Assert.True(DateTime.Now < until, "no app start event in the stream");
 			await Task.Delay(500);
+		}
+	}
+
+	[Fact]
+	public async Task TheDisplayNameDialogRegistersTheNameOnTheServerAndRefusesAnEmptyOne()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		app.Send("menu", "ok", "tap Display name setting");
+		await app.SeenAsync("Galrinor.Screens.OkCancelDialogPage", "Now display name:Car 102");
+		app.Send("text 1 ", "tap Register");
+		await app.SeenAsync("Galrinor.Screens.OkCancelDialogPage", "[toast] Display name setting invalid display name.");
+		app.Send("text 1 Van 9", "tap Register");
+		await app.SeenAsync("Galrinor.Screens.SettingsPage", "Display name setting");
+		Assert.Equal("Van 9", (string)server.Data["galrinor"]["customers"][0]["userAgents"].First(u => (int)u["cd"] == 102)["name"]);
+	}
+
+	[Fact]
+	public async Task ARefusedRefreshAsksForTheLoginWhoseTokenTheNextStartUses()
+	{
+		var first = await ServerHost.StartAsync();
+		// Id tokens live a second: the app refreshes them on its next call.
+		first.Data["account"]["tokenLifetime"] = 1;
+		var data = await App.LicensedStorageAsync(first);
+		ServerHost server;
+		using (var app = new App(first.BaseUri.ToString(), ("ANDROID_APP_DATA", data)))
+		{
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			// The account API starts again and knows the handset's refresh token no more: the
+			// refresh is refused and the Login view asks for the account.
+			await first.DisposeAsync();
+			server = await ServerHost.StartAsync(httpPort: first.BaseUri.Port);
+			TestHost.Bind(server, 102, "IMEI:" + App.Imei);
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Account ID");
+			app.Send("text 1 admin@c001", "text 2 c001-password", "tap Login");
+		}
+		await using (server)
+		{
+			using var again = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+			await again.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		}
 	}
 
