@@ -129,8 +129,6 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
                 lock (_syncObj)
                 {
                     DoClose();
-                    // Old recordings past the storage size go first.
-                    RemoveOlds();
                     string basePath = _baseDir + "/" + DateTimeOffset.UtcNow.ToString("yyyyMMddHHmmssfff");
                     string inPath = basePath + ".in";
                     string outPath = basePath + ".out";
