@@ -14,8 +14,9 @@ namespace Galrinor.Droid.Services
     using Service = global::Android.App.Service;
 
     /// <summary>
-    /// The foreground service that keeps the app alive: it posts its notification, starts the MLoca
-    /// uploads and runs each plugin of the setting from start to stop.
+    /// The foreground service that keeps the app alive: it posts its notification (as a location
+    /// service when started with the geolocator enabled, so that the geolocator may run in the
+    /// background), starts the MLoca uploads and runs each plugin of the setting from start to stop.
     /// </summary>
     [Service(Exported = false)]
     public class ForegroundService : Service
@@ -24,6 +25,7 @@ namespace Galrinor.Droid.Services
 
         private static IForegroundServiceSetting _setting;
         private static string _mobileId;
+        private static bool _isGeolocatorEnabled;
         private static IpEndpoint _mgateServer;
         private static MLocaMobile _mobile;
         private IForegroundServicePlugin[] _plugins;
@@ -35,6 +37,7 @@ namespace Galrinor.Droid.Services
         {
             _setting = setting;
             _mobileId = mobileId;
+            _isGeolocatorEnabled = isGeolocatorEnabled;
             _mgateServer = mgateServer;
             _mobile = mobile;
             var intent = new Intent(context, typeof(ForegroundService));
@@ -77,7 +80,14 @@ namespace Galrinor.Droid.Services
                 .SetContentIntent(PendingIntent.GetActivity(this, 0, mainIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable))
                 .SetOngoing(true)
                 .Build();
-            StartForeground(NotificationId, notification);
+            if (_isGeolocatorEnabled)
+            {
+                StartForeground(NotificationId, notification, global::Android.App.ForegroundService.TypeLocation);
+            }
+            else
+            {
+                StartForeground(NotificationId, notification);
+            }
 
             StartMLoca();
 
