@@ -9,6 +9,7 @@
 // takes text and taps). The handset's IMEI is ANDROID_IMEI (a default one otherwise).
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown (held, repeating) pttup menu up down left right ok back sos,
+// accessory down|up (the PTT accessory's button pressed or released),
 // text <n> <text> (into the n-th entry shown), tap <text> (what shows that text), broadcast
 // <action>, home (the top activity paused and stopped), wait <seconds>, show, quit. It notes each
 // activity it starts or brings back from home and each service it starts or stops ("[activity]
@@ -439,6 +440,8 @@ public sealed class Host : IContextHost
             Home();
         else if (word == "sos")
             Broadcast(new Intent(SosAction));
+        else if (word == "accessory" && words.Length > 1)
+            Android.Bluetooth.PttAccessory.Button(words[1] == "down");
         else if (Keys.TryGetValue(word, out var code))
             Press(code);
         else

@@ -244,6 +244,21 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ThePttAccessoryCallsAndOnTheTalkScreenOpensTheMicrophoneWhileHeld()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// The accessory's press reaches the main view as a mic press: group 1 is called.
+		app.Send("right", "right", "right", "1", "accessory down", "accessory up");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
+		app.Send("accessory down");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Speaking");
+		app.Send("accessory up");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Listening");
+	}
+
+	[Fact]
 	public async Task TheBusinessStateButtonUploadsTheStateChosenFromItsList()
 	{
 		await using var server = await ServerHost.StartAsync();
