@@ -151,6 +151,19 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ATapOnTheAuthCodeLabelOpensTheLicenceScreensMenu()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+		// Its row names the licence screen's update check and switches it.
+		app.Send("tap Switch auth code", "tap Auth code");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "- Submenu update check soon");
+		app.Send("ok");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "- Submenu update check disabled");
+	}
+
+	[Fact]
 	public async Task BehindTheLicenceTheMainViewCallsTheGroupWithPtt()
 	{
 		await using var server = await ServerHost.StartAsync();

@@ -7,6 +7,7 @@ using Galrinor.Shared;
 using Galrinor.Shared.ViewHelpers;
 using Galrinor.Shared.Data.Local;
 using Galrinor.Shared.Resx;
+using Galrinor.Shared.Telephony;
 
 namespace Galrinor.Views.Handy;
 
@@ -15,9 +16,16 @@ namespace Galrinor.Views.Handy;
 /// another device, with the user agent code, agent type and region, consume a licence through
 /// the app's LicenseManager. Each input is checked before anything is sent; a refusal is shown
 /// as a toast and nothing is stored. On success LicenseManager.LicenseActivated carries the app on.
+/// A tap on the auth code's label opens the screen's menu: the licence screen's app update check
+/// (Settings.LicensePageUpdateDisabled, cleared by an activation), its row naming its state and
+/// switching it, a check starting as it is switched on; and, with more than one active SIM, the
+/// menu of the SIM for data. Back closes a menu.
 /// </summary>
-public class LicenseViewModel : ViewModelBase
+public class LicenseViewModel : ViewModelBase, IKeyEventHandler
 {
+    private const string _MenuCommandKeyUpdateCheck = "UpdateCheck";
+    private const string _MenuCommandKeyDualSim = "DualSim";
+
     private bool _authTypeIsStandard = true;
     private bool _isProcessing = false;
 
@@ -32,7 +40,9 @@ public class LicenseViewModel : ViewModelBase
         Regions = new ObservableCollection<UsageRegions> { UsageRegions.JP, UsageRegions.US };
         UsageRegion = Settings.UsageRegion;
         MenuViewModel = new MainViewMenuModel();
+        MenuViewModel.Executed += OnMenuSelected;
         DualSimMenuViewModel = new MainViewMenuModel();
+        DualSimMenuViewModel.Executed += OnDualSimMenuSelected;
 
         SwitchAuthTypeCommand = new Command(() =>
         {
@@ -41,7 +51,7 @@ public class LicenseViewModel : ViewModelBase
             OnPropertyChanged(nameof(AuthTypeIsAuthCode));
             OnPropertyChanged(nameof(SwitchAuthCodeLabel));
         });
-        TapCommand = new Command(() => { });
+        TapCommand = new Command(ShowMenu);
         ConsumeLicenseCommand = new Command(() => _ = ConsumeLicenseAsync());
         ServerSettingCommand = new Command(async () =>
         {
@@ -73,6 +83,89 @@ public class LicenseViewModel : ViewModelBase
     public bool IsPopupVisible => IsMenuVisible || IsDualSimMenuVisible;
     public MainViewMenuModel MenuViewModel { get; }
     public MainViewMenuModel DualSimMenuViewModel { get; }
+
+    private void ShowMenu()
+    {
+        var subscriptions = DependencyService.Get<IApplicationService>().GetAllActiveSubscriptionInfoList();
+        MenuViewModel.ListItems = new ObservableCollection<MainViewMenuModel.ListItem>
+        {
+            new MainViewMenuModel.ListItem(_MenuCommandKeyUpdateCheck, UpdateCheckTitle),
+        };
+        if (subscriptions != null && subscriptions.Count > 1)
+        {
+            MenuViewModel.ListItems.Add(new MainViewMenuModel.ListItem(_MenuCommandKeyDualSim, AppResources.TopMenu_DualSimSwitchMenu));
+            // The key is the index into the subscription list, as in the main view's menu.
+            DualSimMenuViewModel.ListItems = new ObservableCollection<MainViewMenuModel.ListItem>(
+                subscriptions.Select((s, i) => new MainViewMenuModel.ListItem(i.ToString(), (s.IsDefaultData ? "  ✓ " : "  ") + s.DisplayName)));
+        }
+        MenuViewModel.MoveFirst();
+        SetMenusVisible(true, false);
+    }
+
+    private static string UpdateCheckTitle => Settings.LicensePageUpdateDisabled ? AppResources.LicensePage_Submenu_UpdateCheckDisabled : AppResources.LicensePage_Submenu_UpdateCheckSoon;
+
+    private void SetMenusVisible(bool menu, bool dualSimMenu)
+    {
+        IsMenuVisible = menu;
+        IsDualSimMenuVisible = dualSimMenu;
+        OnPropertyChanged(nameof(IsMenuVisible));
+        OnPropertyChanged(nameof(IsDualSimMenuVisible));
+        OnPropertyChanged(nameof(IsPopupVisible));
+    }
+
+    private void OnMenuSelected(object sender, MainViewMenuModel.ExecuteEventArgs e)
+    {
+        switch (e.Item.Key)
+        {
+            case _MenuCommandKeyUpdateCheck:
+                Settings.LicensePageUpdateDisabled = !Settings.LicensePageUpdateDisabled;
+                e.Item.Title = UpdateCheckTitle;
+                if (!Settings.LicensePageUpdateDisabled)
+                {
+                    DependencyService.Get<IApplicationService>().ExecuteAppAutoUpdate();
+                }
+                break;
+            case _MenuCommandKeyDualSim:
+                DualSimMenuViewModel.MoveFirst();
+                SetMenusVisible(false, true);
+                break;
+        }
+    }
+
+    private void OnDualSimMenuSelected(object sender, MainViewMenuModel.ExecuteEventArgs e)
+    {
+        SetMenusVisible(false, false);
+        var subscription = DependencyService.Get<IApplicationService>().GetAllActiveSubscriptionInfoList().ElementAtOrDefault(int.Parse(e.Item.Key));
+        if (subscription != null && !subscription.IsDefaultData)
+        {
+            subscription.SetDefaultData();
+        }
+    }
+
+    /// <summary>
+    /// While a menu shows, it takes the keys: up and down move, the centre key runs the row, back
+    /// closes it. Otherwise the keys move the focus through the inputs.
+    /// </summary>
+    public bool OnKeyEvent(string keyEvent)
+    {
+        var menu = IsDualSimMenuVisible ? DualSimMenuViewModel : IsMenuVisible ? MenuViewModel : null;
+        switch (menu == null ? null : keyEvent)
+        {
+            case "UpKeyDown":
+                menu.MovePrev();
+                return true;
+            case "DownKeyDown":
+                menu.MoveNext();
+                return true;
+            case "CenterKeyDown":
+                menu.ExecuteCommand.Execute(menu.SelectedListItem?.Key);
+                return true;
+            case "Back":
+                SetMenusVisible(false, false);
+                return true;
+        }
+        return false;
+    }
 
     /// <summary>
     /// Checks the inputs, then activates; the returned text is the refusal shown (null on success).
