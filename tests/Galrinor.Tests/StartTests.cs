@@ -151,6 +151,19 @@ public class StartTests
 	}
 
 	[Fact]
+	public async Task ATapOnTheAuthCodeLabelOpensTheLicenceScreensMenu()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = new App(server.BaseUri.ToString());
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
+		// Its row names the licence screen's update check and switches it.
+		app.Send("tap Switch auth code", "tap Auth code");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "- Submenu update check soon");
+		app.Send("ok");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "- Submenu update check disabled");
+	}
+
+	[Fact]
 	public async Task BehindTheLicenceTheMainViewCallsTheGroupWithPtt()
 	{
 		await using var server = await ServerHost.StartAsync();
@@ -241,6 +254,21 @@ public class StartTests
 		app.Send("right", "right", "right", "1", "home", "broadcast android.intent.action.PTT.down");
 		await app.NotedAsync("[activity] MainActivity back");
 		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
+	}
+
+	[Fact]
+	public async Task ThePttAccessoryCallsAndOnTheTalkScreenOpensTheMicrophoneWhileHeld()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// The accessory's press reaches the main view as a mic press: group 1 is called.
+		app.Send("right", "right", "right", "1", "accessory down", "accessory up");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
+		app.Send("accessory down");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Speaking");
+		app.Send("accessory up");
+		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Listening");
 	}
 
 	[Fact]
