@@ -1,8 +1,10 @@
 // Stand-in for Android.App of the Android host (activities, services, dialogs, notifications,
 // alarms, jobs, device policy): only the members the app head calls. Lifecycle methods are plain
 // virtuals that the host (stubs/AndroidHost) calls; nothing is drawn. Dialogs keep their texts and
-// buttons and call their listeners when a host clicks or dismisses them; notifications, alarms and
-// jobs are kept in lists a host can read; the device policy manager keeps what it is told.
+// buttons and call their listeners when a host clicks or dismisses them, and take the keys a host gives
+// them; dialog fragments are removed when their dialog is dismissed, and stop with their activity;
+// notifications are kept in lists a host can read; alarms fire at their time; the device policy manager
+// keeps what it is told.
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -22,7 +24,8 @@ namespace Android.App
 		public bool IsFinishing { get; private set; }
 		public bool IsDestroyed { get; private set; }
 		public virtual ScreenOrientation RequestedOrientation { get; set; }
-		public virtual FragmentManager FragmentManager { get; } = new FragmentManager();
+		public virtual FragmentManager FragmentManager => fragmentManager ??= new FragmentManager { Activity = this };
+		FragmentManager fragmentManager;
 		public virtual LayoutInflater LayoutInflater => new LayoutInflater(this);
 		public virtual View CurrentFocus { get; set; }
 		public Activity Parent => null;
@@ -55,13 +58,45 @@ namespace Android.App
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
 		public virtual void OnBackPressed() => Finish();
-		public virtual bool OnKeyDown([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
-		public virtual bool OnKeyUp([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+		/// <summary>The back key is tracked from its down, and its up calls OnBackPressed, as Android's Activity does.</summary>
+		public virtual bool OnKeyDown([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e)
+		{
+			if (keyCode != Keycode.Back)
+				return false;
+			e.StartTracking();
+			return true;
+		}
+
+		public virtual bool OnKeyUp([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e)
+		{
+			if (keyCode != Keycode.Back || !e.IsTracking || e.IsCanceled)
+				return false;
+			OnBackPressed();
+			return true;
+		}
+
 		public virtual bool OnKeyLongPress([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
 
-		/// <summary>Key events reach OnKeyDown / OnKeyUp, as Activity.dispatchKeyEvent does without a focused view.</summary>
-		public virtual bool DispatchKeyEvent(KeyEvent e) =>
-			e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : e.Action == KeyEventActions.Up && OnKeyUp(e.KeyCode, e);
+		Keycode? tracked;
+
+		/// <summary>Key events reach OnKeyDown / OnKeyUp, as Activity.dispatchKeyEvent does without a focused view; an up
+		/// is tracking when OnKeyDown handled its first down and started tracking it (KeyEvent.DispatcherState).</summary>
+		public virtual bool DispatchKeyEvent(KeyEvent e)
+		{
+			if (e.Action == KeyEventActions.Down)
+			{
+				var handled = OnKeyDown(e.KeyCode, e);
+				if (e.RepeatCount == 0)
+					tracked = handled && e.Flags.HasFlag(KeyEventFlags.StartTracking) ? e.KeyCode : null;
+				return handled;
+			}
+			if (e.Action != KeyEventActions.Up)
+				return false;
+			if (tracked == e.KeyCode)
+				e.Flags |= KeyEventFlags.Tracking;
+			tracked = null;
+			return OnKeyUp(e.KeyCode, e);
+		}
 
 		public virtual bool DispatchTouchEvent(MotionEvent ev) => false;
 
@@ -72,8 +107,19 @@ namespace Android.App
 		public void PerformRestart() => OnRestart();
 		public void PerformResume() => OnResume();
 		public void PerformPause() => OnPause();
-		public void PerformStop() => OnStop();
-		public void PerformDestroy() => OnDestroy();
+		/// <summary>Its fragments stop with it (FragmentController.dispatchStop) and are destroyed with it.</summary>
+		public void PerformStop()
+		{
+			FragmentManager.DispatchStop();
+			OnStop();
+		}
+
+		public void PerformDestroy()
+		{
+			FragmentManager.DispatchDestroy();
+			OnDestroy();
+		}
+
 		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 		public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
@@ -282,18 +328,20 @@ namespace Android.App
 		public event EventHandler Dismissed;
 		public event EventHandler CancelEvent;
 
-		/// <summary>What a host calls for a key pressed while the dialog shows: the key listener first, then Back cancels.</summary>
+		/// <summary>What a host calls for a key pressed while the dialog has the focus: the key listener first, then
+		/// its views, then the dialog's own handling (Back's up cancels it when cancelable).</summary>
 		public bool DispatchKeyEvent(KeyEvent e)
 		{
 			if (KeyListener != null && KeyListener.OnKey(this, e.KeyCode, e))
 				return true;
-			if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up && Cancelable)
-			{
-				Cancel();
+			if (DispatchToViews(e) || e.KeyCode != Keycode.Back)
 				return true;
-			}
-			return false;
+			if (e.Action == KeyEventActions.Up && Cancelable)
+				Cancel();
+			return true;
 		}
+
+		protected virtual bool DispatchToViews(KeyEvent e) => false;
 	}
 
 	/// <summary>An alert dialog: title, message, custom view and up to three buttons that call their handlers and dismiss.</summary>
@@ -312,6 +360,31 @@ namespace Android.App
 		public void SetView(View view) => View = view;
 		public void SetCustomTitle(View view) => CustomTitle = view;
 		public void SetIcon(int iconId) => IconId = iconId;
+
+		/// <summary>The buttons as laid out, left to right: the focused one clicks on the centre (or enter) key's up,
+		/// left and right move the focus along them.</summary>
+		protected override bool DispatchToViews(KeyEvent e)
+		{
+			var row = new[] { DialogButtonType.Neutral, DialogButtonType.Negative, DialogButtonType.Positive }
+				.Select(t => GetButton((int)t)).Where(b => b != null).ToList();
+			var focused = row.FindIndex(b => b.IsFocused);
+			if ((e.KeyCode == Keycode.DpadCenter || e.KeyCode == Keycode.Enter) && focused >= 0)
+			{
+				if (e.Action == KeyEventActions.Up)
+					row[focused].PerformClick();
+				return true;
+			}
+			if ((e.KeyCode != Keycode.DpadLeft && e.KeyCode != Keycode.DpadRight) || row.Count == 0)
+				return false;
+			var next = Math.Clamp(focused + (e.KeyCode == Keycode.DpadRight ? 1 : -1), 0, row.Count - 1);
+			if (e.Action == KeyEventActions.Down && next != focused)
+			{
+				if (focused >= 0)
+					row[focused].ClearFocus();
+				row[next].RequestFocus();
+			}
+			return true;
+		}
 
 		/// <summary>The button of that type (DialogButtonType), or null when the dialog has none.</summary>
 		public Android.Widget.Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
@@ -379,6 +452,19 @@ namespace Android.App
 		public virtual void OnStart() { }
 		public virtual void OnStop() { }
 		public virtual void OnDestroy() { }
+
+		internal FragmentManager Manager { get; set; }
+		internal bool Started { get; set; }
+
+		internal void Stop()
+		{
+			if (!Started)
+				return;
+			Started = false;
+			OnStop();
+		}
+
+		internal virtual void DestroyView() { }
 	}
 
 	/// <summary>A fragment showing its dialog: Show creates it through OnCreateDialog and shows it.</summary>
@@ -401,12 +487,17 @@ namespace Android.App
 				Dialog.SetOnDismissListener(this);
 				Dialog.Show();
 			}
+			Started = true;
 			OnStart();
 		}
 
 		public virtual void Dismiss() => Dialog?.Dismiss();
 		public virtual void DismissAllowingStateLoss() => Dismiss();
-		public virtual void OnDismiss(IDialogInterface dialog) { }
+
+		/// <summary>The dialog dismissed removes the fragment (stopped, then destroyed), as DialogFragment.dismissInternal does.</summary>
+		public virtual void OnDismiss(IDialogInterface dialog) => Manager?.Remove(this);
+
+		internal override void DestroyView() => Dialog?.Dismiss();
 		public virtual void OnCancel(IDialogInterface dialog) { }
 		public void SetCancelable(bool cancelable) { Cancelable = cancelable; Dialog?.SetCancelable(cancelable); }
 	}
@@ -415,8 +506,25 @@ namespace Android.App
 	{
 		readonly List<Fragment> fragments = new List<Fragment>();
 		internal Activity Activity { get; set; }
-		internal void Add(Fragment f) { lock (fragments) fragments.Add(f); }
+		internal void Add(Fragment f) { f.Manager = this; lock (fragments) fragments.Add(f); }
 		public Fragment FindFragmentByTag(string tag) { lock (fragments) return fragments.LastOrDefault(f => f.Tag == tag); }
+
+		/// <summary>A fragment removed: stopped if it was started, its view destroyed (a dialog dismissed), then destroyed.</summary>
+		internal void Remove(Fragment f)
+		{
+			lock (fragments)
+				if (!fragments.Remove(f))
+					return;
+			f.Stop();
+			f.DestroyView();
+			f.OnDestroy();
+		}
+
+		Fragment[] Added() { lock (fragments) return fragments.ToArray(); }
+
+		internal void DispatchStop() { foreach (var f in Added()) f.Stop(); }
+
+		internal void DispatchDestroy() { foreach (var f in Added()) Remove(f); }
 	}
 
 	[Flags]
@@ -458,12 +566,29 @@ namespace Android.App
 
 	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
 
-	/// <summary>Alarms: each set alarm is kept (time in ms since the epoch or boot, as its type says); a host fires them.</summary>
+	/// <summary>Alarms: each set alarm is kept (time in ms since the epoch or boot, as its type says) until it fires at
+	/// its time, which sends its operation; setting one of the same operation replaces it.</summary>
 	public class AlarmManager : Java.Lang.Object
 	{
 		public readonly List<(AlarmType type, long triggerAtMillis, PendingIntent operation)> Alarms = new List<(AlarmType, long, PendingIntent)>();
 
-		public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) { lock (Alarms) Alarms.Add((type, triggerAtMillis, operation)); }
+		public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
+		{
+			var alarm = (type, triggerAtMillis, operation);
+			lock (Alarms)
+			{
+				Alarms.RemoveAll(a => a.operation == operation);
+				Alarms.Add(alarm);
+			}
+			var now = type == AlarmType.Rtc || type == AlarmType.RtcWakeup ? DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() : SystemClock.ElapsedRealtime();
+			System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, triggerAtMillis - now))).ContinueWith(_ =>
+			{
+				lock (Alarms)
+					if (!Alarms.Remove(alarm))
+						return;
+				operation.Send();
+			});
+		}
 		public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
 		public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
 		public void Cancel(PendingIntent operation) { lock (Alarms) Alarms.RemoveAll(a => a.operation == operation); }

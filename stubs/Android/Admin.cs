@@ -1,6 +1,7 @@
 // Stand-in for Android.App.Admin and Android.App.Job of the Android host: the device policy
 // manager keeps what a device owner sets (the app is device owner and admin when the host says so),
-// and the job scheduler keeps the jobs scheduled (a host runs them).
+// and the job scheduler runs each job scheduled: its service is created and starts the job on the main
+// looper once its minimum latency has passed, or at each interval of a periodic one.
 using Android.Content;
 
 namespace Android.App.Admin
@@ -107,12 +108,43 @@ namespace Android.App.Job
 		}
 	}
 
-	/// <summary>The scheduled jobs by id (a later one replaces an earlier of the same id); a host runs them.</summary>
+	/// <summary>The scheduled jobs by id (a later one replaces an earlier of the same id), each run when due.</summary>
 	public class JobScheduler : Java.Lang.Object
 	{
 		public const int ResultSuccess = 1;
 		public readonly Dictionary<int, JobInfo> Pending = new Dictionary<int, JobInfo>();
-		public int Schedule(JobInfo job) { lock (Pending) Pending[job.Id] = job; return ResultSuccess; }
+
+		public int Schedule(JobInfo job)
+		{
+			lock (Pending) Pending[job.Id] = job;
+			RunAfter(job, job.IsPeriodic ? job.IntervalMillis : job.MinLatencyMillis);
+			return ResultSuccess;
+		}
+
+		/// <summary>Runs the job when the delay has passed, if it is still the one scheduled under its id; a one-shot job is then
+		/// done, a periodic one runs again after its interval.</summary>
+		void RunAfter(JobInfo job, long delayMillis)
+		{
+			System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ =>
+			{
+				lock (Pending)
+				{
+					if (!Pending.TryGetValue(job.Id, out var current) || current != job)
+						return;
+					if (!job.IsPeriodic)
+						Pending.Remove(job.Id);
+				}
+				Android.OS.Looper.PostToMain(() =>
+				{
+					var service = (JobService)Activator.CreateInstance(job.Service.ManagedType);
+					service.OnCreate();
+					service.OnStartJob(new JobParameters(job.Id));
+				});
+				if (job.IsPeriodic)
+					RunAfter(job, job.IntervalMillis);
+			});
+		}
+
 		public void Cancel(int jobId) { lock (Pending) Pending.Remove(jobId); }
 		public void CancelAll() { lock (Pending) Pending.Clear(); }
 	}

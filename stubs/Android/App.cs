@@ -51,12 +51,18 @@ namespace Android.Content
 		public virtual object GetSystemService(string name) => services.TryGetValue(name, out var s) ? s : null;
 
 		/// <summary>The receiver (if any) hears later broadcasts that match the filter; the sticky intent of
-		/// the filter's action, if the system keeps one, is returned.</summary>
+		/// the filter's action, if the system keeps one, is returned and sent to the receiver as if just broadcast.</summary>
 		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
 		{
+			Intent current;
+			lock (sticky) sticky.TryGetValue(filter.Action, out current);
 			if (receiver != null)
+			{
 				lock (receivers) receivers.Add((receiver, filter));
-			lock (sticky) return sticky.TryGetValue(filter.Action, out var i) ? i : null;
+				if (current != null)
+					Looper.PostToMain(() => receiver.OnReceive(this, current));
+			}
+			return current;
 		}
 
 		public virtual string PackageName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "galrinor";
@@ -111,10 +117,11 @@ namespace Android.Content
 		public abstract void OnReceive(Context context, Intent intent);
 	}
 
+	/// <summary>Manifest attribute of a receiver; enabled unless it says otherwise, as android:enabled.</summary>
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class BroadcastReceiverAttribute : Attribute
 	{
-		public bool Enabled { get; set; }
+		public bool Enabled { get; set; } = true;
 		public bool Exported { get; set; }
 		public string Label { get; set; }
 		public string Name { get; set; }

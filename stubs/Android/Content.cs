@@ -1,7 +1,8 @@
 // Stand-in for more of Android.Content of the Android host (intents, broadcasts, component names,
-// dialog interfaces, package manager): only the members the app head calls. A broadcast reaches every
-// receiver registered for its action, on the thread that sends it; starting an activity or a service
-// hands the intent to the host (stubs/AndroidHost), which a host sets through Context.Host.
+// dialog interfaces, package manager): only the members the app head calls. A broadcast goes to the host,
+// which delivers it to the receivers registered for its action too; with no host, it reaches those on the
+// thread that sends it. Starting an activity or a service hands the intent to the host
+// (stubs/AndroidHost), which a host sets through Context.Host.
 using Android.OS;
 
 namespace Android.Content
@@ -13,6 +14,7 @@ namespace Android.Content
 		void StartService(Context from, Intent intent);
 		void StopService(Context from, Intent intent);
 		void Finish(Android.App.Activity activity);
+		void SendBroadcast(Context from, Intent intent);
 	}
 
 	public partial class Context
@@ -55,13 +57,27 @@ namespace Android.Content
 			lock (receivers) receivers.RemoveAll(r => r.receiver == receiver);
 		}
 
-		/// <summary>Delivers the intent to each registered receiver whose filter matches its action.</summary>
+		/// <summary>The broadcast goes to the host; with none, to the registered receivers.</summary>
 		public virtual void SendBroadcast(Intent intent)
 		{
+			if (Host != null)
+				Host.SendBroadcast(this, intent);
+			else
+				DeliverToRegistered(this, intent);
+		}
+
+		/// <summary>The sticky broadcasts the system sends to receivers registered at run time only (FLAG_RECEIVER_REGISTERED_ONLY).</summary>
+		public static readonly string[] RegisteredOnly = { Intent.ActionBatteryChanged, Intent.ActionHeadsetPlug };
+
+		/// <summary>Delivers the intent to each registered receiver whose filter matches its action; a sticky one is kept as the last of its action.</summary>
+		public static void DeliverToRegistered(Context context, Intent intent)
+		{
+			if (RegisteredOnly.Contains(intent.Action))
+				lock (sticky) sticky[intent.Action] = intent;
 			(BroadcastReceiver receiver, IntentFilter filter)[] list;
 			lock (receivers) list = receivers.Where(r => r.filter.HasAction(intent.Action)).ToArray();
 			foreach (var (receiver, _) in list)
-				receiver.OnReceive(this, intent);
+				receiver.OnReceive(context, intent);
 		}
 
 		public virtual void StartActivity(Intent intent)

@@ -32,7 +32,8 @@ namespace Android.OS
 
 	public static partial class Build
 	{
-		public static string Model { get; } = System.Environment.MachineName;
+		/// <summary>The handset's model: an IM550 (the app's DeviceInfo looks for "IM-550" in it).</summary>
+		public static string Model { get; } = "IM-550";
 		public static string Manufacturer { get; } = "unknown";
 
 		public static class VERSION

@@ -26,7 +26,7 @@ namespace Android.Views
 	public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
 
 	[Flags]
-	public enum KeyEventFlags { None = 0, LongPress = 0x80, Canceled = 0x20 }
+	public enum KeyEventFlags { None = 0, LongPress = 0x80, Canceled = 0x20, Tracking = 0x200, StartTracking = 0x40000000 }
 
 	/// <summary>A key press or release, as the handset's keys send them.</summary>
 	public class KeyEvent : Java.Lang.Object
@@ -50,6 +50,8 @@ namespace Android.Views
 		public KeyEventFlags Flags { get; set; }
 		public bool IsLongPress => Flags.HasFlag(KeyEventFlags.LongPress);
 		public bool IsCanceled => Flags.HasFlag(KeyEventFlags.Canceled);
+		public bool IsTracking => Flags.HasFlag(KeyEventFlags.Tracking);
+		public void StartTracking() => Flags |= KeyEventFlags.StartTracking;
 	}
 
 	[Flags]

@@ -1,21 +1,25 @@
 // Stand-in for the Android host, the host's part and no more: like the system reading the app's
 // manifest, it creates the app head's Application (the class marked [Application]) and its launcher
 // activity (MainLauncher), runs their lifecycle on the UI thread, starts the activities and
-// services the app asks for, delivers broadcasts to the receivers whose [IntentFilter] names their
-// action, and hands the handset's keys typed on standard input to the top activity's key dispatch.
+// services the app asks for (the activity on top paused, and stopped unless the new one is
+// translucent; finishing the top one shows the one under it again), delivers broadcasts to the
+// receivers registered for their action and to the enabled ones whose [IntentFilter] names it, and
+// hands the handset's keys typed on standard input to the window with the focus: a dialog showing
+// over the top activity, else that activity's key dispatch.
 // After each step it prints the top page's type and its visible texts (labels, buttons, entries,
 // list rows, check boxes as [x]/[ ] with their row's label, pickers as {n: item of count}), the
 // stand-in for a screen, and the texts of the dialogs and toasts showing (a dialog's fields and
 // buttons too: while it shows, it takes text and taps). The handset's IMEI is ANDROID_IMEI (a
-// default one otherwise).
+// default one otherwise); the device owner is the package ANDROID_DEVICE_OWNER names, if any.
 // Usage: AndroidHost [server base URI, default http://127.0.0.1:5080/]; one key a line:
 // 0-9 * # call end ptt (press and release) pttdown (held, repeating) pttup menu up down left right ok back sos,
+// hold <key> / release <key> (any of those held, repeating until released),
 // accessory down|up (the PTT accessory's button pressed or released),
 // text <n> <text> (into the n-th entry shown), pick <n> <item> (of the n-th picker), tap <text> (what
 // shows that text: a list row, a button as its renderer's touch, a tap gesture), broadcast
-// <action>, home (the top activity paused and stopped), wait <seconds>, show, quit. It notes each
-// activity it starts or brings back from home and each service it starts or stops ("[activity]
-// Name", "[activity] Name back", "[service] Name started").
+// <action> [key=value ...] (with those extras), home (the activities paused and stopped), wait
+// <seconds>, show, quit. It notes each activity it starts or starts again after it was stopped and
+// each service it starts or stops ("[activity] Name", "[activity] Name back", "[service] Name started").
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -35,6 +39,7 @@ public sealed class Host : IContextHost
     readonly List<Activity> activities = new List<Activity>();
     readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
     readonly HashSet<Activity> stopped = new HashSet<Activity>();
+    readonly HashSet<Activity> resumed = new HashSet<Activity>();
     UIThreadDispatcherProvider ui;
 
     public Host(Assembly head)
@@ -59,6 +64,9 @@ public sealed class Host : IContextHost
             // The handset's identity: its IMEI (ANDROID_IMEI), which the app takes as its device id.
             ((Android.Telephony.TelephonyManager)Application.Context.GetSystemService(Context.TelephonyService)).Imei =
                 Environment.GetEnvironmentVariable("ANDROID_IMEI") ?? "358240051111128";
+            // The device owner (ANDROID_DEVICE_OWNER, a package or package/receiver as dpm set-device-owner takes it), if any.
+            ((Android.App.Admin.DevicePolicyManager)Application.Context.GetSystemService(Context.DevicePolicyService)).DeviceOwnerPackage =
+                Environment.GetEnvironmentVariable("ANDROID_DEVICE_OWNER")?.Split('/')[0];
             Galrinor.Shared.Data.Local.Settings.ServerBaseUri = server;
             var appType = head.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var app = (Application)Activator.CreateInstance(appType);
@@ -93,34 +101,64 @@ public sealed class Host : IContextHost
             return;
         ui.Dispatcher.Dispatch(() =>
         {
+            // The top one is paused first; once the other shows, it is stopped unless that one is translucent.
+            var covered = Top;
+            Pause(covered);
             Activity running;
-            lock (activities) running = activities.FirstOrDefault(a => a.GetType() == type);
+            lock (activities) running = activities.FirstOrDefault(a => a.GetType() == type && !a.IsFinishing);
             if (running != null)
             {
+                // One running comes to the front: restarted if it was stopped, given the intent, resumed.
                 running.Intent = intent;
-                // One sent home comes back: restarted, given the intent, resumed.
-                bool back = stopped.Remove(running);
-                if (back)
-                {
-                    Console.WriteLine("[activity] " + type.Name + " back");
-                    running.PerformRestart();
-                    running.PerformStart();
-                }
-                running.PerformNewIntent(intent);
-                if (back)
-                    running.PerformResume();
                 lock (activities) { activities.Remove(running); activities.Add(running); }
-                return;
+                Restart(running);
+                running.PerformNewIntent(intent);
+                Resume(running);
             }
-            Console.WriteLine("[activity] " + type.Name);
-            var activity = (Activity)Activator.CreateInstance(type);
-            activity.Intent = intent;
-            lock (activities) activities.Add(activity);
-            activity.PerformCreate(null);
-            activity.PerformStart();
-            activity.PerformPostCreate(null);
-            activity.PerformResume();
+            else
+            {
+                Console.WriteLine("[activity] " + type.Name);
+                running = (Activity)Activator.CreateInstance(type);
+                running.Intent = intent;
+                lock (activities) activities.Add(running);
+                running.PerformCreate(null);
+                running.PerformStart();
+                running.PerformPostCreate(null);
+                Resume(running);
+            }
+            if (covered != running && type.GetCustomAttribute<ActivityAttribute>()?.Theme?.Contains("Translucent") != true)
+                Stop(covered);
         });
+    }
+
+    void Pause(Activity activity)
+    {
+        if (activity != null && resumed.Remove(activity))
+            activity.PerformPause();
+    }
+
+    void Stop(Activity activity)
+    {
+        Pause(activity);
+        if (activity != null && stopped.Add(activity))
+            activity.PerformStop();
+    }
+
+    /// <summary>A stopped activity shows again: restarted and started, noted as "[activity] Name back".</summary>
+    void Restart(Activity activity)
+    {
+        if (!stopped.Remove(activity))
+            return;
+        Console.WriteLine("[activity] " + activity.GetType().Name + " back");
+        activity.PerformRestart();
+        activity.PerformStart();
+    }
+
+    void Resume(Activity activity)
+    {
+        Restart(activity);
+        if (resumed.Add(activity))
+            activity.PerformResume();
     }
 
     public void StartService(Context from, Intent intent)
@@ -164,64 +202,126 @@ public sealed class Host : IContextHost
                 if (!activities.Remove(activity))
                     return;
             }
-            activity.PerformPause();
-            activity.PerformStop();
+            // The one finishing is paused; if it showed on top, the one under it shows again; then the finishing
+            // one is stopped and destroyed.
+            var shown = wasTop && !stopped.Contains(activity);
+            Pause(activity);
+            if (shown && Top != null)
+                Resume(Top);
+            Stop(activity);
+            stopped.Remove(activity);
             activity.PerformDestroy();
-            if (wasTop)
-                Top?.PerformResume();
         });
     }
 
-    /// <summary>Delivers a broadcast to the receivers the head declares for its action.</summary>
-    public void Broadcast(Intent intent)
+    /// <summary>A broadcast as the system delivers it, on the UI thread: to the receivers registered for its action, then
+    /// to the enabled receivers the head declares for it, each a fresh instance; the sticky broadcasts (battery, headset)
+    /// reach registered receivers only.</summary>
+    void Deliver(Intent intent)
     {
-        OnUi(() =>
-        {
-            foreach (var type in head.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
-                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))))
-                ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
-        });
+        Context.DeliverToRegistered(Application.Context, intent);
+        if (Context.RegisteredOnly.Contains(intent.Action))
+            return;
+        foreach (var type in head.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
+            && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled == true
+            && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))))
+            ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent);
     }
 
-    /// <summary>The home key: the top activity is paused and stopped, the app goes to the background.</summary>
+    /// <summary>A broadcast step: delivered before the step ends.</summary>
+    public void Broadcast(Intent intent) => OnUi(() => Deliver(intent));
+
+    /// <summary>The app's own broadcast: delivered later on the UI thread, as Context.sendBroadcast does.</summary>
+    public void SendBroadcast(Context from, Intent intent) => ui.Dispatcher.Dispatch(() => Deliver(intent));
+
+    /// <summary>
+    /// The intent of a broadcast step: its action and extras key=value (a whole number as an int, true or false as a
+    /// boolean, a value in quotes or any other as a string). A sticky action's intent carries the extras of the one it
+    /// replaces too, as the system service that sends it sends its whole state.
+    /// </summary>
+    static Intent BroadcastIntent(string[] words)
+    {
+        var intent = new Intent(words[1]);
+        if (Context.RegisteredOnly.Contains(intent.Action))
+            intent.PutExtras(Application.Context.RegisterReceiver(null, new IntentFilter(intent.Action))?.Extras);
+        foreach (var pair in words.Skip(2).Select(w => w.Split('=', 2)).Where(p => p.Length == 2))
+        {
+            if (pair[1].Length > 1 && pair[1][0] == '"' && pair[1][^1] == '"')
+                intent.PutExtra(pair[0], pair[1][1..^1]);
+            else if (int.TryParse(pair[1], out var number))
+                intent.PutExtra(pair[0], number);
+            else if (bool.TryParse(pair[1], out var flag))
+                intent.PutExtra(pair[0], flag);
+            else
+                intent.PutExtra(pair[0], pair[1]);
+        }
+        return intent;
+    }
+
+    /// <summary>The home key: the app's activities are paused and stopped, the app goes to the background.</summary>
     public void Home()
     {
         OnUi(() =>
         {
-            var top = Top;
-            if (top != null && stopped.Add(top))
-            {
-                top.PerformPause();
-                top.PerformStop();
-            }
+            Activity[] all;
+            lock (activities)
+                all = activities.ToArray();
+            foreach (var activity in all.Reverse())
+                Stop(activity);
         });
     }
 
-    /// <summary>A key of the handset, pressed (down) or released (up), through the top activity.</summary>
+    /// <summary>A key of the handset, pressed (down) or released (up), through the window that has the focus.</summary>
     public void Key(Keycode code, KeyEventActions action)
     {
-        OnUi(() => Top?.DispatchKeyEvent(new KeyEvent(action, code)));
+        OnUi(() => Dispatch(new KeyEvent(action, code)));
+    }
+
+    readonly Dictionary<Keycode, object> downTo = new Dictionary<Keycode, object>();
+
+    /// <summary>The window with the focus takes the key: the dialog showing last over the top activity (or one of no
+    /// activity), else the top activity. As Android's input dispatcher does, a key's repeats and its up go only to the
+    /// window that took its down; when the focus has moved since, they are dropped.</summary>
+    void Dispatch(KeyEvent e)
+    {
+        var top = Top;
+        Dialog dialog;
+        lock (Dialog.Showing)
+            dialog = Dialog.Showing.LastOrDefault(d => d.IsShowing && (d.Context == top || d.Context is not Activity));
+        var focused = (object)dialog ?? top;
+        if (e.Action == KeyEventActions.Down && e.RepeatCount == 0)
+            downTo[e.KeyCode] = focused;
+        else if (!(e.Action == KeyEventActions.Up ? downTo.Remove(e.KeyCode, out var to) : downTo.TryGetValue(e.KeyCode, out to)) || to != focused)
+            return;
+        if (dialog != null)
+            dialog.DispatchKeyEvent(e);
+        else
+            top?.DispatchKeyEvent(e);
     }
 
     CancellationTokenSource held;
+    Keycode heldCode;
 
-    /// <summary>A key held down: as on Android, its down repeats (after 500 ms, every 50 ms) until it is released.</summary>
+    /// <summary>A key held down: as on Android, its down repeats (after 500 ms, every 50 ms) until it is released or
+    /// another key is held.</summary>
     public void Hold(Keycode code)
     {
         Key(code, KeyEventActions.Down);
         held?.Cancel();
         var until = held = new CancellationTokenSource();
+        heldCode = code;
         var down = System.Environment.TickCount64;
         new Thread(() =>
         {
             for (var count = 1; !until.Token.WaitHandle.WaitOne(count == 1 ? 500 : 50); count++)
-                OnUi(() => { if (!until.IsCancellationRequested) Top?.DispatchKeyEvent(new KeyEvent(down, System.Environment.TickCount64, KeyEventActions.Down, code, count)); });
+                OnUi(() => { if (!until.IsCancellationRequested) Dispatch(new KeyEvent(down, System.Environment.TickCount64, KeyEventActions.Down, code, count)); });
         }) { IsBackground = true }.Start();
     }
 
     public void Release(Keycode code)
     {
-        held?.Cancel();
+        if (code == heldCode)
+            held?.Cancel();
         Key(code, KeyEventActions.Up);
     }
 
@@ -477,6 +577,10 @@ public sealed class Host : IContextHost
     /// <summary>The handset's PTT key.</summary>
     public const Keycode Ptt = (Keycode)285;
 
+    /// <summary>The key a step names: a digit, ptt or one of Keys.</summary>
+    static Keycode? KeyOf(string word) =>
+        word.Length == 1 && char.IsDigit(word[0]) ? Keycode.Num0 + (word[0] - '0') : word == "ptt" ? Ptt : Keys.TryGetValue(word, out var code) ? code : (Keycode?)null;
+
     /// <summary>One line typed on standard input; false for quit.</summary>
     public bool Step(string line)
     {
@@ -503,7 +607,11 @@ public sealed class Host : IContextHost
         else if (word == "tap")
             Tap(line.Trim().Substring(3).Trim());
         else if (word == "broadcast" && words.Length > 1)
-            Broadcast(new Intent(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]));
+            Broadcast(BroadcastIntent(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)));
+        else if (word == "hold" && words.Length > 1 && KeyOf(words[1]) is Keycode hold)
+            Hold(hold);
+        else if (word == "release" && words.Length > 1 && KeyOf(words[1]) is Keycode release)
+            Release(release);
         else if (word == "home")
             Home();
         else if (word == "sos")

@@ -34,8 +34,12 @@ namespace Microsoft.Maui
 	/// <summary>
 	/// The activity that shows the app: as MAUI's does, it creates the app's window on its first
 	/// creation and raises the window's Created after the activity's OnCreate and OnStart, in
-	/// OnPostCreate (Created starts the app), then moves the window through its lifecycle (Resumed,
-	/// Stopped), which raise the app's OnResume and OnSleep.
+	/// OnPostCreate (Created starts the app), then moves the window through its lifecycle as MAUI's
+	/// Android lifecycle events do: OnResume Activated, OnPause Deactivated, OnStop Stopped (the app's
+	/// OnSleep), OnRestart Resumed (the app's OnResume), and Destroying once the activity finishes
+	/// (the window leaves the app). A back key that nobody handled goes to the window
+	/// (BackButtonClicked: the top modal page, else the page, pops); when it does not take it, the
+	/// activity's own OnBackPressed finishes it.
 	/// </summary>
 	public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
 	{
@@ -56,19 +60,49 @@ namespace Microsoft.Maui
 			window?.Created();
 		}
 
+		protected override void OnRestart()
+		{
+			base.OnRestart();
+			window?.Resumed();
+		}
+
 		protected override void OnResume()
 		{
 			base.OnResume();
 			global::PlatformAndroid.SetCurrent(this);
 			window?.Activated();
-			window?.Resumed();
+		}
+
+		protected override void OnPause()
+		{
+			base.OnPause();
+			window?.Deactivated();
 		}
 
 		protected override void OnStop()
 		{
-			window?.Deactivated();
-			window?.Stopped();
 			base.OnStop();
+			window?.Stopped();
+			if (IsFinishing)
+				Destroying();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			Destroying();
+		}
+
+		void Destroying()
+		{
+			window?.Destroying();
+			window = null;
+		}
+
+		public override void OnBackPressed()
+		{
+			if (window?.BackButtonClicked() != true)
+				base.OnBackPressed();
 		}
 	}
 }
