@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Plugin.Galrinor;
+using Plugin.Galrinor.Models;
 using StubServer;
 using static Galrinor.Tests.UserAgentTests;
 
@@ -249,11 +250,108 @@ public class StartTests
 	public async Task APttBroadcastInTheBackgroundBringsTheAppBackAndCallsWithIt()
 	{
 		await using var server = await ServerHost.StartAsync();
-		using var app = await App.LicensedAsync(server);
-		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
-		app.Send("right", "right", "right", "1", "home", "broadcast android.intent.action.PTT.down");
-		await app.NotedAsync("[activity] MainActivity back");
-		await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "GR 1");
+		// Brought back, the main view refreshes its destinations as the app resumes (before the
+		// PTT start reaches it): PTT calls the first, the operator console.
+		var console = Setup(CrossGalrinor.Current, server, "device-900", 900);
+		try
+		{
+			await LoggedInAsync(console);
+			using var app = await App.LicensedAsync(server);
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+			// (The handset logs in to the session server meanwhile.)
+			app.Send("wait 5", "home", "broadcast android.intent.action.PTT.down");
+			await app.NotedAsync("[activity] MainActivity back");
+			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Talk mode operator");
+		}
+		finally
+		{
+			((IDisposable)console).Dispose();
+		}
+	}
+
+	[Fact]
+	public async Task AnIndividualCallShowsItsDialogTheCallKeyAcceptsItAndTheEndKeyRejectsTheNext()
+	{
+		Environment.SetEnvironmentVariable("ANDROID_MIC_WAV", VoiceTests.ToneWav());
+		var speaker = Path.Combine(TestHost.NewFolder("speaker"), "speaker.wav");
+		await using var server = await ServerHost.StartAsync();
+		var other = Setup(CrossGalrinor.Current, server, "device-101", 101);
+		try
+		{
+			await LoggedInAsync(other);
+			using var app = await App.LicensedAsync(server, ("ANDROID_SPEAKER_WAV", speaker));
+			// The handset logs in to the session server after its main view shows: 101 calls until
+			// the call rings there rather than ending as not registered.
+			for (var tries = 1; ; tries++)
+			{
+				var rings = Next<bool>();
+				EventHandler<TalkStartedEventArgs> started = (s, e) => rings.TrySetResult(true);
+				EventHandler<TalkEndEventArgs> refused = (s, e) => rings.TrySetResult(false);
+				other.TalkingStarted += started;
+				other.TalkingEnded += refused;
+				other.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
+				var rang = await Within(rings);
+				other.TalkingStarted -= started;
+				other.TalkingEnded -= refused;
+				if (rang)
+					break;
+				Assert.True(tries < 20, "the handset never took the call");
+				await Task.Delay(1000);
+			}
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "[dialog] (101)");
+			app.Send("call");
+			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Talk mode personal");
+			// The handset opens its microphone on an individual call; a PTT press hands the talk
+			// over, and 101's voice sounds in its speaker.
+			app.Send("ptt");
+			other.MicrophoneOn = true;
+			var until = DateTime.Now + TimeSpan.FromSeconds(20);
+			while (VoiceTests.Peak(speaker) < 0.2)
+			{
+				Assert.True(DateTime.Now < until, "the handset's speaker stayed silent");
+				await Task.Delay(100);
+			}
+			other.MicrophoneOn = false;
+			// The dialog's activity has finished: the app goes on under it.
+			app.Send("end");
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+
+			var ended = Next<bool>();
+			other.TalkingEnded += (s, e) => ended.TrySetResult(true);
+			other.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
+			await app.SeenAsync("Galrinor.Screens.StartupPage", "[dialog] (101)");
+			app.Send("end");
+			await Within(ended);
+		}
+		finally
+		{
+			((IDisposable)other).Dispose();
+			Environment.SetEnvironmentVariable("ANDROID_MIC_WAV", null);
+		}
+	}
+
+	[Fact]
+	public async Task ABatteryBroadcastReachesTheReceiverTheForegroundServiceRegisters()
+	{
+		await using var server = await ServerHost.StartAsync();
+		var data = await App.LicensedStorageAsync(server);
+		using var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
+		await app.NotedAsync("[service] ForegroundService started");
+		app.Send("broadcast android.intent.action.BATTERY_CHANGED level=37");
+		// The receiver writes the battery's state into the app's event log, which the shutdown
+		// broadcast flushes.
+		var until = DateTime.Now + TimeSpan.FromSeconds(40);
+		static bool Logged(string log)
+		{
+			using var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+			return reader.ReadToEnd().Split('\n').Any(l => l.Contains("\"c_battery_info\":{") && l.Contains("\"level\":37,"));
+		}
+		while (!Directory.GetFiles(data, "*.log", SearchOption.AllDirectories).Any(Logged))
+		{
+			Assert.True(DateTime.Now < until, "no battery level 37 in the event log");
+			app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
+			await Task.Delay(1000);
+		}
 	}
 
 	[Fact]

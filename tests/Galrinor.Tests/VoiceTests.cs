@@ -22,10 +22,7 @@ public class VoiceTests
 	[Fact]
 	public async Task TheToneOfAsMicrophoneReachesBsSpeakerInTheClearAndEncryptedAndIsRecorded()
 	{
-		var mic = Path.Combine(TestHost.NewFolder("mic"), "tone.wav");
-		using (var file = File.Create(mic))
-			new WaveFile(new DiscreteSignal(8000, Enumerable.Range(0, 8000).Select(i => (float)(0.4 * Math.Sin(2 * Math.PI * 430 * i / 8000))).ToArray()), 16).SaveTo(file);
-		Environment.SetEnvironmentVariable("ANDROID_MIC_WAV", mic);
+		Environment.SetEnvironmentVariable("ANDROID_MIC_WAV", ToneWav());
 		await using var host = await ServerHost.StartAsync();
 		var a = Setup(CrossGalrinor.Current, host, "device-101", 101);
 		var b = Setup(new GalrinorImplementation(), host, "device-102", 102);
@@ -133,6 +130,15 @@ public class VoiceTests
 		var rest = new byte[head[2] - 3];
 		await tcp.GetStream().ReadExactlyAsync(rest).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
 		return [.. head, .. rest];
+	}
+
+	/// <summary>A microphone's WAV file: a second of a 430 Hz tone.</summary>
+	internal static string ToneWav()
+	{
+		var mic = Path.Combine(TestHost.NewFolder("mic"), "tone.wav");
+		using var file = File.Create(mic);
+		new WaveFile(new DiscreteSignal(8000, Enumerable.Range(0, 8000).Select(i => (float)(0.4 * Math.Sin(2 * Math.PI * 430 * i / 8000))).ToArray()), 16).SaveTo(file);
+		return mic;
 	}
 
 	/// <summary>The loudest sample of a 16-bit WAV file with a 44-byte header, 1 at full scale.</summary>
