@@ -2,7 +2,7 @@
 // and Android.Media (media player, ringtones) of the Android host: only the members the app head
 // calls. The proximity sensor reports what a host sets; the network is the one connection of
 // ConnectivityManager; system settings are a table of values; a media player plays a WAV file's
-// length in real time without output and then raises Completion.
+// samples into the speaker (ANDROID_SPEAKER_WAV) in real time and then raises Completion.
 using Android.Content;
 
 namespace Android.Hardware
@@ -274,7 +274,10 @@ namespace Android.Media
 			Android.Net.Uri.FromFile(new Java.IO.File(global::System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "sounds", type.ToString().ToLowerInvariant() + ".wav")));
 	}
 
-	/// <summary>Plays a file: the length of a WAV file (else zero) passes in real time, no sound is output, then Completion.</summary>
+	/// <summary>
+	/// Plays a file: a WAV file's samples go to the speaker as AudioTrack's do, in real time (another
+	/// file has no length), then Completion; Start after completion plays it again from the start.
+	/// </summary>
 	public class MediaPlayer : Java.Lang.Object
 	{
 		string path;
@@ -282,6 +285,9 @@ namespace Android.Media
 		int startPosition;
 		long startedAt;
 		System.Threading.CancellationTokenSource run;
+		// The WAV file's format and where its samples lie.
+		int sampleRate, channels, bytesPerSample;
+		long dataOffset, dataLength;
 
 		public bool IsPlaying { get; private set; }
 		public bool Looping { get; set; }
@@ -327,7 +333,7 @@ namespace Android.Media
 		{
 			if (path == null || !global::System.IO.File.Exists(path))
 				throw new Java.IO.IOException("Prepare failed.: " + path);
-			duration = WavDurationMs(path);
+			duration = ReadWav(path);
 			startPosition = 0;
 			Prepared?.Invoke(this, EventArgs.Empty);
 		}
@@ -338,18 +344,52 @@ namespace Android.Media
 		{
 			if (IsPlaying)
 				return;
+			if (startPosition >= duration)
+				startPosition = 0;
 			IsPlaying = true;
 			startedAt = global::System.Environment.TickCount64;
 			var token = (run = new System.Threading.CancellationTokenSource()).Token;
-			System.Threading.Tasks.Task.Delay(Math.Max(0, duration - startPosition), token).ContinueWith(t =>
+			long played = ByteAt(startPosition);
+			System.Threading.Tasks.Task.Run(async () =>
 			{
-				if (t.IsCanceled)
+				// What has been played by now goes to the speaker, every 20 ms.
+				while (!token.IsCancellationRequested)
+				{
+					var at = CurrentPosition;
+					played = Play(played, at >= duration ? dataOffset + dataLength : ByteAt(at));
+					if (at >= duration)
+						break;
+					await System.Threading.Tasks.Task.Delay(20);
+				}
+				if (token.IsCancellationRequested)
 					return;
 				IsPlaying = false;
 				startPosition = Looping ? 0 : duration;
 				if (Looping) Start();
 				else Completion?.Invoke(this, EventArgs.Empty);
 			});
+		}
+
+		/// <summary>The offset in the file of the sample at that time (ms).</summary>
+		long ByteAt(int ms)
+		{
+			int frame = channels * bytesPerSample;
+			return dataOffset + Math.Min(dataLength / Math.Max(1, frame), (long)ms * sampleRate / 1000) * frame;
+		}
+
+		/// <summary>The file's bytes from one offset to the other, to the speaker; the new offset.</summary>
+		long Play(long from, long to)
+		{
+			if (to <= from)
+				return from;
+			var bytes = new byte[to - from];
+			using (var file = global::System.IO.File.OpenRead(path))
+			{
+				file.Seek(from, SeekOrigin.Begin);
+				file.ReadExactly(bytes);
+			}
+			Speaker.Append(bytes, 0, bytes.Length, sampleRate, channels, bytesPerSample);
+			return to;
 		}
 
 		public void Pause()
@@ -374,8 +414,10 @@ namespace Android.Media
 		public void Reset() { Stop(); path = null; duration = 0; }
 		public void Release() => Reset();
 
-		static int WavDurationMs(string path)
+		/// <summary>Reads the WAV file's format and where its samples lie; its length in ms (0 for another file).</summary>
+		int ReadWav(string path)
 		{
+			dataLength = 0;
 			try
 			{
 				using var r = new BinaryReader(global::System.IO.File.OpenRead(path));
@@ -391,10 +433,17 @@ namespace Android.Media
 					if (id == "fmt ")
 					{
 						var fmt = r.ReadBytes(size);
+						channels = BitConverter.ToInt16(fmt, 2);
+						sampleRate = BitConverter.ToInt32(fmt, 4);
 						byteRate = BitConverter.ToInt32(fmt, 8);
+						bytesPerSample = BitConverter.ToInt16(fmt, 14) / 8;
 					}
 					else if (id == "data")
-						return byteRate > 0 ? (int)(size * 1000L / byteRate) : 0;
+					{
+						dataOffset = r.BaseStream.Position;
+						dataLength = Math.Min(size, r.BaseStream.Length - dataOffset);
+						return byteRate > 0 ? (int)(dataLength * 1000L / byteRate) : 0;
+					}
 					else
 						r.BaseStream.Seek(size, SeekOrigin.Current);
 				}

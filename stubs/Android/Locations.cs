@@ -1,6 +1,8 @@
 // Stand-in for Android.Locations of the Android host. The "gps" provider reports the position it
 // is given: ANDROID_LOCATION ("lat,lon") at start, then each SetTestProviderLocation call (the
-// host's input). There is no geocoder service on this host.
+// host's input). A listener gets a fix of it on its looper a second after its request and again
+// every minimum time (at least a second), as the provider fixes. There is no geocoder service on
+// this host.
 using System.Globalization;
 using Android.OS;
 
@@ -22,6 +24,14 @@ namespace Android.Locations
 		public float Bearing { get; set; }
 		/// <summary>Milliseconds since the Unix epoch.</summary>
 		public long Time { get; set; }
+
+		/// <summary>The same position, fixed now.</summary>
+		internal Location FixedNow()
+		{
+			var fix = (Location)MemberwiseClone();
+			fix.Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			return fix;
+		}
 	}
 
 	public enum Availability
@@ -44,7 +54,7 @@ namespace Android.Locations
 		public const string PassiveProvider = "passive";
 
 		readonly object sync = new object();
-		readonly List<(string provider, ILocationListener listener)> listeners = new List<(string, ILocationListener)>();
+		readonly List<(string provider, ILocationListener listener, Timer timer)> listeners = new List<(string, ILocationListener, Timer)>();
 		Location last;
 
 		public LocationManager()
@@ -66,23 +76,39 @@ namespace Android.Locations
 
 		public Location GetLastKnownLocation(string provider) { lock (sync) return last; }
 
+		/// <summary>
+		/// The provider's fix goes to the listener on the caller's looper (the main one when it has
+		/// none), a second after the request and again every minimum time (at least a second).
+		/// </summary>
 		public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener)
 		{
-			Location now;
-			lock (sync) { listeners.Add((provider, listener)); now = last; }
-			if (now != null)
-				listener.OnLocationChanged(now);
+			var handler = new Handler();
+			var timer = new Timer(_ =>
+			{
+				Location fix;
+				lock (sync) fix = last?.FixedNow();
+				if (fix != null)
+					handler.Post(() => { if (Listening(listener)) listener.OnLocationChanged(fix); });
+			}, null, 1000, Math.Max(1000, minTimeMs));
+			lock (sync) listeners.Add((provider, listener, timer));
 		}
+
+		bool Listening(ILocationListener listener) { lock (sync) return listeners.Exists(l => l.listener == listener); }
 
 		public void RemoveUpdates(ILocationListener listener)
 		{
-			lock (sync) listeners.RemoveAll(l => l.listener == listener);
+			lock (sync)
+			{
+				foreach (var l in listeners.FindAll(l => l.listener == listener))
+					l.timer.Dispose();
+				listeners.RemoveAll(l => l.listener == listener);
+			}
 		}
 
 		/// <summary>Reports a position as the provider's fix and hands it to every listener.</summary>
 		public void SetTestProviderLocation(string provider, Location location)
 		{
-			(string provider, ILocationListener listener)[] list;
+			(string provider, ILocationListener listener, Timer timer)[] list;
 			lock (sync) { last = location; list = listeners.ToArray(); }
 			foreach (var l in list)
 				l.listener.OnLocationChanged(location);

@@ -205,14 +205,24 @@ public class ScreensTests
 		var row = OnUi(() => { history.RefleshLayout(); return history.TalkLogData.Single(); });
 		var page = OnUi(() => new Screens.Handy.TalkLogPlayerPage(row, new Peer("1") { Mode = TsuuwaModes.Group }));
 		var player = page.ViewModel;
-
-		player.OnMenu("2");
-		Assert.True(player.IsPlaying);
-		Assert.InRange(player.Duration, 0.5, 5);
-		// The position moves on while it plays, and the playing ends by itself.
-		Assert.True(SpinWait.SpinUntil(() => player.CurrentTime > 0, 5000));
-		Assert.True(SpinWait.SpinUntil(() => !player.IsPlaying, 10000));
-		player.Dispose();
+		var speaker = Path.Combine(TestHost.NewFolder("speaker"), "speaker.wav");
+		Environment.SetEnvironmentVariable("ANDROID_SPEAKER_WAV", speaker);
+		try
+		{
+			player.OnMenu("2");
+			Assert.True(player.IsPlaying);
+			Assert.InRange(player.Duration, 0.5, 5);
+			// The position moves on while it plays, and the playing ends by itself, with the
+			// recording's samples in the speaker.
+			Assert.True(SpinWait.SpinUntil(() => player.CurrentTime > 0, 5000));
+			Assert.True(SpinWait.SpinUntil(() => !player.IsPlaying, 10000));
+			Assert.Equal(File.ReadAllBytes(row.TalkLog.AudioFile)[44..], File.ReadAllBytes(speaker)[44..]);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("ANDROID_SPEAKER_WAV", null);
+			player.Dispose();
+		}
 	}
 
 	sealed class ChatAuth(string token) : Plugin.Chat.IChatTeamAuth
