@@ -25,8 +25,8 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 		{
 			Host = await StubServer.ServerHost.StartAsync();
 			CrossChat.Current.Initialize(Host.BaseUri + "chat/api", new ChatSettings(null, null));
-			A = CrossChat.Current.Start(new TeamAuth("token-a"), "GALRINOR-1001");
-			B = CrossChat.Current.Start(new TeamAuth("token-b"), "GALRINOR-1002");
+			A = CrossChat.Current.Start(new TeamAuth("token-a"), "GALRINOR-1-us");
+			B = CrossChat.Current.Start(new TeamAuth("token-b"), "GALRINOR-2-us");
 		}
 
 		public async Task DisposeAsync() => await Host.DisposeAsync();
@@ -193,7 +193,7 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 	public void SignInOfAnUnknownUserOrWithoutATokenLeavesTheWorkspaceUninitialized()
 	{
 		Assert.False(CrossChat.Current.Start(new TeamAuth("token-x"), "GALRINOR-9999").Initialized);
-		Assert.False(CrossChat.Current.Start(new TeamAuth(""), "GALRINOR-1003").Initialized);
+		Assert.False(CrossChat.Current.Start(new TeamAuth(""), "GALRINOR-3-us").Initialized);
 	}
 
 	/// <summary>A call to the chat API from the service side (administrator, voice server).</summary>

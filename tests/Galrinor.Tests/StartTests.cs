@@ -105,7 +105,7 @@ public class StartTests
 			File.WriteAllText(Path.Combine(prefs, "preferences.json"), new JObject
 			{
 				["customercd_key"] = "C001", ["useragentcd_key"] = "102", ["useragenttype_key"] = "0", ["uatype_key"] = "0",
-				["ChatUserId_key"] = "GALRINOR-1002", ["MlocaMobileId_key"] = "100002", ["MlocaLicensed_key"] = "True", ["UiVersion_key"] = "2",
+				["ChatUserId_key"] = "GALRINOR-2-us", ["MlocaMobileId_key"] = "100002", ["MlocaLicensed_key"] = "True", ["UiVersion_key"] = "2",
 			}.ToString());
 			File.WriteAllText(Path.Combine(prefs, "AndroidHost.securestorage.json"), new JObject { ["mcaccount_refresh_token_key"] = token["RefreshToken"] }.ToString());
 			return folder;
@@ -471,10 +471,10 @@ public class StartTests
 		while (true)
 		{
 			bool posted = false;
-			foreach (var channel in JArray.Parse(await http.GetStringAsync("channels?userId=GALRINOR-1002")))
+			foreach (var channel in JArray.Parse(await http.GetStringAsync("channels?userId=GALRINOR-2-us")))
 			{
 				var body = new StringContent(new JObject { ["channelId"] = channel["ChannelId"] }.ToString(), Encoding.UTF8, "application/json");
-				var found = await (await http.PostAsync("posts/search?userId=GALRINOR-1002", body)).Content.ReadAsStringAsync();
+				var found = await (await http.PostAsync("posts/search?userId=GALRINOR-2-us", body)).Content.ReadAsStringAsync();
 				posted |= found.Contains("SOS") && found.Contains("maps/search/?api=1&query=35.681,139.767");
 			}
 			if (posted && File.Exists(speaker) && new FileInfo(speaker).Length > 44)
