@@ -138,45 +138,37 @@ public class ScreensTests
 		Assert.Equal(GalrinorTalkStatus.None, a.TalkStatus);
 	}
 
-	/// <summary>A talk of a with 102 that 102 does not answer, ended on both sides.</summary>
-	static async Task UnansweredCallAsync(IUserAgent a, IUserAgent b)
-	{
-		var incoming = Next<Peer>();
-		var endedA = Next<bool>();
-		var endedB = Next<bool>();
-		b.CallIncoming += (s, e) => incoming.TrySetResult(e.Peer);
-		a.TalkingEnded += (s, e) => endedA.TrySetResult(true);
-		b.TalkingEnded += (s, e) => endedB.TrySetResult(true);
-		a.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
-		await Within(incoming);
-		a.EndTalk();
-		await Within(endedA);
-		b.EndTalk();
-		await Within(endedB);
-	}
-
 	[Fact]
-	public async Task TheHistoryListsTheTalkAndTheCallKeyCallsItsPeerBack()
+	public async Task AnUnansweredCallIsMissedInTheHistoryAndTheCallKeyCallsItsPeerBack()
 	{
 		var (host, a, b) = await HandsetsAsync();
 		await using var _ = host;
-		await UnansweredCallAsync(a, b);
+		// 102 calls this handset, which does not answer; 102 gives up, and the ringing call ends.
+		var incoming = Next<Peer>();
+		var ended = Next<bool>();
+		a.CallIncoming += (s, e) => incoming.TrySetResult(e.Peer);
+		a.TalkingEnded += (s, e) => ended.TrySetResult(true);
+		b.Call(new Peer("101") { Mode = TsuuwaModes.Personal });
+		await Within(incoming);
+		b.EndTalk();
+		await Within(ended);
 		var history = OnUi(() => new Screens.Handy.HistoryPageViewModel());
 		var rows = OnUi(() => { history.RefleshLayout(); return history.TalkLogData; });
 		OnUi(() => Application.Current.MainPage = new ContentPage { BindingContext = history });
 
 		var row = Assert.Single(rows);
 		Assert.Equal((TsuuwaModes.Personal, "102"), (row.Mode, row.No));
+		Assert.Contains("Missed", row.InfoTop);
 		Assert.Same(row, history.SelectedTalkLog);
 		// The handset's UI (2) calls straight back, as the app sets it on activation.
 		var ui = Settings.UiVersion;
 		Settings.UiVersion = "2";
 		try
 		{
-			var incoming = Next<Peer>();
-			b.CallIncoming += (s, e) => incoming.TrySetResult(e.Peer);
+			var calledBack = Next<Peer>();
+			b.CallIncoming += (s, e) => calledBack.TrySetResult(e.Peer);
 			Key("CallKeyDown");
-			var back = await Within(incoming);
+			var back = await Within(calledBack);
 			Assert.Equal((TsuuwaModes.Personal, "101"), (back.Mode, back.No));
 		}
 		finally

@@ -176,12 +176,12 @@ public class UserAgentTests
 			a.Call(new Peer("102") { Mode = TsuuwaModes.Personal });
 			var offered = await Within(incoming);
 			Assert.Equal((TsuuwaModes.Personal, "101"), (offered.Mode, offered.No));
-			// Nobody answers: the call rings until the incoming dialog gives up.
+			// Nobody answers: the call rings until the caller gives up, and the server's release ends
+			// it on the callee's side.
 			await Task.Delay(300);
 			Assert.Equal(GalrinorTalkStatus.InComming, b.TalkStatus);
 			a.EndTalk();
 			await Within(endedA);
-			b.EndTalk();
 			Assert.Null((await Within(endedB)).FailReason);
 			Assert.True(await Within(missed));
 			Assert.False(startedB);

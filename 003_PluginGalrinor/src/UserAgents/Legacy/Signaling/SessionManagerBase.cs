@@ -487,9 +487,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
             }
             else if (e.Message.Content is O96H)
             {
-                // A phone call that is still ringing must end from the Incomming state as well.
-                // The plain O96H handler would leave that state unchanged.
-                if (this.Status == SessionStatus.Incomming && _lastReceivedO95H != null && _lastReceivedO95H.TsuuwaKbn == TsuuwaKbns.Pstn)
+                // A call that is still ringing (an individual or a phone call the caller gave up)
+                // must end from the Incomming state as well. The plain O96H handler would leave that
+                // state unchanged.
+                if (this.Status == SessionStatus.Incomming)
                 {
                     EventLogger.LogTrace("GalrinorXamarinSDK", $"SessionManagerBase.OnRecieved (8)");
                     this.EndTalk050((O96H)e.Message.Content);
@@ -995,8 +996,8 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
             };
             this._transport.Send(new McMessage(MessageCodes.O26H_E, _userAgentType, o26));
 
-            // Unlike EndTalk(O96H), Incomming also moves to Closed, so an unanswered phone call
-            // that the far end hangs up clears the ringing state.
+            // Unlike EndTalk(O96H), Incomming also moves to Closed, so an unanswered call that
+            // the far end hangs up clears the ringing state.
             if (
                     oldStatus == SessionStatus.Talking ||
                     oldStatus == SessionStatus.EndCalling ||
