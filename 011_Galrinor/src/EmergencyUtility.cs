@@ -241,7 +241,7 @@ namespace Galrinor
             if (_token != null)
             {
                 // Cancelling stops the alarm loop and any SOS posts still retrying. Release posts
-                // do not use this token, so they are not stopped.
+                // and their location look-up do not use this token, so they are not stopped.
                 _token.Cancel();
             }
 
@@ -492,7 +492,7 @@ namespace Galrinor
 
             _token.Token.ThrowIfCancellationRequested();
 
-            Location location = await GetLocation();
+            Location location = await GetLocation(_token.Token);
 
             _token.Token.ThrowIfCancellationRequested();
 
@@ -527,7 +527,7 @@ namespace Galrinor
         /// 緊急通信用のLocation
         /// </summary>
         /// <returns></returns>
-        private async Task<Location> GetLocation()
+        private async Task<Location> GetLocation(CancellationToken token)
         {
             Task<Location> task = null;
             try
@@ -535,7 +535,7 @@ namespace Galrinor
                 GeolocationRequest request = new GeolocationRequest(Plugin.XamarinUtil.GeolocationAccuracy.Medium);
                 // A location request takes up to 10 s. After that the last known location is used
                 // instead.
-                task = Plugin.XamarinUtil.Geolocation.GetLocationAsync(request, _token.Token);
+                task = Plugin.XamarinUtil.Geolocation.GetLocationAsync(request, token);
 
                 await Task.WhenAny(task, Task.Delay(SOS_API_TIMEOUT_MSEC)).ConfigureAwait(false);
             }
@@ -818,7 +818,7 @@ namespace Galrinor
             }
             // The location is looked up again so the release post carries the current position. If
             // none is found, _gps keeps whatever value was there before.
-            Location location = await GetLocation();
+            Location location = await GetLocation(CancellationToken.None);
             if (location != null)
             {
                 _gps = ChatUtils.Format(location);
