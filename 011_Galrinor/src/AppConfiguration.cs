@@ -93,6 +93,7 @@ namespace Galrinor
             // The device info is fetched before the region check because the IM560 model suffix
             // applies on both the region path and the JP fallback path.
             IDeviceInfo info = DependencyService.Get<IDeviceInfo>();
+            if (Settings.ServerBaseUri != null) return Settings.ServerBaseUri + (info.Model == Models.IM560 ? "package/IM560" : "package");
             // Only JP has an entry here, so every other region falls through to the JP fallback
             // below.
             if (AutoUpdateUrl.ContainsKey(Settings.UsageRegion))

@@ -409,8 +409,24 @@ namespace Android.Content.PM
 			throw new NameNotFoundException(packageName);
 		}
 
-		/// <summary>An APK's manifest cannot be read here: no package is parsed.</summary>
-		public PackageInfo GetPackageArchiveInfo(string archiveFilePath, PackageInfoFlags flags) => null;
+		/// <summary>An APK's manifest, read as the text XML it is built from (no binary XML here); null when it holds none.</summary>
+		public PackageInfo GetPackageArchiveInfo(string archiveFilePath, PackageInfoFlags flags)
+		{
+			try
+			{
+				using var zip = System.IO.Compression.ZipFile.OpenRead(archiveFilePath);
+				using var stream = zip.GetEntry("AndroidManifest.xml")?.Open();
+				var manifest = stream == null ? null : System.Xml.Linq.XElement.Load(stream);
+				System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+				if (manifest == null || !long.TryParse((string)manifest.Attribute(android + "versionCode"), out var code))
+					return null;
+				return new PackageInfo { PackageName = (string)manifest.Attribute("package"), VersionName = (string)manifest.Attribute(android + "versionName"), VersionCode = (int)code, LongVersionCode = code };
+			}
+			catch (Exception e) when (e is IOException || e is InvalidDataException || e is System.Xml.XmlException)
+			{
+				return null;
+			}
+		}
 
 		public Intent GetLaunchIntentForPackage(string packageName)
 		{

@@ -1,6 +1,7 @@
 // Stand-in for every server the app talks to (Galrinor web API, PTT session server and voice
-// relay, MLoca API and MGate, chat API), on 127.0.0.1, with its own in-memory state seeded from
-// data.json. Each server is a module of its own file; each adds its routes and sockets here.
+// relay, MLoca API and MGate, chat API, the app's update package), on 127.0.0.1, with its own
+// in-memory state seeded from data.json. Each server is a module of its own file; each adds its
+// routes and sockets here.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
@@ -64,6 +65,7 @@ public sealed class ServerHost : IAsyncDisposable
 		ChatServer.Attach,
 		AccountServer.Attach,
 		FirehoseServer.Attach,
+		AppPackageServer.Attach,
 	};
 
 	public async ValueTask DisposeAsync()
