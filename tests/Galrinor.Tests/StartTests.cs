@@ -457,7 +457,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public async Task SosPostsTheMapLinkToTheChatAndSoundsTheAlarm()
+	public async Task SosPostsTheMapLinkSoundsTheAlarmAndSendsThePositionToMGateAndSosOffPostsTheRelease()
 	{
 		await using var server = await ServerHost.StartAsync();
 		var speaker = Path.Combine(TestHost.NewFolder("sos"), "speaker.wav");
@@ -467,20 +467,75 @@ public class StartTests
 		app.Send("sos");
 		using var http = new HttpClient { BaseAddress = new Uri(server.BaseUri, "chat/api/") };
 		http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "test");
-		var until = DateTime.Now + Wait;
-		while (true)
+		async Task<string> PostsAsync()
 		{
-			bool posted = false;
+			var found = "";
 			foreach (var channel in JArray.Parse(await http.GetStringAsync("channels?userId=GALRINOR-2-us")))
 			{
 				var body = new StringContent(new JObject { ["channelId"] = channel["ChannelId"] }.ToString(), Encoding.UTF8, "application/json");
-				var found = await (await http.PostAsync("posts/search?userId=GALRINOR-2-us", body)).Content.ReadAsStringAsync();
-				posted |= found.Contains("SOS") && found.Contains("maps/search/?api=1&query=35.681,139.767");
+				found += await (await http.PostAsync("posts/search?userId=GALRINOR-2-us", body)).Content.ReadAsStringAsync();
 			}
-			if (posted && File.Exists(speaker) && new FileInfo(speaker).Length > 44)
-				break;
-			Assert.True(DateTime.Now < until, $"posted {posted}, alarm {File.Exists(speaker)}");
-			await Task.Delay(500);
+			return found;
 		}
+		async Task UntilAsync(Func<Task<string>> missing)
+		{
+			var until = DateTime.Now + Wait;
+			for (string what; (what = await missing()) != null; await Task.Delay(500))
+				Assert.True(DateTime.Now < until, what);
+		}
+
+		// The MGate frames carry the handset's position.
+		await UntilAsync(async () =>
+		{
+			var posts = await PostsAsync();
+			var state = MLocaServer.Of(server).LastState("100002");
+			return !posts.Contains("SOS") || !posts.Contains("maps/search/?api=1&query=35.681,139.767") ? "no SOS post"
+				: !File.Exists(speaker) || new FileInfo(speaker).Length <= 44 ? "no alarm"
+				: state == null || ((double)state["lat"], (double)state["lng"]) != (35.681, 139.767) ? $"MGate state {state}" : null;
+		});
+		app.Send("sos");
+		await UntilAsync(async () => (await PostsAsync()).Contains("SOS released by [102] Car 102") ? null : "no release post");
+	}
+
+	[Fact]
+	public async Task ADirectChatShowsTheSendersName()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// The individual destination 101, then its chat (the function button after the state's).
+		app.Send("right", "right", "1", "0", "1");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Base 101");
+		app.Send("*", "ok");
+		await app.SeenAsync("Galrinor.Screens.Handy.ChatTalkPage", "Base 101");
+		// 101 posts into the direct channel of the two.
+		using var http = new HttpClient { BaseAddress = new Uri(server.BaseUri, "chat/api/") };
+		http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "test");
+		async Task<JObject> PostAsync(string path, JObject body) =>
+			JObject.Parse(await (await http.PostAsync(path, new StringContent(body.ToString(), Encoding.UTF8, "application/json"))).Content.ReadAsStringAsync());
+		var channel = await PostAsync("channels", new JObject { ["ChannelType"] = "D", ["MemberIds"] = new JArray("GALRINOR-1-us", "GALRINOR-2-us") });
+		await PostAsync("posts", new JObject { ["ChannelId"] = channel["ChannelId"], ["UserId"] = "GALRINOR-1-us", ["Text"] = "hello from 101" });
+		await app.SeenAsync("Galrinor.Screens.Handy.ChatTalkPage", "- Base 101 | hello from 101");
+	}
+
+	[Fact]
+	public async Task TheUpdatePageAnswersLatestAndHandsANewerPackageToTheUpdater()
+	{
+		await using var server = await ServerHost.StartAsync();
+		using var app = await App.LicensedAsync(server);
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
+		// Settings row 18, the update page; its first row updates the app.
+		app.Send(new[] { "menu", "ok" }.Concat(Enumerable.Repeat("down", 17)).Append("ok").ToArray());
+		await app.SeenAsync("Galrinor.Screens.UpdatePage", "Update application menu");
+		// The server's package is the app's version, then a newer one: downloaded, unzipped and
+		// checked, it goes to the updater activity, which installs it after its countdown.
+		app.Send("ok");
+		await app.SeenAsync("Galrinor.Screens.UpdatePage", "[toast] App update skip same version.");
+		lock (server.Data["appPackage"])
+			server.Data["appPackage"]["versionCode"] = 2;
+		app.Send("ok");
+		await app.SeenAsync("Galrinor.Screens.UpdatePage", "[toast] App update verification start.");
+		await app.NotedAsync("[activity] AutoAppUpdaterActivity");
+		await app.SeenAsync("Galrinor.Screens.UpdatePage", "[dialog] The app is updated");
 	}
 }
