@@ -106,6 +106,7 @@ public class StartTests
 			{
 				["customercd_key"] = "C001", ["useragentcd_key"] = "102", ["useragenttype_key"] = "0", ["uatype_key"] = "0",
 				["ChatUserId_key"] = "GALRINOR-2-us", ["MlocaMobileId_key"] = "100002", ["MlocaLicensed_key"] = "True", ["UiVersion_key"] = "2",
+				["UsageRegion_key"] = "1", // the US region, chosen on the licence screen: the chat ids end in -us
 			}.ToString());
 			File.WriteAllText(Path.Combine(prefs, "AndroidHost.securestorage.json"), new JObject { ["mcaccount_refresh_token_key"] = token["RefreshToken"] }.ToString());
 			return folder;
