@@ -135,7 +135,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public async Task TheLicenceScreenRefusesTheActivationWithItsMessages()
+	public async Task TheLicenceScreenRefusesTheActivationWithItsMessagesAndOpensItsMenu()
 	{
 		await using var server = await ServerHost.StartAsync();
 		using var app = new App(server.BaseUri.ToString());
@@ -148,17 +148,8 @@ public class StartTests
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "[toast] License activation error account ID.");
 		app.Send("text 2 c001-password", "tap Get license");
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "[toast] License activation error license count.");
-		app.Send("show");
-		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
-	}
-
-	[Fact]
-	public async Task ATapOnTheAuthCodeLabelOpensTheLicenceScreensMenu()
-	{
-		await using var server = await ServerHost.StartAsync();
-		using var app = new App(server.BaseUri.ToString());
-		await app.SeenAsync("Galrinor.Screens.StartupPage", "Get license");
-		// Its row names the licence screen's update check and switches it.
+		// A tap on the auth code's label opens the licence screen's menu: its row names the screen's
+		// update check and switches it.
 		app.Send("tap Switch auth code", "tap Auth code");
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "- Submenu update check soon");
 		app.Send("ok");
