@@ -43,7 +43,6 @@ namespace Amazon.KinesisFirehose.Model
 
     public class PutRecordBatchResponse
     {
-        public int FailedPutCount { get; set; }
     }
 }
 

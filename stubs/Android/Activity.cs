@@ -3,8 +3,7 @@
 // virtuals that the host (stubs/AndroidHost) calls; nothing is drawn. Dialogs keep their texts and
 // buttons and call their listeners when a host clicks or dismisses them, and take the keys a host gives
 // them; dialog fragments are removed when their dialog is dismissed, and stop with their activity;
-// notifications are kept in lists a host can read; alarms fire at their time; the device policy manager
-// keeps what it is told.
+// alarms fire at their time; the device policy manager keeps what it is told.
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -12,7 +11,7 @@ using Android.Views;
 
 namespace Android.App
 {
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+	public enum Result { }
 
 	public partial class Activity
 	{
@@ -28,9 +27,6 @@ namespace Android.App
 		FragmentManager fragmentManager;
 		public virtual LayoutInflater LayoutInflater => new LayoutInflater(this);
 		public virtual View CurrentFocus { get; set; }
-		public Activity Parent => null;
-		public Result ResultCode { get; private set; }
-		public Intent ResultData { get; private set; }
 		public override Context ApplicationContext => Application.Context;
 
 		protected virtual void OnCreate(Bundle savedInstanceState)
@@ -74,8 +70,6 @@ namespace Android.App
 			OnBackPressed();
 			return true;
 		}
-
-		public virtual bool OnKeyLongPress([Android.Runtime.GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
 
 		Keycode? tracked;
 
@@ -121,7 +115,6 @@ namespace Android.App
 		}
 
 		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
-		public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
 		public virtual void Finish()
 		{
@@ -130,19 +123,9 @@ namespace Android.App
 		}
 
 		public virtual void FinishAndRemoveTask() => Finish();
-		public virtual void FinishAffinity() => Finish();
-		public virtual bool MoveTaskToBack(bool nonRoot) => true;
 
-		public void SetResult(Result resultCode) { ResultCode = resultCode; }
-		public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
-
-		/// <summary>The intent goes to the host as any start; the request code is kept on it for the reply.</summary>
-		public virtual void StartActivityForResult(Intent intent, int requestCode)
-		{
-			intent.RequestCode = requestCode;
-			intent.Caller = this;
-			StartActivity(intent);
-		}
+		/// <summary>The intent goes to the host as any start.</summary>
+		public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
 
 		/// <summary>No dialog is shown: the answer is each permission's state as the host left it, delivered on the main looper.</summary>
 		public void RequestPermissions(string[] permissions, int requestCode)
@@ -150,23 +133,11 @@ namespace Android.App
 			var results = permissions.Select(p => AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, p)).ToArray();
 			Looper.PostToMain(() => OnRequestPermissionsResult(requestCode, permissions, results));
 		}
-
-		public void RunOnUiThread(Action action) => Looper.PostToMain(action);
-
-		public void StartLockTask() => InLockTask = true;
-		public void StopLockTask() => InLockTask = false;
-		public bool InLockTask { get; private set; }
-
-		public virtual void SetContentView(View view) { ContentView = view; }
-		public virtual void SetContentView(int layoutResID) { ContentView = LayoutInflater.Inflate(layoutResID, null); }
-		public View ContentView { get; private set; }
-		public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 	}
 
 	public partial class Application
 	{
 		public virtual void OnCreate() { }
-		public virtual void OnTerminate() { }
 	}
 
 	/// <summary>Manifest attribute of an activity; read by the Android build only.</summary>
@@ -175,21 +146,15 @@ namespace Android.App
 	{
 		public string Name { get; set; }
 		public string Label { get; set; }
-		public string Icon { get; set; }
 		public string Theme { get; set; }
 		public bool MainLauncher { get; set; }
 		public bool Enabled { get; set; }
 		public bool Exported { get; set; }
 		public bool DirectBootAware { get; set; }
 		public bool NoHistory { get; set; }
-		public bool ExcludeFromRecents { get; set; }
-		public bool AlwaysRetainTaskState { get; set; }
-		public bool ClearTaskOnLaunch { get; set; }
-		public string TaskAffinity { get; set; }
 		public LaunchMode LaunchMode { get; set; }
 		public ScreenOrientation ScreenOrientation { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
-		public SoftInput WindowSoftInputMode { get; set; }
 	}
 
 	/// <summary>Manifest attribute of a service; read by the Android build only.</summary>
@@ -197,28 +162,14 @@ namespace Android.App
 	public sealed class ServiceAttribute : Attribute
 	{
 		public string Name { get; set; }
-		public string Label { get; set; }
-		public bool Enabled { get; set; }
 		public bool Exported { get; set; }
-		public bool DirectBootAware { get; set; }
 		public string Permission { get; set; }
-		public string Process { get; set; }
-		public ForegroundService ForegroundServiceType { get; set; }
 	}
 
 	/// <summary>Manifest attribute of the application; read by the Android build only.</summary>
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ApplicationAttribute : Attribute
 	{
-		public string Name { get; set; }
-		public string Label { get; set; }
-		public string Icon { get; set; }
-		public string Theme { get; set; }
-		public bool AllowBackup { get; set; }
-		public bool Debuggable { get; set; }
-		public bool DirectBootAware { get; set; }
-		public bool UsesCleartextTraffic { get; set; }
-		public bool RequestLegacyExternalStorage { get; set; }
 	}
 
 	/// <summary>Manifest &lt;meta-data&gt;; read by the Android build only.</summary>
@@ -227,19 +178,18 @@ namespace Android.App
 	{
 		public MetaDataAttribute(string name) { Name = name; }
 		public string Name { get; }
-		public string Value { get; set; }
 		public string Resource { get; set; }
 	}
 
 	[Flags]
-	public enum ForegroundService { TypeNone = 0, TypeDataSync = 1, TypeMediaPlayback = 2, TypePhoneCall = 4, TypeLocation = 8, TypeConnectedDevice = 0x10, TypeMicrophone = 0x80 }
+	public enum ForegroundService { TypeLocation = 8 }
 
-	public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+	public enum StartCommandResult { Sticky = 1 }
 
 	[Flags]
-	public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
+	public enum StartCommandFlags { }
 
-	public enum StopForegroundFlags { Remove = 1, Detach = 2 }
+	public enum StopForegroundFlags { Detach = 2 }
 
 	/// <summary>A service: the host creates it on StartService and calls OnCreate, then OnStartCommand per start.</summary>
 	public abstract class Service : ContextWrapper
@@ -248,24 +198,13 @@ namespace Android.App
 		public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
 		public abstract IBinder OnBind(Intent intent);
 		public virtual void OnDestroy() { }
-		public virtual bool OnUnbind(Intent intent) => false;
 
-		/// <summary>The notification the service runs in the foreground with, or null.</summary>
-		public Notification ForegroundNotification { get; private set; }
-		public bool IsStopped { get; private set; }
-
-		public void StartForeground(int id, Notification notification) { ForegroundNotification = notification; }
+		public void StartForeground(int id, Notification notification) { }
 		public void StartForeground(int id, Notification notification, ForegroundService foregroundServiceType) => StartForeground(id, notification);
-		public void StopForeground(bool removeNotification) { ForegroundNotification = null; }
-		public void StopForeground(StopForegroundFlags flags) { ForegroundNotification = null; }
+		public void StopForeground(bool removeNotification) { }
+		public void StopForeground(StopForegroundFlags flags) { }
 
-		public void StopSelf()
-		{
-			IsStopped = true;
-			Host?.StopService(this, new Intent(this, GetType()));
-		}
-
-		public void StopSelf(int startId) => StopSelf();
+		public void StopSelf() => Host?.StopService(this, new Intent(this, GetType()));
 	}
 
 	public class ContextWrapper : Context
@@ -277,9 +216,7 @@ namespace Android.App
 		IDialogInterfaceOnCancelListener cancelListener;
 		IDialogInterfaceOnDismissListener dismissListener;
 
-		public Dialog() { }
 		public Dialog(Context context) { Context = context; }
-		public Dialog(Context context, int themeResId) { Context = context; }
 
 		/// <summary>The dialogs showing now, newest last (a host reads their texts).</summary>
 		public static readonly List<Dialog> Showing = new List<Dialog>();
@@ -288,8 +225,6 @@ namespace Android.App
 		public Window Window { get; } = new Window();
 		public bool IsShowing { get; private set; }
 		public bool Cancelable { get; private set; } = true;
-		public bool CanceledOnTouchOutside { get; private set; } = true;
-		public View ContentView { get; private set; }
 		internal IDialogInterfaceOnKeyListener KeyListener { get; set; }
 
 		public virtual void Show()
@@ -315,13 +250,11 @@ namespace Android.App
 			Dismiss();
 		}
 
-		public void Hide() => IsShowing = false;
 		public void SetCancelable(bool flag) => Cancelable = flag;
-		public void SetCanceledOnTouchOutside(bool cancel) => CanceledOnTouchOutside = cancel;
+		public void SetCanceledOnTouchOutside(bool cancel) { }
 		public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
 		public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
 		public void SetOnKeyListener(IDialogInterfaceOnKeyListener listener) => KeyListener = listener;
-		public void SetContentView(View view) => ContentView = view;
 		public void SetTitle(string title) => Title = title;
 		public string Title { get; set; }
 
@@ -354,12 +287,11 @@ namespace Android.App
 		public string Message { get; private set; }
 		public View View { get; private set; }
 		public View CustomTitle { get; private set; }
-		public int IconId { get; private set; }
 
 		public void SetMessage(string message) => Message = message;
 		public void SetView(View view) => View = view;
 		public void SetCustomTitle(View view) => CustomTitle = view;
-		public void SetIcon(int iconId) => IconId = iconId;
+		public void SetIcon(int iconId) { }
 
 		/// <summary>The buttons as laid out, left to right: the focused one clicks on the centre (or enter) key's up,
 		/// left and right move the focus along them.</summary>
@@ -408,12 +340,9 @@ namespace Android.App
 			public Builder(Context context) { this.context = context; }
 			public Builder(Context context, int themeResId) { this.context = context; }
 
-			public Context Context => context;
-
 			Builder Step(Action<AlertDialog> step) { steps.Add(step); return this; }
 
 			public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
-			public Builder SetTitle(int titleId) => Step(d => d.SetTitle(titleId.ToString()));
 			public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
 			public Builder SetIcon(int iconId) => Step(d => d.SetIcon(iconId));
 			public Builder SetView(View view) => Step(d => d.SetView(view));
@@ -421,10 +350,8 @@ namespace Android.App
 			public Builder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Positive, text, handler));
 			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Negative, text, handler));
-			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton((int)DialogButtonType.Neutral, text, handler));
 			public Builder SetOnKeyListener(IDialogInterfaceOnKeyListener listener) => Step(d => d.SetOnKeyListener(listener));
 			public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => Step(d => d.SetOnDismissListener(listener));
-			public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => Step(d => d.SetOnCancelListener(listener));
 
 			public AlertDialog Create()
 			{
@@ -447,8 +374,6 @@ namespace Android.App
 	{
 		public Bundle Arguments { get; set; }
 		public Activity Activity { get; internal set; }
-		public Context Context => Activity;
-		public string Tag { get; internal set; }
 		public virtual void OnStart() { }
 		public virtual void OnStop() { }
 		public virtual void OnDestroy() { }
@@ -478,7 +403,6 @@ namespace Android.App
 		public void Show(FragmentManager manager, string tag)
 		{
 			Activity = manager.Activity ?? Activity.Running.LastOrDefault();
-			Tag = tag;
 			manager.Add(this);
 			Dialog = OnCreateDialog(null);
 			if (Dialog != null)
@@ -491,15 +415,11 @@ namespace Android.App
 			OnStart();
 		}
 
-		public virtual void Dismiss() => Dialog?.Dismiss();
-		public virtual void DismissAllowingStateLoss() => Dismiss();
-
 		/// <summary>The dialog dismissed removes the fragment (stopped, then destroyed), as DialogFragment.dismissInternal does.</summary>
 		public virtual void OnDismiss(IDialogInterface dialog) => Manager?.Remove(this);
 
 		internal override void DestroyView() => Dialog?.Dismiss();
 		public virtual void OnCancel(IDialogInterface dialog) { }
-		public void SetCancelable(bool cancelable) { Cancelable = cancelable; Dialog?.SetCancelable(cancelable); }
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -507,7 +427,6 @@ namespace Android.App
 		readonly List<Fragment> fragments = new List<Fragment>();
 		internal Activity Activity { get; set; }
 		internal void Add(Fragment f) { f.Manager = this; lock (fragments) fragments.Add(f); }
-		public Fragment FindFragmentByTag(string tag) { lock (fragments) return fragments.LastOrDefault(f => f.Tag == tag); }
 
 		/// <summary>A fragment removed: stopped if it was started, its view destroyed (a dialog dismissed), then destroyed.</summary>
 		internal void Remove(Fragment f)
@@ -528,7 +447,7 @@ namespace Android.App
 	}
 
 	[Flags]
-	public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000, Mutable = 0x2000000 }
+	public enum PendingIntentFlags { CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000 }
 
 	/// <summary>An intent to start later on the app's behalf; Send starts it.</summary>
 	public sealed class PendingIntent : Java.Lang.Object
@@ -539,16 +458,9 @@ namespace Android.App
 		PendingIntent(Context context, Intent intent, bool service) { this.context = context; Intent = intent; this.service = service; }
 
 		public Intent Intent { get; }
-		public int RequestCode { get; private set; }
 
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-			new PendingIntent(context, intent, false) { RequestCode = requestCode };
-
-		public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-			new PendingIntent(context, intent, true) { RequestCode = requestCode };
-
-		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-			new PendingIntent(context, intent, false) { RequestCode = requestCode, broadcast = true };
+			new PendingIntent(context, intent, false);
 
 		bool broadcast;
 
@@ -559,12 +471,10 @@ namespace Android.App
 			else context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
 		}
 
-		public void Cancel() { }
-
 		public IntentSender IntentSender => new IntentSender(fillIn => { Intent.PutExtras(fillIn.Extras); Send(); });
 	}
 
-	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
+	public enum AlarmType { RtcWakeup = 0, Rtc = 1 }
 
 	/// <summary>Alarms: each set alarm is kept (time in ms since the epoch or boot, as its type says) until it fires at
 	/// its time, which sends its operation; setting one of the same operation replaces it.</summary>
@@ -591,57 +501,31 @@ namespace Android.App
 		}
 		public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
 		public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
-		public void Cancel(PendingIntent operation) { lock (Alarms) Alarms.RemoveAll(a => a.operation == operation); }
 	}
 
-	public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
-
-	public enum NotificationVisibility { Secret = -1, Private = 0, Public = 1 }
+	public enum NotificationImportance { Low = 2, Default = 3, High = 4 }
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 		public string Id { get; }
-		public string Name { get; set; }
-		public NotificationImportance Importance { get; set; }
-		public string Description { get; set; }
-		public NotificationVisibility LockscreenVisibility { get; set; }
-		public long[] VibrationPattern { get; private set; }
-		public Android.Net.Uri Sound { get; private set; }
-		public Android.Media.AudioAttributes AudioAttributes { get; private set; }
-		public bool ShouldVibrate { get; private set; }
-		public bool ShouldShowLights { get; private set; }
-		public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
-		public void EnableVibration(bool vibration) => ShouldVibrate = vibration;
-		public void EnableLights(bool lights) => ShouldShowLights = lights;
-		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { Sound = sound; AudioAttributes = audioAttributes; }
-		public void SetShowBadge(bool showBadge) { }
-		public void SetBypassDnd(bool bypassDnd) { }
+		public void SetVibrationPattern(long[] pattern) { }
+		public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { }
 	}
 
 	public class Notification : Java.Lang.Object
 	{
-		public string ChannelId { get; set; }
-		public string ContentTitle { get; set; }
-		public string ContentText { get; set; }
-		public int SmallIcon { get; set; }
-		public PendingIntent ContentIntent { get; set; }
-		public bool Ongoing { get; set; }
-		public bool AutoCancel { get; set; }
 	}
 
-	/// <summary>The notifications posted and the channels created, as the status bar would hold them.</summary>
+	/// <summary>The channels created, as the status bar would hold them.</summary>
 	public class NotificationManager : Java.Lang.Object
 	{
 		public readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
-		public readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
 
 		public void CreateNotificationChannel(NotificationChannel channel) { lock (Channels) Channels[channel.Id] = channel; }
 		public NotificationChannel GetNotificationChannel(string channelId) { lock (Channels) return Channels.TryGetValue(channelId, out var c) ? c : null; }
-		public void DeleteNotificationChannel(string channelId) { lock (Channels) Channels.Remove(channelId); }
-		public void Notify(int id, Notification notification) { lock (Posted) Posted[id] = notification; }
-		public void Cancel(int id) { lock (Posted) Posted.Remove(id); }
-		public void CancelAll() { lock (Posted) Posted.Clear(); }
+		public void Notify(int id, Notification notification) { }
+		public void Cancel(int id) { }
 	}
 
 	/// <summary>The running tasks: one per running activity, newest first.</summary>
@@ -651,14 +535,12 @@ namespace Android.App
 		{
 			lock (Activity.Running)
 				return Activity.Running.AsEnumerable().Reverse().Take(maxNum)
-					.Select(a => new RunningTaskInfo { BaseActivity = new ComponentName(a, a.GetType()), TopActivity = new ComponentName(a, a.GetType()) }).ToList();
+					.Select(a => new RunningTaskInfo { BaseActivity = new ComponentName(a, a.GetType()) }).ToList();
 		}
 
 		public class RunningTaskInfo : Java.Lang.Object
 		{
 			public ComponentName BaseActivity { get; set; }
-			public ComponentName TopActivity { get; set; }
-			public int NumActivities { get; set; } = 1;
 		}
 	}
 }

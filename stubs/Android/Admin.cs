@@ -29,13 +29,8 @@ namespace Android.App.Admin
 		/// <summary>The admin components active (by class name).</summary>
 		public readonly HashSet<string> ActiveAdmins = new HashSet<string>();
 		public readonly HashSet<string> HiddenPackages = new HashSet<string>();
-		public readonly List<(IntentFilter filter, ComponentName activity)> PersistentPreferred = new List<(IntentFilter, ComponentName)>();
-		public string[] LockTaskPackages { get; private set; } = new string[0];
-		public bool StatusBarDisabled { get; private set; }
-		public bool KeyguardDisabled { get; private set; }
 		public bool OverrideApnEnabled { get; set; }
 		public IList<Android.Telephony.Data.ApnSetting> OverrideApns { get; } = new List<Android.Telephony.Data.ApnSetting>();
-		public int Reboots { get; private set; }
 
 		void RequireOwner()
 		{
@@ -54,20 +49,18 @@ namespace Android.App.Admin
 			lock (HiddenPackages) return hidden ? HiddenPackages.Add(packageName) : HiddenPackages.Remove(packageName);
 		}
 
-		public void SetLockTaskPackages(ComponentName admin, string[] packages) { RequireOwner(); LockTaskPackages = packages; }
-		public bool IsLockTaskPermitted(string pkg) => LockTaskPackages.Contains(pkg);
-		public bool SetStatusBarDisabled(ComponentName admin, bool disabled) { RequireOwner(); StatusBarDisabled = disabled; return true; }
-		public bool SetKeyguardDisabled(ComponentName admin, bool disabled) { RequireOwner(); KeyguardDisabled = disabled; return true; }
-		public void AddPersistentPreferredActivity(ComponentName admin, IntentFilter filter, ComponentName activity) { RequireOwner(); lock (PersistentPreferred) PersistentPreferred.Add((filter, activity)); }
-		public void ClearPackagePersistentPreferredActivities(ComponentName admin, string packageName) { RequireOwner(); lock (PersistentPreferred) PersistentPreferred.RemoveAll(p => p.activity.PackageName == packageName); }
+		public void SetLockTaskPackages(ComponentName admin, string[] packages) => RequireOwner();
+		public bool SetStatusBarDisabled(ComponentName admin, bool disabled) { RequireOwner(); return true; }
+		public bool SetKeyguardDisabled(ComponentName admin, bool disabled) { RequireOwner(); return true; }
+		public void AddPersistentPreferredActivity(ComponentName admin, IntentFilter filter, ComponentName activity) => RequireOwner();
+		public void ClearPackagePersistentPreferredActivities(ComponentName admin, string packageName) => RequireOwner();
 		public bool IsOverrideApnEnabled(ComponentName admin) { RequireOwner(); return OverrideApnEnabled; }
 		public IList<Android.Telephony.Data.ApnSetting> GetOverrideApns(ComponentName admin) { RequireOwner(); return OverrideApns; }
 
-		/// <summary>A device owner's reboot: counted, and the power manager tells the host.</summary>
+		/// <summary>A device owner's reboot: the power manager tells the host.</summary>
 		public void Reboot(ComponentName admin)
 		{
 			RequireOwner();
-			Reboots++;
 			((Android.OS.PowerManager)Application.Context.GetSystemService(Context.PowerService)).Reboot(null);
 		}
 	}
@@ -103,7 +96,6 @@ namespace Android.App.Job
 			public Builder(int jobId, ComponentName jobService) { info.Id = jobId; info.Service = jobService; }
 			public Builder SetPeriodic(long intervalMillis) { info.IntervalMillis = intervalMillis; return this; }
 			public Builder SetMinimumLatency(long minLatencyMillis) { info.MinLatencyMillis = minLatencyMillis; return this; }
-			public Builder SetPersisted(bool isPersisted) => this;
 			public JobInfo Build() => info;
 		}
 	}
@@ -144,8 +136,5 @@ namespace Android.App.Job
 					RunAfter(job, job.IntervalMillis);
 			});
 		}
-
-		public void Cancel(int jobId) { lock (Pending) Pending.Remove(jobId); }
-		public void CancelAll() { lock (Pending) Pending.Clear(); }
 	}
 }

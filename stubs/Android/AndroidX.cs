@@ -11,30 +11,23 @@ namespace AndroidX.Core.App
 		/// <summary>No dialog: the activity hears each permission's state as the host left it (ContextCompat).</summary>
 		public static void RequestPermissions(global::Android.App.Activity activity, string[] permissions, int requestCode) =>
 			activity.RequestPermissions(permissions, requestCode);
-
-		public static bool ShouldShowRequestPermissionRationale(global::Android.App.Activity activity, string permission) => false;
 	}
 
 	public class NotificationCompat : Java.Lang.Object
 	{
-		public const int PriorityDefault = 0;
-		public const int PriorityHigh = 1;
-
 		public class Builder : Java.Lang.Object
 		{
 			readonly Notification notification = new Notification();
 
 			public Builder(Context context) { }
-			public Builder(Context context, string channelId) { notification.ChannelId = channelId; }
+			public Builder(Context context, string channelId) { }
 
-			public Builder SetContentTitle(string title) { notification.ContentTitle = title; return this; }
-			public Builder SetContentText(string text) { notification.ContentText = text; return this; }
-			public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
-			public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
-			public Builder SetOngoing(bool ongoing) { notification.Ongoing = ongoing; return this; }
-			public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
-			public Builder SetChannelId(string channelId) { notification.ChannelId = channelId; return this; }
-			public Builder SetPriority(int priority) => this;
+			public Builder SetContentTitle(string title) => this;
+			public Builder SetContentText(string text) => this;
+			public Builder SetSmallIcon(int icon) => this;
+			public Builder SetContentIntent(PendingIntent intent) => this;
+			public Builder SetOngoing(bool ongoing) => this;
+			public Builder SetAutoCancel(bool autoCancel) => this;
 			public Notification Build() => notification;
 		}
 	}

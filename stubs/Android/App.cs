@@ -126,7 +126,6 @@ namespace Android.Content
 		public string Label { get; set; }
 		public string Name { get; set; }
 		public string Permission { get; set; }
-		public bool DirectBootAware { get; set; }
 	}
 }
 
@@ -169,8 +168,6 @@ namespace Android.App
 		readonly List<IActivityLifecycleCallbacks> callbacks = new List<IActivityLifecycleCallbacks>();
 
 		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Add(callback); }
-
-		public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Remove(callback); }
 
 		/// <summary>What the host calls as it moves an activity through its lifecycle.</summary>
 		public void DispatchActivityLifecycle(Activity activity, string step, Bundle bundle = null)

@@ -34,10 +34,8 @@ namespace Android.Bluetooth
 
 		public BluetoothSocket(BluetoothDevice device) { this.device = device; }
 
-		public BluetoothDevice RemoteDevice => device;
 		public bool IsConnected { get; private set; }
 		public System.IO.Stream InputStream => IsConnected ? device.Link : null;
-		public System.IO.Stream OutputStream => IsConnected ? device.Link : null;
 
 		public void Connect()
 		{

@@ -32,9 +32,6 @@ namespace Android.Content
 		/// <summary>The host that runs activities and services; with none, a started intent is only recorded.</summary>
 		public static IContextHost Host { get; set; }
 
-		/// <summary>Every intent that started an activity or a service, in order, as the system saw them.</summary>
-		public static readonly List<Intent> StartedIntents = new List<Intent>();
-
 		static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
 		public virtual Context ApplicationContext => Android.App.Application.Context;
@@ -49,8 +46,6 @@ namespace Android.Content
 
 		/// <summary>The Java class of this context (its managed type).</summary>
 		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
-
-		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
 
 		public virtual void UnregisterReceiver(BroadcastReceiver receiver)
 		{
@@ -82,13 +77,11 @@ namespace Android.Content
 
 		public virtual void StartActivity(Intent intent)
 		{
-			lock (StartedIntents) StartedIntents.Add(intent);
 			Host?.StartActivity(this, intent);
 		}
 
 		public virtual ComponentName StartService(Intent service)
 		{
-			lock (StartedIntents) StartedIntents.Add(service);
 			Host?.StartService(this, service);
 			return service.Component;
 		}
@@ -146,29 +139,18 @@ namespace Android.Content
 		public Bundle Extras => extras.IsEmpty ? null : extras;
 
 		public bool HasExtra(string name) => extras.ContainsKey(name);
-		public Intent PutExtra(string name, long value) { extras.Put(name, value); return this; }
 		public Intent PutExtra(string name, Java.Lang.Object value) { extras.Put(name, value); return this; }
-		public Intent PutExtra(string name, string[] value) { extras.Put(name, value); return this; }
 		public Intent PutExtras(Bundle bundle) { extras.PutAll(bundle); return this; }
 		public Intent PutStringArrayListExtra(string name, IList<string> value) { extras.Put(name, value); return this; }
-		public long GetLongExtra(string name, long defaultValue) => extras.GetLong(name, defaultValue);
 		public Java.Lang.Object GetParcelableExtra(string name) => extras.Get(name) as Java.Lang.Object;
 		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent SetType(string type) { Type = type; return this; }
-		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent AddCategory(string category) { Categories.Add(category); return this; }
-		public Intent SetComponent(ComponentName component) { Component = component; return this; }
 		public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
-		public Intent SetClassName(Context packageContext, string className) { Component = new ComponentName(packageContext.PackageName, className); return this; }
-		public Intent SetPackage(string packageName) { Package = packageName; return this; }
-		public string Package { get; set; }
-
-		/// <summary>For StartActivityForResult: the activity to answer and its request code.</summary>
-		public int RequestCode { get; set; } = -1;
-		public Android.App.Activity Caller { get; set; }
+		public Intent SetPackage(string packageName) => this;
 
 		public static Intent CreateChooser(Intent target, string title) =>
 			new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
@@ -178,12 +160,8 @@ namespace Android.Content
 	{
 		readonly List<string> actions = new List<string>();
 
-		public IntentFilter() { }
-
 		public List<string> Categories { get; } = new List<string>();
-		public int Priority { get; set; }
 
-		public void AddAction(string action) => actions.Add(action);
 		public void AddCategory(string category) => Categories.Add(category);
 		public bool HasAction(string action) => action != null && (action == Action || actions.Contains(action));
 	}
@@ -191,14 +169,6 @@ namespace Android.Content
 	public partial class BroadcastReceiver
 	{
 		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
-		public bool IsOrderedBroadcast { get; set; }
-		public void AbortBroadcast() { }
-		public PendingResult GoAsync() => new PendingResult();
-
-		public class PendingResult : Java.Lang.Object
-		{
-			public void Finish() { }
-		}
 	}
 
 	/// <summary>Attribute of the manifest's &lt;intent-filter&gt;; read by the Android build only.</summary>
@@ -209,22 +179,17 @@ namespace Android.Content
 		public string[] Actions { get; }
 		public string[] Categories { get; set; }
 		public int Priority { get; set; }
-		public string DataScheme { get; set; }
-		public string DataMimeType { get; set; }
 	}
 
 	public class ComponentName : Java.Lang.Object
 	{
 		public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
-		public ComponentName(Context pkg, string cls) : this(pkg.PackageName, cls) { }
 		public ComponentName(Context pkg, Type cls) : this(pkg.PackageName, cls.FullName) { ManagedType = cls; }
 		public ComponentName(Context pkg, Java.Lang.Class cls) : this(pkg.PackageName, cls.Name) { ManagedType = cls.Type; }
 		public string PackageName { get; }
 		public string ClassName { get; }
-		public string ShortClassName => ClassName;
 		/// <summary>The managed class, when the component was named by its type.</summary>
 		public Type ManagedType { get; }
-		public string FlattenToString() => PackageName + "/" + ClassName;
 	}
 
 	/// <summary>Where a result intent goes: the pending intent it came from, with the result's extras added.</summary>
@@ -249,15 +214,11 @@ namespace Android.Content
 	{
 		GrantReadUriPermission = 0x1,
 		GrantWriteUriPermission = 0x2,
-		NoHistory = 0x40000000,
 		SingleTop = 0x20000000,
 		NewTask = 0x10000000,
 		ClearTop = 0x4000000,
 		ReorderToFront = 0x20000,
-		NoAnimation = 0x10000,
 		ClearTask = 0x8000,
-		ExcludeFromRecents = 0x800000,
-		ReceiverForeground = 0x10000000,
 	}
 
 	public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
@@ -283,11 +244,6 @@ namespace Android.Content
 		void OnCancel(IDialogInterface dialog);
 	}
 
-	public interface IDialogInterfaceOnClickListener
-	{
-		void OnClick(IDialogInterface dialog, int which);
-	}
-
 	public class DialogClickEventArgs : EventArgs
 	{
 		public DialogClickEventArgs(int which) { Which = which; }
@@ -303,14 +259,10 @@ namespace Android.OS
 		readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
 		public Bundle() { }
-		public Bundle(Bundle b) { PutAll(b); }
 
 		public bool IsEmpty { get { lock (values) return values.Count == 0; } }
-		public int Size() { lock (values) return values.Count; }
-		public ICollection<string> KeySet() { lock (values) return values.Keys.ToList(); }
 		public bool ContainsKey(string key) { lock (values) return values.ContainsKey(key); }
 		public object Get(string key) { lock (values) return values.TryGetValue(key, out var v) ? v : null; }
-		public void Remove(string key) { lock (values) values.Remove(key); }
 		public void Clear() { lock (values) values.Clear(); }
 		internal void Put(string key, object value) { lock (values) values[key] = value; }
 		public void PutAll(Bundle b)
@@ -323,19 +275,12 @@ namespace Android.OS
 		}
 
 		public void PutInt(string key, int value) => Put(key, value);
-		public void PutLong(string key, long value) => Put(key, value);
 		public void PutString(string key, string value) => Put(key, value);
 		public void PutBoolean(string key, bool value) => Put(key, value);
-		public void PutParcelable(string key, Java.Lang.Object value) => Put(key, value);
 		public int GetInt(string key) => GetInt(key, 0);
 		public int GetInt(string key, int defaultValue) => Get(key) is int i ? i : defaultValue;
-		public long GetLong(string key) => GetLong(key, 0);
-		public long GetLong(string key, long defaultValue) => Get(key) is long l ? l : defaultValue;
 		public string GetString(string key) => Get(key) as string;
-		public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
-		public bool GetBoolean(string key) => GetBoolean(key, false);
 		public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool b ? b : defaultValue;
-		public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
 	}
 
 	public class PersistableBundle : Bundle
@@ -349,32 +294,28 @@ namespace Android.OS
 	public class Binder : Java.Lang.Object, IBinder
 	{
 	}
-
-	public interface IParcelable
-	{
-	}
 }
 
 namespace Android.Content.PM
 {
-	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+	public enum LaunchMode { SingleTop = 1, SingleInstance = 3 }
 
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5 }
+	public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
 
 	[Flags]
-	public enum ConfigChanges { Mcc = 1, Mnc = 2, Locale = 4, Keyboard = 0x10, KeyboardHidden = 0x20, Orientation = 0x80, ScreenLayout = 0x100, UiMode = 0x200, ScreenSize = 0x400, SmallestScreenSize = 0x800, Density = 0x1000 }
+	public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
-	public enum ComponentEnabledState { Default = 0, Enabled = 1, Disabled = 2 }
+	public enum ComponentEnabledState { Enabled = 1, Disabled = 2 }
 
 	[Flags]
 	public enum ComponentEnableOption { DontKillApp = 1 }
 
 	[Flags]
-	public enum PackageInfoFlags { Activities = 1, Receivers = 2, Services = 4, MetaData = 0x80 }
+	public enum PackageInfoFlags { Activities = 1 }
 
 	public enum PackageInstallStatus { PendingUserAction = -1, Success = 0, Failure = 1, FailureBlocked = 2, FailureAborted = 3, FailureInvalid = 4, FailureConflict = 5, FailureStorage = 6, FailureIncompatible = 7 }
 
-	public enum PackageInstallMode { FullInstall = 1, InheritExisting = 2 }
+	public enum PackageInstallMode { FullInstall = 1 }
 
 	public class PackageInfo : Java.Lang.Object
 	{
@@ -441,14 +382,8 @@ namespace Android.Content.PM
 			lock (ComponentStates) ComponentStates[componentName.ClassName] = newState;
 		}
 
-		public ComponentEnabledState GetComponentEnabledSetting(ComponentName componentName)
-		{
-			lock (ComponentStates) return ComponentStates.TryGetValue(componentName.ClassName, out var s) ? s : ComponentEnabledState.Default;
-		}
-
 		public class NameNotFoundException : Java.Lang.Exception
 		{
-			public NameNotFoundException() { }
 			public NameNotFoundException(string name) : base(name) { }
 		}
 	}
@@ -525,9 +460,7 @@ namespace Android.Content.Res
 	{
 		public AssetFileDescriptor(string path) { Path = path; Length = new FileInfo(path).Length; }
 		public string Path { get; }
-		public long StartOffset => 0;
 		public long Length { get; }
-		public Java.IO.FileDescriptor FileDescriptor => new Java.IO.FileDescriptor(Path);
 		public void Close() { }
 	}
 

@@ -1,17 +1,17 @@
 // Stand-in for Android.Hardware, Android.Net, Android.Provider.Settings, more of Android.Telephony
 // and Android.Media (media player, ringtones) of the Android host: only the members the app head
-// calls. The proximity sensor reports what a host sets; the network is the one connection of
+// calls. The proximity sensor is listed and reports no reading; the network is the one connection of
 // ConnectivityManager; system settings are a table of values; a media player plays a WAV file's
 // samples into the speaker (ANDROID_SPEAKER_WAV) in real time and then raises Completion.
 using Android.Content;
 
 namespace Android.Hardware
 {
-	public enum SensorType { All = -1, Accelerometer = 1, Light = 5, Proximity = 8 }
+	public enum SensorType { All = -1, Proximity = 8 }
 
-	public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
+	public enum SensorDelay { Normal = 3 }
 
-	public enum SensorStatus { NoContact = -1, Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+	public enum SensorStatus { }
 
 	public class Sensor : Java.Lang.Object
 	{
@@ -25,10 +25,8 @@ namespace Android.Hardware
 
 	public class SensorEvent : Java.Lang.Object
 	{
-		public SensorEvent(Sensor sensor, float[] values) { Sensor = sensor; Values = values; Timestamp = System.Environment.TickCount64 * 1000000; }
 		public Sensor Sensor { get; }
 		public IList<float> Values { get; }
-		public long Timestamp { get; }
 	}
 
 	public interface ISensorEventListener
@@ -46,8 +44,6 @@ namespace Android.Hardware
 
 		public IList<Sensor> GetSensorList(SensorType type) { lock (Sensors) return Sensors.Where(s => type == SensorType.All || s.Type == type).ToList(); }
 
-		public Sensor GetDefaultSensor(SensorType type) => GetSensorList(type).FirstOrDefault();
-
 		public bool RegisterListener(ISensorEventListener listener, Sensor sensor, SensorDelay rate)
 		{
 			if (sensor == null)
@@ -57,17 +53,6 @@ namespace Android.Hardware
 		}
 
 		public void UnregisterListener(ISensorEventListener listener) { lock (listeners) listeners.RemoveAll(l => l.listener == listener); }
-
-		public void UnregisterListener(ISensorEventListener listener, Sensor sensor) { lock (listeners) listeners.RemoveAll(l => l.listener == listener && l.sensor == sensor); }
-
-		/// <summary>A reading of the sensor of that type, delivered to its listeners.</summary>
-		public void Report(SensorType type, params float[] values)
-		{
-			(ISensorEventListener listener, Sensor sensor)[] list;
-			lock (listeners) list = listeners.Where(l => l.sensor.Type == type).ToArray();
-			foreach (var (listener, sensor) in list)
-				listener.OnSensorChanged(new SensorEvent(sensor, values));
-		}
 	}
 }
 
@@ -84,10 +69,7 @@ namespace Android.Net
 		public static Uri Parse(string uriString) => new Uri(uriString);
 		public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
 
-		public string Scheme => uri?.Scheme ?? (text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null);
 		public string Path => uri != null ? System.Uri.UnescapeDataString(uri.AbsolutePath) : text;
-		public string Host => uri?.Host;
-		public string LastPathSegment => Path?.Split('/').LastOrDefault();
 		public override string ToString() => text;
 	}
 
@@ -103,9 +85,6 @@ namespace Android.Net
 		public string TypeName => Type == ConnectivityType.Wifi ? "WIFI" : Type == ConnectivityType.Mobile ? "MOBILE" : Type.ToString().ToUpperInvariant();
 		public string SubtypeName { get; set; } = "";
 		public string Reason { get; set; }
-		public string ExtraInfo { get; set; }
-		public bool IsAvailable => true;
-		public bool IsConnectedOrConnecting => IsConnected;
 	}
 
 	public partial class ConnectivityManager
@@ -125,42 +104,12 @@ namespace Android.Net
 				networkCallback.OnAvailable(n);
 		}
 
-		public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback) => RegisterDefaultNetworkCallback(networkCallback);
-
-		public void UnregisterNetworkCallback(NetworkCallback networkCallback) { lock (callbacks) callbacks.Remove(networkCallback); }
-
-		/// <summary>What a host calls as the connection comes or goes: the callbacks hear OnAvailable or OnLost.</summary>
-		public void SetConnected(bool connected)
-		{
-			var before = ActiveNetwork;
-			ActiveNetworkInfo.IsConnected = connected;
-			NetworkCallback[] list;
-			lock (callbacks) list = callbacks.ToArray();
-			foreach (var c in list)
-				if (connected) c.OnAvailable(ActiveNetwork);
-				else if (before != null) c.OnLost(before);
-		}
-
 		public class NetworkCallback : Java.Lang.Object
 		{
 			public virtual void OnAvailable(Network network) { }
 			public virtual void OnLost(Network network) { }
 		}
 	}
-
-	public class NetworkRequest : Java.Lang.Object
-	{
-		public class Builder : Java.Lang.Object
-		{
-			public Builder AddCapability(NetCapability capability) => this;
-			public Builder AddTransportType(TransportType transportType) => this;
-			public NetworkRequest Build() => new NetworkRequest();
-		}
-	}
-
-	public enum NetCapability { Internet = 12 }
-
-	public enum TransportType { Cellular = 0, Wifi = 1 }
 }
 
 namespace Android.Provider
@@ -172,18 +121,11 @@ namespace Android.Provider
 		public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
 		public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
 		public const string ActionWirelessSettings = "android.settings.WIRELESS_SETTINGS";
-		public const string ActionManageWriteSettings = "android.settings.action.MANAGE_WRITE_SETTINGS";
-		public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
 
 		public class NameValueTable : Java.Lang.Object
 		{
 			internal static int GetInt(Dictionary<string, int> table, string name, int def) { lock (table) return table.TryGetValue(name, out var v) ? v : def; }
 			internal static bool PutInt(Dictionary<string, int> table, string name, int value) { lock (table) table[name] = value; return true; }
-			internal static int GetInt(Dictionary<string, int> table, string name)
-			{
-				lock (table)
-					return table.TryGetValue(name, out var v) ? v : throw new SettingNotFoundException(name);
-			}
 		}
 
 		public class System : NameValueTable
@@ -194,7 +136,6 @@ namespace Android.Provider
 			public static bool WriteAllowed { get; set; } = true;
 			public static bool CanWrite(Context context) => WriteAllowed;
 			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
-			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
 			public static bool PutInt(ContentResolver cr, string name, int value)
 			{
 				if (!WriteAllowed)
@@ -207,7 +148,6 @@ namespace Android.Provider
 		{
 			public static readonly Dictionary<string, int> Values = new Dictionary<string, int>();
 			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
-			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
 			public static bool PutInt(ContentResolver cr, string name, int value) => PutInt(Values, name, value);
 		}
 
@@ -215,39 +155,22 @@ namespace Android.Provider
 		{
 			public static readonly Dictionary<string, int> Values = new Dictionary<string, int>();
 			public static int GetInt(ContentResolver cr, string name, int def) => GetInt(Values, name, def);
-			public static int GetInt(ContentResolver cr, string name) => GetInt(Values, name);
 			public static bool PutInt(ContentResolver cr, string name, int value) => PutInt(Values, name, value);
-		}
-
-		public class SettingNotFoundException : Android.Util.AndroidException
-		{
-			public SettingNotFoundException(string name) : base(name) { }
 		}
 	}
 
 	public static class MediaStore
 	{
-		public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
-		public const string ExtraOutput = "output";
-	}
-}
-
-namespace Android.Util
-{
-	public class AndroidException : Java.Lang.Exception
-	{
-		public AndroidException(string message) : base(message) { }
 	}
 }
 
 namespace Android.Telephony
 {
-	public enum DataConnectionStatus { Disconnected = 0, Connecting = 1, Connected = 2, Suspended = 3 }
+	public enum DataConnectionStatus { }
 
 	public partial class PhoneStateListener
 	{
 		public virtual void OnDataConnectionStateChanged(DataConnectionStatus state, NetworkType networkType) { }
-		public virtual void OnDataConnectionStateChanged(DataConnectionStatus state) { }
 	}
 }
 
@@ -258,14 +181,12 @@ namespace Android.Telephony.Data
 		public string EntryName { get; set; }
 		public string ApnName { get; set; }
 		public string User { get; set; }
-		public string Password { get; set; }
-		public int Id { get; set; }
 	}
 }
 
 namespace Android.Media
 {
-	public enum RingtoneType { Ringtone = 1, Notification = 2, Alarm = 4, All = 7 }
+	public enum RingtoneType { Ringtone = 1, Notification = 2 }
 
 	/// <summary>The default sounds: files under Resources/sounds beside the program, by type (notification.wav ...).</summary>
 	public static class RingtoneManager
@@ -291,11 +212,6 @@ namespace Android.Media
 
 		public bool IsPlaying { get; private set; }
 		public bool Looping { get; set; }
-		public float LeftVolume { get; private set; } = 1;
-		public float RightVolume { get; private set; } = 1;
-		public Stream StreamType { get; private set; } = Stream.Music;
-		public AudioAttributes AudioAttributes { get; private set; }
-		public int AudioSessionId { get; set; }
 
 		/// <summary>Length in ms, once prepared.</summary>
 		public int Duration => duration;
@@ -313,21 +229,10 @@ namespace Android.Media
 			return p;
 		}
 
-		public static MediaPlayer Create(Context context, int resid)
-		{
-			var p = new MediaPlayer();
-			using (var fd = context.Resources.OpenRawResourceFd(resid))
-				p.SetDataSource(fd.Path);
-			p.Prepare();
-			return p;
-		}
-
 		public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(uri.Path);
 		public void SetDataSource(string path) => this.path = path;
-		public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length) => path = fd.Path;
-		public void SetAudioStreamType(Stream streamtype) => StreamType = streamtype;
-		public void SetAudioAttributes(AudioAttributes attributes) => AudioAttributes = attributes;
-		public void SetVolume(float leftVolume, float rightVolume) { LeftVolume = leftVolume; RightVolume = rightVolume; }
+		public void SetAudioStreamType(Stream streamtype) { }
+		public void SetVolume(float leftVolume, float rightVolume) { }
 
 		public void Prepare()
 		{
@@ -337,8 +242,6 @@ namespace Android.Media
 			startPosition = 0;
 			Prepared?.Invoke(this, EventArgs.Empty);
 		}
-
-		public void PrepareAsync() => System.Threading.Tasks.Task.Run(Prepare);
 
 		public void Start()
 		{

@@ -12,13 +12,11 @@ namespace Java.Lang
 
 	public class Throwable : System.Exception
 	{
-		public Throwable() { }
 		public Throwable(string message) : base(message) { }
 	}
 
 	public class SecurityException : Throwable
 	{
-		public SecurityException() { }
 		public SecurityException(string message) : base(message) { }
 	}
 }

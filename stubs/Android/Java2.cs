@@ -7,13 +7,11 @@ namespace Java.Lang
 {
 	public class Exception : Throwable
 	{
-		public Exception() { }
 		public Exception(string message) : base(message) { }
 	}
 
 	public class RuntimeException : Exception
 	{
-		public RuntimeException() { }
 		public RuntimeException(string message) : base(message) { }
 	}
 
@@ -37,14 +35,6 @@ namespace Java.Lang
 		public ReflectiveOperationException(string message) : base(message) { }
 	}
 
-	public class Thread : Object
-	{
-		internal Thread(System.Threading.Thread thread) { Managed = thread; }
-		internal System.Threading.Thread Managed { get; }
-		public static Thread CurrentThread() => new Thread(System.Threading.Thread.CurrentThread);
-		public string Name => Managed.Name;
-	}
-
 	/// <summary>A Java class: the managed type that stands for it.</summary>
 	public sealed class Class : Object
 	{
@@ -59,7 +49,6 @@ namespace Java.Lang
 
 		public System.Type Type { get; }
 		public string Name => known.FirstOrDefault(k => k.Value == Type).Key ?? Type.FullName;
-		public string SimpleName => Type.Name;
 
 		public static Class FromType(System.Type type) => new Class(type);
 
@@ -75,8 +64,6 @@ namespace Java.Lang
 			var method = Type.GetMethods().FirstOrDefault(m => m.Name == pascal && m.GetParameters().Length == parameterTypes.Length);
 			return method != null ? new Reflect.Method(name, method) : throw new NoSuchMethodException(Name + "." + name);
 		}
-
-		public Reflect.Method GetDeclaredMethod(string name, params Class[] parameterTypes) => GetMethod(name, parameterTypes);
 	}
 
 	public sealed class String : Object
@@ -97,9 +84,6 @@ namespace Java.Lang
 	{
 		static readonly Runtime runtime = new Runtime();
 		public static Runtime GetRuntime() => runtime;
-
-		/// <summary>Runs the command line on the host (split on spaces, as Runtime.exec(String) does).</summary>
-		public Process Exec(string command) => Exec(command.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 
 		public Process Exec(string[] parts)
 		{
@@ -123,9 +107,6 @@ namespace Java.Lang
 		internal Process(System.Diagnostics.Process process) { this.process = process; }
 		public System.IO.Stream InputStream => process.StandardOutput.BaseStream;
 		public System.IO.Stream ErrorStream => process.StandardError.BaseStream;
-		public int WaitFor() { process.WaitForExit(); return process.ExitCode; }
-		public int ExitValue() => process.HasExited ? process.ExitCode : throw new IllegalStateException("process hasn't exited");
-		public void Destroy() { try { process.Kill(); } catch (InvalidOperationException) { } }
 	}
 
 }
@@ -137,7 +118,6 @@ namespace Java.Lang.Reflect
 		readonly System.Reflection.MethodInfo method;
 		internal Method(string name, System.Reflection.MethodInfo method) { Name = name; this.method = method; }
 		public string Name { get; }
-		public bool Accessible { get; set; }
 
 		/// <summary>Calls the member on the receiver (null for a static one); the result is the managed value.</summary>
 		public object Invoke(Java.Lang.Object receiver, params object[] args)
@@ -167,12 +147,6 @@ namespace Java.IO
 		public IOException(string message) : base(message) { }
 	}
 
-	public class FileDescriptor : Java.Lang.Object
-	{
-		public FileDescriptor(string path) { Path = path; }
-		internal string Path { get; }
-	}
-
 	public class InputStreamReader : Java.Lang.Object
 	{
 		public InputStreamReader(System.IO.Stream stream) { Reader = new StreamReader(stream); }
@@ -184,7 +158,6 @@ namespace Java.IO
 		readonly InputStreamReader reader;
 		public BufferedReader(InputStreamReader reader) { this.reader = reader; }
 		public string ReadLine() => reader.Reader.ReadLine();
-		public void Close() => reader.Reader.Dispose();
 	}
 }
 
@@ -194,7 +167,6 @@ namespace Android.OS
 	public static class SystemProperties
 	{
 		public static readonly Dictionary<string, string> Values = new Dictionary<string, string>();
-		public static string Get(string key) => Get(key, "");
 		public static string Get(string key, string def) { lock (Values) return Values.TryGetValue(key, out var v) ? v : def; }
 	}
 }

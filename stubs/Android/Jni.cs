@@ -49,7 +49,6 @@ namespace Java.Util
 {
 	public class Properties : Java.Lang.Object
 	{
-		protected Properties(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 }
 
@@ -59,7 +58,6 @@ namespace Android.Runtime
 	{
 		DoNotTransfer = 0,
 		TransferLocalRef = 1,
-		TransferGlobalRef = 2,
 	}
 
 	public interface IJavaObject : IDisposable
@@ -94,9 +92,7 @@ namespace Android.Runtime
 	{
 		readonly long value;
 
-		public JValue(bool value) { this.value = value ? 1 : 0; }
 		public JValue(int value) { this.value = value; }
-		public JValue(long value) { this.value = value; }
 		public JValue(IntPtr value) { this.value = (long)value; }
 		public JValue(IJavaObject value) { this.value = value == null ? 0 : (long)value.Handle; }
 	}
@@ -173,11 +169,7 @@ namespace Java.Interop
 
 	public struct JniObjectReference
 	{
-		public JniObjectReference(IntPtr handle) { Handle = handle; }
-
 		public IntPtr Handle { get; }
-
-		public bool IsValid => Handle != IntPtr.Zero;
 	}
 
 	/// <summary>A JNI call argument, as the Java.Interop members take it.</summary>
@@ -185,13 +177,9 @@ namespace Java.Interop
 	{
 		readonly long value;
 
-		public JniArgumentValue(bool value) { this.value = value ? 1 : 0; }
-		public JniArgumentValue(sbyte value) { this.value = value; }
-		public JniArgumentValue(short value) { this.value = value; }
 		public JniArgumentValue(int value) { this.value = value; }
 		public JniArgumentValue(long value) { this.value = value; }
 		public JniArgumentValue(IntPtr value) { this.value = (long)value; }
-		public JniArgumentValue(JniObjectReference value) { this.value = (long)value.Handle; }
 	}
 
 	/// <summary>The Java class a managed peer type binds; the class is absent, so its reference is null.</summary>

@@ -36,7 +36,6 @@ namespace Android.Locations
 
 	public enum Availability
 	{
-		OutOfService = 0, TemporarilyUnavailable = 1, Available = 2,
 	}
 
 	public interface ILocationListener
@@ -50,7 +49,6 @@ namespace Android.Locations
 	public class LocationManager : Java.Lang.Object
 	{
 		public const string GpsProvider = "gps";
-		public const string NetworkProvider = "network";
 		public const string PassiveProvider = "passive";
 
 		readonly object sync = new object();
@@ -69,10 +67,6 @@ namespace Android.Locations
 		}
 
 		public IList<string> GetProviders(bool enabledOnly) => new List<string> { GpsProvider, PassiveProvider };
-
-		public IList<string> AllProviders => GetProviders(false);
-
-		public bool IsProviderEnabled(string provider) => provider == GpsProvider || provider == PassiveProvider;
 
 		public Location GetLastKnownLocation(string provider) { lock (sync) return last; }
 
@@ -135,7 +129,6 @@ namespace Android.Locations
 	public class Geocoder : Java.Lang.Object
 	{
 		public Geocoder(Android.Content.Context context) { }
-		public static bool IsPresent => false;
 		public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults) =>
 			Task.FromResult<IList<Address>>(new List<Address>());
 	}

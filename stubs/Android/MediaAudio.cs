@@ -3,31 +3,31 @@
 // flags and stream volumes a caller sets; no sound is played.
 namespace Android.Media
 {
-	public enum Mode { Normal = 0, Ringtone = 1, InCall = 2, InCommunication = 3 }
+	public enum Mode { Normal = 0, InCommunication = 3 }
 
 	public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
 
-	public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }
+	public enum Stream { VoiceCall = 0, Ring = 2, Music = 3 }
 
-	public enum AudioContentType { Unknown = 0, Speech = 1, Music = 2, Movie = 3, Sonification = 4 }
+	public enum AudioContentType { Music = 2 }
 
-	public enum AudioUsageKind { Unknown = 0, Media = 1, VoiceCommunication = 2, VoiceCommunicationSignalling = 3, Alarm = 4, Notification = 5, NotificationRingtone = 6 }
+	public enum AudioUsageKind { Media = 1, Notification = 5 }
 
-	public enum AudioSource { Default = 0, Mic = 1, VoiceCall = 4, VoiceRecognition = 6, VoiceCommunication = 7, RemoteSubmix = 8, Unprocessed = 9 }
+	public enum AudioSource { Mic = 1, VoiceRecognition = 6, VoiceCommunication = 7 }
 
 	public enum ChannelOut { Mono = 4, Stereo = 12 }
 
-	public enum Adjust { Lower = -1, Same = 0, Raise = 1, Mute = -100, Unmute = 100, ToggleMute = 101 }
+	public enum Adjust { Lower = -1, Raise = 1 }
 
-	public enum ScoState { Error = -1, Disconnected = 0, Connected = 1, Connecting = 2 }
+	public enum ScoState { Disconnected = 0 }
 
 	[Flags]
-	public enum VolumeNotificationFlags { None = 0, ShowUi = 1, PlaySound = 4, Vibrate = 16 }
+	public enum VolumeNotificationFlags { ShowUi = 1, PlaySound = 4 }
 
 	public enum Encoding { Pcm16bit = 2, Pcm8bit = 3, PcmFloat = 4 }
 
 	[Flags]
-	public enum GetDevicesTargets { Inputs = 1, Outputs = 2, All = 3 }
+	public enum GetDevicesTargets { Inputs = 1, Outputs = 2 }
 
 	public enum AudioDeviceType
 	{
@@ -66,8 +66,6 @@ namespace Android.Media
 			new AudioDeviceInfo(AudioDeviceType.BuiltinMic, false),
 		};
 
-		public AudioDeviceInfo CommunicationDevice { get; private set; }
-
 		public AudioDeviceInfo[] GetDevices(GetDevicesTargets flags)
 		{
 			lock (Devices)
@@ -76,13 +74,10 @@ namespace Android.Media
 
 		public bool SetCommunicationDevice(AudioDeviceInfo device)
 		{
-			if (device == null)
-				return false;
-			CommunicationDevice = device;
-			return true;
+			return device != null;
 		}
 
-		public void ClearCommunicationDevice() => CommunicationDevice = null;
+		public void ClearCommunicationDevice() { }
 
 		public void StartBluetoothSco() => BluetoothScoOn = true;
 

@@ -28,7 +28,6 @@ namespace Android.Graphics
 		public sealed class CompressFormat : Java.Lang.Object
 		{
 			public static CompressFormat Jpeg { get; } = new CompressFormat();
-			public static CompressFormat Png { get; } = new CompressFormat();
 		}
 
 		/// <summary>No bitmap is ever made on the host, so there are no pixels to write.</summary>

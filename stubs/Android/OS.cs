@@ -8,7 +8,7 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Kitkat = 19, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33,
+		Kitkat = 19, M = 23, O = 26, Q = 29, R = 30, S = 31,
 	}
 
 	public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
@@ -58,18 +58,12 @@ namespace Android.OS
 
 		public static void PrepareMainLooper() => current = MainLooper = new Looper();
 
-		public static void Prepare() => current ??= new Looper();
-
-		public Java.Lang.Thread Thread { get; } = new Java.Lang.Thread(System.Threading.Thread.CurrentThread);
-
 		/// <summary>Runs the current thread's queue until Quit; an exception thrown by a message ends the loop, as on Android.</summary>
 		public static void Loop()
 		{
 			foreach (var action in current.queue.GetConsumingEnumerable())
 				action();
 		}
-
-		public void Quit() => queue.CompleteAdding();
 
 		internal bool Enqueue(Action action)
 		{
@@ -92,7 +86,7 @@ namespace Android.Util
 {
 	public enum LogPriority
 	{
-		Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6, Assert = 7,
+		Verbose = 2, Debug = 3, Warn = 5, Error = 6,
 	}
 
 	/// <summary>logcat: the host's standard error.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for more of Android.OS of the Android host (handlers, wake locks, timers, vibrator,
 // storage folders, battery enums): only the members the app head calls. A handler posts to its
-// looper's queue (Looper.Loop runs it); wake locks count their holds; the vibrator records what
-// it was asked to play; public storage folders lie under the app data root (ANDROID_APP_DATA).
+// looper's queue (Looper.Loop runs it); wake locks count their holds; the vibrator plays nothing;
+// public storage folders lie under the app data root (ANDROID_APP_DATA).
 namespace Android.OS
 {
 	public class Handler : Java.Lang.Object
@@ -10,8 +10,6 @@ namespace Android.OS
 
 		public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
 		public Handler(Looper looper) { this.looper = looper; }
-
-		public Looper Looper => looper;
 
 		/// <summary>Queues the action on the looper; with no looper (none prepared), it runs on a pool thread.</summary>
 		public bool Post(Action action)
@@ -31,22 +29,17 @@ namespace Android.OS
 	[Flags]
 	public enum WakeLockFlags
 	{
-		Partial = 0x1, ScreenDim = 0x6, ScreenBright = 0xa, Full = 0x1a, ProximityScreenOff = 0x20,
+		Partial = 0x1, ScreenBright = 0xa, ProximityScreenOff = 0x20,
 		AcquireCausesWakeup = 0x10000000, OnAfterRelease = 0x20000000,
 	}
 
 	public partial class PowerManager
 	{
-		public bool IsInteractive { get; set; } = true;
-		public bool IsScreenOn => IsInteractive;
-
 		/// <summary>Asked by a device owner; the host is told through Rebooted (the reason), nothing restarts here.</summary>
 		public void Reboot(string reason) => Rebooted?.Invoke(this, reason);
 		public event EventHandler<string> Rebooted;
 
 		public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(levelAndFlags, tag);
-
-		public bool IsWakeLockLevelSupported(int level) => true;
 
 		/// <summary>A wake lock: counts its holds (reference counted as on Android); a timed acquire releases itself.</summary>
 		public sealed class WakeLock : Java.Lang.Object
@@ -59,8 +52,6 @@ namespace Android.OS
 			public WakeLockFlags Flags { get; }
 			public string Tag { get; }
 			public bool IsHeld { get { lock (this) return holds > 0; } }
-
-			public void SetReferenceCounted(bool value) => referenceCounted = value;
 
 			public void Acquire() { lock (this) holds = referenceCounted ? holds + 1 : 1; }
 
@@ -79,8 +70,6 @@ namespace Android.OS
 					holds = referenceCounted ? holds - 1 : 0;
 				}
 			}
-
-			public void Release(int flags) => Release();
 		}
 	}
 
@@ -128,21 +117,8 @@ namespace Android.OS
 	/// <summary>The vibrator: nothing moves; the last pattern asked for is kept.</summary>
 	public class Vibrator : Java.Lang.Object
 	{
-		public long[] LastPattern { get; private set; }
-		public bool HasVibrator => true;
-		public void Vibrate(long[] pattern, int repeat) => LastPattern = pattern;
-		public void Vibrate(long milliseconds) => LastPattern = new[] { 0L, milliseconds };
-		public void Vibrate(VibrationEffect effect) => LastPattern = effect.Timings;
+		public void Vibrate(long[] pattern, int repeat) { }
 		public void Cancel() { }
-	}
-
-	public class VibrationEffect : Java.Lang.Object
-	{
-		public const int DefaultAmplitude = -1;
-		VibrationEffect(long[] timings) { Timings = timings; }
-		internal long[] Timings { get; }
-		public static VibrationEffect CreateOneShot(long milliseconds, int amplitude) => new VibrationEffect(new[] { 0L, milliseconds });
-		public static VibrationEffect CreateWaveform(long[] timings, int repeat) => new VibrationEffect(timings);
 	}
 
 	/// <summary>Shared storage: folders under the app data root's "storage" folder.</summary>
@@ -150,11 +126,6 @@ namespace Android.OS
 	{
 		public static readonly string DirectoryMovies = "Movies";
 		public static readonly string DirectoryPictures = "Pictures";
-		public static readonly string DirectoryDownloads = "Download";
-		public static readonly string DirectoryDocuments = "Documents";
-		public static readonly string DirectoryMusic = "Music";
-
-		public static Java.IO.File ExternalStorageDirectory => Dir(null);
 
 		public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Dir(type);
 
@@ -192,7 +163,6 @@ namespace Android.OS
 	public static class SystemClock
 	{
 		public static long ElapsedRealtime() => System.Environment.TickCount64;
-		public static long UptimeMillis() => System.Environment.TickCount64;
 	}
 }
 

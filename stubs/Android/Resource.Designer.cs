@@ -15,9 +15,6 @@ namespace _Microsoft.Android.Resource.Designer
 			public const int app_icon = 0x7f080000;
 			public const int notification_icon = 0x7f080001;
 			public const int notify = 0x7f080002;
-
-			/// <summary>The name of an id of this type, or null.</summary>
-			public static string NameOf(int id) => IdNames.NameOf(typeof(Drawable), id);
 		}
 
 		public partial class Id
@@ -27,9 +24,6 @@ namespace _Microsoft.Android.Resource.Designer
 			public const int editText = 0x7f090002;
 			public const int lblMessage = 0x7f090003;
 			public const int lblTitle = 0x7f090004;
-
-			/// <summary>The name of an id of this type, or null.</summary>
-			public static string NameOf(int id) => IdNames.NameOf(typeof(Id), id);
 		}
 
 		public partial class Layout
@@ -39,9 +33,6 @@ namespace _Microsoft.Android.Resource.Designer
 			public const int TextDialogLayout = 0x7f0c0002;
 			public const int rounded_button = 0x7f0c0003;
 			public const int rounded_button2 = 0x7f0c0004;
-
-			/// <summary>The name of an id of this type, or null.</summary>
-			public static string NameOf(int id) => IdNames.NameOf(typeof(Layout), id);
 		}
 
 		public partial class Raw

@@ -4,12 +4,12 @@ namespace Android.Telephony
 {
 	public enum MultiSimMode
 	{
-		Allowed = 0, NotSupportedByCarrier = 2, NotSupportedByHardware = 1,
+		Allowed = 0, NotSupportedByHardware = 1,
 	}
 
 	public enum NetworkType
 	{
-		Unknown = 0, Gprs = 1, Edge = 2, Umts = 3, Cdma = 4, Hsdpa = 8, Lte = 13, Nr = 20,
+		Unknown = 0, Cdma = 4, Hsdpa = 8, Lte = 13,
 	}
 
 	public partial class TelephonyManager : Java.Lang.Object

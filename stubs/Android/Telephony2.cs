@@ -3,7 +3,7 @@
 // told of each change through their executor.
 namespace Android.Telephony
 {
-	public enum CallState { Idle = 0, Ringing = 1, Offhook = 2 }
+	public enum CallState { Ringing = 1, Offhook = 2 }
 
 	public abstract class TelephonyCallback : Java.Lang.Object
 	{
@@ -43,5 +43,3 @@ namespace Android.Telephony
 		}
 	}
 }
-
-namespace AndroidX.Core.App { class NamespaceAnchor { } }

@@ -1,13 +1,12 @@
 // Stand-in for the signal-strength side of Android.Telephony on the Android host (and the
-// permission check the listener makes): the strength is what the host sets, and each listener
-// registered for it is told at once and on every change. Every permission counts as granted at
+// permission check the listener makes): no strength is known, so a listener registered for it
+// hears none. Every permission counts as granted at
 // install unless the host revokes it.
 namespace Android.Telephony
 {
 	[Flags]
 	public enum PhoneStateListenerFlags
 	{
-		None = 0,
 		DataConnectionState = 0x40,
 		SignalStrengths = 0x100,
 	}
@@ -30,35 +29,8 @@ namespace Android.Telephony
 
 	public partial class TelephonyManager
 	{
-		readonly List<PhoneStateListener> signalListeners = new List<PhoneStateListener>();
-		SignalStrength signalStrength;
-
-		/// <summary>The strength of the serving cell, as the host sets it; null until then.</summary>
-		public SignalStrength SignalStrength
-		{
-			get => signalStrength;
-			set
-			{
-				signalStrength = value;
-				PhoneStateListener[] list;
-				lock (signalListeners) list = signalListeners.ToArray();
-				foreach (var l in list)
-					l.OnSignalStrengthsChanged(value);
-			}
-		}
-
-		/// <summary>SignalStrengths registers the listener (told the current strength at once); None removes it.</summary>
-		public void Listen(PhoneStateListener listener, PhoneStateListenerFlags events)
-		{
-			lock (signalListeners)
-			{
-				signalListeners.Remove(listener);
-				if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths))
-					signalListeners.Add(listener);
-			}
-			if (events.HasFlag(PhoneStateListenerFlags.SignalStrengths) && signalStrength != null)
-				listener.OnSignalStrengthsChanged(signalStrength);
-		}
+		/// <summary>No signal strength is known here, so a listener hears none.</summary>
+		public void Listen(PhoneStateListener listener, PhoneStateListenerFlags events) { }
 	}
 }
 

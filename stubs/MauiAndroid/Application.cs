@@ -141,8 +141,6 @@ public static class PlatformAndroid
 			}
 		}
 
-		public static Android.Content.Context AppContext => Android.App.Application.Context;
-
 		public static void Init(Android.App.Application application) => Track(application);
 
 		public static void Init(Activity activity, Bundle bundle)
@@ -150,8 +148,6 @@ public static class PlatformAndroid
 			SetCurrent(activity);
 			Track(Android.App.Application.Context as Android.App.Application);
 		}
-
-		public static void OnResume(Activity activity) => SetCurrent(activity);
 	}
 
 	sealed class Tracker : Java.Lang.Object, Android.App.Application.IActivityLifecycleCallbacks

@@ -28,9 +28,6 @@ namespace Microsoft.Maui.Dispatching
 
 		/// <summary>The one UI dispatcher, whichever thread asks (the app has a single UI thread).</summary>
 		public IDispatcher GetForCurrentThread() => Dispatcher;
-
-		/// <summary>Ends the UI thread's loop once what is queued has run.</summary>
-		public void Quit() => Looper.MainLooper.Quit();
 	}
 
 	public sealed class UIThreadDispatcher : IDispatcher

@@ -1,9 +1,8 @@
 // Stand-in for the Compatibility renderers of the MAUI Android layer (missing from MAUI's net10.0
 // build): VisualElementRenderer, ViewRenderer, ListViewRenderer, EntryRenderer, LabelRenderer,
-// the AppCompat ButtonRenderer, ColorExtensions, AddCompatibilityRenderer and ExportRenderer.
-// A renderer holds its element and a native control (an Android.Widget stand-in) kept in step with
-// the element's text and colours; nothing is drawn. Registered renderers are kept in
-// CompatibilityRenderers, which creates the renderer of an element for a host.
+// the AppCompat ButtonRenderer, ColorExtensions and AddCompatibilityRenderer (which registers
+// nothing: no host creates a renderer). A renderer holds its element and a native control (an
+// Android.Widget stand-in) kept in step with the element's text and colours; nothing is drawn.
 using System.ComponentModel;
 using Android.Content;
 using Microsoft.Maui.Controls.Platform;
@@ -11,47 +10,17 @@ using AView = Android.Views.View;
 
 namespace Microsoft.Maui.Controls.Handlers.Compatibility
 {
-	public interface IVisualElementRenderer
-	{
-		VisualElement Element { get; }
-		AView View { get; }
-		void SetElement(VisualElement element);
-	}
-
-	public class VisualElementRenderer<TElement> : Android.Widget.FrameLayout, IVisualElementRenderer where TElement : VisualElement
+	public class VisualElementRenderer<TElement> : Android.Widget.FrameLayout where TElement : VisualElement
 	{
 		public VisualElementRenderer(Context context) : base(context) { }
 
 		public TElement Element { get; private set; }
-		VisualElement IVisualElementRenderer.Element => Element;
-		AView IVisualElementRenderer.View => this;
-
-		public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-
-		void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
-
-		/// <summary>Takes the element: follows its property changes and raises OnElementChanged.</summary>
-		public void SetElement(TElement element)
-		{
-			var old = Element;
-			if (old != null)
-				old.PropertyChanged -= OnElementPropertyChanged;
-			Element = element;
-			if (element != null)
-				element.PropertyChanged += OnElementPropertyChanged;
-			var args = new ElementChangedEventArgs<TElement>(old, element);
-			OnElementChanged(args);
-			ElementChanged?.Invoke(this, args);
-		}
 
 		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
 
 		protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
 
 		protected virtual void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e) { }
-
-		/// <summary>What a host calls when the element asks for focus (or to lose it).</summary>
-		public void RequestElementFocus(bool focus) => OnFocusChangeRequested(Element, new VisualElement.FocusRequestArgs { Focus = focus });
 	}
 
 	public class ViewRenderer<TElement, TPlatformView> : VisualElementRenderer<TElement> where TElement : View where TPlatformView : AView
@@ -80,35 +49,6 @@ namespace Microsoft.Maui.Controls.Handlers.Compatibility
 			base.OnElementChanged(e);
 		}
 	}
-
-	/// <summary>The renderer types registered by element type (AddCompatibilityRenderer, ExportRenderer).</summary>
-	public static class CompatibilityRenderers
-	{
-		static readonly Dictionary<Type, Type> registered = new Dictionary<Type, Type>();
-
-		public static void Register(Type elementType, Type rendererType) { lock (registered) registered[elementType] = rendererType; }
-
-		/// <summary>The renderer type for the element's type or its nearest base type, or null.</summary>
-		public static Type RendererTypeFor(Type elementType)
-		{
-			lock (registered)
-				for (var t = elementType; t != null; t = t.BaseType)
-					if (registered.TryGetValue(t, out var r))
-						return r;
-			return null;
-		}
-
-		/// <summary>Creates the element's renderer and hands it the element; null when none is registered.</summary>
-		public static IVisualElementRenderer Create(VisualElement element, Context context)
-		{
-			var type = RendererTypeFor(element.GetType());
-			if (type == null)
-				return null;
-			var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, context);
-			renderer.SetElement(element);
-			return renderer;
-		}
-	}
 }
 
 namespace Microsoft.Maui.Controls.Compatibility.Hosting
@@ -118,32 +58,7 @@ namespace Microsoft.Maui.Controls.Compatibility.Hosting
 
 	public static class MauiHandlersCollectionExtensions
 	{
-		public static IMauiHandlersCollection AddCompatibilityRenderer(this IMauiHandlersCollection handlersCollection, Type controlType, Type rendererType)
-		{
-			CompatibilityRenderers.Register(controlType, rendererType);
-			return handlersCollection;
-		}
-
-		public static IMauiHandlersCollection AddCompatibilityRenderer<TControlType, TRenderer>(this IMauiHandlersCollection handlersCollection) =>
-			handlersCollection.AddCompatibilityRenderer(typeof(TControlType), typeof(TRenderer));
-	}
-}
-
-namespace Microsoft.Maui.Controls
-{
-	/// <summary>Registers a renderer for an element type; a host applies the assembly's attributes with Apply.</summary>
-	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-	public sealed class ExportRendererAttribute : Attribute
-	{
-		public ExportRendererAttribute(Type handler, Type target) { Handler = handler; Target = target; }
-		public Type Handler { get; }
-		public Type Target { get; }
-
-		public static void Apply(System.Reflection.Assembly assembly)
-		{
-			foreach (ExportRendererAttribute a in assembly.GetCustomAttributes(typeof(ExportRendererAttribute), false))
-				Microsoft.Maui.Controls.Handlers.Compatibility.CompatibilityRenderers.Register(a.Handler, a.Target);
-		}
+		public static IMauiHandlersCollection AddCompatibilityRenderer(this IMauiHandlersCollection handlersCollection, Type controlType, Type rendererType) => handlersCollection;
 	}
 }
 
@@ -158,9 +73,6 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 			self.ToRgba(out byte r, out byte g, out byte b, out byte a);
 			return new global::Android.Graphics.Color(r, g, b, a);
 		}
-
-		public static global::Android.Graphics.Color ToAndroid(this Microsoft.Maui.Graphics.Color self, Microsoft.Maui.Graphics.Color defaultColor) =>
-			(self ?? defaultColor).ToAndroid();
 	}
 
 	public class EntryRenderer : ViewRenderer<Entry, global::Android.Widget.EditText>

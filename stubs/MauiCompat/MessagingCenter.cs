@@ -17,20 +17,11 @@ namespace Microsoft.Maui.Controls
         public static void Send<TSender>(TSender sender, string message) where TSender : class
             => Deliver(message, typeof(TSender), null, sender, null);
 
-        public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
-            => Deliver(message, typeof(TSender), typeof(TArgs), sender, args);
-
         public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
             => Add(subscriber, message, typeof(TSender), null, source, (s, a) => callback((TSender)s));
 
-        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
-            => Add(subscriber, message, typeof(TSender), typeof(TArgs), source, (s, a) => callback((TSender)s, (TArgs)a));
-
         public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
             => Remove(subscriber, message, typeof(TSender), null);
-
-        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
-            => Remove(subscriber, message, typeof(TSender), typeof(TArgs));
 
         static void Add(object subscriber, string message, Type sender, Type args, object source, Action<object, object> callback)
         {

@@ -9,8 +9,6 @@ namespace Plugin.Media
 	{
 		static readonly Lazy<IMedia> implementation = new Lazy<IMedia>(() => new MediaImplementation());
 
-		public static bool IsSupported => true;
-
 		public static IMedia Current => implementation.Value;
 	}
 
@@ -79,10 +77,7 @@ namespace Plugin.Media.Abstractions
 	/// <summary>A picked or captured file.</summary>
 	public sealed class MediaFile : IDisposable
 	{
-		public MediaFile(string path) { Path = path; }
 		public string Path { get; }
-		public string AlbumPath { get; set; }
-		public Stream GetStream() => File.OpenRead(Path);
 		public void Dispose() { }
 	}
 }

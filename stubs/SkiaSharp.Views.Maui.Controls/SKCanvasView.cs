@@ -21,30 +21,13 @@ namespace SkiaSharp.Views.Maui
 
     public enum SKTouchAction
     {
-        Entered,
-        Pressed,
-        Moved,
-        Released,
-        Cancelled,
-        Exited,
-        WheelChanged,
+        Released = 3,
     }
 
     public class SKTouchEventArgs : EventArgs
     {
-        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
-        {
-            Id = id;
-            ActionType = type;
-            Location = location;
-            InContact = inContact;
-        }
-
         public bool Handled { get; set; }
-        public long Id { get; }
         public SKTouchAction ActionType { get; }
-        public SKPoint Location { get; }
-        public bool InContact { get; }
     }
 
     public static class Extensions
@@ -63,15 +46,6 @@ namespace SkiaSharp.Views.Maui.Controls
         public event EventHandler<SkiaSharp.Views.Maui.SKTouchEventArgs> Touch;
 
         public bool EnableTouchEvents { get; set; }
-
-        /// <summary>A touch on the canvas, as the platform view reports it.</summary>
-        public void OnTouch(SkiaSharp.Views.Maui.SKTouchEventArgs e)
-        {
-            if (EnableTouchEvents)
-            {
-                Touch?.Invoke(this, e);
-            }
-        }
 
         public void InvalidateSurface()
         {
