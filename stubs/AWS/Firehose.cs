@@ -18,13 +18,7 @@ namespace Amazon.CognitoIdentity
 
         public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region)
         {
-            IdentityPoolId = identityPoolId;
-            Region = region;
         }
-
-        public string IdentityPoolId { get; }
-
-        public RegionEndpoint Region { get; }
 
         public IReadOnlyDictionary<string, string> Logins => logins;
 

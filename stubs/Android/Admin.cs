@@ -70,8 +70,7 @@ namespace Android.App.Job
 {
 	public class JobParameters : Java.Lang.Object
 	{
-		public JobParameters(int jobId) { JobId = jobId; }
-		public int JobId { get; }
+		public JobParameters(int jobId) { }
 	}
 
 	public abstract class JobService : Service

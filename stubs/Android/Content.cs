@@ -322,7 +322,6 @@ namespace Android.Content.PM
 		public string PackageName { get; set; }
 		public string VersionName { get; set; }
 		public long LongVersionCode { get; set; }
-		public int VersionCode { get; set; }
 	}
 
 	/// <summary>The installed packages: the app itself and those the host installs (by name).</summary>
@@ -346,7 +345,7 @@ namespace Android.Content.PM
 				if (Installed.TryGetValue(packageName, out var info))
 					return info;
 			if (packageName == Android.App.Application.Context.PackageName)
-				return new PackageInfo { PackageName = packageName, VersionName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "1.0", VersionCode = 1, LongVersionCode = 1 };
+				return new PackageInfo { PackageName = packageName, VersionName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "1.0", LongVersionCode = 1 };
 			throw new NameNotFoundException(packageName);
 		}
 
@@ -361,7 +360,7 @@ namespace Android.Content.PM
 				System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
 				if (manifest == null || !long.TryParse((string)manifest.Attribute(android + "versionCode"), out var code))
 					return null;
-				return new PackageInfo { PackageName = (string)manifest.Attribute("package"), VersionName = (string)manifest.Attribute(android + "versionName"), VersionCode = (int)code, LongVersionCode = code };
+				return new PackageInfo { PackageName = (string)manifest.Attribute("package"), VersionName = (string)manifest.Attribute(android + "versionName"), LongVersionCode = code };
 			}
 			catch (Exception e) when (e is IOException || e is InvalidDataException || e is System.Xml.XmlException)
 			{
@@ -466,8 +465,7 @@ namespace Android.Content.Res
 
 	public class ColorStateList : Java.Lang.Object
 	{
-		public ColorStateList(Android.Graphics.Color color) { DefaultColor = color.ToArgb(); }
-		public int DefaultColor { get; }
+		public ColorStateList(Android.Graphics.Color color) { }
 		public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
 	}
 }

@@ -72,13 +72,9 @@ namespace Android.Runtime
 
 		public RegisterAttribute(string name, string signature, string connector) : this(name)
 		{
-			Signature = signature;
-			Connector = connector;
 		}
 
 		public string Name { get; }
-		public string Signature { get; set; }
-		public string Connector { get; set; }
 		public bool DoNotGenerateAcw { get; set; }
 	}
 
@@ -162,9 +158,7 @@ namespace Java.Interop
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method, AllowMultiple = false)]
 	public sealed class JavaTypeParameters : Attribute
 	{
-		public JavaTypeParameters(string[] typeParameters) { TypeParameters = typeParameters; }
-
-		public string[] TypeParameters { get; }
+		public JavaTypeParameters(string[] typeParameters) { }
 	}
 
 	public struct JniObjectReference
@@ -196,7 +190,6 @@ namespace Java.Interop
 	{
 		public JniPeerMembers(string jniPeerTypeName, System.Type managedPeerType)
 		{
-			JniPeerTypeName = jniPeerTypeName ?? throw new ArgumentNullException(nameof(jniPeerTypeName));
 			ManagedPeerType = managedPeerType ?? throw new ArgumentNullException(nameof(managedPeerType));
 			JniPeerType = new JniType(jniPeerTypeName);
 			InstanceMethods = new JniInstanceMethods();
@@ -204,7 +197,6 @@ namespace Java.Interop
 			StaticFields = new JniStaticFields();
 		}
 
-		public string JniPeerTypeName { get; }
 		public System.Type ManagedPeerType { get; }
 		public JniType JniPeerType { get; }
 		public JniInstanceMethods InstanceMethods { get; }

@@ -78,7 +78,6 @@ namespace Android.Media
 	public class AudioTimestamp : Java.Lang.Object
 	{
 		public long FramePosition { get; set; }
-		public long NanoTime { get; set; }
 	}
 
 	/// <summary>The microphone: the WAV file of ANDROID_MIC_WAV, looping on the host's clock.</summary>
@@ -300,7 +299,6 @@ namespace Android.Media
 		{
 			lock (sync)
 				timestamp.FramePosition = Head();
-			timestamp.NanoTime = (long)(Stopwatch.GetTimestamp() * (1e9 / Stopwatch.Frequency));
 			return true;
 		}
 
