@@ -56,6 +56,8 @@ public sealed class Host : IContextHost
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_FIREHOSE", server);
         // .NET's application data folder is the app's files folder, as on Android.
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Application.Context.FilesDir.AbsolutePath);
+        // Its documents folder too (MyDocuments is the app's files folder on Android).
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
         ui = new UIThreadDispatcherProvider();
         DispatcherProvider.SetCurrent(ui);
         Context.Host = this;
@@ -284,11 +286,14 @@ public sealed class Host : IContextHost
     /// window that took its down; when the focus has moved since, they are dropped.</summary>
     void Dispatch(KeyEvent e)
     {
-        var top = Top;
+        // In the background (no activity of the app resumed) the keys go to the launcher.
+        var top = resumed.Contains(Top) ? Top : null;
         Dialog dialog;
         lock (Dialog.Showing)
             dialog = Dialog.Showing.LastOrDefault(d => d.IsShowing && (d.Context == top || d.Context is not Activity));
         var focused = (object)dialog ?? top;
+        if (focused == null)
+            return;
         if (e.Action == KeyEventActions.Down && e.RepeatCount == 0)
             downTo[e.KeyCode] = focused;
         else if (!(e.Action == KeyEventActions.Up ? downTo.Remove(e.KeyCode, out var to) : downTo.TryGetValue(e.KeyCode, out to)) || to != focused)
@@ -412,9 +417,13 @@ public sealed class Host : IContextHost
             case InputView i:
                 lines.Add("  <" + (lines.Count(l => l.StartsWith("  <")) + 1) + ": " + (i.Text ?? i.Placeholder) + ">");
                 break;
-            case ItemsView<Cell> list:
+            case ListView list:
                 // Its rows as the template shows them (a tapped row's cell is not shown again).
                 Rows(list.ItemsSource, list.ItemTemplate, lines);
+                // Each row's cell comes into view once, as the renderer's adapter raises it when it makes the row.
+                foreach (var cell in ((ITemplatedItemsView<Cell>)list).TemplatedItems)
+                    if (appeared.TryAdd(cell, null))
+                        list.SendCellAppearing(cell);
                 return;
             case ItemsView items:
                 Rows(items.ItemsSource, items.ItemTemplate, lines);
@@ -447,6 +456,7 @@ public sealed class Host : IContextHost
     }
 
     static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object> focusable = new();
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object> appeared = new();
     static VisualElement focused;
 
     /// <summary>

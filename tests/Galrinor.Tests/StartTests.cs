@@ -63,6 +63,9 @@ public class StartTests
 			return false;
 		});
 
+		/// <summary>The lines printed so far.</summary>
+		public string[] Lines { get { lock (lines) return lines.ToArray(); } }
+
 		/// <summary>Waits until that many lines printed since the start hold the text.</summary>
 		public Task NotedAsync(string text, int times = 1) => UntilAsync($"not {times} '{text}'", false, () => lines.Count(l => l.Contains(text)) >= times);
 
@@ -250,10 +253,12 @@ public class StartTests
 			await LoggedInAsync(console);
 			using var app = await App.LicensedAsync(server);
 			await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
-			// (The handset logs in to the session server meanwhile.)
-			app.Send("wait 5", "home", "broadcast android.intent.action.PTT.down");
+			// (The handset logs in to the session server meanwhile.) In the background the PTT
+			// key goes to the launcher: only the broadcast calls.
+			app.Send("wait 5", "home", "pttdown", "wait 2", "pttup", "broadcast android.intent.action.PTT.down");
 			await app.NotedAsync("[activity] MainActivity back");
 			await app.SeenAsync("Galrinor.Screens.Handy.TalkingPage", "Talk mode operator");
+			Assert.DoesNotContain("== Galrinor.Screens.Handy.TalkingPage", app.Lines.TakeWhile(l => l != "[activity] MainActivity back"));
 		}
 		finally
 		{
@@ -365,7 +370,8 @@ public class StartTests
 	public async Task TheBusinessStateButtonUploadsTheStateChosenFromItsList()
 	{
 		await using var server = await ServerHost.StartAsync();
-		using var app = await App.LicensedAsync(server);
+		var data = await App.LicensedStorageAsync(server);
+		using var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
 		// The MLoca licence check finds the handset's mobile (100002, bound to the host's device).
 		await app.NotedAsync("/v1/Mobile/Device?deviceId=IMEI:");
 		// * picks the business-state button and ok opens its list; the second state is uploaded
@@ -373,6 +379,8 @@ public class StartTests
 		app.Send("wait 1", "*", "ok", "down", "ok");
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "[Moving]");
 		Assert.Equal(2, (int)server.Data["mloca"]["mobiles"].First(m => (string)m["mobileID"] == "100002")["buttonState"]);
+		// MLoca's database is the handset's own, in its documents folder (the app's files folder).
+		Assert.True(File.Exists(Path.Combine(data, "files", "Mloca")));
 	}
 
 	[Fact]
@@ -387,15 +395,18 @@ public class StartTests
 		stored["UsageRegion_key"] = "0";
 		File.WriteAllText(prefs, stored.ToString());
 		using var app = new App(server.BaseUri.ToString(), ("ANDROID_APP_DATA", data));
-		await app.SeenAsync("Galrinor.Screens.StartupPage", "My Galrinor no");
+		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		app.Send("broadcast android.intent.action.ACTION_SHUTDOWN");
 		using var http = new HttpClient();
 		var until = DateTime.Now + Wait;
-		while (!(await http.GetStringAsync(new Uri(server.BaseUri, "firehose/logging-s3-imesh"))).Contains("c_app_start"))
+		string stream;
+		while (!(stream = await http.GetStringAsync(new Uri(server.BaseUri, "firehose/logging-s3-imesh"))).Contains("c_app_start") || !stream.Contains("音声の初期データロードの終了"))
 		{
-			Assert.True(DateTime.Now < until, "no app start event in the stream");
+			Assert.True(DateTime.Now < until, "no app start event and voice data load in the stream");
 			await Task.Delay(500);
 		}
+		// The voice master data (agents, groups, the agent's group) loads.
+		Assert.DoesNotContain("音声のマスタデータ取得に失敗しました", stream);
 	}
 
 	[Fact]
@@ -508,6 +519,14 @@ public class StartTests
 		var channel = await PostAsync("channels", new JObject { ["ChannelType"] = "D", ["MemberIds"] = new JArray("GALRINOR-1-us", "GALRINOR-2-us") });
 		await PostAsync("posts", new JObject { ["ChannelId"] = channel["ChannelId"], ["UserId"] = "GALRINOR-1-us", ["Text"] = "hello from 101" });
 		await app.SeenAsync("Galrinor.Screens.Handy.ChatTalkPage", "- Base 101 | hello from 101");
+		// Shown on the chat screen, 101's post is marked read by the handset's chat user.
+		for (var until = DateTime.Now + Wait; ; await Task.Delay(500))
+		{
+			var read = await http.PostAsync("posts/readcounts?userId=GALRINOR-1-us", new StringContent(new JObject { ["channelId"] = channel["ChannelId"] }.ToString(), Encoding.UTF8, "application/json"));
+			if ((int)JArray.Parse(await read.Content.ReadAsStringAsync())[0]["ReadUserNum"] == 1)
+				break;
+			Assert.True(DateTime.Now < until, "101's post is not read");
+		}
 	}
 
 	[Fact]

@@ -365,6 +365,7 @@ namespace Galrinor.Shared.Initializing
             try
             {
                 userAgents = Global.UserAgent.OtherAgents(true);
+                groups = Global.UserAgent.GetAllGroups(true);
                 groupSettingInfo = Global.UserAgent.GetMyGroup(true);
             }
             catch (Exception ex)
