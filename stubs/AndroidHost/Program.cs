@@ -301,7 +301,7 @@ public sealed class Host : IContextHost
         if (dialog != null)
             dialog.DispatchKeyEvent(e);
         else
-            top?.DispatchKeyEvent(e);
+            top.DispatchKeyEvent(e);
     }
 
     CancellationTokenSource held;
@@ -602,10 +602,6 @@ public sealed class Host : IContextHost
             return false;
         if (word == "wait")
             Thread.Sleep(TimeSpan.FromSeconds(words.Length > 1 ? double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 1));
-        else if (word.Length == 1 && char.IsDigit(word[0]))
-            Press(Keycode.Num0 + (word[0] - '0'));
-        else if (word == "ptt")
-            Press(Ptt);
         else if (word == "pttdown")
             Hold(Ptt);
         else if (word == "pttup")
@@ -628,7 +624,7 @@ public sealed class Host : IContextHost
             Broadcast(new Intent(SosAction));
         else if (word == "accessory" && words.Length > 1)
             Android.Bluetooth.PttAccessory.Button(words[1] == "down");
-        else if (Keys.TryGetValue(word, out var code))
+        else if (KeyOf(word) is Keycode code)
             Press(code);
         else
             Console.WriteLine("? " + line);
