@@ -304,8 +304,7 @@ namespace Plugin.MLoca.Data.Local
 
         /// <summary>
         /// One CSV line in the order of GetCsvHeader. Time must parse as a date or this throws.
-        /// Null optional values become empty fields, and numbers use the current culture, so a
-        /// comma decimal separator would split fields.
+        /// Null optional values become empty fields, and numbers use the invariant culture.
         /// </summary>
         public string GetCsvString
         {
@@ -314,12 +313,12 @@ namespace Plugin.MLoca.Data.Local
                 List<string> csv = new List<string>();
                 DateTime dateTime = DateTime.Parse(Time, null, System.Globalization.DateTimeStyles.RoundtripKind);
                 csv.Add(dateTime.ToString("yyyy/MM/dd HH:mm:ss"));
-                csv.Add(Latitude.ToString());
-                csv.Add(Longitude.ToString());
-                csv.Add(Speed.ToString());
-                csv.Add(Altitude.ToString());
-                csv.Add(Heading.ToString());
-                csv.Add(Accuracy.ToString());
+                csv.Add(Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                csv.Add(Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                csv.Add(Speed?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
+                csv.Add(Altitude?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
+                csv.Add(Heading?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
+                csv.Add(Accuracy?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
 
                 return string.Join(",", csv);
             }
