@@ -808,7 +808,7 @@ namespace Plugin.Galrinor
                 case 200:
                 case 204:
                     var ret200 = new { cryptOn = false };
-                    return new FunctionalSettings(JsonConvert.DeserializeAnonymousType(contents, ret200).cryptOn);
+                    return new FunctionalSettings((JsonConvert.DeserializeAnonymousType(contents, ret200) ?? ret200).cryptOn);
 
                 // A 422 throws with the raw body, the same as other failures, except that it never
                 // triggers a client rebuild.
