@@ -192,7 +192,7 @@ namespace Plugin.Galrinor.Net
             // The socket is closed before the stream is released, and _ns is then null, so later
             // reads and writes on this instance throw.
             _tcp.Close();
-            _ns.Dispose();
+            _ns?.Dispose();
             _ns = null;
         }
 
