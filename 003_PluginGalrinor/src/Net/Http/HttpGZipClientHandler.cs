@@ -77,9 +77,8 @@ namespace Plugin.Galrinor.Net.Http
         public HttpGZipContent(Stream deflatedStream)
         {
             _stream = new GZipStream(deflatedStream, CompressionMode.Decompress);
-            // ContentLength is set to the compressed size, not the size after decompression, so it
-            // never matches the bytes read.
-            Headers.ContentLength = _stream.BaseStream.Length;
+            // ContentLength is not set: the size after decompression is known only once the content
+            // is buffered, and HttpClient then reports the buffered size.
         }
 
         /// <summary>
@@ -100,8 +99,8 @@ namespace Plugin.Galrinor.Net.Http
         /// <returns></returns>
         protected override bool TryComputeLength(out long length)
         {
-            length = _stream.BaseStream.Length;
-            return true;
+            length = 0;
+            return false;
         }
 
         /// <summary>
