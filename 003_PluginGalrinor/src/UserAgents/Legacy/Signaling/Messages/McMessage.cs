@@ -224,6 +224,9 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages
                 return null;
             }
 
+            if (messageSize < 8)
+                throw new System.FormatException("データ長エラー");
+
             var bcc = data[0];
             // This is the same XOR over bytes 0 through length-3 that ToBytes writes, so a
             // mismatch throws instead of returning null.
@@ -240,8 +243,8 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages
 
             var command = data[4];
             var uaType = data[5];
-            // The eight framing bytes are stripped. A length below 8 makes this array size
-            // negative and throws.
+            // The eight framing bytes are stripped. A length below 8 has already been rejected
+            // above.
             var content = new byte[messageSize - 8];
             System.Array.Copy(data, 6, content, 0, content.Length);
 
