@@ -177,9 +177,8 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages
             get { return GetField(12) * 10; }
             set
             {
-                // The check uses seconds while the field holds tenths, so only 10 to 255 seconds
-                // give a nonzero byte, up to 25.
-                if (value < 1 || value > 255)
+                // The check uses seconds, so the stored byte (value / 10) stays between 1 and 255.
+                if (value < 10 || value > 2550)
                 {
                     throw new ArgumentException();
                 }
