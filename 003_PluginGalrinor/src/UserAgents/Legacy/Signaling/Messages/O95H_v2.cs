@@ -122,7 +122,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Messages
         }
         public int DummySize
         {
-            get { return GetField(16); }
+            get { return GetField(16) * 10; }
             set { SetField(16, (byte)(value / 10)); }
         }
         public int DummySpan
