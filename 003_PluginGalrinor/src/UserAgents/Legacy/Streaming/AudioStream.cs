@@ -146,7 +146,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
                 else
                 {
                     bool isOn = setting == MicOnSettings.On;
-                    if (this.MicOn == isOn)
+                    if (this.MicOn == isOn && !this.VadOn)
                     {
                         return;
                     }
