@@ -215,6 +215,22 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
                     }
                 }
 
+#pragma warning disable CA1416
+                if (_aec != null)
+                {
+                    try { _aec.Release(); _aec.Dispose(); }
+                    catch (Exception e) { Plugin.XamarinUtil.Logging.EventLogger.LogError("GalrinorXamarinSDK", "GalrinorAudioController.AudioRecordHelper.Release() error.", e); }
+                    finally { _aec = null; }
+                }
+
+                if (_agc != null)
+                {
+                    try { _agc.Release(); _agc.Dispose(); }
+                    catch (Exception e) { Plugin.XamarinUtil.Logging.EventLogger.LogError("GalrinorXamarinSDK", "GalrinorAudioController.AudioRecordHelper.Release() error.", e); }
+                    finally { _agc = null; }
+                }
+#pragma warning restore CA1416
+
                 if (_ns != null)
                 {
                     try
@@ -1139,9 +1155,13 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
             //再生側を8000Hzに合わせる必要がある
             int minBuffersize = AudioTrack.GetMinBufferSize(_SAMPLING_RATE, ChannelOut.Mono, Android.Media.Encoding.Pcm16bit);
             AudioTrack at = null;
-            // Repeats the build until the track initializes.
+            // Repeats the build until the track initializes, at most three times; a failed track
+            // is released before the next build. A last failure is only logged, and the helper then
+            // does nothing, because every method checks for Initialized.
+            int tries = 0;
             do
             {
+                at?.Release();
                 Plugin.XamarinUtil.Logging.EventLogger.LogTrace("GalrinorXamarinSDK", $"Create AudioTrack ContentType = {_audioEffect.Play.ContentType}, Usage = {_audioEffect.Play.Usage}, Mode = {mode}");
                 at = new AudioTrack.Builder().SetAudioAttributes(
                                         new AudioAttributes.Builder()
@@ -1165,7 +1185,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
                 if (at.State == AudioTrackState.Initialized) break;
                 Plugin.XamarinUtil.Logging.EventLogger.LogWarn("GalrinorXamarinSDK", "GalrinorAudioController.CreateNewAudioTrackAndOldRelease() AudioTrack.Build Failed.");
 
-            } while (at.State != AudioTrackState.Initialized);
+            } while (++tries < 3);
 
             Console.WriteLine($"((int)Build.VERSION.SdkInt={(int)Build.VERSION.SdkInt}");
             if (31 <= (int)Build.VERSION.SdkInt && this.GetHeadsetHasBluetoothSco())
