@@ -498,7 +498,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
             var count = 0;
             var dataCount = 0;
             var pos = 0;
-            for (int i = headerSize; i < blockA.Length - headerSize; i += 10)
+            for (int i = headerSize; i < blockA.Length; i += 10)
             {
                 count = i + 10 > blockA.Length ? blockA.Length - i : 10;
                 Buffer.BlockCopy(blockA, i, combinedData, pos, count);
