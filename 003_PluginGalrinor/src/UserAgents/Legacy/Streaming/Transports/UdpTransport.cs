@@ -508,7 +508,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming.Transports
             }
 
             if (recieveBytes.Length == 0)
+            {
+                StartRecieve(_reciever);
                 return;
+            }
 
             //受信したデータが"Hole Punching"用の場合は、スルーする
             if (recieveBytes.Length == 1 && recieveBytes[0] == 0x04)
