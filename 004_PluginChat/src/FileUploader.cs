@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Plugin.Chat.IO;
 using System.Net.Http;
@@ -78,8 +79,8 @@ namespace Plugin.Chat
                     // -35.51.
                     double lat = ((latitude[0] + (latitude[1] / 60) + (latitude[2]) / 3600) * (latitudeRef.Equals("S") ? -1 : 1));
                     double lon = ((longitude[0] + (longitude[1] / 60) + (longitude[2]) / 3600) * (longitudeRef.Equals("W") ? -1 : 1));
-                    // The numbers are formatted with the current culture.
-                    gpsStr = lat.ToString() + "," + lon.ToString();
+                    // The numbers are formatted with the invariant culture.
+                    gpsStr = lat.ToString(CultureInfo.InvariantCulture) + "," + lon.ToString(CultureInfo.InvariantCulture);
                 }
             }
             catch
@@ -91,7 +92,7 @@ namespace Plugin.Chat
         }
 
         /// <summary>
-        /// Returns null only if reading throws. Otherwise the date is formatted with the current
+        /// Returns null if the tag is missing or reading throws. Otherwise the date is formatted with the current
         /// culture.
         /// </summary>
         public override string GetFileExifDateTimeOriginal() {
@@ -100,8 +101,8 @@ namespace Plugin.Chat
             {
                 var exifReader = new ExifLib.ExifReader(this.OriginalFilePath);
                 DateTime datetimeOriginal;
-                exifReader.GetTagValue<DateTime>(ExifLib.ExifTags.DateTimeOriginal, out datetimeOriginal);
-                dateTimeOriginalStr = datetimeOriginal.ToString();
+                if (exifReader.GetTagValue<DateTime>(ExifLib.ExifTags.DateTimeOriginal, out datetimeOriginal))
+                    dateTimeOriginalStr = datetimeOriginal.ToString();
             }
             catch
             {
