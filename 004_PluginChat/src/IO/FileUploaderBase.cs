@@ -260,6 +260,7 @@ namespace Plugin.Chat.IO
 
 					//httpPost のレスポンスを返却する
 					var httpResponse = (await cli.SendAsync(httpRequest).ConfigureAwait(false));
+					httpResponse.EnsureSuccessStatusCode();
 					return await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
 				}
 			}
