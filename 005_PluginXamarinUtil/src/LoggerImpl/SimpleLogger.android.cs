@@ -74,7 +74,6 @@ internal class SimpleLogger : ILogger
 			// rolls over.
 			if(_logFile != fileName)
 			{
-				_logFile	= fileName;
 
 				if( _bw != null )
 				{
@@ -99,8 +98,9 @@ internal class SimpleLogger : ILogger
 					Log.WriteLine( LogPriority.Warn, "XamarinUtil", "古いログファイルを削除できませんでした。" + ex.Message );
 				}
 
-				_fw = new FileWriter( _logFile, true );
+				_fw = new FileWriter( fileName, true );
 				_bw = new BufferedWriter( _fw );
+				_logFile	= fileName;
 			}
 
 			_bw.Append( log );
