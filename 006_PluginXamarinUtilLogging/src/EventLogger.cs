@@ -416,12 +416,15 @@ namespace Plugin.XamarinUtil.Logging
 					if (multiSimMode == MultiSimMode.Allowed)
 					{
 						var count = telephonyManager.PhoneCount;
+						var subscriptionManager = (SubscriptionManager)Platform.AppContext.GetSystemService(Context.TelephonySubscriptionService);
 						for (int i = 0; i < count; ++i)
 						{
-							// Slots are numbered from one here, so index 0 selects config 1.
-							telephonyManager.SwitchMultiSimConfig(i + 1);
+							// Each slot is read through a manager bound to its own subscription; empty slots are skipped.
+							var sub = subscriptionManager?.GetActiveSubscriptionInfoForSimSlotIndex(i);
+							if (sub == null)
+								continue;
 
-							var info = ConvertToSimInfo(telephonyManager);
+							var info = ConvertToSimInfo(telephonyManager.CreateForSubscriptionId(sub.SubscriptionId));
 							list.Add(info);
 						}
 					}
@@ -583,7 +586,7 @@ namespace Plugin.XamarinUtil.Logging
 		class MyCellInfoCallback : TelephonyManager.CellInfoCallback
 		{
 			/// <summary>
-			/// Runs on the main executor and publishes the result through the shared static field.
+			/// Runs on a background executor and publishes the result through the shared static field.
 			/// </summary>
 			public override void OnCellInfo(IList<CellInfo> cellInfo)
 			{
@@ -655,7 +658,7 @@ namespace Plugin.XamarinUtil.Logging
 					// taken as new.
 					_cellInfos = null;
 
-					telManager.RequestCellInfoUpdate(Platform.AppContext.MainExecutor, new MyCellInfoCallback());
+					telManager.RequestCellInfoUpdate(AsyncTask.ThreadPoolExecutor, new MyCellInfoCallback());
 
 					await Task.Run(async () =>
 					{
@@ -677,7 +680,7 @@ namespace Plugin.XamarinUtil.Logging
 								break;
 							}
 						}
-					});
+					}).ConfigureAwait(false);
 				}
 				catch (Java.Lang.SecurityException ex)
 				{

@@ -44,6 +44,17 @@ namespace Android.OS
 		}
 	}
 
+	/// <summary>Only its shared executor is kept: it runs each command on a pool thread.</summary>
+	public static class AsyncTask
+	{
+		public static Java.Util.Concurrent.IExecutor ThreadPoolExecutor { get; } = new PoolExecutor();
+
+		sealed class PoolExecutor : Java.Util.Concurrent.IExecutor
+		{
+			public void Execute(Action command) => System.Threading.Tasks.Task.Run(command);
+		}
+	}
+
 	/// <summary>The message loop of a thread; the host prepares the main one on its UI thread and runs
 	/// Loop there, which runs what handlers post to it, in order, until Quit.</summary>
 	public sealed class Looper : Java.Lang.Object

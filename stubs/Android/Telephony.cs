@@ -26,8 +26,13 @@ namespace Android.Telephony
 
 		public MultiSimMode IsMultiSimSupported() => MultiSimSupport;
 
-		/// <summary>On a handset this reconfigures the modem; here it changes nothing.</summary>
-		public void SwitchMultiSimConfig(int numOfSims) { }
+		/// <summary>A manager that reads the SIM of the given active subscription.</summary>
+		public TelephonyManager CreateForSubscriptionId(int subscriptionId)
+		{
+			var subscriptions = (SubscriptionManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.TelephonySubscriptionService);
+			var sub = subscriptions.ActiveSubscriptionInfoList.First(s => s.SubscriptionId == subscriptionId);
+			return new TelephonyManager { Imei = Imei, SimSerialNumber = sub.IccId, SimCountryIso = sub.CountryIso, SimOperatorName = sub.CarrierName };
+		}
 
 		public void RequestCellInfoUpdate(Java.Util.Concurrent.IExecutor executor, CellInfoCallback callback) =>
 			executor.Execute(() => callback.OnCellInfo(AllCellInfo));
@@ -54,6 +59,9 @@ namespace Android.Telephony
 		public Java.Lang.Class Class => Java.Lang.Class.FromType(GetType());
 
 		public IList<SubscriptionInfo> ActiveSubscriptionInfoList { get; set; } = new List<SubscriptionInfo>();
+
+		public SubscriptionInfo GetActiveSubscriptionInfoForSimSlotIndex(int slotIndex) =>
+			ActiveSubscriptionInfoList.FirstOrDefault(s => s.SimSlotIndex == slotIndex);
 	}
 
 	public partial class CellSignalStrength : Java.Lang.Object
