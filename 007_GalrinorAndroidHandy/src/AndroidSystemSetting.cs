@@ -35,7 +35,6 @@ namespace Galrinor.Android.Handy
                 var intent = new Intent("android.settings.action.MANAGE_WRITE_SETTINGS");
                 string packageName = global::Android.App.Application.Context.PackageName;
                 intent.SetData(global::Android.Net.Uri.Parse("package:" + packageName));
-                intent.AddFlags(ActivityFlags.NewTask);
                 activity.StartActivityForResult(intent, code);
             }
             catch { }
