@@ -104,6 +104,11 @@ namespace Android.Net
 				networkCallback.OnAvailable(n);
 		}
 
+		public void UnregisterNetworkCallback(NetworkCallback networkCallback)
+		{
+			lock (callbacks) callbacks.Remove(networkCallback);
+		}
+
 		public class NetworkCallback : Java.Lang.Object
 		{
 			public virtual void OnAvailable(Network network) { }

@@ -186,6 +186,7 @@ namespace Galrinor.Android.Handy.Services {
 
 			try {
 
+				_connectivityManager.UnregisterNetworkCallback(this);
 				_connectivityManager.Dispose();
 				_connectivityManager = null;
 
@@ -202,6 +203,11 @@ namespace Galrinor.Android.Handy.Services {
 			} catch (System.Exception ex) {
 
 				LogWarn(ex);
+			}
+
+			// 待機中の開始タイマーを無効にする
+			lock (_restartLock) {
+				_restartMarker = DateTime.MaxValue;
 			}
 
 			// 非同期処理にキャンセルを送信
@@ -646,10 +652,12 @@ namespace Galrinor.Android.Handy.Services {
 
 					try {
 
-						// Only SendTimeout is set, so Connect blocks for as long as the system's
-						// connect attempt takes, not for timeoutmsec.
+						// The connect attempt is waited on for at most timeoutmsec; on timeout
+						// the result becomes false through a SocketException.
 						tcpClient.SendTimeout = timeoutmsec;
-						tcpClient.Connect(address, port);
+						if (!tcpClient.ConnectAsync(address, port).Wait(timeoutmsec)) {
+							throw new SocketException(10060);
+						}
 
 					} catch (System.Exception ex) {
 
