@@ -27,7 +27,7 @@ namespace Galrinor.Android.Handy.Services
             // Only the first proximity sensor is used; with none, no listener is registered and
             // _listener stays as it was.
             var _sensor = _sensorManager.GetSensorList(SensorType.Proximity);   //ここでnullが返される場合がある
-            if (_sensor.Count > 0)
+            if (_sensor != null && _sensor.Count > 0)
             {
                 var proximity = _sensor[0];
                 _listener = new ProximityEventListener();
@@ -37,9 +37,12 @@ namespace Galrinor.Android.Handy.Services
             // Lists every sensor on the device to the console only, so behaviour can be traced on
             // models without a proximity sensor.
             var deviceSensors = _sensorManager.GetSensorList(SensorType.All);
-            foreach (var deviceSensor in deviceSensors)
+            if (deviceSensors != null)
             {
-                Console.WriteLine($"GetSensorList Type:{deviceSensor.StringType} Name:{deviceSensor.Name} Vender:{deviceSensor.Vendor}");
+                foreach (var deviceSensor in deviceSensors)
+                {
+                    Console.WriteLine($"GetSensorList Type:{deviceSensor.StringType} Name:{deviceSensor.Name} Vender:{deviceSensor.Vendor}");
+                }
             }
 
 
