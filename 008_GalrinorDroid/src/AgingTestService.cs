@@ -33,7 +33,7 @@ namespace Galrinor.Droid
             if (intent == null)
             {
                 var activityIntent = new Intent(this, typeof(MainActivity));
-                activityIntent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
+                activityIntent.AddFlags(ActivityFlags.NewTask | ActivityFlags.SingleTop | ActivityFlags.ClearTop);
                 StartActivity(activityIntent);
             }
             else if (intent.Action.Equals(ACTION_START_SERVICE))
@@ -88,7 +88,7 @@ namespace Galrinor.Droid
 
         private void RegisterForegroundService()
         {
-            var notification = new NotificationCompat.Builder(this)
+            var notification = new NotificationCompat.Builder(this, "AgintTestService")
                 .SetContentTitle("iMESH")
                 .SetContentIntent(BuildIntentToShowMainActivity())
                 .SetOngoing(true)
@@ -123,7 +123,7 @@ namespace Galrinor.Droid
             // the activity up with SingleTop alone.
             notificationIntent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
 
-            var pendingIntent = PendingIntent.GetActivity(this, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             return pendingIntent;
         }
