@@ -223,7 +223,9 @@ namespace Galrinor.Droid
                 // The output sits beside the input with "_conv" before the extension, for example
                 // clip.mp4 becomes clip_conv.mp4; every ".mp4" in the path is replaced, not only
                 // the last.
-                var outputFile = new File(inputFile.CanonicalPath.Replace(".mp4", "_conv.mp4"));
+                // A path with no ".mp4" gets "_conv.mp4" in place of its own extension.
+                var convPath = inputFile.CanonicalPath.Replace(".mp4", "_conv.mp4");
+                var outputFile = new File(convPath == inputFile.CanonicalPath ? System.IO.Path.ChangeExtension(convPath, null) + "_conv.mp4" : convPath);
                 var ouputFilePath = string.Copy(outputFile.Path);
                 inputFile.Dispose();
                 outputFile.Dispose();
