@@ -58,13 +58,13 @@ namespace Galrinor.Droid
                 intent.SetAction(PACKAGE_INSTALLED_ACTION);
                 // The install result is delivered back to this activity through OnNewIntent, since
                 // SingleInstance reuses the running instance. CancelCurrent replaces any earlier
-                // pending intent for the same action, and Immutable stops the installer from
-                // rewriting it.
+                // pending intent for the same action, and Mutable lets the installer add its
+                // status extras to it.
                 var pendingIntent = PendingIntent.GetActivity(
                     this,
                     0,
                     intent,
-                    PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable);
+                    PendingIntentFlags.CancelCurrent | PendingIntentFlags.Mutable);
 
                 AppUpdater.AppAutoInstall(_apkFile, pendingIntent);
             }

@@ -447,7 +447,7 @@ namespace Android.App
 	}
 
 	[Flags]
-	public enum PendingIntentFlags { CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000 }
+	public enum PendingIntentFlags { CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000, Mutable = 0x2000000 }
 
 	/// <summary>An intent to start later on the app's behalf; Send starts it.</summary>
 	public sealed class PendingIntent : Java.Lang.Object
