@@ -48,7 +48,7 @@ namespace Galrinor.Droid
             notificationIntent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
             // Request code 0 with UpdateCurrent makes each call replace the extras, such as
             // channelId, of the previous pending intent.
-            var alertPendingIntent = PendingIntent.GetActivity(context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
+            var alertPendingIntent = PendingIntent.GetActivity(context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notificationSound = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
 
@@ -114,7 +114,7 @@ namespace Galrinor.Droid
                         alertIntent.PutExtra("body", body);
                         alertIntent.PutExtra("channelId", channelId);
                         alertIntent.PutExtra("pendingIntent", alertPendingIntent);
-                        var idingIntent = PendingIntent.GetActivity(context, 0, alertIntent, PendingIntentFlags.UpdateCurrent);
+                        var idingIntent = PendingIntent.GetActivity(context, 0, alertIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
                         idingIntent.Send();
                     }
                     catch { }
