@@ -60,6 +60,7 @@ namespace Galrinor.Droid
             .SetPositiveButton(accepte, (o, e) => { tcs.SetResult(new EntryAlertOKCancelResult() { PressedButtonType = PressedButton.OK }); });
 
             var dialog = builder.Create();
+            dialog.SetOnCancelListener(new OnCancelListerner(tcs));
             dialog.ShowHandy();
 
             // The watcher runs only when a real token is passed. It checks every 100 ms on a
@@ -78,7 +79,7 @@ namespace Galrinor.Droid
                             // reported as Cancel.
                             if (!dialog.IsShowing)
                             {
-                                tcs.SetResult(new EntryAlertOKCancelResult() { PressedButtonType = PressedButton.Cancel });
+                                tcs.TrySetResult(new EntryAlertOKCancelResult() { PressedButtonType = PressedButton.Cancel });
                                 break;
                             }
                         }
@@ -253,8 +254,8 @@ namespace Galrinor.Droid
             height = (int)((height * density) + 0.5f);
             dialog.Window.SetLayout(width, height);
 
-            // Unlike ShowOKCancelDialog, this watcher only checks the token. Closing the dialog is
-            // reported through the cancel listener instead.
+            // Unlike ShowOKCancelDialog, this watcher only checks the token and stops once the
+            // dialog has closed. Closing the dialog is reported through the cancel listener instead.
             if (ct != CancellationToken.None)
             {
                 Task.Factory.StartNew(() =>
@@ -264,6 +265,11 @@ namespace Galrinor.Droid
                         try
                         {
                             ct.ThrowIfCancellationRequested();
+
+                            if (!dialog.IsShowing)
+                            {
+                                break;
+                            }
                         }
                         catch (OperationCanceledException ex)
                         {
@@ -443,6 +449,7 @@ namespace Galrinor.Droid
 				.SetPositiveButton(accepte, (o, e) => { tcs.SetResult(new EntryAlertTextResult() { PressedButtonType = PressedButton.OK, Text = editText.Text }); });
 
 			AlertDialog dialog = builder.Create();
+			dialog.CancelEvent += (o, e) => { tcs.TrySetResult(new EntryAlertTextResult() { PressedButtonType = PressedButton.Cancel, Text = editText.Text }); };
             dialog.ShowHandy();
 
 			return tcs.Task;
@@ -465,8 +472,8 @@ namespace Galrinor.Droid
 			var dialog = builder.Create();
 			var view = activity.LayoutInflater.Inflate(Galrinor.Droid.Resource.Layout.TextDialogLayout, null);
 			dialog.SetView(view);
-			// Closing by an outside touch here is not reported, because no cancel listener is
-			// attached to this dialog.
+			// Closing by an outside touch here is reported as Cancel through the cancel event
+			// attached below.
 			dialog.SetCanceledOnTouchOutside(true);
 
 			var lblMsg = view.FindViewById<TextView>(Galrinor.Droid.Resource.Id.lblMessage);
@@ -480,6 +487,8 @@ namespace Galrinor.Droid
 
 			// 最大文字数を制限
 			editText.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(digit) });
+
+			dialog.CancelEvent += (o, e) => { tcs.TrySetResult(new EntryAlertTextResult() { PressedButtonType = PressedButton.Cancel, Text = editText.Text }); };
 
 			// OK ボタン
 			var okButton = view.FindViewById<Button>(Galrinor.Droid.Resource.Id.btnOK);
@@ -548,6 +557,7 @@ namespace Galrinor.Droid
 						  SetPositiveButton(ok, (o, e) => { tcs.SetResult(new EntryAlertTextResult() { PressedButtonType = PressedButton.OK, Text = editText.Text }); });
 
 			var dialog = builder.Create();
+			dialog.CancelEvent += (o, e) => { tcs.TrySetResult(new EntryAlertTextResult() { PressedButtonType = PressedButton.Cancel, Text = editText.Text }); };
 			dialog.ShowHandy();
 
 			return tcs.Task;
@@ -605,7 +615,7 @@ namespace Galrinor.Droid
 			/// </summary>
 			public void OnCancel(IDialogInterface dialog)
 			{
-				_tcs.SetResult(new EntryAlertOKCancelResult { PressedButtonType = PressedButton.Cancel });
+				_tcs.TrySetResult(new EntryAlertOKCancelResult { PressedButtonType = PressedButton.Cancel });
 			}
 		}
     }
