@@ -300,9 +300,8 @@ public class FirmwareUpdater
 
             // 何時でも
             case 1:
-                // Setting 1 is labelled as any time, but after the first pass it returns false
-                // here, the same as disabled.
-                return false;
+                // Setting 1 allows any hour.
+                return true;
             // 0時～4時
             case 2:
                 start = 0;
