@@ -90,6 +90,7 @@ namespace Galrinor.Droid
 		// ダイアログ画面
 		private static AlertDialog _dialog = null;
 		private static bool _answered = false;
+		private AlertDialog _ownDialog = null;
 
 		public override Dialog OnCreateDialog(Bundle bundle)
 		{
@@ -124,6 +125,7 @@ namespace Galrinor.Droid
 			Global.UserAgent.TalkingEnded += UserAgent_TalkingEnded;
 
 			_dialog = builder.Create();
+			_ownDialog = _dialog;
 			_dialog.GetButton((int)DialogButtonType.Positive)?.RequestFocus();
 
 			// 着信音、バイブレーションを鳴らし続ける
@@ -135,14 +137,20 @@ namespace Galrinor.Droid
 		public override void OnDismiss(IDialogInterface dialog)
 		{
 			base.OnDismiss(dialog);
-			DependencyService.Get<IRingtoneService>().Stop();
+			if (!Superseded())
+			{
+				DependencyService.Get<IRingtoneService>().Stop();
+			}
 			Close();
 		}
 
 		public override void OnStop()
 		{
 			base.OnStop();
-			DependencyService.Get<IRingtoneService>().Stop();
+			if (!Superseded())
+			{
+				DependencyService.Get<IRingtoneService>().Stop();
+			}
 			Close();
 		}
 
@@ -201,12 +209,24 @@ namespace Galrinor.Droid
 			_answered = true;
 		}
 
+		private bool Superseded()
+		{
+			return _ownDialog != null && _dialog != null && _ownDialog != _dialog;
+		}
+
 		/// <summary>
 		/// Can run more than once (OnDismiss and OnStop both call it). The answered flag and the
 		/// null check on _dialog keep the reject and the dispose to a single time.
 		/// </summary>
 		private void Close()
 		{
+			if (Superseded())
+			{
+				Global.UserAgent.CallIncoming -= UserAgent_CallIncoming;
+				Global.UserAgent.TalkingEnded -= UserAgent_TalkingEnded;
+				return;
+			}
+
 			if (!_answered)
 			{
 				RejectCall();       // 反応なしの場合は、拒否とみなす。
