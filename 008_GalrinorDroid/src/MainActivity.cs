@@ -128,7 +128,14 @@ namespace Galrinor.Droid
 
 			if (String.IsNullOrEmpty(Settings.DeviceId) || Settings.DeviceId == "IMEI:0")
 			{
-				GetGalrinorDeviceId();
+				try
+				{
+					GetGalrinorDeviceId();
+				}
+				catch (Exception ex)
+				{
+					EventLogger.LogError("iMESH", "MainActivity.GetGalrinorDeviceId Failed.", ex, false);
+				}
 			}
 			bool useCriashlytics = Settings.UsageRegion == Galrinor.UsageRegions.Japan;
 			AndroidEventLogHelper.InitEventLogger(this, "IM550", useCriashlytics);
@@ -1866,6 +1873,16 @@ namespace Galrinor.Droid
 					catch
 					{
 					}
+					try
+					{
+						if (dpm.IsApplicationHidden(adminName, "com.android.sossettings"))
+						{
+							dpm.SetApplicationHidden(adminName, "com.android.sossettings", false);
+						}
+					}
+					catch
+					{
+					}
 				}
 				catch (Exception)
 				{
@@ -2045,7 +2062,7 @@ namespace Galrinor.Droid
 			// The pending intent is required by the uninstall API. Its target here is this
 			// activity.
 			var intent = new Intent(GetCurrent(), GetCurrent().Class);
-			var pendingIntent = PendingIntent.GetActivity(GetCurrent(), 0, intent, (PendingIntentFlags)0);
+			var pendingIntent = PendingIntent.GetActivity(GetCurrent(), 0, intent, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : (PendingIntentFlags)0);
 			var method = GetCurrent().PackageManager.Class.GetMethod("getPackageInstaller");
 			if (method != null)
 			{
