@@ -123,6 +123,7 @@ namespace Galrinor.Droid.Media
             {
                 // Playback runs off the caller's thread because Write blocks in stream mode until
                 // the data has been queued.
+                var track = _audioTrack;
                 Task.Run(async () =>
                 {
                     try
@@ -139,15 +140,15 @@ namespace Galrinor.Droid.Media
                         {
                             // The loop ends when UnLoad clears the flag or the track. Exceptions
                             // from a track released mid-loop land in the catch below.
-                            while (_audioTrack != null && _isEmergency.HasValue && _isEmergency.Value)
+                            while (_audioTrack == track && _isEmergency.HasValue && _isEmergency.Value)
                             {
                                 // Leaves a 1.2 second gap between repetitions.
                                 await Task.Delay(1200);
 
-                                _audioTrack.Play();
-                                _audioTrack.Write(_wavData, 44, _wavData.Length - 44);
-                                _audioTrack.Stop();
-                                _audioTrack.Flush();
+                                track.Play();
+                                track.Write(_wavData, 44, _wavData.Length - 44);
+                                track.Stop();
+                                track.Flush();
                             }
                         }
                     }
