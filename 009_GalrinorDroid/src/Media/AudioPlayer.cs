@@ -29,6 +29,12 @@ namespace Galrinor.Droid.Media
             // Settings when it completes or is stopped.
             audioManager.SpeakerphoneOn = isPlaySilentMode;
             _mediaPlayer = MediaPlayer.Create(App.Context, uri);
+            if (_mediaPlayer == null)
+            {
+                audioManager.SpeakerphoneOn = Galrinor.Shared.Data.Local.Settings.SpeakerphoneOn;
+                Status = Galrinor.Shared.AudioPlayStatus.Stopped;
+                return;
+            }
             _mediaPlayer.Completion += MediaPlayer_Completion;
             _mediaPlayer.Start();
             FilePath = filePath;
@@ -69,6 +75,7 @@ namespace Galrinor.Droid.Media
             audioManager.SpeakerphoneOn = Galrinor.Shared.Data.Local.Settings.SpeakerphoneOn;
 
             _mediaPlayer?.Stop();
+            _mediaPlayer?.Prepare();
         }
 
         public void Pause()
