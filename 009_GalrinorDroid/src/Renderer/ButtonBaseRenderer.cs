@@ -69,7 +69,7 @@ namespace Galrinor.Droid.Renderer
                         break;
                 }
             };
-            if (((Button)(ButtonBase)Element).TextColor != null)
+            if (Element != null && ((Button)(ButtonBase)Element).TextColor != null)
                 Control.SetTextColor(Microsoft.Maui.Controls.Compatibility.Platform.Android.ColorExtensions.ToAndroid(((Button)(ButtonBase)Element).TextColor));
         }
     }
