@@ -93,7 +93,7 @@ namespace Galrinor.Droid.Renderer
             }
             if (e.PropertyName == nameof(Element.ImageSource))
             {
-                var fileImageSource = (FileImageSource)((Button)Element).ImageSource;
+                var fileImageSource = ((Button)Element).ImageSource as FileImageSource;
                 string file = fileImageSource?.File;
 
                 if (! String.IsNullOrEmpty(file))
