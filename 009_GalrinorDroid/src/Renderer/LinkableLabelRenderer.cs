@@ -23,6 +23,8 @@ namespace Galrinor.Droid.Renderer
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);
+            if (Element == null)
+                return;
             
             // Url Linkビルド設定
             if (AppConfiguration.GetIntance().GetEnableUrlLink())
@@ -31,8 +33,11 @@ namespace Galrinor.Droid.Renderer
 
                 Linkify.AddLinks(Control, MatchOptions.WebUrls);
 
-                Color linkTextColor = linkLabel.LinkTextColor.ToAndroid();
-                Control.SetLinkTextColor(linkTextColor);
+                if (linkLabel != null)
+                {
+                    Color linkTextColor = linkLabel.LinkTextColor.ToAndroid();
+                    Control.SetLinkTextColor(linkTextColor);
+                }
                 // Without LinkMovementMethod the link spans do not react to taps.
                 Control.MovementMethod = LinkMovementMethod.Instance;
             }
