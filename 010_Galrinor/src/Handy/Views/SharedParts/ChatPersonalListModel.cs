@@ -331,6 +331,8 @@ namespace Galrinor.Handy.Views.SharedParts
         {
             IsLoading = true;
 
+            try
+            {
             await Task.Run(() =>
             {
                 IEnumerable<User> uaList = ContactListUtility.GetChatUsers(refresh, refresh);
@@ -410,6 +412,12 @@ namespace Galrinor.Handy.Views.SharedParts
                     IsLoading = false;
                 });
             });
+            }
+            catch
+            {
+                IsLoading = false;
+                throw;
+            }
         }
 
         /// <summary>先頭のアイテムへ移動</summary>
@@ -442,7 +450,7 @@ namespace Galrinor.Handy.Views.SharedParts
                     pos = ListViewItems.Count - 1;
                 }
 
-                if (ListViewItems.Count > pos)
+                if (pos >= 0 && ListViewItems.Count > pos)
                 {
                     FocusedListItem = ListViewItems[pos];
                 }
