@@ -110,7 +110,7 @@ public partial class ChatPlotSetting : ContentViewBase
         var model = BindingContext as ChatPlotSettingModel;
         if (model is not null && model.CurrentListItem is not null)
         {
-            listView.ScrollTo(model.CurrentListItem, ScrollToPosition.Center, ScrollToPosition.MakeVisible, animated);
+            listView.ScrollTo(model.CurrentListItem, null, ScrollToPosition.Center, animated);
         }
     }
 }
