@@ -52,6 +52,10 @@ namespace Galrinor.Handy.Views.SharedParts
                 // Clearing the field first makes the setter's equality check pass, so tapping the
                 // already selected item still runs the selection and raises its change
                 // notifications.
+                if (_currentListItem != null)
+                {
+                    _currentListItem.BackgroundColor = Colors.Transparent;
+                }
                 _currentListItem = null;
                 CurrentListItem = tappedItem;
             }, canExecute: (key) =>
