@@ -163,8 +163,8 @@ public partial class ContactList : ContentViewBase
 
                 var parent = this.Parent;
                 // This assumes the view already has a parent when its context changes. With no
-                // parent, this line throws.
-                var parentBindingContext = parent.BindingContext;
+                // parent, no parent key handler is set.
+                var parentBindingContext = parent?.BindingContext;
                 var isKeyEventHandler = parentBindingContext is IKeyEventHandlerV2;
 
                 EventLogger.LogTrace("iMESH", $"ContactList.OnBindingContextChanged: Parent.BindingContext is IKeyEventHandlerV2={isKeyEventHandler}");
