@@ -200,6 +200,7 @@ namespace Galrinor.Handy.Views.SharedParts
                     // number typed under one type is discarded.
                     PeerNo = "";
                     OnPropertyChanged("GroupType");
+                    OnPropertyChanged("ModeName");
                 }
             }
         }
@@ -419,7 +420,7 @@ namespace Galrinor.Handy.Views.SharedParts
                 {
                     if (PeerNo.Length < 2)
                     {
-                        if (Convert.ToInt32(tmpNo) <= @group)
+                        if (int.TryParse(tmpNo, out int groupNo) && groupNo <= @group)
                             check = true;
                     }
                 }
