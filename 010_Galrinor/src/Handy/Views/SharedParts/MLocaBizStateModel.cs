@@ -478,6 +478,10 @@ namespace Galrinor.Handy.Views.SharedParts
             {
                 ListItems = items;
                 OnPropertyChanged("CurrentStateItem");
+                if (pullRefresh)
+                {
+                    this.IsLoading = false;
+                }
                 return;
             }
 
