@@ -67,7 +67,8 @@ namespace Galrinor.Handy.Views.SharedParts
                     {
                         try
                         {
-                            localize = Microsoft.Maui.Controls.DependencyService.Get<ILocalize>();
+                            localize = Microsoft.Maui.Controls.DependencyService.Get<ILocalize>()
+                                ?? throw new InvalidOperationException();
                         }
                         catch
                         {
