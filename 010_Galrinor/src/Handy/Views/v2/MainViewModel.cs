@@ -1909,6 +1909,7 @@ namespace Galrinor.Handy.Views.v2
         Application.Current.Dispatcher.Dispatch(() =>
         {
           RefreshContents();
+          OnPropertyChanged("Contents");
         });
       }
     }
