@@ -188,7 +188,7 @@ namespace Galrinor
                     }
                 }
 
-                if (topPage is IKeyEventHandler)
+                if (topPage is IKeyEventHandler || topPage is IKeyEventHandlerV2)
                 {
                     if (sender == "SoundFit Alpha")
                     {
@@ -199,7 +199,7 @@ namespace Galrinor
                             {
                                 // If neither branch matches, SetResult is never called and the
                                 // wait on Task.Result below never returns. The outer check only
-                                // admits IKeyEventHandler, so the first branch is always taken
+                                // admits these two interfaces, so one branch is always taken
                                 // here.
                                 taskCompletionSource.SetResult((topPage as IKeyEventHandler).OnKeyEvent(keyEvent.KeyCode));
                             }
