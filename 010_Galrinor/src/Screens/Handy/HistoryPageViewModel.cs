@@ -547,8 +547,8 @@ namespace Galrinor.Screens.Handy
             }
             catch
             {
-                // The blocking flag is not cleared on this path, so further selections stay
-                // ignored.
+                // The blocking flag is cleared on this path, so further selections are accepted.
+                _pageShowBlocking = false;
                 DependencyService.Get<IEntryAlertService>().ShowToast(AppResources.Msg_Call_Error);
             }
         }
