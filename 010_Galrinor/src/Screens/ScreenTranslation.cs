@@ -167,7 +167,8 @@ namespace Galrinor.Screens
                 // 待機する
                 if (_talkingNavigationSync != null && !_talkingNavigationSync.IsSet)
                 {
-                    _talkingNavigationSync.Wait(TimeSpan.FromSeconds(1));
+                    System.Threading.ManualResetEventSlim sync = _talkingNavigationSync;
+                    await Task.Run(() => sync.Wait(TimeSpan.FromSeconds(1)));
                 }
                 else
                 {
@@ -542,7 +543,8 @@ namespace Galrinor.Screens
                 // 待機する
                 if (_talkingNavigationSync != null && !_talkingNavigationSync.IsSet)
                 {
-                    _talkingNavigationSync.Wait(TimeSpan.FromSeconds(1));
+                    System.Threading.ManualResetEventSlim sync = _talkingNavigationSync;
+                    await Task.Run(() => sync.Wait(TimeSpan.FromSeconds(1)));
                 }
                 else
                 {
