@@ -65,6 +65,11 @@ namespace Galrinor.Views.Handy
         private async Task ShowChatAsync(ChatPersonalListModel.ListItem item)
         {
             ChatPlugin.Models.User user = item.User;
+            if (this.IsProcessing)
+            {
+                return;
+            }
+            this.IsProcessing = true;
             bool isTimeout = false;
             ChatPlugin.Models.Channel ch = null!;
             // パーソナルメッセージのチャンネルを取得する
@@ -81,9 +86,16 @@ namespace Galrinor.Views.Handy
                     isTimeout = true;
                 } 
             );
-            await DependencyService.Get<IEntryAlertService>().WaitTaskAny(task, timeoutTask, true);
-            // IsProcessing is only set after the wait, and every path below resets it to false.
-            this.IsProcessing = true;
+            try
+            {
+                await DependencyService.Get<IEntryAlertService>().WaitTaskAny(task, timeoutTask, true);
+            }
+            catch
+            {
+                this.IsProcessing = false;
+                throw;
+            }
+            // IsProcessing is set before the lookup starts, and every path below resets it to false.
             // Timeout is checked before the channel result, so a lookup that ends late is still
             // reported as a timeout.
             if (isTimeout)
@@ -134,7 +146,7 @@ namespace Galrinor.Views.Handy
                     break;
                 case "CenterKeyDown":
                     if (ListModel.SelectedListItem != null)
-                         _ = this.ShowChatAsync(ListModel.SelectedListItem);
+                         this.ShowChatCommand.Execute(ListModel.SelectedListItem);
                     break;
                 default:
                     return false;
