@@ -283,18 +283,22 @@ namespace Galrinor.Views.Handy
                 // below blocks until the holder finishes.
                 if (Global.MediaCts != null)
                 {
+                    // Cleared before the cancel, so the cancelled call's finally sees that
+                    // its slot is released here.
+                    var mediaCts = Global.MediaCts;
+                    Global.MediaCts = null;
                     try
                     {
                         // Cancel can throw if the previous token source was already disposed; any
                         // such error is ignored so the release still happens.
-                        Global.MediaCts.Cancel();
+                        mediaCts.Cancel();
                     }
                     catch
                     {
                     }
                     // Release only after cancelling, so the slot freed here belongs to the
-                    // operation just cancelled; the cancelled call's own finally also releases,
-                    // which can raise the count above one.
+                    // operation just cancelled; the cancelled call's own finally then skips its
+                    // release.
                     Global.MediaSemaphoreSlim.Release();
                 }
             }
@@ -302,11 +306,12 @@ namespace Galrinor.Views.Handy
             // still holds it, that one was cancelled and its slot released above so this wait does
             // not block forever.
             await Global.MediaSemaphoreSlim.WaitAsync();
+            var cts = new System.Threading.CancellationTokenSource();
             try
             {
                 // A fresh token source per operation, stored globally so a later button press can
                 // cancel this pick.
-                Global.MediaCts = new System.Threading.CancellationTokenSource();
+                Global.MediaCts = cts;
                 photo = await CrossMedia.Current.PickPhotoAsync(null, Global.MediaCts.Token);
             }
             catch (OperationCanceledException)
@@ -314,9 +319,12 @@ namespace Galrinor.Views.Handy
             }
             finally
             {
-                // Released in finally so a failed or cancelled pick never keeps the semaphore
-                // taken.
-                Global.MediaSemaphoreSlim.Release();
+                // Released in finally so a failed pick never keeps the semaphore taken; a pick
+                // cancelled by another media button had its slot released by that call.
+                if (Global.MediaCts == cts)
+                {
+                    Global.MediaSemaphoreSlim.Release();
+                }
             }
 
             // Null means the user backed out of the picker or the pick was cancelled; there is
@@ -386,9 +394,13 @@ namespace Galrinor.Views.Handy
             {
                 if (Global.MediaCts != null)
                 {
+                    // Cleared before the cancel, so the cancelled call's finally sees that
+                    // its slot is released here.
+                    var mediaCts = Global.MediaCts;
+                    Global.MediaCts = null;
                     try
                     {
-                        Global.MediaCts.Cancel();
+                        mediaCts.Cancel();
                     }
                     catch
                     {
@@ -397,9 +409,10 @@ namespace Galrinor.Views.Handy
                 }
             }
             await Global.MediaSemaphoreSlim.WaitAsync();
+            var cts = new System.Threading.CancellationTokenSource();
             try
             {
-                Global.MediaCts = new System.Threading.CancellationTokenSource();
+                Global.MediaCts = cts;
                 video = await CrossMedia.Current.PickVideoAsync(Global.MediaCts.Token);
             }
             catch (OperationCanceledException)
@@ -407,7 +420,10 @@ namespace Galrinor.Views.Handy
             }
             finally
             {
-                Global.MediaSemaphoreSlim.Release();
+                if (Global.MediaCts == cts)
+                {
+                    Global.MediaSemaphoreSlim.Release();
+                }
             }
 
             if (video == null)
@@ -466,9 +482,13 @@ namespace Galrinor.Views.Handy
             {
                 if (Global.MediaCts != null)
                 {
+                    // Cleared before the cancel, so the cancelled call's finally sees that
+                    // its slot is released here.
+                    var mediaCts = Global.MediaCts;
+                    Global.MediaCts = null;
                     try
                     {
-                        Global.MediaCts.Cancel();
+                        mediaCts.Cancel();
                     }
                     catch
                     {
@@ -477,9 +497,10 @@ namespace Galrinor.Views.Handy
                 }
             }
             await Global.MediaSemaphoreSlim.WaitAsync();
+            var cts = new System.Threading.CancellationTokenSource();
             try
             {
-                Global.MediaCts = new System.Threading.CancellationTokenSource();
+                Global.MediaCts = cts;
                 // The camera file is named by local time to the second, for example
                 // 20240101093005.jpg, so two shots within the same second get the same name.
                 photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
@@ -493,7 +514,10 @@ namespace Galrinor.Views.Handy
             }
             finally
             {
-                Global.MediaSemaphoreSlim.Release();
+                if (Global.MediaCts == cts)
+                {
+                    Global.MediaSemaphoreSlim.Release();
+                }
             }
             if (photo == null)
             {
@@ -551,9 +575,13 @@ namespace Galrinor.Views.Handy
             {
                 if (Global.MediaCts != null)
                 {
+                    // Cleared before the cancel, so the cancelled call's finally sees that
+                    // its slot is released here.
+                    var mediaCts = Global.MediaCts;
+                    Global.MediaCts = null;
                     try
                     {
-                        Global.MediaCts.Cancel();
+                        mediaCts.Cancel();
                     }
                     catch
                     {
@@ -562,9 +590,10 @@ namespace Galrinor.Views.Handy
                 }
             }
             await Global.MediaSemaphoreSlim.WaitAsync();
+            var cts = new System.Threading.CancellationTokenSource();
             try
             {
-                Global.MediaCts = new System.Threading.CancellationTokenSource();
+                Global.MediaCts = cts;
                 // Same per-second naming as the photo camera, stored under a separate directory,
                 // for example 20240101093005.mp4.
                 video = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
@@ -578,7 +607,10 @@ namespace Galrinor.Views.Handy
             }
             finally
             {
-                Global.MediaSemaphoreSlim.Release();
+                if (Global.MediaCts == cts)
+                {
+                    Global.MediaSemaphoreSlim.Release();
+                }
             }
 
             if (video == null)
