@@ -50,6 +50,7 @@ public partial class PostContentVideo : Shared.ContentViewBase
 	/// <param name="e"></param>
 	private void PostContentVideo_BindingContextChanged(object sender, EventArgs e)
 	{
+		_bmp = null;
 		var post = this.GetPostContent();
 		if (post != null)
 		{
@@ -83,6 +84,7 @@ public partial class PostContentVideo : Shared.ContentViewBase
 			{
 				try
 				{
+					_bmp = null;
 					this.skCanvasView.InvalidateSurface();
 				} catch
 				{
