@@ -69,6 +69,8 @@ namespace Galrinor.Views.Handy
                 if (contentType == (int)ContentType.Uploading)
                 {
                     this.loadingContent.Content = newContent;
+                    this.loadingContent.IsVisible = true;
+                    this.chatMessageContent.IsVisible = false;
                 }
                 else
                 {
