@@ -339,7 +339,7 @@ public class PostInputViewModel : ViewModelBase, IDisposable
 
 			// The group prefix holds the team ID, so team "T1" matches names starting with
 			// "GALRINOR/T1/G/".
-			if (channel?.Name.ToUpper().StartsWith("GALRINOR/" + team.Id + "/G/") == true)
+			if (channel?.Name.ToUpper().StartsWith(("GALRINOR/" + team.Id + "/G/").ToUpper()) == true)
 				return true;
 		}
 		catch
