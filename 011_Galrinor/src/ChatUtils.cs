@@ -546,7 +546,7 @@ namespace Galrinor
                 // items[1] and line 2 gives items[2]. With two lines, as in "X" and "X", line 2
                 // gives items[1] and line 1 gives an empty string.
                 if (lineNumber == 2)
-                    return items.Length > 2 ? items[2] : items[1];
+                    return items.Length > 2 ? items[2] : (items.Length > 1 ? items[1] : string.Empty);
                 else
                     return items.Length > 2 ? items[1] : string.Empty;
             }
@@ -616,6 +616,11 @@ namespace Galrinor
                 }
                 
                 var agent = agents.FirstOrDefault((p) => p.Cd.ToString() == galrinorNo);
+                if (agent == null)
+                {
+                    EventLogger.LogTrace("iMESH", "ChatUtils.GetGalrinorNosChatChannelList channel <<SKIPPED>> agent null galrinorNo=" + galrinorNo);
+                    continue;
+                }
                 string userAgentId = agent.Id.ToString();
                 var ch = ChatUtils.GetPersonalChatChannel(userAgentId);
                 if (ch == null)
@@ -810,7 +815,7 @@ namespace Galrinor
             if (myGroup.Main != null)
                 codes.Add(myGroup.Main.Cd);
 
-            foreach (var group in myGroup.Subs)
+            foreach (var group in myGroup.Subs ?? Enumerable.Empty<Group>())
             {
                 codes.Add(group.Cd);
             }
@@ -960,7 +965,7 @@ namespace Galrinor
             string str = null;
             if (location != null)
             {
-                str = location.Latitude.ToString() + "," + location.Longitude.ToString();
+                str = location.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             return str;
         }
