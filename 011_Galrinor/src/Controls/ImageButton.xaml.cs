@@ -87,6 +87,7 @@ BindableProperty.Create(
         });
         SKBitmap _bmp = null;
         private Color _backgroundColor = Colors.Transparent;
+        private bool _highlighted = false;
         /// <summary>
         /// Shared by every instance; used as the background while a press is held.
         /// </summary>
@@ -234,17 +235,18 @@ BindableProperty.Create(
                     // The current colour is saved so Released can restore it after the highlight.
                     _backgroundColor = this.BackgroundColor;
                     this.BackgroundColor = _heighLightColor;
+                    _highlighted = true;
                     Pressed?.Invoke(this, new EventArgs());
                     break;
                 case TouchActionType.Moved:
                     break;
                 case TouchActionType.Released:
-                    // Transparent doubles as the "nothing saved" marker, so an original
-                    // Transparent background is never restored and the highlight stays.
-                    if (_backgroundColor != Colors.Transparent)
+                    // The saved colour is restored only when a highlight was applied on press.
+                    if (_highlighted)
                     {
                         this.BackgroundColor = _backgroundColor;
                         _backgroundColor = Colors.Transparent;
+                        _highlighted = false;
                     }
                     Released?.Invoke(this, new EventArgs());
                     if (Command != null)
@@ -256,7 +258,13 @@ BindableProperty.Create(
                     }
                     break;
                 case TouchActionType.Cancelled:
-                    // A cancelled touch does not restore the background colour.
+                    // A cancelled touch restores the background colour without running the command.
+                    if (_highlighted)
+                    {
+                        this.BackgroundColor = _backgroundColor;
+                        _backgroundColor = Colors.Transparent;
+                        _highlighted = false;
+                    }
                     break;
             }
         }
