@@ -269,8 +269,8 @@ namespace Galrinor
             EventLogger.LogTrace("iMESH", "EmergencyUtility.StartAlarm() <wait semaphore> CurrentCount=" + _semaphoreSignalPlayer.CurrentCount.ToString());
 
             // This waits for a previous alarm thread to release the semaphore, so only one player
-            // plays at a time. If the token is cancelled while waiting, the
-            // OperationCanceledException is swallowed by the empty catch and no alarm plays.
+            // plays at a time. If the token is cancelled while waiting, Wait throws
+            // OperationCanceledException and no alarm plays.
             _semaphoreSignalPlayer.Wait(_token.Token);
             _signalPlayer = DependencyService.Get<ISignalPlayer>();
             try
@@ -291,12 +291,13 @@ namespace Galrinor
                 _signalPlayer.Load(SignalType.Emergency, null);
 
                 _signalPlayer.Play();
+                var alarmToken = _token;
                 Task esoundTask = Task.Run(async () =>
                 {
                     DateTime Time = DateTime.Now;
                     // The token and player are captured at start. A later SwitchOn replaces the
                     // fields, and this loop must still stop and unload its own player.
-                    var token = _token;         // 開始時点のトークンを捕まえる
+                    var token = alarmToken;         // 開始時点のトークンを捕まえる
                     var targetPlayer = _signalPlayer;      // 開始時点のプレイヤーを捕まえる
                     EventLogger.LogTrace("iMESH", $"EmergencyUtility.StartAlarm() (thread) start. IsCancelled={token.IsCancellationRequested} equalToken={token.Equals(_token)} equalSignalPlayer={targetPlayer.Equals(_signalPlayer)}");
                     try
@@ -335,20 +336,22 @@ namespace Galrinor
                     }
                     finally
                     {
-                        // The semaphore is released only here, when the loop ends. It stays held
+                        // The semaphore is released here when the loop ends. It stays held
                         // for the whole ringing time.
                         targetPlayer.UnLoad();
                         targetPlayer = null;
                         token = null;
-                        // The semaphore is also released when Task.Run never runs its body because
-                        // the token was already cancelled. In that case the semaphore stays taken.
+                        // The task is not bound to the token, so its body always runs and the
+                        // semaphore is always released here.
                         _semaphoreSignalPlayer.Release();
                         EventLogger.LogTrace("iMESH", $"EmergencyUtility.StartAlarm() (thread) end. <released semaphore> CurrentCount=" + _semaphoreSignalPlayer.CurrentCount);
                     }
-                }, _token.Token);
+                }, CancellationToken.None);
             }
-            catch
+            catch (Exception exception)
             {
+                EventLogger.LogError("iMESH", "EmergencyUtility.StartAlarm() Failed.", exception);
+                _semaphoreSignalPlayer.Release();
             }
         }
 
@@ -544,7 +547,7 @@ namespace Galrinor
             }
 
             Location location;
-            if (task == null || !task.IsCompleted)
+            if (task == null || task.Status != TaskStatus.RanToCompletion)
             {
                 Task<Location> last = null;
                 try
@@ -555,9 +558,11 @@ namespace Galrinor
                 {
                     EventLogger.LogWarn("iMESH", $"EmergencyUtility.GetLocation() GetLastKnownLocationAsync API error. ex={ex.Message}");
                 }
-                // The last known location is used only if its task has already completed. This
-                // method does not await it, so a pending lookup yields null.
-                if (last == null || !last.IsCompleted)
+                // The last known location is awaited for up to 10 s. If it has not completed
+                // successfully by then, null is returned.
+                if (last != null)
+                    await Task.WhenAny(last, Task.Delay(SOS_API_TIMEOUT_MSEC)).ConfigureAwait(false);
+                if (last == null || last.Status != TaskStatus.RanToCompletion)
                 {
                     return null;
                 }
@@ -793,9 +798,9 @@ namespace Galrinor
 
             if (location != null)
             {
-                // The coordinates are formatted with the current culture. Under a culture that
-                // uses a decimal comma, the query gets commas inside the numbers.
-                message = string.Format(GOOGLE_API_URL_FORMAT, location.Latitude, location.Longitude);
+                // The coordinates are formatted with the invariant culture, so the numbers always
+                // use a decimal point.
+                message = string.Format(CultureInfo.InvariantCulture, GOOGLE_API_URL_FORMAT, location.Latitude, location.Longitude);
             }
 
             return message;
