@@ -26,7 +26,7 @@ public partial class IncomingSettingPage : ContentPageBase, IFocusController
         }
         else
         {
-            return new View[] { btnNotBringToFrontAppAtIncoming };
+            return new View[] { btnNotBringToFrontAppAtIncoming, btnNotScreenOnAtIncoming };
         }
     }
 }
