@@ -104,9 +104,13 @@ namespace Galrinor.Screens
             BuildSettingMenus();
             // Keeps the same position where possible; with three items selected at index 2 and two
             // items after the rebuild, the last item (index 1) is selected instead.
-            if (Launchers.Count > selectedIndex)
+            if (Launchers.Count == 0)
             {
-                SelectedMenu = Launchers[selectedIndex];
+                SelectedMenu = null;
+            }
+            else if (Launchers.Count > selectedIndex)
+            {
+                SelectedMenu = Launchers[Math.Max(selectedIndex, 0)];
             }
             else
             {
