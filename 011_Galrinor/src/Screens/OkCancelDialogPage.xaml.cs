@@ -195,9 +195,9 @@ public partial class OkCancelDialogPage : ContentPageBase, IFocusController, IKe
 
     private View[] GetChildFocasables()
     {
-        // Only the first child of contents is checked. When a message is shown, that child is the
-        // message Label, so no focusable views are returned from the content.
-        var child = this.contents.Children.FirstOrDefault();
+        // The first child of contents that is a focus controller is checked, so a message Label
+        // shown before the content is skipped.
+        var child = this.contents.Children.FirstOrDefault(c => c is IFocusController);
         if (child != null && child is IFocusController)
         {
             var fc = child as IFocusController;
