@@ -55,7 +55,8 @@ namespace Galrinor.Screens
             // unique within Menus for the lookup to hit the right entry.
             Microsoft.Maui.Controls.MessagingCenter.Subscribe<string>(this, "MainGroupChanged", (sender) =>
             {
-                Menus.FirstOrDefault(p => p.Title == AppResources.Phone_MainGroupSettingPage_Title).Option = DisplayMyMainGroup;
+                var mainGroupMenu = Menus.FirstOrDefault(p => p.Title == AppResources.Phone_MainGroupSettingPage_Title);
+                if (mainGroupMenu != null) mainGroupMenu.Option = DisplayMyMainGroup;
             });
             Microsoft.Maui.Controls.MessagingCenter.Subscribe<string>(this, "ChannelSettingChanged", (sender) =>
             {
@@ -71,7 +72,8 @@ namespace Galrinor.Screens
                 }
                 catch { }
 
-                Menus.FirstOrDefault(p => p.Title == AppResources.Phone_DisplayNameSettingPage_Title).Option = CommonUtil.GetDisplayName();
+                var displayNameMenu = Menus.FirstOrDefault(p => p.Title == AppResources.Phone_DisplayNameSettingPage_Title);
+                if (displayNameMenu != null) displayNameMenu.Option = CommonUtil.GetDisplayName();
             });
 
             // Menus must exist before MenuCommand can be used and before any of the subscriptions
