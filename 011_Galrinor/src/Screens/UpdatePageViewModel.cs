@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
@@ -190,11 +191,11 @@ namespace Galrinor.Screens
 
         private async void SelectCheckForUpdates()
         {
-            // The whole reload runs inside the dispatched delegate, so the progress HUD shows and
+            // The whole reload runs inside the background delegate, so the progress HUD shows and
             // is dismissed around all the calls.
-            await Application.Current.Dispatcher.DispatchAsync(() =>
+            await Task.Run(() =>
             {
-                DependencyService.Get<IHUDProvider>().ShowProgress();
+                Application.Current.Dispatcher.Dispatch(() => DependencyService.Get<IHUDProvider>().ShowProgress());
                 try
                 {
                     try
@@ -242,16 +243,17 @@ namespace Galrinor.Screens
                     {
                         // Only an exception from CheckForUpdate, or one escaping the inner
                         // handlers, reaches this toast.
-                        DependencyService.Get<IEntryAlertService>()
-                            .ShowToast(
-                                AppResources.Msg_Wait_Timeout,
-                                ViewSettings.Layout == GalrinorViewLayouts.Phone);
+                        Application.Current.Dispatcher.Dispatch(() =>
+                            DependencyService.Get<IEntryAlertService>()
+                                .ShowToast(
+                                    AppResources.Msg_Wait_Timeout,
+                                    ViewSettings.Layout == GalrinorViewLayouts.Phone));
                     }
                 }
                 finally
                 {
                     // Runs whether or not any step failed, so the HUD never stays on screen.
-                    DependencyService.Get<IHUDProvider>().Dismiss();
+                    Application.Current.Dispatcher.Dispatch(() => DependencyService.Get<IHUDProvider>().Dismiss());
                 }
             });
         }
