@@ -61,7 +61,8 @@ namespace Galrinor.Shared
             if (channels?.Length > 0)
             {
                 // 指定Idだけのチャンネル設定取得(自分のチャンネル)
-                _myChannel = channels.FirstOrDefault(p => p.Group.Cd == groupCd);
+                _myChannel = channels.FirstOrDefault(p => p.Group.Cd == groupCd)
+                    ?? new Channel() { Nos = new int[0], Group = new Group { Cd = groupCd } };
 
                 // 表示用ソート
                 _myChannel.Nos = _myChannel.Nos.OrderBy(p => p).ToArray();
