@@ -9,8 +9,8 @@ namespace Galrinor.Shared
     public partial class ContentPageBase : ContentPage
     {
         /// <summary>
-        /// Each page subscribes to app-level events and never unsubscribes, so the app's events
-        /// keep a reference to every page built.
+        /// Each page subscribes to app-level events while loaded and unsubscribes when unloaded,
+        /// so the app's events only reference pages in the visual tree.
         /// </summary>
         public ContentPageBase()
         {
@@ -18,8 +18,18 @@ namespace Galrinor.Shared
 
             // Tapping outside an input dismisses the keyboard.
             HideSoftInputOnTapped = true;
-            App.Resumed += OnAppResumed;
-            App.Paused += OnAppPaused;
+            Loaded += (s, e) =>
+            {
+                App.Resumed -= OnAppResumed;
+                App.Resumed += OnAppResumed;
+                App.Paused -= OnAppPaused;
+                App.Paused += OnAppPaused;
+            };
+            Unloaded += (s, e) =>
+            {
+                App.Resumed -= OnAppResumed;
+                App.Paused -= OnAppPaused;
+            };
         }
 
         /// <summary>
