@@ -510,6 +510,8 @@ namespace Galrinor.Shared
                     // event below can fire before it finishes.
                     Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(async () => 
                     {
+                        try
+                        {
                         TalkLog talklog = await _userAgent.SetAndGetSpeechTalkLogAsync(speech.SessionId, speech.SpeakerId, speech.Text);
 
                         if (ViewSettings.Layout == GalrinorViewLayouts.Phone)
@@ -518,6 +520,11 @@ namespace Galrinor.Shared
                             {
                                 await SpeechManager.PostSpeechTextAsync(speech.SpeakerId, speech.Text, speech.Seq, speech.SessionId);
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            Plugin.XamarinUtil.Logging.EventLogger.LogError("iMESH", "ChatWorkspace_CommandRecieved Failed.", ex);
                         }
                     });
 
