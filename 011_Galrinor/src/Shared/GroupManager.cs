@@ -49,7 +49,8 @@ namespace Galrinor.Shared
         /// </summary>
         private static bool[] _subGroupSelect;           //副群画面に設定する選択情報
         /// <summary>
-        /// Index into _groupInfo of the main group at the time SetSubGroup cleared its main flag.
+        /// Index into _groupInfo of the main group when GetSubGroup took the snapshot. SetSubGroup
+        /// records it again when it clears the main flag, and rollbacks restore it.
         /// </summary>
         private static int _mainGroupIdx_for_NotContains = -1;   //主群設定画面からキャンセルボタンが押された時のindex
 
@@ -358,7 +359,7 @@ namespace Galrinor.Shared
                 // ロールバック
                 if (isContainsMainGroup == false)
                 {
-                    SetMainGroup(_mainGroupIdx_for_SetMain);
+                    SetSubGroup(_subGroupSelect, true, true);
                 }
                 SetSubGroup(_subGroupSelect, true);
                 // Thrown after the rollback so that the dialog's awaited callback fails.
@@ -452,12 +453,12 @@ namespace Galrinor.Shared
                 //　失敗用のダイアログを作る
                 DependencyService.Get<IEntryAlertService>().ShowToast(Shared.Resx.AppResources.Msg_GroupSetting_Error, ViewSettings.Layout == GalrinorViewLayouts.Phone);
 
-                // The main marking is restored before SetSubGroup, which with true leaves
-                // MainGroup entries alone. Both steps use the arrays from the latest GetMainGroup
-                // and GetSubGroup.
+                // The snapshot and main marking are restored first, then SetSubGroup with true
+                // leaves MainGroup entries alone. Both steps use the snapshot from the latest
+                // GetSubGroup.
                 if (isContainsMainGroup == false)
                 {
-                    SetMainGroup(_mainGroupIdx_for_SetMain);
+                    SetSubGroup(_subGroupSelect, true, true);
                 }
                 SetSubGroup(_subGroupSelect, true);
 
@@ -496,7 +497,14 @@ namespace Galrinor.Shared
                     // rethrowing.
                     Plugin.XamarinUtil.Logging.EventLogger.LogError("iMESH", "GroupSettingManager.OnMainGroupSettingDialogResult1() Failed.", ex);
                     // ロールバック
-                    SetMainGroup(_mainGroupIdx_for_SetMain);
+                    foreach (GroupInfo info in Instance._groupInfo.Where(p => p.groupType == GroupInfo.GroupType.MainGroup))
+                    {
+                        info.groupType = GroupInfo.GroupType.SubGroup;
+                    }
+                    if (_mainGroupIdx_for_SetMain >= 0)
+                    {
+                        SetMainGroup(_mainGroupIdx_for_SetMain);
+                    }
 
                     throw;
                 }
@@ -530,10 +538,10 @@ namespace Galrinor.Shared
             catch (System.Exception ex)
             {
                 Plugin.XamarinUtil.Logging.EventLogger.LogError("iMESH", "GroupSettingManager.OnMainGroupSettingDialogResult2() Failed.", ex);
-                // Here the checkbox state is reverted before the main marking, the opposite order
-                // to OnGroupSettingDialogResult.
-                SetSubGroup(_subGroupSelect, true,true);
+                // Here the main marking is reverted before the checkbox state, and the rollback in
+                // SetSubGroup then restores the snapshot and the original main group.
                 SetMainGroup(_mainGroupIdx_for_SetMain);
+                SetSubGroup(_subGroupSelect, true,true);
 
                 throw;
             }
@@ -651,10 +659,15 @@ namespace Galrinor.Shared
 
             // 表示する群と選択情報を作る
             int idx = 0;
+            _mainGroupIdx_for_NotContains = -1;
             foreach (GroupInfo info in Instance._groupInfo)
             {
                 // 全体の群を表示
                 _allGroupList[idx] = GetDisplayGroupName(info.group);
+                if (info.groupType == GroupInfo.GroupType.MainGroup)
+                {
+                    _mainGroupIdx_for_NotContains = idx;
+                }
                 // 主群か副群であるとき
                 if (info.groupType != GroupInfo.GroupType.Unassigned)
                 {
@@ -742,8 +755,8 @@ namespace Galrinor.Shared
                 }
                 else
                 {
-                    // 主群の場合は副群に合わせない
-                    if (info.groupType != GroupInfo.GroupType.MainGroup)
+                    // 主群の場合は副群に合わせない（ロールバック時を除く）
+                    if (isRollBack || info.groupType != GroupInfo.GroupType.MainGroup)
                     {
                         if (groupSelect[idx])
                         {
@@ -753,6 +766,10 @@ namespace Galrinor.Shared
                         {
                             info.groupType = GroupInfo.GroupType.Unassigned;
                         }
+                    }
+                    if (isRollBack && idx == _mainGroupIdx_for_NotContains)
+                    {
+                        info.groupType = GroupInfo.GroupType.MainGroup;
                     }
                 }
                 idx++;
