@@ -269,7 +269,10 @@ namespace Galrinor.Shared.Initializing
                     Global.UserAgent.OtherUserAgentRefreshSpan = span;
                     Global.UserAgent.UserAgentInfoRefreshSpan = span;
                     Global.UserAgent.GroupsRefreshSpan = span;
-                    Global.ChatWorkspace.CacheRefreshSpan = span;
+                    if (Global.ChatWorkspace != null)
+                    {
+                        Global.ChatWorkspace.CacheRefreshSpan = span;
+                    }
 
                     Status = StartupStatus.Step2Initialized;
 
