@@ -98,7 +98,7 @@ namespace Galrinor.Views
                         Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(async () =>
                         {
                             // 登録可能なチャンネル数を超えている場合は追加できないようにする。
-                            if (_myChannel.Nos.Count() >= _groupList.MaxJoinChannelCount)
+                            if (_myChannel != null && _myChannel.Nos != null && _myChannel.Nos.Count() >= _groupList.MaxJoinChannelCount)
                             {
                                 string message = string.Format(AppResources.Msg_ChannelSetting_Over, _groupList.MaxJoinChannelCount);
                                 DependencyService.Get<IEntryAlertService>().ShowToast(message, ViewSettings.Layout == GalrinorViewLayouts.Phone);
@@ -350,6 +350,7 @@ namespace Galrinor.Views
                         // selection, so the next arrow key starts fresh.
                         selectedIndex = Items.IndexOf(SelectedItem);
                         DeleteMyChannel(Items[selectedIndex].No);
+                        SelectedItem = null;
                         return true;
                     }
                     break;
