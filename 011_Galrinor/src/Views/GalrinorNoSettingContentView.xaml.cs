@@ -142,12 +142,16 @@ public class GalrinorNoSettingPageViewModel : ViewModelBase
 
                 try
                 {
-                    // An exception from EditMyNo skips the switch, so the stored setting is not
-                    // updated even though the Galrinor change already succeeded.
+                    // An exception from EditMyNo is logged and does not skip the switch, because the
+                    // Galrinor change already succeeded.
                     await Task.Run(() =>
                     {
                         CrossMLoca.Current.EditMyNo(userAgentCd.ToString());
                     });
+                }
+                catch (Exception ex)
+                {
+                    EventLogger.LogError("iMESH", "CrossMLoca.Current.EditMyNo Failed.", ex, false);
                 }
                 finally
                 {
