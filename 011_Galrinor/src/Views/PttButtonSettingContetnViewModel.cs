@@ -129,8 +129,9 @@ namespace Galrinor.Views
             try
             {
                 // The stored delay is compared as the enum's integer value; a value matching no
-                // mode gives null, not Off, because FirstOrDefault does not throw here.
-                _selectedChatteringSetting = ChatteringSettingViewModels.FirstOrDefault(p => (int)p.Modes == Settings.PttDelaymsec);
+                // mode falls back to Off here, because FirstOrDefault does not throw.
+                _selectedChatteringSetting = ChatteringSettingViewModels.FirstOrDefault(p => (int)p.Modes == Settings.PttDelaymsec)
+                    ?? ChatteringSettingViewModels.FirstOrDefault(p => p.Modes == PttHeadsetUtility.ChatteringModes.Off);
             }
             catch
             {
@@ -138,9 +139,10 @@ namespace Galrinor.Views
             }
             try
             {
-                // Same rule as the press delay: an unmatched stored release delay leaves the
-                // selection null.
-                _selectedKeyUpChatteringSetting = KeyUpChatteringSettingViewModels.FirstOrDefault(p => (int)p.Modes == Settings.PttUpDelaymsec);
+                // Same rule as the press delay: an unmatched stored release delay falls back
+                // to Off.
+                _selectedKeyUpChatteringSetting = KeyUpChatteringSettingViewModels.FirstOrDefault(p => (int)p.Modes == Settings.PttUpDelaymsec)
+                    ?? KeyUpChatteringSettingViewModels.FirstOrDefault(p => p.Modes == PttHeadsetUtility.KeyUpChatteringModes.Off);
             }
             catch
             {
