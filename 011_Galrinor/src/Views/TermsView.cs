@@ -39,8 +39,8 @@ namespace Galrinor.Views
                 }
                 else
                 {
-                    // ConfigureAwait(false) means this may run off the UI thread.
-                    webView.Source = new HtmlWebViewSource(){ Html = contents };
+                    // ConfigureAwait(false) means this may run off the UI thread, so the source is set on the main thread.
+                    Application.Current.Dispatcher.Dispatch(() => webView.Source = new HtmlWebViewSource(){ Html = contents });
                     return true;
                 }
             }
