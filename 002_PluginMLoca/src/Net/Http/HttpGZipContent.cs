@@ -24,8 +24,8 @@ namespace Plugin.MLoca.Net.Http
         public HttpGZipContent(Stream deflatedStream)
         {
             _stream = new GZipStream(deflatedStream, CompressionMode.Decompress);
-            // This is the compressed byte count. The inflated length is only known after reading.
-            Headers.ContentLength = _stream.BaseStream.Length;
+            // ContentLength is not set: the inflated length is known only once the content is
+            // buffered, and HttpClient then reports the buffered size.
         }
 
         #endregion
@@ -38,8 +38,8 @@ namespace Plugin.MLoca.Net.Http
 
         protected override bool TryComputeLength(out long length)
         {
-            length = _stream.BaseStream.Length;
-            return true;
+            length = 0;
+            return false;
         }
 
         protected override void Dispose(bool disposing)
