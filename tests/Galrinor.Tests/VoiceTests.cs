@@ -115,6 +115,36 @@ public class VoiceTests
 		}
 	}
 
+	[Fact]
+	public async Task AnEmptyDatagramLeavesTheVoicePortReceiving()
+	{
+		// A relay of its own answers the STUN request as the stub relay does.
+		using var relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		var stun = Task.Run(async () =>
+		{
+			var r = await relay.ReceiveAsync();
+			byte[] answer = [0xFF, .. System.Text.Encoding.UTF8.GetBytes($"IPAddress:{r.RemoteEndPoint.Address},Port:{r.RemoteEndPoint.Port}")];
+			await relay.SendAsync(answer, answer.Length, r.RemoteEndPoint);
+			return r.RemoteEndPoint;
+		});
+		var transport = new Plugin.Galrinor.UserAgents.Legacy.Streaming.Transports.UdpTransport();
+		var batting = Next<bool>();
+		transport.Batting += (s, e) => batting.TrySetResult(true);
+		try
+		{
+			await transport.OpenAsync(new Plugin.Galrinor.Net.IPEndPoint("127.0.0.1", ((IPEndPoint)relay.Client.LocalEndPoint).Port), TimeSpan.FromSeconds(20), false);
+			var app = await stun;
+			// An empty datagram, then the relay's hole-punching answer: it must still be heard.
+			await relay.SendAsync([], 0, app);
+			await relay.SendAsync([0x04], 1, app);
+			await Within(batting);
+		}
+		finally
+		{
+			transport.Close();
+		}
+	}
+
 	/// <summary>A frame to the session server: 01 02 LEN CNT CMD UAT content BCC 03.</summary>
 	static void Send(TcpClient tcp, byte cmd, byte[] content)
 	{
