@@ -172,6 +172,12 @@ public class ChatGroupViewModel : GroupViewModelBase, IKeyEventHandler
     // チャット画面表示
     private async Task ShowChatAsync(string groupCd)
     {
+        if (IsProcessing)
+        {
+            return;
+        }
+        // 通信開始
+        IsProcessing = true;
         bool isTimeout = false;
         Plugin.Chat.Models.Channel ch = null;
 
@@ -189,10 +195,15 @@ public class ChatGroupViewModel : GroupViewModelBase, IKeyEventHandler
         });
 
         // 処理が終了するか、10秒経過するまでアラートを表示する。
-        await DependencyService.Get<IEntryAlertService>().WaitTaskAny(invokeTask, timeoutTask, true);
-
-        // 通信開始
-        IsProcessing = true;
+        try
+        {
+            await DependencyService.Get<IEntryAlertService>().WaitTaskAny(invokeTask, timeoutTask, true);
+        }
+        catch
+        {
+            IsProcessing = false;
+            throw;
+        }
 
         // The timeout is checked before the channel. A lookup that finishes only after ten seconds
         // is reported as an error and its channel is not used.
@@ -290,8 +301,8 @@ public class ChatGroupViewModel : GroupViewModelBase, IKeyEventHandler
             case "CenterKeyDown":        // [◎]
                 if (SelectedItem != null)
                 {
-                    // The chat is opened without awaiting, so the key handler returns at once.
-                    _ = ShowChatAsync(SelectedItem.GroupCd);
+                    // The chat is opened through the command, so the key handler returns at once.
+                    ShowChatCommand.Execute(SelectedItem);
                 }
                 return true;
         }
