@@ -51,7 +51,7 @@ public partial class MainViewMenu : ContentViewBase
         {
             if(vm != null && vm.SelectedListItem != null)
             {
-                listView.ScrollTo(vm.SelectedListItem, Microsoft.Maui.Controls.ScrollToPosition.Center, position: Microsoft.Maui.Controls.ScrollToPosition.MakeVisible, animate: false);
+                listView.ScrollTo(vm.SelectedListItem, position: Microsoft.Maui.Controls.ScrollToPosition.Center, animate: false);
             }
         }
 
