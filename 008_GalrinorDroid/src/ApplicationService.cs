@@ -42,7 +42,7 @@ namespace Galrinor.Droid
             var intent = new Intent(context, typeof(MainActivity));
             // CancelCurrent drops any earlier pending intent for this activity, so only one
             // restart alarm is ever pending.
-            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.CancelCurrent);
+            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable);
 
             var alarmManager = (AlarmManager)context.GetSystemService(Context.AlarmService);
             if (alarmManager != null)
@@ -201,7 +201,7 @@ namespace Galrinor.Droid
 
                     var pendingIntent = PendingIntent.GetActivity(
                         context, 0, intent,
-                        PendingIntentFlags.CancelCurrent);
+                        PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable);
 
                     pendingIntent.Send();
                 }
