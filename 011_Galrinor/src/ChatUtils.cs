@@ -927,7 +927,7 @@ namespace Galrinor
                 var mlocaPos = CrossMLoca.Current.GetLatestPosition();
                 if (mlocaPos != null)
                 {
-                    return mlocaPos.Latitude.ToString() + "," + mlocaPos.Longitude.ToString(); ;
+                    return mlocaPos.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + mlocaPos.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture); ;
                 }
             }
 
