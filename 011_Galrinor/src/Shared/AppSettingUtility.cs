@@ -194,9 +194,10 @@ namespace Galrinor.Shared
                 if (ViewSettings.IsHandyViewLayout && ShowToast)
                 {
                     //運用ポリシーによりアプリで情報を取得できなかったらトースト表示を行います
-                    DependencyService.Get<IEntryAlertService>()
-                        .ShowToast(AppResources.Msg_UpdateSetting_CheckError,
-                        ViewSettings.Layout == GalrinorViewLayouts.Phone);
+                    Application.Current.Dispatcher.Dispatch(() =>
+                        DependencyService.Get<IEntryAlertService>()
+                            .ShowToast(AppResources.Msg_UpdateSetting_CheckError,
+                            ViewSettings.Layout == GalrinorViewLayouts.Phone));
                 }
                 // A failure keeps the earlier _firstSuccess value, so after one success this
                 // method keeps returning true even when checks fail.
@@ -220,9 +221,10 @@ namespace Galrinor.Shared
                 if (ViewSettings.IsHandyViewLayout && ShowToast)
                 {
                     //運用ポリシーによりアプリで情報を取得できなかったらトースト表示を行います
-                    DependencyService.Get<IEntryAlertService>()
-                        .ShowToast(AppResources.Msg_UpdateSetting_ApplyError,
-                        ViewSettings.Layout == GalrinorViewLayouts.Phone);
+                    Application.Current.Dispatcher.Dispatch(() =>
+                        DependencyService.Get<IEntryAlertService>()
+                            .ShowToast(AppResources.Msg_UpdateSetting_ApplyError,
+                            ViewSettings.Layout == GalrinorViewLayouts.Phone));
                 }
             }
         }
