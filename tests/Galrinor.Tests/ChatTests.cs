@@ -90,6 +90,8 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 	[Fact]
 	public async Task PhotoWithGpsExifIsDownloadedByTheOtherUserAsUploaded()
 	{
+		// A handset whose culture writes a decimal comma.
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 		var (chA, chB) = JoinGroupChannel();
 		var jpeg = JpegWithGps(new uint[] { 35, 30, 0 }, 'N', new uint[] { 139, 45, 0 }, 'E');
 		var path = Path.Combine(TestHost.NewFolder("photo"), "photo.jpg");
@@ -102,7 +104,7 @@ public class ChatTests : IClassFixture<ChatTests.ChatServer>
 
 		var post = (await created).Post;
 		var props = JObject.Parse(post.Props);
-		Assert.Equal($"{35.5},{139.75}", (string)props["exif-gps"]);
+		Assert.Equal("35.5,139.75", (string)props["exif-gps"]);
 		Assert.Equal("35.1,139.1", (string)props["gps"]);
 		Assert.Equal("image/jpeg", (string)props["content-type"]);
 

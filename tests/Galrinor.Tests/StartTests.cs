@@ -464,7 +464,8 @@ public class StartTests
 	{
 		await using var server = await ServerHost.StartAsync();
 		var speaker = Path.Combine(TestHost.NewFolder("sos"), "speaker.wav");
-		using var app = await App.LicensedAsync(server, ("ANDROID_LOCATION", "35.681,139.767"), ("ANDROID_SPEAKER_WAV", speaker));
+		// The handset's culture writes a decimal comma; the map link keeps its points.
+		using var app = await App.LicensedAsync(server, ("ANDROID_LOCATION", "35.681,139.767"), ("ANDROID_SPEAKER_WAV", speaker), ("LC_ALL", "de_DE.UTF-8"));
 		// The app setting asks for the SOS message to every user's channel.
 		await app.SeenAsync("Galrinor.Screens.StartupPage", "Talk mode operator");
 		app.Send("sos");
