@@ -69,8 +69,8 @@ namespace Galrinor.Droid.Renderer
                         break;
                 }
             };
-            if (Element != null && ((Button)(ButtonBase)Element).TextColor != null)
-                Control.SetTextColor(Microsoft.Maui.Controls.Compatibility.Platform.Android.ColorExtensions.ToAndroid(((Button)(ButtonBase)Element).TextColor));
+            if (Element != null && Element.TextColor != null)
+                Control.SetTextColor(Microsoft.Maui.Controls.Compatibility.Platform.Android.ColorExtensions.ToAndroid(Element.TextColor));
         }
     }
 }
