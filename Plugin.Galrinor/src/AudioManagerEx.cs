@@ -94,7 +94,7 @@ namespace Plugin.Galrinor
 
 #pragma warning disable CS0618
                 // Below API 23 GetDevices is unavailable, so the older flags are used instead.
-                if ((int)Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     return audioManager.WiredHeadsetOn || audioManager.BluetoothA2dpOn;
                 }
@@ -123,7 +123,7 @@ namespace Plugin.Galrinor
                 AudioManager audioManager = GetAudioManager();
 
 #pragma warning disable CS0618
-                if ((int)Build.VERSION.SdkInt < 23)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     return audioManager.WiredHeadsetOn;
                 }
@@ -154,7 +154,7 @@ namespace Plugin.Galrinor
 
             // From API 31 the communication device replaces the SCO start call; SCO is preferred
             // only by list order, and with no match null is passed.
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 audioManager.SetCommunicationDevice(audioManager.GetDevices(GetDevicesTargets.Outputs)
                     .FirstOrDefault(p => p.Type == AudioDeviceType.BluetoothSco || p.Type == AudioDeviceType.BluetoothA2dp));
@@ -174,7 +174,7 @@ namespace Plugin.Galrinor
             audioManager.BluetoothScoOn = false;
 
             // Must mirror StartBluetoothSco: clear the device on API 31+, otherwise stop SCO.
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 audioManager.ClearCommunicationDevice();
             }

@@ -1129,7 +1129,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
             Console.WriteLine($"((int)Build.VERSION.SdkInt={(int)Build.VERSION.SdkInt}");
             // On API 31 and above, when a Bluetooth SCO headset is present, output prefers the
             // first SCO or A2DP device.
-            if (31 <= (int)Build.VERSION.SdkInt && this.GetHeadsetHasBluetoothSco())
+            if (BuildVersionCodes.S <= Build.VERSION.SdkInt && this.GetHeadsetHasBluetoothSco())
             {
                 AudioManager am = (AudioManager)Application.Context.GetSystemService(global::Android.Content.Context.AudioService);
                 at.SetPreferredDevice(am.GetDevices(GetDevicesTargets.Outputs).FirstOrDefault(p => p.Type == AudioDeviceType.BluetoothSco || p.Type == AudioDeviceType.BluetoothA2dp));
@@ -1188,7 +1188,7 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Streaming
             } while (++tries < 3);
 
             Console.WriteLine($"((int)Build.VERSION.SdkInt={(int)Build.VERSION.SdkInt}");
-            if (31 <= (int)Build.VERSION.SdkInt && this.GetHeadsetHasBluetoothSco())
+            if (BuildVersionCodes.S <= Build.VERSION.SdkInt && this.GetHeadsetHasBluetoothSco())
             {
                 AudioManager am = (AudioManager)Application.Context.GetSystemService(global::Android.Content.Context.AudioService);
                 at.SetPreferredDevice(am.GetDevices(GetDevicesTargets.Outputs).FirstOrDefault(p => p.Type == AudioDeviceType.BluetoothSco || p.Type == AudioDeviceType.BluetoothA2dp));
