@@ -193,9 +193,13 @@ public class CallKindTests
 		var (uas, talks) = await HandsetsAsync(host, 101, 102);
 		try
 		{
+			// The monitoring call's compulsion flag reaches the target with it.
+			var compulsion = Next<bool>();
+			uas[1].TalkingStarted += (s, e) => compulsion.TrySetResult(e.Peer.IsCompulsion);
 			var start = DateTime.Now;
-			uas[0].Call(new Peer("102") { Mode = TsuuwaModes.Monitoring, MonitoringSec = 10 });
+			uas[0].Call(new Peer("102") { Mode = TsuuwaModes.Monitoring, MonitoringSec = 10, IsCompulsion = true });
 			await SeenAsync(talks[1], $"{TsuuwaModes.Monitoring} 101");
+			Assert.True(await Within(compulsion));
 			Assert.Equal(GalrinorTalkStatus.Monitored, uas[1].TalkStatus);
 			// Nobody presses PTT: the tone of 102's microphone sounds in 101's speaker.
 			while (VoiceTests.Peak(speaker) < 0.2)

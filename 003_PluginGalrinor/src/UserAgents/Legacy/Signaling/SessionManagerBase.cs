@@ -785,11 +785,10 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling
 
                 o15.UaCd = _userAgentCd;
                 o15.MonitoringSec = peer.MonitoringSec;
-
-                this._transport.Send(new McMessage(MessageCodes.O15H_V2_E, _userAgentType, o15));
-                // These fields are set after the message has been sent.
                 o15.IsCompulsion = peer.IsCompulsion;
                 o15.ExceptJissha = false;
+
+                this._transport.Send(new McMessage(MessageCodes.O15H_V2_E, _userAgentType, o15));
                 _callingPeerNo = no.ToString();
                 _callingPeerNos = new List<string>();
                 _callingTsuuwaKbn = TsuuwaKbns.Monitoring;
