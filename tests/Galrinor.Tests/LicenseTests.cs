@@ -83,6 +83,21 @@ public class LicenseTests
 	}
 
 	[Fact]
+	public async Task ADeactivationClearsTheSettingsAlreadyRead()
+	{
+		await using var host = await Device("lic-handset-e");
+		Settings.CallRejection = new Plugin.Galrinor.Models.CallRejection { UseCallRejection = true };
+		Assert.True(Settings.CallRejection.UseCallRejection);
+
+		// Signed in by a (refused) activation; the licence API holds none for this device, and
+		// licenseNotFound ends in LicenseDeactivated.
+		Global.LicenseManager.Activate("admin@c001", "c001-password", 103, 0);
+		Global.LicenseManager.Deactiveate();
+
+		Assert.False(Settings.CallRejection.UseCallRejection);
+	}
+
+	[Fact]
 	public async Task TheMaintenanceScreensAuthCodeSignsInOnceAndTheLicenceAPIRefusesTheLicence()
 	{
 		await using var host = await Device("lic-handset-d");

@@ -1796,11 +1796,20 @@ namespace Galrinor.Shared.Data.Local
         public static void ClearAll()
         {
             // Only the preference store is cleared; secure storage is not called here. The cached
-            // fields (_adminSettings, the cached lists, _callRejection, _userAgentRejectList) are
-            // not reset either, so they keep returning what they held until their setters run.
+            // fields are reset with it, so the next read loads the defaults.
             // The server the device is pointed at is the device's, not the licence's: it stays.
             var serverBaseUri = ServerBaseUri;
             Preferences.Clear();
+            _adminSettings = null;
+            _bluetoothSppConfigs = null;
+            _customGroupNos = null;
+            _customGalrinorNos = null;
+            _customMLocaUsers = null;
+            _emergencySendGroups = null;
+            _emergencySendGalrinorNos = null;
+            _callRejection = null;
+            _userAgentRejectList = null;
+            _launcherSettings = null;
             ServerBaseUri = serverBaseUri;
         }
     }
