@@ -70,6 +70,7 @@ namespace Galrinor.Droid
                             // PTTキーの長押し操作を実行中であればここで終り
                             return;
                         }
+                        _pttCancellationTokenSource = new CancellationTokenSource();
                         Task.Run(() =>
                         {
                             StartupOnPttAsync(Settings.BroadcastLongPressTime);
@@ -115,6 +116,7 @@ namespace Galrinor.Droid
                             // PTTキーの長押し操作を実行中であればここで終り
                             return;
                         }
+                        _pttCancellationTokenSource = new CancellationTokenSource();
                         Task.Run(() =>
                         {
                             StartupOnPttAsync(Settings.BroadcastLongPressTime);
@@ -155,6 +157,7 @@ namespace Galrinor.Droid
                             // PTTキーの長押し操作を実行中であればここで終り
                             return;
                         }
+                        _pttCancellationTokenSource = new CancellationTokenSource();
                         Task.Run(() =>
                         {
                             StartupOnPttAsync(Settings.BroadcastLongPressTime);
@@ -198,6 +201,7 @@ namespace Galrinor.Droid
                                 // PTTキーの長押し操作を実行中であればここで終り
                                 return;
                             }
+                            _pttCancellationTokenSource = new CancellationTokenSource();
                             Task.Run(() =>
                             {
                                 StartupOnPttAsync(Settings.BroadcastLongPressTime);
@@ -228,7 +232,6 @@ namespace Galrinor.Droid
 
         private async void StartupOnPttAsync(int millisecondsDelay)
         {
-            _pttCancellationTokenSource = new CancellationTokenSource();
             try
             {
                 await Task.Delay(millisecondsDelay, _pttCancellationTokenSource.Token);
