@@ -415,9 +415,9 @@ namespace Galrinor.Shared
                     Global.UserAgent.ServerStatusChanged += ExcecutePostProcess;
                 }
 
+                _cts = new CancellationTokenSource();
                 Task.Run(() =>
                 {
-                    _cts = new CancellationTokenSource();
                     using (_cts)
                     {
                         while (true)
