@@ -207,10 +207,9 @@ namespace Galrinor
                 return;
             }
 
+            _token = new System.Threading.CancellationTokenSource();
             Task.Run(async () =>
             {
-                _token = new System.Threading.CancellationTokenSource();
-
                 // 分を振動ミリ秒に変換
                 // マイナスの場合は繰り返し
                 int lengthms = length * 60 * 1000;
