@@ -553,6 +553,11 @@ namespace Plugin.Galrinor.UserAgents.Legacy.Signaling.Transports
                             EventLogger.LogWarn("GalrinorXamarinSDK", "セッションサーバとの切断処理に失敗しました : " + e.Message);
                         }
                     }
+                    else
+                    {
+                        // 切断
+                        Close();
+                    }
                 }
             }
         }
