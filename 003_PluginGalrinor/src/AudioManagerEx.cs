@@ -152,12 +152,15 @@ namespace Plugin.Galrinor
             AudioManager audioManager = GetAudioManager();
             audioManager.BluetoothScoOn = true;
 
-            // From API 31 the communication device replaces the SCO start call; SCO is preferred
-            // only by list order, and with no match null is passed.
+            // From API 31 the communication device replaces the SCO start call; with no SCO device
+            // none is set.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
-                audioManager.SetCommunicationDevice(audioManager.GetDevices(GetDevicesTargets.Outputs)
-                    .FirstOrDefault(p => p.Type == AudioDeviceType.BluetoothSco || p.Type == AudioDeviceType.BluetoothA2dp));
+                var device = audioManager.GetDevices(GetDevicesTargets.Outputs).FirstOrDefault(p => p.Type == AudioDeviceType.BluetoothSco);
+                if (device != null)
+                {
+                    audioManager.SetCommunicationDevice(device);
+                }
             }
             else
             {
